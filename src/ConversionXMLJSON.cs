@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds only empty Unity callbacks.
+/// </summary>
+public class ConversionXMLJSON : MonoBehaviour
+{
+
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class DebugPU : MonoBehaviour {
+    /// <summary>
+    /// Logs every enable and disable of this object.
+    /// </summary>
+    void OnEnable()
+    {
+        Debug.Log("ENABLED");
+    }
+    void OnDisable()
+    {
+        Debug.Log("DISABLED");
+    }
+}

@@ -1,0 +1,80 @@
+using UnityEngine;
+using System.Xml.Serialization;
+using XMLStructure;
+using XMLStructure.Heroes;
+using XMLStructure.CerberusQuests;
+using XMLStructure.Currencies;
+using XMLStructure.CalendarObject;
+using XMLStructure.Missions;
+using XMLStructure.Crafting;
+using XMLStructure.PlayerProfile;
+using XMLStructure.PremiumStore;
+using XMLStructure.CerberusNotification;
+using XMLStructure.GiftStore;
+using XMLStructure.CityBuilderBuildingInGrid;
+using XMLStructure.ProductionStore;
+using XMLStructure.Profiles;
+using XMLStructure.LootsPreview;
+using XMLStructure.PVE;
+using XMLStructure.PVEStructures;
+using CalendarObject;
+using CerberusQuests;
+using CerberusNotification;
+using Crafting;
+using GiftShop;
+using Heroes;
+using Missions;
+using PlayerProfile;
+using PremiumStore;
+using ProductionStore;
+using Profiles;
+using ManagerUI;
+using LootsPreview;
+using PVE;
+using Utils;
+using NetworkLowAPI;
+using DG.Tweening;
+
+/// <summary>
+/// Decoration: no cycles and no context menu; it only gives experience when placed.
+/// </summary>
+public class DecoManager : Building
+{
+
+        public override bool Init(Transform t, CityBuilderBuildingsSettings.Settings _b, bool reloadMap, ContextualAction context,bool isFlip = false)
+	{
+            bool ret = base.Init(t, _b, reloadMap, context,isFlip);
+
+            // Experience is granted only on a new placement outside Architect mode, so a map
+            // reload never grants it again.
+            if (!reloadMap && _PlotManager.CBManager.CurrentGamePhase != CityBuilderManager.GamePhase.Architect)
+            {
+                // Decorations skip the construction phase.
+                MustBeBuilded = false;
+                GainXP();
+				_PlotManager.CBManager.SetXPCampingCB(BuildingSettings.CurrentBuildingSetting.GainXP);
+                _PlotManager.CBManager.SetXp.RefreshUI();
+            }
+
+            return ret;
+	}
+
+
+
+        public override void OpenContext ()
+        {
+            
+        }
+
+        public override void StopCycle(bool checkHero = true, bool cycleEvenBeCollected = false)
+        {
+            
+        }
+
+        protected override void UsualContext ()
+		{
+		}
+
+
+
+	}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using System.Linq.Expressions;
+using System.IO;
+
+using System.Xml.Serialization;
+
+using UnityEngine.SceneManagement;
+using XMLStructure;
+
+/// <summary>
+/// Loads and saves the Mission XML, even though the field is named Task.
+/// </summary>
+public class ExportMission : MonoBehaviour 
+{
+	public CityBuilderMission Task;
+	public void Import()
+	{
+		string dir = Path.Combine("Assets", "Resources");
+		dir = Path.Combine(dir,"City Builder");
+		dir = Path.Combine(dir,"XML");
+		dir = Path.Combine(dir,"Mission");
+		// Import path and Export name must stay the same string, "Mission", or the round trip
+		// breaks.
+		Task = XMLManager.OpenXml<CityBuilderMission>(dir);
+	}
+
+	public void Export()
+	{
+		string dir = Path.Combine("Assets", "Resources");
+		dir = Path.Combine(dir,"City Builder");
+		dir = Path.Combine(dir,"XML");
+		XMLManager.SaveXml(dir, "Mission", Task);
+	}
+}

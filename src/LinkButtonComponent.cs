@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class LinkButtonComponent : MonoBehaviour
+{
+	public void OpenLink(string adressWeb)
+	{
+		Application.OpenURL(adressWeb);
+	}
+}

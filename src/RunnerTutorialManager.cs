@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no behaviour to TutorialManager.
+/// </summary>
+public class RunnerTutorialManager : TutorialManager {
+}

@@ -1,0 +1,80 @@
+using UnityEngine;
+using UnityEngine.UI;
+using XMLStructure;
+using XMLStructure.Currencies;
+
+public class SetCurrencyScrollBar : MonoBehaviour
+{
+	public Scrollbar Scroll;
+
+	public Text Value;
+
+	public CityBuilderManager CBM;
+
+	public TypeOfCurrency typeCurrency;
+
+	public GameObject AnimOnCap;
+
+	public void RefreshLabel()
+	{
+		int? currencyAmount = ProfileManager.GetCurrencyAmount(this.typeCurrency);
+		int num = 25;
+		TypeOfCurrency typeCurrency = this.typeCurrency;
+		if (typeCurrency != TypeOfCurrency.Energy)
+		{
+		}
+		else
+		{
+			if (this.CBM != null)
+			{
+				num = this.CBM.MaxEnergy;
+			}
+			else
+			{
+				num = 30;
+			}
+			if (ProfileManager.currentCurrencies != null)
+			{
+				ProfileManager.currentCurrencies.maxEnergy = num;
+			}
+		}
+		if (this.Value != null)
+		{
+			this.Value.text = currencyAmount.ToString();
+		}
+		if (this.Scroll != null)
+		{
+			if (num == 0)
+			{
+				this.Scroll.size = 0f;
+			}
+			else
+			{
+				this.Scroll.size = (float)currencyAmount.Value / (float)num;
+			}
+			if (this.Scroll.size == 1f)
+			{
+				this.AnimOnCap.SetActive(true);
+			}
+			else if (this.AnimOnCap.activeSelf)
+			{
+				this.AnimOnCap.SetActive(false);
+			}
+		}
+	}
+
+	public void Hide()
+	{
+		this.Scroll.transform.parent.gameObject.SetActive(false);
+	}
+
+	public void Show()
+	{
+		this.Scroll.transform.parent.gameObject.SetActive(true);
+	}
+
+	public void OnEnable()
+	{
+		this.RefreshLabel();
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Windows
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class ConsoleWindow
+    {
+    }
+}
