@@ -1,4 +1,4 @@
-using XMLStructure.Currencies;
+using static XMLStructure.Currencies;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Plays clips through one AudioSource. Per-clip volumes come from an XML list matched by clip

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Requests paths between plots of the city grid and chains the partial results.

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
-using XMLStructure.Currencies;
-using XMLStructure.CityBuilderBuildingsSettings;
+using static XMLStructure;
+using static XMLStructure.Currencies;
+using static XMLStructure.CityBuilderBuildingsSettings;
 using UnityEngine.UI;
-using XMLStructure.Model3DSettings;
-using XMLStructure.ShopItems;
+using static XMLStructure.ShopItems;
 
 /// <summary>
 /// Class who will manage the buildings.
@@ -453,7 +453,7 @@ public class BuildingManager : MonoBehaviour {
 
         if (_b.CurrentBuildingSetting == null) {
             // The evolution step is chosen as lvl - 1, so level 1 maps to step 0.
-            _b.CurrentBuildingSetting = _b.BuildingsEvolutionSettings.Find(x=> x.CurrentStep == (CityBuilderBuildingsSettings.Settings.EvolutionSettings.TypeOfSetting) (lvl - 1));
+            _b.CurrentBuildingSetting = _b.BuildingsEvolutionSettings.Find(x=> x.CurrentStep == (CityBuilderBuildingsSettings.Settings.EvolutionSettings.Step) (lvl - 1));
         }
 
         if (asset != null) {

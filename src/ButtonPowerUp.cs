@@ -27,7 +27,7 @@ public class ButtonPowerUp : MonoBehaviour
 
         // During the tutorial, power-up selection can only be toggled once the PowerUps step is
         // reached.
-        if (!mGM.mGTM.IsTutorial || mGM.mGTM.IsTutorial && mGM.mGTM.CurrentStep >= Steps.PowerUps)
+        if (!mGM.mGTM.IsTutorial || mGM.mGTM.IsTutorial && mGM.mGTM.CurrentStep >= MiniGolfTutorialManager.TutorialStep.PowerUpChoose)
             mGM.PowerUpSelection = !mGM.PowerUpSelection;
 
         foreach (GameObject go in this.CanvasToShow)

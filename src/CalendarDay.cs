@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure.Currencies;
+using static XMLStructure.Currencies;
 
 /// <summary>
 /// Class using for control a calendar day.

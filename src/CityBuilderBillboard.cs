@@ -1,5 +1,5 @@
 using UnityEngine;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Behaves exactly like Billboard. It exists as its own type for the city builder.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// One instance per equipment button; only the id field for its own slot is expected to be set, and

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Mission entry button in the quest list: opens the start or end dialogue and pays out a finished
@@ -289,6 +289,11 @@ public class CityBuilderButtonQuest : MonoBehaviour {
         {
             missionManager.StartMission(mission, 0);
         }
+    }
+
+    public void BehaviorOnClicked()
+    {
+        setActiveDialogueStart(true);
     }
 
 }

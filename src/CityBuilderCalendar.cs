@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
-using XMLStructure.ShopItems;
-using XMLStructure.Currencies;
+using static XMLStructure.ShopItems;
+using static XMLStructure.Currencies;
 using System.Collections;
 
 public class CityBuilderCalendar : MonoBehaviour
@@ -206,7 +206,7 @@ public class CityBuilderCalendar : MonoBehaviour
 				// Non-hard currency scales with camping level as (int)(level^2) / 4, with levels
 				// below 2 counted as 2. Level 2 gives x1, level 3 gives 9/4 = x2 and level 4 gives
 				// x4.
-				if(r.id == DailyCombo.DayReward.Reward.RewardType.Currency && ((DailyCombo.DayReward.CurrencyReward)r).reward.Id != TypeOfCurrency.Hard)
+				if(r.id == DailyCombo.DayReward.TypeOfReward.Currency && ((DailyCombo.DayReward.CurrencyReward)r).reward.Id != TypeOfCurrency.Hard)
 				{
 					((DailyCombo.DayReward.CurrencyReward)r).reward.Amount *= (int) Math.Pow(CityBuilderProfileManager.GetLevelCamping() < 2 ? 2 : CityBuilderProfileManager.GetLevelCamping(), 2) / 4;
 				}

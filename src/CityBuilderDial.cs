@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XMLStructure;
+using static XMLStructure;
 using UnityEngine;
 using UnityEngine.UI;
 

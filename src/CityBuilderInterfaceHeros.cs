@@ -2,15 +2,15 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.Currencies;
-using XMLStructure.HeroAccessories;
-using XMLStructure.HeroEffects;
-using XMLStructure.HerosModel;
+using static XMLStructure;
+using static XMLStructure.Currencies;
+using static XMLStructure.HeroAccessories;
+using static XMLStructure.HeroEffects;
+using static XMLStructure.HerosModel;
 using System.Linq;
 using System;
-using XMLStructure.CityBuilderInventory;
-using XMLStructure.CityBuilderTasks;
+using static XMLStructure.CityBuilderInventory;
+using static XMLStructure.CityBuilderTasks;
 
 public class CityBuilderInterfaceHeros : MonoBehaviour
 {

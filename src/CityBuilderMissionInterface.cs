@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
-using XMLStructure;
+using static XMLStructure;
 
 public class CityBuilderMissionInterface : MonoBehaviour {
 	public List<GameObject> listButtonQuest;

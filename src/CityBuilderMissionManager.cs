@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using XMLStructure;
+using static XMLStructure;
 using System;
 
 public class CityBuilderMissionManager : MonoBehaviour

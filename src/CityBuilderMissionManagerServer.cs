@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Xml.Serialization;
-using DG.Tweening;
 using UnityEngine.EventSystems;
 
 

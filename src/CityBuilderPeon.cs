@@ -3,9 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Linq;
-using DG.Tweening;
 using UnityEngine.EventSystems;
-using XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
+using static XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
 
 /// <summary>
 /// Townsperson that walks between the finished buildings of its plot, resting at each arrival for

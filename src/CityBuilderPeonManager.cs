@@ -4,9 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Linq;
-using DG.Tweening;
 using UnityEngine.EventSystems;
-using XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
+using static XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
 
 /// <summary>
 /// Spawns and trims the townspeople of one plot, up to nbMaxPop.

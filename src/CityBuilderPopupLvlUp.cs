@@ -2,11 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using DG.Tweening;
 using UnityEngine.EventSystems;
 using System.Linq;
 
-using Tabtale.TTPlugins;
 
 /// <summary>
 /// Level-up popup showing the level, a medal, up to two unlocked items, and any dialogue tied to
@@ -126,7 +124,7 @@ public class CityBuilderPopupLvlUp : MonoBehaviour
 
 			// The first line of the dialogue is shown now. With more lines, the dialogue continues
 			// as multiDial; otherwise the popup closes.
-			XMLStructure.DialogueEditor.Dialogue dia = CityBuilderProfileManager.Dial.dialoguesData.Find (x => x.startCondition == XMLStructure.StartCondition.LvlUp && x.level == level);
+			XMLStructure.DialogueEditor.Dialogue dia = CityBuilderProfileManager.Dial.dialoguesData.Find (x => x.startCondition == XMLStructure.DialogueEditor.StartCondition.lvl && x.level == level);
             if (dia != null) {
                 dial.actionAfterDial = CityBuilderDial.AfterDial.dialogue;
                 dial.ActiveCollect (false);

@@ -1,4 +1,4 @@
-using DailyCombo;
+using static DailyCombo;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,10 +6,9 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.ShopItems;
+using static XMLStructure;
+using static XMLStructure.ShopItems;
 using System.Linq;
-using MovementEffects;
 
 public class CityBuilderProfileManager : ProfileManager
 {

@@ -1,12 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using NetworkLowAPI;
-using XMLStructure;
-using XMLStructure.Currencies;
-using XMLStructure.MapStructure;
-using XMLStructure.DialogueEditor;
-using XMLStructure.HeroEffects;
+using static NetworkLowAPI;
+using static XMLStructure;
+using static XMLStructure.Currencies;
+using static XMLStructure.DialogueEditor;
+using static XMLStructure.HeroEffects;
 using UnityEngine.UI;
 
 public class CityBuilderTaskInGame : MonoBehaviour {

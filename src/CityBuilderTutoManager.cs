@@ -162,7 +162,7 @@ public class CityBuilderTutoManager : MonoBehaviour
                     dial.ActiveReward(false);
                     dial.SetText(CityBuilderProfileManager.CityTuto.stepTuto[currentStep].dial.dialogue, string.Empty, string.Empty);
                     dial.SetDialogueCharacter(CityBuilderProfileManager.CityTuto.stepTuto[currentStep].dial.character);
-                    if (CityBuilderProfileManager.CityTuto.stepTuto[currentStep].dial.position == XMLStructure.TutoCityData.DialogueInfoTuto.PositionDial.mid)
+                    if (CityBuilderProfileManager.CityTuto.stepTuto[currentStep].dial.position == XMLStructure.TutoCityData.DialogueInfoTuto.PositionDial.middle)
                     {
                         dial.SetPositionDial(CityBuilderDial.PosDial.mid);
                     }

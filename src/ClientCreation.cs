@@ -49,7 +49,7 @@ public class ClientCreation : MonoBehaviour
             ClientTest cT = c.AddComponent<ClientTest>();
             // Client i uses host i % 7; with 50 clients, hosts 0 to 6 get 8, 7, 7, 7, 7, 7, 7
             // clients. SetTopo connects immediately.
-            cT.SetTopo(hT[i % hT.Length], m_ShortChannel, m_BigChannel, gHId[i % hT.Length],7777);
+            cT.SetTopo(hT[i % hT.Length], m_ShortChannel, m_BigChannel, gHId[i % hT.Length],7778);
             // Staggers request intervals between 2 and 5 seconds, e.g. client 5 gets 5 % 4 + 2 =
             // 3.
             cT.TLimit = i%4+2;

@@ -18,7 +18,7 @@ public class ClientTest : NetworkLowAPI
     public HostTopology hTRef;
     public override void StartClient()
     {
-        ip = "203.0.113.10";
+        ip = HostSettings.Address("203.0.113.10");
         _isServer = false;
         Debug.Log("Start Client...");
         byte error;

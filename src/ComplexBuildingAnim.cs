@@ -1,40 +1,10 @@
 using UnityEngine;
 using System;
 using System.Xml.Serialization;
-using XMLStructure;
-using XMLStructure.Heroes;
-using XMLStructure.CalendarObject;
-using XMLStructure.CerberusQuests;
-using XMLStructure.Crafting;
-using XMLStructure.Currencies;
-using XMLStructure.Missions;
-using XMLStructure.PlayerProfile;
-using XMLStructure.PremiumStore;
-using XMLStructure.CerberusNotification;
-using XMLStructure.GiftStore;
-using XMLStructure.CityBuilderBuildingInGrid;
-using XMLStructure.ProductionStore;
-using XMLStructure.Profiles;
-using XMLStructure.LootsPreview;
-using XMLStructure.PVE;
-using XMLStructure.PVEStructures;
-using CalendarObject;
-using CerberusQuests;
-using CerberusNotification;
-using Crafting;
-using GiftShop;
-using Heroes;
-using Missions;
-using PlayerProfile;
-using PremiumStore;
-using ProductionStore;
-using Profiles;
-using ManagerUI;
-using LootsPreview;
-using PVE;
-using Utils;
-using NetworkLowAPI;
-using DG.Tweening;
+using static XMLStructure;
+using static XMLStructure.Currencies;
+using static XMLStructure.CityBuilderBuildingInGrid;
+using static NetworkLowAPI;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
-using com.ootii.Messages;
 
 public class ContextualAction : MonoBehaviour 
 {
@@ -205,7 +204,7 @@ public class ContextualAction : MonoBehaviour
 	}
 
 	// Set an action of the menu
-	public void SetAction(TypeOfAction tOC, Action<int> method, bool isEnable = true, string concatLabel = "", CA_Action _action = null, XMLStructure.HeroEffects heroBonus=null)
+	public void SetAction(TypeOfAction tOC, Action<int> method = null, bool isEnable = true, string concatLabel = "", CA_Action _action = null, XMLStructure.HeroEffects heroBonus=null)
 	{
 		// The slot is the count of actions already added, so buttons fill in call order. Init must
 		// clear the lists before the first SetAction, or new actions land after the stale ones.
@@ -410,7 +409,7 @@ public class ContextualAction : MonoBehaviour
 
 
 	// Get fill out from building for contextual action
-	public void UpdateFillOut(int value, int duration)
+	public void UpdateFillOut(int value = -1, int duration = 0)
 	{		
         if (value < 0)
         {

@@ -30,13 +30,13 @@ public class DailyCombo : MonoBehaviour {
 	[Serializable]
 	public class Combo {
 
-		[XmlAttribute("NbMissDays", typeof(int))]
+		[XmlAttribute("NbMissDays")]
 		public int nbMissDays;
 
-		[XmlAttribute("ConsecutiveDays", typeof(int))]
+		[XmlAttribute("ConsecutiveDays")]
 		public int consecutiveDays;
 
-		[XmlAttribute("Status", typeof(bool))]
+		[XmlAttribute("Status")]
 		public bool status;
 	}
 
@@ -47,7 +47,7 @@ public class DailyCombo : MonoBehaviour {
 		[XmlInclude(typeof(CurrencyReward))]
 		[XmlInclude(typeof(RandomGiftReward))]
 		public class Reward {
-			[XmlAttribute("id", typeof(TypeOfReward))]
+			[XmlAttribute("id")]
 			public TypeOfReward id;
 		}
 

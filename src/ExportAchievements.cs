@@ -1,7 +1,7 @@
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using XMLStructure;
+using static XMLStructure;
 using UnityEngine;
 
 public class ExportAchievements : MonoBehaviour

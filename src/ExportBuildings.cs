@@ -1,7 +1,7 @@
 using System.IO;
 using System.Xml.Serialization;
 using UnityEngine;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Runs in edit mode so the Import and Export methods can be triggered in the editor without

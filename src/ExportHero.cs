@@ -4,7 +4,7 @@ using System.IO;
 
 using System.Xml.Serialization;
 
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Holds hero design data loaded from, and saved to, the Heros XML under Resources/City

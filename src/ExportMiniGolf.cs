@@ -8,7 +8,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Walks the tracks under Go and writes their layout to Mini Golf/XML/exportTrack.xml when play

@@ -5,7 +5,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using UnityEngine.SceneManagement;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Loads and saves the Obstacle XML as an ElementsCity object.

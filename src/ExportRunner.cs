@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.IO;
 using System;
 using System.Xml.Serialization;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Walks every course under Go and writes one XML resource holding all levels, with each placed

@@ -8,7 +8,7 @@ using System.IO;
 
 using System.Xml.Serialization;
 
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Converts a list of clip and volume pairs into the sdTweak XML, storing only clip names.

@@ -5,7 +5,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using UnityEngine.SceneManagement;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Runs in edit mode so Import and Export can be triggered in the editor without entering play

@@ -5,7 +5,7 @@ using System.IO;
 
 using System.Xml.Serialization;
 
-using XMLStructure;
+using static XMLStructure;
 
 [ExecuteInEditMode]
 public class ExportShopItem : MonoBehaviour

@@ -4,7 +4,7 @@ using System.IO;
 
 using System.Xml.Serialization;
 
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Edit-mode tool for the shared Base/XML shop file, driven by inspector checkboxes.

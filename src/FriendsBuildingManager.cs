@@ -1,5 +1,5 @@
 using UnityEngine;
-using XMLStructure;
+using static XMLStructure;
 
 public class FriendsBuildingManager : BuildingManager 
 {

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using XMLStructure.Currencies;
-using XMLStructure.Social;
-using NetworkLowAPI;
+using static XMLStructure.Currencies;
+using static XMLStructure.Social;
+using static NetworkLowAPI;
 
 public class FriendsHubManager : MonoBehaviour 
 {

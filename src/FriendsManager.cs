@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using XMLStructure;
-using XMLStructure.Social;
+using static XMLStructure;
+using static XMLStructure.Social;
 using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
-using XMLStructure.Currencies;
+using static XMLStructure.Currencies;
 using Facebook.Unity;
 using UnityEngine.SceneManagement;
 

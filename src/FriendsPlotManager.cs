@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using XMLStructure;
+using static XMLStructure;
 using UnityEngine;
 using System;
 using System.Collections;
@@ -49,7 +49,7 @@ public class FriendsPlotManager : PlotManager
 
             // The saved entry is matched by world position and building name; with no match the
             // building keeps its default stage.
-            CityBuilderBuildingInGrid.PlotBuilding.BuildingData bd = CityBuilderProfileManager.GlobalBuildingInGrid.ListPlotBuilding[CurrentID].ListBuilding.Find(x => x.Position == pos && x.ID == _b.Name);
+            CityBuilderBuildingInGrid.PlotBuilding.BuildingData bd = CityBuilderProfileManager.GlobalBuildingInGrid.ListPlotBuilding[(int)CurrentID].ListBuilding.Find(x => x.Position == pos && x.ID == _b.Name);
 
             if (bd != null)
             {
@@ -143,7 +143,7 @@ public class FriendsPlotManager : PlotManager
         XMLStructure.CityBuilderGrid.PlotGrid _plotGrid;
 
         // pour le moment, pas de different grille
-        _plotGrid = CityBuilderProfileManager.GlobalMap.globalGrid[CurrentID];
+        _plotGrid = CityBuilderProfileManager.GlobalMap.globalGrid[(int)CurrentID];
 
         // The local grid starts empty and is filled only by LoadBuild, so cells from the global
         // grid are never copied straight across.
@@ -188,11 +188,11 @@ public class FriendsPlotManager : PlotManager
                     {
                         fManager.ValidCase = new Dictionary<int, List<int>>();
                     }
-                    if (!fManager.ValidCase.ContainsKey(CurrentID))
+                    if (!fManager.ValidCase.ContainsKey((int)CurrentID))
                     {
-                        fManager.ValidCase[CurrentID] = new List<int>();
+                        fManager.ValidCase[(int)CurrentID] = new List<int>();
                     }
-                    fManager.ValidCase[CurrentID].Add(i * CityBuilderProfileManager.GridSize + j);
+                    fManager.ValidCase[(int)CurrentID].Add(i * CityBuilderProfileManager.GridSize + j);
                 }
                 // Progress counter: the linear index of the last cell processed plus one, reaching
                 // GridSize * GridSize at the end.
@@ -243,11 +243,11 @@ public class FriendsPlotManager : PlotManager
                     {
                         fManager.ValidCase = new Dictionary<int, List<int>>();
                     }
-                    if (!fManager.ValidCase.ContainsKey(CurrentID))
+                    if (!fManager.ValidCase.ContainsKey((int)CurrentID))
                     {
-                        fManager.ValidCase[CurrentID] = new List<int>();
+                        fManager.ValidCase[(int)CurrentID] = new List<int>();
                     }
-                    fManager.ValidCase[CurrentID].Add(i * CityBuilderProfileManager.GridSize + j);
+                    fManager.ValidCase[(int)CurrentID].Add(i * CityBuilderProfileManager.GridSize + j);
                 }
                 caseLoaded = i * CityBuilderProfileManager.GridSize + j + 1;
                 // The yielded value is the progress count, not a wait instruction, so the next

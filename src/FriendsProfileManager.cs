@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using XMLStructure;
+using static XMLStructure;
+using Social = XMLStructure.Social;
 
 public class FriendsProfileManager : CityBuilderProfileManager
 {

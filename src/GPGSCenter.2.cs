@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using NetworkLowAPI;
+using static NetworkLowAPI;
 using System.Xml.Serialization;
 
 #if UNITY_ANDROID && GPGC

@@ -1,10 +1,9 @@
-using XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
-using XMLStructure.Currencies;
-using XMLStructure.BoardManager;
+using static XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
+using static XMLStructure.Currencies;
 using System.Collections.Generic;
-using XMLStructure;
-using XMLStructure.CityBuilderBuildingsSettings;
-using XMLStructure.DisasterFX;
+using static XMLStructure;
+using static XMLStructure.CityBuilderBuildingsSettings;
+using static XMLStructure.DisasterFX;
 
 /// <summary>
 /// Building whose cycle hands out a free ticket for the game of chance, and which stores the amount

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.Currencies;
-using XMLStructure.ShopItems;
-using XMLStructure.ShopItems.CityBuilderShop;
-using XMLStructure.TutoCityData;
+using static XMLStructure;
+using static XMLStructure.Currencies;
+using static XMLStructure.ShopItems;
+using static XMLStructure.ShopItems.CityBuilderShop;
+using static XMLStructure.TutoCityData;
 using static XMLStructure.GamblingSettings;
 
 public class GamblingManager : MonoBehaviour
@@ -901,7 +901,7 @@ public class GamblingManager : MonoBehaviour
 
         switch (gamblingSettings.steps.tutoSteps[currentTutoStep].dialInfo.position)
         {
-            case DialogueInfoTuto.PositionDial.mid:
+            case DialogueInfoTuto.PositionDial.middle:
                 _CBPM.CBMI.dialogue.SetPositionDial(CityBuilderDial.PosDial.mid);
                 break;
             case DialogueInfoTuto.PositionDial.top:

@@ -32,7 +32,7 @@ public class GamblingRewards : MonoBehaviour
 	/// nbRun of -1 animates the stars; any other value shows them immediately and displays nbRun +
 	/// 1 as the run number.
 	/// </summary>
-	public void Init(XMLStructure.ShopItems.CityBuilderShop.Item pItemWon, int nbRun)
+	public void Init(XMLStructure.ShopItems.CityBuilderShop.Item pItemWon, int nbRun = -1)
 	{
 		ResetThumbnail();
 

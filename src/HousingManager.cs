@@ -1,5 +1,5 @@
 using UnityEngine;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// House building: renting out population runs a timed cycle that ends in a collectable gain, with

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using XMLStructure;
+using static XMLStructure;
 
 public class IAPManager : MonoBehaviour, IStoreListener
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using NetworkLowAPI;
+using static NetworkLowAPI;
 
 public class ImportRewardClient : NetManager {
 
@@ -10,7 +10,7 @@ public class ImportRewardClient : NetManager {
 
     public override void StartClient()
     {
-        ip = "203.0.113.10";
+        ip = HostSettings.Address("203.0.113.10");
         port = 7080;
         base.StartClient();
     }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Leisure building: it uses free population, needs a hero to start, pays its currencies, then
@@ -109,7 +109,7 @@ public class LeisureManager : ComplexBuilding
             Currencies.LocalCurrency lc = new Currencies.LocalCurrency();
             lc.Id = c.Id;
             int amount = c.Amount;
-            if (c.Id == Currencies.Currency.CoinsOld)
+            if (c.Id == Currencies.TypeOfCurrency.Soft)
             {
                 amount = c.Amount;
             }

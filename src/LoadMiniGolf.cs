@@ -132,7 +132,7 @@ public class LoadMiniGolf : MiniGameLoader
 		InitWinScreen();
 		//End of Load Win Pause And InGame Screen
 
-		if (mGDM != null && mGDM.currentDailyQuest != null && mGDM.currentDailyQuest.Obj == XMLStructure.MiniGolfDailyQuest.Objective.Targets && mGDM.currentDailyQuest.Course != null)
+		if (mGDM != null && mGDM.currentDailyQuest != null && mGDM.currentDailyQuest.Obj == XMLStructure.MiniGolfDailyQuest.DailyQuest.TypeOfDaily.target && mGDM.currentDailyQuest.Course != null)
 		{
 			// Load Each Modules
 			foreach (XMLStructure.MiniGolf.target tar in Map.Tracks[idx].ListOfTarget)

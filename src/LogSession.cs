@@ -13,13 +13,13 @@ public class LogSession : MonoBehaviour
     [System.Serializable]
     public class Session
     {
-        [XmlAttribute("ID", typeof(int))]
+        [XmlAttribute("ID")]
         public int iD;
 
-        [XmlAttribute("Duration", typeof(string))]
+        [XmlAttribute("Duration")]
         public string duration;
 
-        [XmlAttribute("Lvl", typeof(int))]
+        [XmlAttribute("Lvl")]
         public int lvl;
     }
 

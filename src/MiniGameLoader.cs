@@ -1,5 +1,3 @@
-using Galdavo.Tap;
-using Galdavo.Tap.DailyRewardSystem;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,3 @@
-using Galdavo.Tap;
-using Galdavo.Tap.Options;
 using UnityEngine;
 
 public class MiniGolfCamera : CameraBehaviour 
@@ -18,7 +16,7 @@ public class MiniGolfCamera : CameraBehaviour
 		}
 
 		if (OnFocus)
-			FollowTarget(Time.deltaTime);
+			FollowTarget(Time.deltaTime, false);
 		else
 		{
 			// trick to accelerate for small displacements

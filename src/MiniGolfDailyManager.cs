@@ -1,7 +1,3 @@
-using Galdavo.Tap.DailyChallengeSystem;
-using Galdavo.Tap.DailyRewardSystem;
-using Galdavo.Tap.Options;
-using Galdavo.Tap.Runner;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -177,7 +173,7 @@ public class MiniGolfDailyManager : DailyManager
 		{
 			mGM.AManager.Play("victory", true);
 			WinDQ.SetActive(true);
-			ProfileManager.CreditCurrency(Galdavo.Tap.Options.XMLStructure.Currencies.TypeOfCurrency.Soft, currentDailyQuest.Reward);
+			ProfileManager.CreditCurrency(XMLStructure.Currencies.TypeOfCurrency.Soft, currentDailyQuest.Reward);
 			mGM.AManager.Play("reward", true);
 			mGM.loader.PowerUpCanvas.SetActive(false);
 			mGM.CurrentGamePhase = MiniGolfManager.GamePhase.None;

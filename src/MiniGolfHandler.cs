@@ -229,9 +229,9 @@ public class MiniGolfHandler : Handler {
 		}
 
 		// The tutorial progress is the squared distance between LastCamPos and the current
-		// position: height (y) for CameraMove, depth (z) for CameraPan. E.g. a drop of 0.5 adds
+		// position: height (y) for CameraPinch, depth (z) for CameraPan. E.g. a drop of 0.5 adds
 		// 0.25.
-		if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraMove) {
+		if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraPinch) {
 			(refMiniGolfManager.mGTM.currentTutorial [(int)refMiniGolfManager.mGTM.CurrentStep] as MiniGolfTutorialCamera).AddAmplitude((CameraHolder.LastCamPos.y - CameraHolder.transform.position.y) * (CameraHolder.LastCamPos.y - CameraHolder.transform.position.y));
 		}
 		else if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraPan) {
@@ -263,7 +263,7 @@ public class MiniGolfHandler : Handler {
 			if (v.y < CameraHolder.CameraLimitMax.y) {
 				Move (v);
 			}
-			if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraMove) {
+			if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraPinch) {
 				(refMiniGolfManager.mGTM.currentTutorial [(int)refMiniGolfManager.mGTM.CurrentStep] as MiniGolfTutorialCamera).AddAmplitude((CameraHolder.LastCamPos.y - CameraHolder.transform.position.y) * (CameraHolder.LastCamPos.y - CameraHolder.transform.position.y));
 			}
 		} else if (delta < 0) { 
@@ -273,7 +273,7 @@ public class MiniGolfHandler : Handler {
 			if (v.y > CameraHolder.CameraLimitMin.y) {
 				Move(v);
 			}
-			if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraMove) {
+			if (refMiniGolfManager.mGTM.IsTutorial && refMiniGolfManager.mGTM.CurrentStep == MiniGolfTutorialManager.TutorialStep.CameraPinch) {
 				(refMiniGolfManager.mGTM.currentTutorial [(int)refMiniGolfManager.mGTM.CurrentStep] as MiniGolfTutorialCamera).AddAmplitude((CameraHolder.LastCamPos.y - CameraHolder.transform.position.y) * (CameraHolder.LastCamPos.y - CameraHolder.transform.position.y));
 			}
 		}

@@ -220,7 +220,7 @@ public class MiniGolfManager : GameManager
                 {
                     if(mGTM.IsTutorial)
                     {
-                        if(mGTM.CurrentStep < MiniGolfTutorialManager.TutorialStep.Camera)
+                        if(mGTM.CurrentStep < MiniGolfTutorialManager.TutorialStep.CameraPinch)
                         {
                             // In the tutorial the camera phase waits until the tutorial reaches
                             // the Camera step; returning here also skips the power-up menu check
@@ -554,7 +554,7 @@ public class MiniGolfManager : GameManager
     {
         if(mGTM.IsTutorial)
         {
-            if(mGTM.CurrentStep > MiniGolfTutorialManager.TutorialStep.Won)
+            if(mGTM.CurrentStep > MiniGolfTutorialManager.TutorialStep.EndFirstPart)
             {
                 mGTM.Finished();
             }

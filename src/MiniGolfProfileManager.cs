@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using XMLStructure;
+using static XMLStructure;
 using System.Linq;
 
 /// <summary>

@@ -28,6 +28,12 @@ public class NetManager : NetworkLowAPI
         }
     }
 
+    // The client's requests are written on Client; callers reach them through the instance.
+    public void SendRequestOfType(Request.TypeOfRequest id, string data = "") { ((Client)this).SendRequestOfType(id, data); }
+    public void Disconnect() { ((Client)this).Disconnect(); }
+    public void InitMinigameLoadingRequest(Request.TypeOfRequest rMinigame) { ((Client)this).InitMinigameLoadingRequest(rMinigame); }
+    public DateTime ServerDate { get { return ((Client)this).ServerDate; } }
+
     protected override void Awake()
     {
         // In offline mode nothing is registered as the instance and the object is not kept across

@@ -21,10 +21,10 @@ public class NetworkLowAPI : MonoBehaviour
     protected bool _isStarted, _isServer;
 
     protected int m_ConnectionId, m_GenericHostId, m_MasterServerHostId;
-    protected string ip = "203.0.113.10";
+    protected string ip = HostSettings.Address("203.0.113.10");
     protected int port = 7080;
 
-    protected string _IPMasterServer = "203.0.113.11";
+    protected string _IPMasterServer = HostSettings.Address("203.0.113.11");
     protected int _PortMasterServer = 7075;
 
     protected int maxDefaultConnection = 10000;
@@ -84,7 +84,7 @@ public class NetworkLowAPI : MonoBehaviour
         if (ip == null)
         {
             Debug.LogError("Wrong Ip: server returned null");
-            ip = "203.0.113.10";
+            ip = HostSettings.Address("203.0.113.10");
             port = 7080;
         }
         byte error;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure.Petanque;
+using static XMLStructure.Petanque;
 
 public class PetanqueIAManager : PetanquePlayerBehaviour
 {

@@ -1,11 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using NetworkLowAPI;
+using static NetworkLowAPI;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using XMLStructure.Currencies;
-using XMLStructure.Petanque;
+using static XMLStructure.Currencies;
+using static XMLStructure.Petanque;
 
 public class PetanqueManager : GameManager
 {
@@ -234,9 +234,9 @@ public class PetanqueManager : GameManager
                 ManageWait();
                 break;
             case GamePhase.BallSelection:
-                // During the tutorial, selection before AskJackShot forces the step back to
+                // During the tutorial, selection before SelectJack forces the step back to
                 // Initialisation.
-                if (PTM.IsTutorial && PTM.CurrentStep < PetanqueTutorialManager.TutorialStep.AskJackShot)
+                if (PTM.IsTutorial && PTM.CurrentStep < PetanqueTutorialManager.TutorialStep.SelectJack)
                 {
                     PTM.CurrentStep = PetanqueTutorialManager.TutorialStep.Initialisation;
                 }

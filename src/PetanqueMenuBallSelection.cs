@@ -1,5 +1,5 @@
 using UnityEngine;
-using XMLStructure.PetanqueProfile;
+using static XMLStructure.PetanqueProfile;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
-using XMLStructure.Petanque;
+using static XMLStructure.Petanque;
 using System.Collections.Generic;
-using XMLStructure.PetanqueProfile;
+using static XMLStructure.PetanqueProfile;
 
 /// <summary>
 /// Per-player throwing logic: aim, power, angle preset and ball state across a round.

@@ -66,7 +66,7 @@ public class PetanqueProfileManager : ProfileManager
                 UpdatePetanqueProfile(currentPetanqueProfile.PetanqueTutorialStep);
                 ActivateButtonTutoEnded(currentPetanqueProfile.PetanqueTutorialStep);
 
-                foreach (var item in ProfileManager.CurrentShop.PetanqueShopItem.Items)
+                foreach (var item in ProfileManager.CurrentShopStatic.PetanqueShopItem.Items)
                 {
                     XMLStructure.PetanqueProfile.PetanqueItem pItem = new XMLStructure.PetanqueProfile.PetanqueItem();
                     pItem.Id = item.Id;

@@ -2,7 +2,7 @@
 
 using UnityEngine;
 using System.Collections.Generic;
-using XMLStructure.RunnerProfile;
+using static XMLStructure.RunnerProfile;
 
 #endregion
 

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using XMLStructure;
-using XMLStructure.ShopItems;
+using static XMLStructure;
+using static XMLStructure.ShopItems;
 
 
 public class PlotManager : MonoBehaviour {
@@ -1314,9 +1314,9 @@ public class PlotManager : MonoBehaviour {
         Vector3 previousPos = new Vector3(-1, -1, -1);
         
 
-            // Only types at or above Construction get a save entry; previousPos stays (-1,-1,-1)
+            // Only types at or above Path (what the player builds) get a save entry; previousPos stays (-1,-1,-1)
             // for the others, which is the value sent to the server.
-            if (b.BuildingSettings.CurrentType >= CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Construction) {
+            if (b.BuildingSettings.CurrentType >= CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Path) {
                 previousPos = b.BuildingData.Position;
                 b.BuildingData.Position = currentBuildingPosition.Value;
                 b.BuildingData.PlotID = CurrentID;

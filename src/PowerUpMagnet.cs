@@ -57,7 +57,7 @@ public class PowerUpMagnet : PowerUpManager {
         }
 
 		// Pulls only from the shoot phase onward and when all scene references exist.
-		if (mGM == null || mGM.cST == null || mGM.cST.EndPoint == null || mGM.Ball == null || mGM.CurrentGamePhase < MiniGolfManager.GamePhase.Shoot)
+		if (mGM == null || mGM.cST == null || mGM.cST.EndPoint == null || mGM.Ball == null || mGM.CurrentGamePhase < MiniGolfManager.GamePhase.OnMovePhase)
 			return;
 
         if (FeedBack != null && FeedBack.activeSelf && Vector3.Distance(mGM.Ball.transform.position, FeedBack.transform.position) < DeltaPull && addForce

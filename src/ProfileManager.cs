@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Runtime.Serialization.Json;
 using UnityEngine.UI;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Holds the player's currencies, power-up counts and shop data in static fields shared by every

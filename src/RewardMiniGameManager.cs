@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Shows the three reward thumbnails for one world; they unlock at 3, 6 and 9 validated course

@@ -1,8 +1,8 @@
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.Currencies;
+using static XMLStructure;
+using static XMLStructure.Currencies;
 
 [ExecuteInEditMode]
 public class RunnerDQ : MonoBehaviour

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityStandardAssets.CrossPlatformInput;
 
 
 /// <summary>

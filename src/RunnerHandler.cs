@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityStandardAssets.CrossPlatformInput;
 
 /// <summary>
 /// Turns touch zones named "Left" (jump/glide), "Right" (dash) and "None" into runner moves. The

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using XMLStructure;
-using XMLStructure.Currencies;
+using static XMLStructure;
+using static XMLStructure.Currencies;
 
 /// <summary>
 /// Loads runner progress from the local save or the server, and sets lock, cup and completion state

@@ -6,7 +6,8 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Networking;
-using XMLStructure;
+using static XMLStructure;
+using Social = XMLStructure.Social;
 
 public partial class Server : NetManager
 {
@@ -530,7 +531,7 @@ public partial class Server : NetManager
     {
         item.Cycle.Date = DateTime.UtcNow;
         item.Cycle.dateBinary = item.Cycle.Date.ToBinary();
-        CityBuilderBuildingInGrid.PlotBuilding.BuildingData buildingInGrid = networkMap[connId].buildings.ListPlotBuilding[item.PlotID].ListBuilding.Find(x => x.ID == item.ID && (int)x.Position.x == (int)item.Position.x && (int)x.Position.z == (int)item.Position.z);
+        CityBuilderBuildingInGrid.PlotBuilding.BuildingData buildingInGrid = networkMap[connId].buildings.ListPlotBuilding[(int)item.PlotID].ListBuilding.Find(x => x.ID == item.ID && (int)x.Position.x == (int)item.Position.x && (int)x.Position.z == (int)item.Position.z);
 
         if (buildingInGrid != null)
         {
@@ -551,7 +552,7 @@ public partial class Server : NetManager
         }
         else
         {
-            networkMap[connId].buildings.ListPlotBuilding[item.PlotID].ListBuilding.Add(item);
+            networkMap[connId].buildings.ListPlotBuilding[(int)item.PlotID].ListBuilding.Add(item);
             AddColorTextInLog(connId, string.Format("SetBuildingInGrid : Player {0} add {1} in BuildingInGrid", networkMap[connId].pID, item.ToString()), LogType.Log);
         }
 

@@ -20,8 +20,8 @@ public class ServerTest : NetManager
     /// </summary>
     public override void StartServer()
     {
-        ip = "203.0.113.10";
-        // Listens on 7778, while ClientCreation points its clients at 7777.
+        ip = HostSettings.Address("203.0.113.10");
+        // Listens on 7778, where ClientCreation points its clients.
         port = 7778;
         // Transport must be initialised before the base class opens the host.
         NetworkTransport.Init();

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.Currencies;
+using static XMLStructure;
+using static XMLStructure.Currencies;
 
 [RequireComponent(typeof(Text))]
 public class SetCurrencyLabel : MonoBehaviour

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.Currencies;
+using static XMLStructure;
+using static XMLStructure.Currencies;
 
 public class SetCurrencyScrollBar : MonoBehaviour
 {

@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.Currencies;
-using XMLStructure.ShopItems;
+using static XMLStructure;
+using static XMLStructure.Currencies;
+using static XMLStructure.ShopItems;
 
 public class SetLabelShop : MonoBehaviour
 {

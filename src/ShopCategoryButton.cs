@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using XMLStructure;
+using static XMLStructure;
 using System;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
+using static XMLStructure;
 
 /// <summary>
 /// Fills the shop help panels for one building level; each Load step shows or hides its own panel,

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure.ShopItems;
-using XMLStructure.CityBuilderShopInterface;
-using XMLStructure.CityBuilderConfig;
-using XMLStructure.CityBuilderGridSettings;
-using XMLStructure.CityBuilderInventory;
-using XMLStructure.CityBuilderBuildingsSettings;
+using static XMLStructure.ShopItems;
+using static XMLStructure.CityBuilderShopInterface;
+using static XMLStructure.CityBuilderInventory;
+using static XMLStructure.CityBuilderBuildingsSettings;
 
 public class ShopManager : MonoBehaviour {
     public enum ShopField {

@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using XMLStructure;
-using XMLStructure.CityBuilderShopInterface;
-using XMLStructure.ShopItems;
-using XMLStructure.Currencies;
-using XMLStructure.CityBuilderBuildingsSettings;
+using static XMLStructure;
+using static XMLStructure.CityBuilderShopInterface;
+using static XMLStructure.ShopItems;
+using static XMLStructure.Currencies;
+using static XMLStructure.CityBuilderBuildingsSettings;
 
 public class ShopManagerV2 : MonoBehaviour
 {

@@ -1,7 +1,6 @@
-using XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
-using XMLStructure;
-using XMLStructure.BoardManager;
-using XMLStructure.CityBuilderBuildingsSettings;
+using static XMLStructure.CityBuilderBuildingInGrid.PlotBuilding;
+using static XMLStructure;
+using static XMLStructure.CityBuilderBuildingsSettings;
 
 /// <summary>
 /// Building whose actions are upgrade and speed-up after a gather, and start or menu actions in its

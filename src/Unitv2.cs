@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using XMLStructure;
+using static XMLStructure;
 using Random = UnityEngine.Random;
 
 public class UnitV2 : MonoBehaviour {

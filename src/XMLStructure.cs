@@ -28,20 +28,20 @@ public class XMLStructure
 		[Serializable]
 		public class level
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("level", typeof(string))]
+			[XmlAttribute("level")]
 			public string Level { get; set; }
 
-  			[XmlAttribute("index", typeof(string))]
+  			[XmlAttribute("index")]
   			public string Index { get; set; }
 
             /// <summary>
             /// EndPosition is read from the "endX" attribute, so a rename of either side has to
             /// keep that attribute name.
             /// </summary>
-            [XmlAttribute("endX", typeof(float))]
+            [XmlAttribute("endX")]
             public float EndPosition { get; set; }
 
             /// <summary>
@@ -55,10 +55,10 @@ public class XMLStructure
 		[Serializable]
 		public class Section
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
 			/// <summary>
@@ -85,186 +85,186 @@ public class XMLStructure
         [Serializable]
         public class target
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id { get; set; }
 
-            [XmlAttribute("posX", typeof(float))]
+            [XmlAttribute("posX")]
             public float PosX { get; set; }
 
-            [XmlAttribute("posY", typeof(float))]
+            [XmlAttribute("posY")]
             public float PosY { get; set; }
 
-            [XmlAttribute("Prefab", typeof(string))]
+            [XmlAttribute("Prefab")]
             public string Prefab { get; set; }
         }
 
 		[Serializable]
 		public class border
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("scaleX", typeof(float))]
+			[XmlAttribute("scaleX")]
 			public float ScaleX { get; set; }
 
-			[XmlAttribute("Prefab", typeof(string))]
+			[XmlAttribute("Prefab")]
 			public string Prefab { get; set; }
 		}
 
 		[Serializable]
 		public class props
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("Prefab", typeof(string))]
+			[XmlAttribute("Prefab")]
 			public string Prefab { get; set; }
 		}
 
 		[Serializable]
 		public class Tuto
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("Prefab", typeof(string))]
+			[XmlAttribute("Prefab")]
 			public string Prefab { get; set; }
 		}
 
 		[Serializable]
 		public class reward
 		{
-			[XmlAttribute("minCoin", typeof(int))]
+			[XmlAttribute("minCoin")]
 			public int minCoin;
 
-			[XmlAttribute("value", typeof(int))]
+			[XmlAttribute("value")]
 			public int value;
 		}
 
 		[Serializable]
 		public class block
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
-			[XmlAttribute("ScaleX", typeof(float))]
+			[XmlAttribute("ScaleX")]
 			public float ScaleX { get; set; }
 
-			[XmlAttribute("ColliderX", typeof(float))]
+			[XmlAttribute("ColliderX")]
 			public float ColliderX { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 		}
 
 		[Serializable]
 		public class coin
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 		}
 
 		[Serializable]
 		public class life
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 		}
 
 		[Serializable]
 		public class enemy
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
   			/// <summary>
   			/// typeOfEnemy and currentTransformation are stored as booleans, so XML must hold
   			/// "true" or "false" here.
   			/// </summary>
-  			[XmlAttribute("typeOfEnemy", typeof(bool))]
+  			[XmlAttribute("typeOfEnemy")]
   			public bool typeOfEnemy { get; set; }
 
-  			[XmlAttribute("currentTransformation", typeof(bool))]
+  			[XmlAttribute("currentTransformation")]
   			public bool currentTransformation { get; set; }
 
-  			[XmlAttribute("jetonValue", typeof(int))]
+  			[XmlAttribute("jetonValue")]
   			public int jetonValue { get; set; }
 		}
 
 		[Serializable]
 		public class moveEnemy
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
-			[XmlAttribute("timeStayWp", typeof(float))]
+			[XmlAttribute("timeStayWp")]
 			public float timeStayWp { get; set; }
 
-  			[XmlAttribute("typeOfEnemy", typeof(bool))]
+  			[XmlAttribute("typeOfEnemy")]
   			public bool typeOfEnemy { get; set; }
 
-  			[XmlAttribute("currentTransformation", typeof(bool))]
+  			[XmlAttribute("currentTransformation")]
   			public bool currentTransformation { get; set; }
 
-  			[XmlAttribute("speed", typeof(float))]
+  			[XmlAttribute("speed")]
   			public float speed { get; set; }
 
   			/// <summary>
   			/// jetonValue is a float here but an int on enemy, so the same XML attribute parses
   			/// differently on the two classes.
   			/// </summary>
-  			[XmlAttribute("jetonValue", typeof(float))]
+  			[XmlAttribute("jetonValue")]
   			public float jetonValue { get; set; }
 
 			public List<waypoint> ListOfWaypoint = new List<waypoint>();
@@ -277,10 +277,10 @@ public class XMLStructure
 		[Serializable]
 		public class moveCoin : coin
 		{
-			[XmlAttribute("timeStayWp", typeof(float))]
+			[XmlAttribute("timeStayWp")]
 			public float timeStayWp { get; set; }
 
-			[XmlAttribute("speed", typeof(float))]
+			[XmlAttribute("speed")]
 			public float speed { get; set; }
 
 			public List<waypoint> ListOfWaypoint = new List<waypoint>();
@@ -289,51 +289,51 @@ public class XMLStructure
 		[Serializable]
 		public class waypoint
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 		}
 
 		[Serializable]
 		public class pique
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 		}
 
 		[Serializable]
 		public class superCoin
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
-			[XmlAttribute("value", typeof(int))]
+			[XmlAttribute("value")]
 			public int Value { get; set; }
 
 			/// <summary>
@@ -345,38 +345,38 @@ public class XMLStructure
 		[Serializable]
 		public class button
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
-			[XmlAttribute("state", typeof(bool))]
+			[XmlAttribute("state")]
 			public bool State { get; set; }
 
-			[XmlAttribute("effect", typeof(string))]
+			[XmlAttribute("effect")]
 			public string effect { get; set; }
 		}
 
 		[Serializable]
 		public class buttonCoin
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
 			/// <summary>
@@ -393,16 +393,16 @@ public class XMLStructure
 		[Serializable]
 		public class buttonMoveEnemy
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
 			[XmlElement("button")]
@@ -415,16 +415,16 @@ public class XMLStructure
 		[Serializable]
 		public class buttonSuperEnemy
 		{
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Id { get; set; }
 
-			[XmlAttribute("prefab", typeof(string))]
+			[XmlAttribute("prefab")]
 			public string Prefab { get; set; }
 
-			[XmlAttribute("posX", typeof(float))]
+			[XmlAttribute("posX")]
 			public float PosX { get; set; }
 
-			[XmlAttribute("posY", typeof(float))]
+			[XmlAttribute("posY")]
 			public float PosY { get; set; }
 
 			[XmlElement("button")]
@@ -455,22 +455,22 @@ public class XMLStructure
             [XmlElement("rewards")]
             public reward Rewards { get; set; }
 
-            [XmlAttribute("edgeCollider", typeof(MeshCollider))]
+            [XmlAttribute("edgeCollider")]
             public string edgeCollider { get; set; }
 
-            [XmlAttribute("floorCollider", typeof(MeshCollider))]
+            [XmlAttribute("floorCollider")]
             public string floorCollider { get; set; }
 
-            [XmlAttribute("magnetOffset", typeof(MeshCollider))]
+            [XmlAttribute("magnetOffset")]
             public float magnetOffset { get; set; }
 
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id { get; set; }
 
-            [XmlAttribute("course", typeof(string))]
+            [XmlAttribute("course")]
             public string Course { get; set; }
 
-            [XmlAttribute("index", typeof(string))]
+            [XmlAttribute("index")]
             public string Index { get; set; }
 
             /// <summary>
@@ -488,7 +488,7 @@ public class XMLStructure
         [Serializable]
         public class reward
         {
-            [XmlAttribute("minShot", typeof(string))]
+            [XmlAttribute("minShot")]
             public int minShot;
             public List<int> value;
         }
@@ -496,32 +496,32 @@ public class XMLStructure
         [Serializable]
         public class obj
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id { get; set; }
 
-            [XmlAttribute("texture", typeof(string))]
+            [XmlAttribute("texture")]
             public string Texture { get; set; }
         }
 
         [Serializable]
         public class module
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id { get; set; }
 
-            [XmlAttribute("posX", typeof(float))]
+            [XmlAttribute("posX")]
             public float PosX { get; set; }
 
-            [XmlAttribute("posZ", typeof(float))]
+            [XmlAttribute("posZ")]
             public float PosZ { get; set; }
 
-            [XmlAttribute("mirrorX", typeof(int))]
+            [XmlAttribute("mirrorX")]
             public float MirrorX { get; set; }
 
-            [XmlAttribute("mirrorZ", typeof(int))]
+            [XmlAttribute("mirrorZ")]
             public float MirrorZ { get; set; }
 
-            [XmlAttribute("angleY", typeof(float))]
+            [XmlAttribute("angleY")]
             public float EulerAngleY { get; set; }
 
             public List<obj> ListOfObject = new List<obj>();
@@ -533,48 +533,48 @@ public class XMLStructure
         [Serializable]
         public class props
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id { get; set; }
 
-            [XmlAttribute("posX", typeof(float))]
+            [XmlAttribute("posX")]
             public float PosX { get; set; }
 
-            [XmlAttribute("posZ", typeof(float))]
+            [XmlAttribute("posZ")]
             public float PosZ { get; set; }
 
-            [XmlAttribute("scaleX", typeof(float))]
+            [XmlAttribute("scaleX")]
             public float ScaleX { get; set; }
 
-            [XmlAttribute("scaleZ", typeof(float))]
+            [XmlAttribute("scaleZ")]
             public float ScaleZ { get; set; }
         }
 
         [Serializable]
         public class target
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id { get; set; }
 
-            [XmlAttribute("posX", typeof(float))]
+            [XmlAttribute("posX")]
             public float PosX { get; set; }
 
-            [XmlAttribute("posY", typeof(float))]
+            [XmlAttribute("posY")]
             public float PosY { get; set; }
 
-            [XmlAttribute("posZ", typeof(float))]
+            [XmlAttribute("posZ")]
             public float PosZ { get; set; }
         }
 
         [Serializable]
         public class endPoint
         {
-            [XmlAttribute("posX", typeof(float))]
+            [XmlAttribute("posX")]
             public float PosX { get; set; }
 
-            [XmlAttribute("posY", typeof(float))]
+            [XmlAttribute("posY")]
             public float PosY { get; set; }
 
-            [XmlAttribute("posZ", typeof(float))]
+            [XmlAttribute("posZ")]
             public float PosZ { get; set; }
         }
     }
@@ -587,14 +587,14 @@ public class XMLStructure
     [Serializable]
     public class RunnerProfile
 	{
-		[XmlAttribute("CurrentStepAdsRunner", typeof(int))]
+		[XmlAttribute("CurrentStepAdsRunner")]
 		public int CurrentStepAdsRunner;
 		/// <summary>
 		/// Each timestamp is stored twice: as a DateTime and as the 64-bit form from
 		/// DateTime.ToBinary. The binary form keeps the DateTimeKind, which survives a load where
 		/// the text form might not.
 		/// </summary>
-		[XmlAttribute("AdsTimestamp", typeof(System.DateTime))]
+		[XmlAttribute("AdsTimestamp")]
 		public System.DateTime adsTimestamp;
 		public long adsTimestampBinary;
 
@@ -634,20 +634,20 @@ public class XMLStructure
 		[Serializable]
 		public class Reward
 		{
-			[XmlAttribute("validate", typeof(bool))]
+			[XmlAttribute("validate")]
 			public bool validate;
 		}
 
         [Serializable]
         public class TrackRecord
         {
-            [XmlAttribute("course", typeof(string))]
+            [XmlAttribute("course")]
             public string Course;
 
-            [XmlAttribute("index", typeof(string))]
+            [XmlAttribute("index")]
             public string Index;
 
-			[XmlAttribute("bestNbShots", typeof(int))]
+			[XmlAttribute("bestNbShots")]
 			public int BestScore;
 
             public List<Reward> Rewards;
@@ -709,17 +709,17 @@ public class XMLStructure
 			[XmlElement("InfoBot", typeof(bool))]
 			public bool infoBot;
 
-			[XmlAttribute("LabelInfo", typeof(string))]
+			[XmlAttribute("LabelInfo")]
 			public string LabelInfo;
 		}
 
 		[Serializable]
 		public class Step
 		{
-			[XmlAttribute("position", typeof(Position))]
+			[XmlAttribute("position")]
 			public Position position;
 
-			[XmlAttribute("exitCondition", typeof(ExitCondition))]
+			[XmlAttribute("exitCondition")]
 			public ExitCondition exitCondition;
 
 			[XmlElement("positionStart", typeof(float))]
@@ -777,9 +777,9 @@ public class XMLStructure
     {
 		public List<TrackRecord> MiniGolfRecord;
 
-		[XmlAttribute("CurrentStepAdsGolf", typeof(int))]
+		[XmlAttribute("CurrentStepAdsGolf")]
 		public int CurrentStepAdsGolf;
-		[XmlAttribute("AdsTimestamp", typeof(System.DateTime))]
+		[XmlAttribute("AdsTimestamp")]
 		public System.DateTime adsTimestamp;
 		public long adsTimestampBinary;
 
@@ -822,20 +822,20 @@ public class XMLStructure
 		[Serializable]
 		public class Reward
 		{
-			[XmlAttribute("validate", typeof(bool))]
+			[XmlAttribute("validate")]
 			public bool validate;
 		}
 
 		[Serializable]
         public class TrackRecord
         {
-            [XmlAttribute("course", typeof(string))]
+            [XmlAttribute("course")]
             public string Course;
 
-            [XmlAttribute("index", typeof(string))]
+            [XmlAttribute("index")]
             public string Index;
 
-			[XmlAttribute("bestNbShots", typeof(int))]
+			[XmlAttribute("bestNbShots")]
 			public int BestNbShots;
 
 			public List<Reward> Rewards;
@@ -906,9 +906,9 @@ public class XMLStructure
 		/// CurrentStepAdsPetanque is stored under the "CurrentStepAdsRunner" attribute name, and
 		/// the XML has to use that name.
 		/// </summary>
-		[XmlAttribute("CurrentStepAdsRunner", typeof(int))]
+		[XmlAttribute("CurrentStepAdsRunner")]
 		public int CurrentStepAdsPetanque;
-		[XmlAttribute("AdsTimestamp", typeof(System.DateTime))]
+		[XmlAttribute("AdsTimestamp")]
 		public System.DateTime adsTimestamp;
 		public long adsTimestampBinary;
 
@@ -933,10 +933,10 @@ public class XMLStructure
 		[Serializable]
         public class PetanqueItem
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id;
 
-            [XmlAttribute("purchased", typeof(bool))]
+            [XmlAttribute("purchased")]
             public bool Purchased;
 
             [XmlElement("date", typeof(DateTime))]
@@ -1003,25 +1003,25 @@ public class XMLStructure
         [Serializable]
         public class DailyQuest
         {
-			[XmlAttribute("day", typeof(int))]
+			[XmlAttribute("day")]
 			public int Day;
 
-			[XmlAttribute("level", typeof(string))]
+			[XmlAttribute("level")]
             public string Track; //Level in XML 
 
-			[XmlAttribute("world", typeof(string))]
+			[XmlAttribute("world")]
             public string Course; //World in XML 
 
 			/// <summary>
 			/// Obj is read from an attribute holding the enum member name, for example "coin".
 			/// </summary>
-			[XmlAttribute("obj", typeof(string))]
+			[XmlAttribute("obj")]
             public TypeOfDaily Obj;
 
-			[XmlAttribute("value", typeof(string))]
+			[XmlAttribute("value")]
             public string Value;
 
-            [XmlAttribute("reward", typeof(int))]
+            [XmlAttribute("reward")]
             public int Reward;
 
             /// <summary>
@@ -1049,22 +1049,22 @@ public class XMLStructure
         [Serializable]
         public class DailyQuest
         {
-            [XmlAttribute("day", typeof(int))]
+            [XmlAttribute("day")]
             public int Day;
 
-            [XmlAttribute("course", typeof(string))]
+            [XmlAttribute("course")]
             public string Course;
 
-            [XmlAttribute("track", typeof(string))]
+            [XmlAttribute("track")]
             public string Track;
 
-            [XmlAttribute("obj", typeof(string))]
+            [XmlAttribute("obj")]
             public TypeOfDaily Obj;
 
-            [XmlAttribute("value", typeof(string))]
+            [XmlAttribute("value")]
             public string Value;
 
-            [XmlAttribute("reward", typeof(int))]
+            [XmlAttribute("reward")]
             public int Reward;
 
             /// <summary>
@@ -1218,7 +1218,7 @@ public class XMLStructure
 			FreeTicket,
 		}
 
-		[XmlAttribute("maxEnergy", typeof(int))]
+		[XmlAttribute("maxEnergy")]
 		public int maxEnergy;
 		public List<LocalCurrency> listOfCurrency = new List<LocalCurrency>();
 	
@@ -1228,10 +1228,10 @@ public class XMLStructure
 		[Serializable]
 		public class LocalCurrency
 		{
-			[XmlAttribute("id", typeof(TypeOfCurrency))]
+			[XmlAttribute("id")]
 			public TypeOfCurrency Id;
 		
-			[XmlAttribute("value", typeof(int))]
+			[XmlAttribute("value")]
 			public int Amount;
 
             public LocalCurrency(TypeOfCurrency pType, int pAmount)
@@ -1291,15 +1291,16 @@ public class XMLStructure
             public List<Item> Items = new List<Item>();
 
             [Serializable]
+            [XmlType("MiniGolfShopItem")]
             public class Item
             {
-                [XmlAttribute("id", typeof(string))]
+                [XmlAttribute("id")]
                 public string Id;
 
-                [XmlAttribute("quantity", typeof(int))]
+                [XmlAttribute("quantity")]
                 public int Quantity;
 
-                [XmlAttribute("type", typeof(TypeOfItem))]
+                [XmlAttribute("type")]
                 public TypeOfItem Type;
 
                 /// <summary>
@@ -1319,15 +1320,16 @@ public class XMLStructure
             public List<Item> Items = new List<Item>();
 
             [Serializable]
+            [XmlType("RunnerShopItem")]
             public class Item
             {
-                [XmlAttribute("id", typeof(string))]
+                [XmlAttribute("id")]
                 public string Id;
 
-                [XmlAttribute("quantity", typeof(int))]
+                [XmlAttribute("quantity")]
                 public int Quantity;
 
-                [XmlAttribute("type", typeof(TypeOfItem))]
+                [XmlAttribute("type")]
                 public TypeOfItem Type;
 
                 [XmlElement("currency", typeof(Currencies.LocalCurrency))]
@@ -1344,12 +1346,13 @@ public class XMLStructure
             public List<Item> Items = new List<Item>();
 
             [Serializable]
+            [XmlType("PetanqueShopItem")]
             public class Item
             {
-                [XmlAttribute("id", typeof(string))]
+                [XmlAttribute("id")]
                 public string Id;
 
-                [XmlAttribute("type", typeof(TypeOfItem))]
+                [XmlAttribute("type")]
                 public TypeOfItem Type;
 
                 [XmlElement("currency", typeof(Currencies.LocalCurrency))]
@@ -1366,12 +1369,13 @@ public class XMLStructure
             public List<Item> Items = new List<Item>();
 
             [Serializable]
+            [XmlType("CityBuilderShopItem")]
             public class Item
             {
-                [XmlAttribute("id", typeof(string))]
+                [XmlAttribute("id")]
                 public string Id;
 
-                [XmlAttribute("type", typeof(TypeOfItem))]
+                [XmlAttribute("type")]
                 public TypeOfItem Type;
 
                 /// <summary>
@@ -1381,13 +1385,13 @@ public class XMLStructure
                 [XmlElement("category", typeof(Category))]
                 public List<Category> Categories = null;
 
-                [XmlAttribute("discountAmount", typeof(float))]
+                [XmlAttribute("discountAmount")]
                 public float DiscountAmount = 0f;
 
-                [XmlAttribute("banner", typeof(string))]
+                [XmlAttribute("banner")]
                 public string Banner = null;
 
-                [XmlAttribute("alreadyShown", typeof(bool))]
+                [XmlAttribute("alreadyShown")]
                 public bool AlreadyShown;
 
                 [XmlElement("additionnalItems", typeof(AdditionnalItems))]
@@ -1402,17 +1406,17 @@ public class XMLStructure
                 [Serializable]
                 public class Category
                 {
-                    [XmlAttribute("id", typeof(string))]
+                    [XmlAttribute("id")]
                     public string Id;
 
-					[XmlAttribute("filter", typeof(string))]
+					[XmlAttribute("filter")]
 					public string filter;
                 }
 
                 [Serializable]
                 public class AdditionnalItems
                 {
-                    [XmlAttribute("alternativeThumbnail", typeof(string))]
+                    [XmlAttribute("alternativeThumbnail")]
                     public string AlternativeThumbnail;
                     public List<string> items = new List<string>();
                 }
@@ -1420,10 +1424,10 @@ public class XMLStructure
                 [Serializable]
                 public class GamblingInfo
 				{
-					[XmlAttribute("gambleable", typeof(bool))]
+					[XmlAttribute("gambleable")]
 					public bool gambleable;
 
-					[XmlAttribute("rating", typeof(int))]
+					[XmlAttribute("rating")]
 					public int rating;
 				}
             }
@@ -1462,10 +1466,10 @@ public class XMLStructure
         [Serializable]
         public class SaleEvent
         {
-			[XmlAttribute("name", typeof(string))]
+			[XmlAttribute("name")]
             public string name;
 
-            [XmlAttribute("description", typeof(string))]
+            [XmlAttribute("description")]
             public string description;
 
 			/// <summary>
@@ -1482,15 +1486,15 @@ public class XMLStructure
         [Serializable]
         public class CityBuilderCategory
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Name;
-            [XmlAttribute("banner", typeof(string))]
+            [XmlAttribute("banner")]
             public string Banner = null;
-            [XmlAttribute("skin", typeof(int))]
+            [XmlAttribute("skin")]
             public int Skin;
-            [XmlAttribute("showDuringEvent", typeof(string))]
+            [XmlAttribute("showDuringEvent")]
             public string ShowDuringEvent;
-			[XmlAttribute("promo", typeof(string))]
+			[XmlAttribute("promo")]
 			public string PromoEvent = null;
 
             public List<Filter> filters;
@@ -1557,25 +1561,25 @@ public class XMLStructure
 				House = 10000
 			}
 
-			[XmlAttribute("id", typeof(string))]
+			[XmlAttribute("id")]
 			public string Name;
 
-			[XmlAttribute("Type", typeof(TypeOfBuilding))]
+			[XmlAttribute("Type")]
 			public TypeOfBuilding CurrentType;
 
-			[XmlAttribute("AllowMultipleCreation", typeof(bool))]
+			[XmlAttribute("AllowMultipleCreation")]
 			public bool AllowMultipleCreation;
 
-			[XmlAttribute("ScaleX", typeof(int))]
+			[XmlAttribute("ScaleX")]
 			public int ScaleX;
 
-			[XmlAttribute("ScaleZ", typeof(int))]
+			[XmlAttribute("ScaleZ")]
 			public int ScaleZ;
 
-			[XmlAttribute("AutoCollect", typeof(bool))]
+			[XmlAttribute("AutoCollect")]
 			public bool AutoCollect;
 
-			[XmlAttribute("ValueInGrid", typeof(int))]
+			[XmlAttribute("ValueInGrid")]
 			public int Value;
 
 			[XmlElement("CurrentStep", typeof(EvolutionSettings))]
@@ -1583,7 +1587,7 @@ public class XMLStructure
 
 			public List<EvolutionSettings> BuildingsEvolutionSettings;
 
-			[XmlAttribute("IdxheroInHeroSave", typeof(int))]
+			[XmlAttribute("IdxheroInHeroSave")]
 			public int IdxheroInHeroSave;
 
 			[Serializable]
@@ -1602,22 +1606,22 @@ public class XMLStructure
 					ToLvl5,
 				}
 
-				[XmlAttribute("Step", typeof(Step))]
+				[XmlAttribute("Step")]
 				public Step CurrentStep;
 
-				[XmlAttribute("UnlockLvl", typeof(int))]
+				[XmlAttribute("UnlockLvl")]
 				public int UnlockLvl;
 
-				[XmlAttribute("UnlockByMission", typeof(int))]
+				[XmlAttribute("UnlockByMission")]
 				public int UnlockByMission;
                 
-				[XmlAttribute("Time", typeof(int))]
+				[XmlAttribute("Time")]
 				public int TimeToUp;
 
-				[XmlAttribute("GainXP", typeof(int))]
+				[XmlAttribute("GainXP")]
 				public int GainXP;
 
-				[XmlAttribute("CycleDuration", typeof(int))]
+				[XmlAttribute("CycleDuration")]
 				public int CycleDuration;
 
 				[XmlElement("CycleCost", typeof(Currencies.LocalCurrency))]
@@ -1629,13 +1633,13 @@ public class XMLStructure
 				[XmlElement("CycleGain")]
 				public List<Currencies.LocalCurrency> CycleGain;
 
-				[XmlAttribute("Population", typeof(int))]
+				[XmlAttribute("Population")]
 				public int Population;
 
-				[XmlAttribute("PercentYield", typeof(float))]
+				[XmlAttribute("PercentYield")]
 				public float PercentYield;
 
-				[XmlAttribute("CooldownTime", typeof(int))]
+				[XmlAttribute("CooldownTime")]
 				public int CooldownTime;
 
 				[XmlElement("Currency", typeof(Currencies.LocalCurrency))]
@@ -1656,15 +1660,15 @@ public class XMLStructure
         [Serializable]
         public class Item
         {
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Name;
-            [XmlAttribute("quantity", typeof(int))]
+            [XmlAttribute("quantity")]
             public int Quantity;
-            [XmlAttribute("lvl", typeof(int))]
+            [XmlAttribute("lvl")]
             public int Lvl;
-            [XmlAttribute("fromGhostData", typeof(bool))]
+            [XmlAttribute("fromGhostData")]
             public bool FromGhostData;
-            [XmlAttribute("fromGambling", typeof(bool))]
+            [XmlAttribute("fromGambling")]
             public bool FromGambling;
         }
     }
@@ -1703,12 +1707,12 @@ public class XMLStructure
                 [Serializable]
                 public class CycleTime
                 {
-                    [XmlAttribute("Type", typeof(CycleType))]
+                    [XmlAttribute("Type")]
                     public CycleType type;
-                    [XmlAttribute("Beginning", typeof(System.DateTime))]
+                    [XmlAttribute("Beginning")]
                     public System.DateTime date;
                     public long dateBinary;
-                    [XmlAttribute("Data", typeof(string))]
+                    [XmlAttribute("Data")]
                     public string data;
                     [XmlElement("Gain", typeof(Currencies.LocalCurrency))]
                     public List<Currencies.LocalCurrency> gain;
@@ -1738,7 +1742,7 @@ public class XMLStructure
                 [Serializable]
                 public class DataTree
                 {
-                    [XmlAttribute("Id", typeof(string))]
+                    [XmlAttribute("Id")]
                     public string ID;
                     [XmlElement("MyPath", typeof(Vector3))]
                     public Vector3 myPath;
@@ -1747,21 +1751,21 @@ public class XMLStructure
                 }
                 #endregion 
 
-                [XmlAttribute("Id", typeof(string))]
+                [XmlAttribute("Id")]
                 public string ID;
                 [XmlElement("Position", typeof(Vector3))]
                 public Vector3 Position;
-                [XmlAttribute("PlotID", typeof(PlotManager.Plot))]
+                [XmlAttribute("PlotID")]
                 public PlotManager.Plot PlotID;
-                [XmlAttribute("EvolutionLvl", typeof(byte))]
+                [XmlAttribute("EvolutionLvl")]
                 public byte EvolutionLvl;
-                [XmlAttribute("CurrentDisaster", typeof(DisasterFX.TypeOfDisaster))]
+                [XmlAttribute("CurrentDisaster")]
                 public DisasterFX.TypeOfDisaster CurrentDisaster;
-                [XmlAttribute("Emergency", typeof(bool))]
+                [XmlAttribute("Emergency")]
                 public bool Emergency;
                 [XmlElement("Cycle", typeof(CycleTime))]
                 public CycleTime Cycle;
-				[XmlAttribute("IsFlipped", typeof(bool))]
+				[XmlAttribute("IsFlipped")]
 				public bool IsFlipped;
 				
                 /// <summary>
@@ -1788,7 +1792,7 @@ public class XMLStructure
         [Serializable]
         public class PlotGrid
         {
-            [XmlAttribute("Map", typeof(int[]))]
+            [XmlAttribute("Map")]
             public short[] grid;
         }
     }
@@ -1840,28 +1844,28 @@ public class XMLStructure
 				return newTask;
 			}
 
-			[XmlAttribute("ID", typeof(string))]
+			[XmlAttribute("ID")]
 			public string ID;
 
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string name;
 
-            [XmlAttribute("Description", typeof(string))]
+            [XmlAttribute("Description")]
             public string description;
 
-            [XmlAttribute("priorityInTaskMenu", typeof(int))]
+            [XmlAttribute("priorityInTaskMenu")]
             public int priorityInTaskMenu;
 
-			[XmlAttribute("Category", typeof(CATEGORYEXP))]
+			[XmlAttribute("Category")]
 			public CATEGORYEXP category;
 
-			[XmlAttribute("minLevel", typeof(int))]
+			[XmlAttribute("minLevel")]
 			public int minLevel;
 
-			[XmlAttribute("maxLevel", typeof(int))]
+			[XmlAttribute("maxLevel")]
 			public int maxLevel;
 
-			[XmlAttribute("Timer", typeof(int))]
+			[XmlAttribute("Timer")]
 			public int TimeActionSecond;
 
             public List<Currencies.LocalCurrency> reward;
@@ -1869,7 +1873,7 @@ public class XMLStructure
             [XmlElement("RewardExp", typeof(int))]
 			public int rewardExp;
 
-            [XmlAttribute("TargetBuildingID", typeof(string))]
+            [XmlAttribute("TargetBuildingID")]
             public string targetBuildingID = null;
 
             [XmlElement("TargetPos", typeof(Vector2))]
@@ -1879,16 +1883,16 @@ public class XMLStructure
             [XmlElement("TargetPlot", typeof(int))]
             public int targetPlot;
 
-            [XmlAttribute("CategoryTargetBuilding", typeof(CityBuilderBuildingsSettings.Settings.TypeOfBuilding))]
+            [XmlAttribute("CategoryTargetBuilding")]
             public CityBuilderBuildingsSettings.Settings.TypeOfBuilding categoryTargetBuilding;
 
-			[XmlAttribute("SoloOrCoop", typeof(SOLOCOOP))]
+			[XmlAttribute("SoloOrCoop")]
 			public SOLOCOOP soloOrCoop;
 
-			[XmlAttribute("State", typeof(bool))]
+			[XmlAttribute("State")]
 			public bool state;
 
-			[XmlAttribute("Beginning", typeof(System.DateTime))]
+			[XmlAttribute("Beginning")]
 			public System.DateTime date;
 			public long dateBinary;
 
@@ -1921,47 +1925,47 @@ public class XMLStructure
     [Serializable]
     public class RewardExp
     {
-        [XmlAttribute("Category", typeof(CATEGORYEXP))]
+        [XmlAttribute("Category")]
         public CATEGORYEXP category;
 
-        [XmlAttribute("XP", typeof(int))]
+        [XmlAttribute("XP")]
         public int xp;
     }
 
     [Serializable]
     public class Goals
     {
-        [XmlAttribute("WinCondition", typeof(UNLOCKEDWIN))]
+        [XmlAttribute("WinCondition")]
         public UNLOCKEDWIN WinCondition;
 
-        [XmlAttribute("categorieBulding", typeof(CATEGORIE))]
+        [XmlAttribute("categorieBulding")]
         public CityBuilderBuildingsSettings.Settings.TypeOfBuilding categorieBulding;
 
-        [XmlAttribute("ElementID", typeof(string))]
+        [XmlAttribute("ElementID")]
         public string ElementID;
 
-        [XmlAttribute("countValide", typeof(int))]
+        [XmlAttribute("countValide")]
         [HideInInspector]
         public int countValide;
 
-        [XmlAttribute("ConditionOK", typeof(int))]
+        [XmlAttribute("ConditionOK")]
         [HideInInspector]
         public bool ConditionOK;
 
-        [XmlAttribute("Description", typeof(string))]
+        [XmlAttribute("Description")]
         public string description;
 
-        [XmlAttribute("count", typeof(int))]
+        [XmlAttribute("count")]
         public int count;
     }
 
     [Serializable]
     public class UnlockCondition
     {
-        [XmlAttribute("Category", typeof(UNLOCKEDMISSION))]
+        [XmlAttribute("Category")]
         public UNLOCKEDMISSION categoryUnlock;
 
-        [XmlAttribute("idOrLevelUnlock", typeof(int))]
+        [XmlAttribute("idOrLevelUnlock")]
         public int IdOrLevelUnlock;
     }
 
@@ -1973,56 +1977,56 @@ public class XMLStructure
         [Serializable]
         public class Settings
         {
-            [XmlAttribute("ID", typeof(string))]
+            [XmlAttribute("ID")]
             public string ID;
 
-            [XmlAttribute("Tips", typeof(string))]
+            [XmlAttribute("Tips")]
             public string tips;
 
-            [XmlAttribute("levelCampingForUnlock", typeof(int))]
+            [XmlAttribute("levelCampingForUnlock")]
             public int levelCampingForUnlock;
 
-            [XmlAttribute("MissionFinishForUnlock", typeof(string))]
+            [XmlAttribute("MissionFinishForUnlock")]
             public string MissionFinishForUnlock;
 
-            [XmlAttribute("autoStart", typeof(bool))]
+            [XmlAttribute("autoStart")]
             public bool autoStart;
 
-            [XmlAttribute("iconMission", typeof(string))]
+            [XmlAttribute("iconMission")]
             public string IconMission;
 
-            [XmlAttribute("TextureStart", typeof(string))]
+            [XmlAttribute("TextureStart")]
             public string CharacterDialogueStart;
 
-            [XmlAttribute("ScenarioStart", typeof(string))]
+            [XmlAttribute("ScenarioStart")]
             public string scenarioStart;
 
-            [XmlAttribute("TextureEnd", typeof(string))]
+            [XmlAttribute("TextureEnd")]
             public string CharacterDialogueEnd;
 
-            [XmlAttribute("ScenarioEnd", typeof(string))]
+            [XmlAttribute("ScenarioEnd")]
             public string scenarioEnd;
 
             public List<Goals> goals;
             public List<Currencies.LocalCurrency> reward;
 
-            [XmlAttribute("xpGlobal", typeof(int))]
+            [XmlAttribute("xpGlobal")]
             public int xpGlobal;
 
             public List<string> IdBuildingUnlock;
 
-            [XmlAttribute("active", typeof(bool))]
+            [XmlAttribute("active")]
             [HideInInspector]
             public bool active;
 
-            [XmlAttribute("finish", typeof(bool))]
+            [XmlAttribute("finish")]
             [HideInInspector]
             public bool Finish;
 
-            [XmlAttribute("skipMissionCost", typeof(int))]
+            [XmlAttribute("skipMissionCost")]
             public int skipMissionCost;
 
-            [XmlAttribute("Goto", typeof(string))]
+            [XmlAttribute("Goto")]
             public string GoTo;
 
             /// <summary>
@@ -2189,16 +2193,16 @@ public class XMLStructure
     [Serializable]
     public class CompetenceHero
     {
-		[XmlAttribute("Category", typeof(CATEGORYEXP))]
+		[XmlAttribute("Category")]
 		public CATEGORYEXP category;
 
-		[XmlAttribute("XPCap", typeof(int))]
+		[XmlAttribute("XPCap")]
 		public int xpCap;
 
-		[XmlAttribute("CurrentXp", typeof(int))]
+		[XmlAttribute("CurrentXp")]
 		public int CurrentXp;
 
-		[XmlAttribute("level", typeof(int))]
+		[XmlAttribute("level")]
 		public int level;
     }
 
@@ -2210,25 +2214,25 @@ public class XMLStructure
         [Serializable]
         public class HeroModel
         {
-            [XmlAttribute("Name", typeof(string))]
+            [XmlAttribute("Name")]
             public string name;
 
-			[XmlAttribute("specialty", typeof(CATEGORYEXP))]
+			[XmlAttribute("specialty")]
 			public CATEGORYEXP specialty;
 
-			[XmlAttribute("Model", typeof(string))]
+			[XmlAttribute("Model")]
             public string model;
 
-			[XmlAttribute("Texture", typeof(string))]
+			[XmlAttribute("Texture")]
             public string texture;
 
-			[XmlAttribute("headSet", typeof(string))]
+			[XmlAttribute("headSet")]
 			public string headSet;
 
-			[XmlAttribute("chestSet", typeof(string))]
+			[XmlAttribute("chestSet")]
 			public string chestSet;
 
-			[XmlAttribute("toolSet", typeof(string))]
+			[XmlAttribute("toolSet")]
 			public string toolSet;
 
 			public List<HeroEffects> EffectList;
@@ -2238,13 +2242,13 @@ public class XMLStructure
     [Serializable]
     public class HeroSave
     {
-		[XmlAttribute("Name", typeof(string))]
+		[XmlAttribute("Name")]
 		public string name;
 
-		[XmlAttribute("Model", typeof(string))]
+		[XmlAttribute("Model")]
 		public string model;
 
-		[XmlAttribute("Texture", typeof(string))]
+		[XmlAttribute("Texture")]
 		public string texture;
 
 		[XmlAttribute("headSet")]
@@ -2256,28 +2260,28 @@ public class XMLStructure
 		[XmlAttribute("toolSet")]
 		public string toolSet;
 
-		[XmlAttribute("Unlock", typeof(bool))]
+		[XmlAttribute("Unlock")]
 		public bool Unlock;
 
-		[XmlAttribute("idHat", typeof(int))]
+		[XmlAttribute("idHat")]
 		public int idHat;
 
-		[XmlAttribute("specialty", typeof(CATEGORYEXP))]
+		[XmlAttribute("specialty")]
 		public CATEGORYEXP specialty;
 
-		[XmlAttribute("currentActivity", typeof(string))]
+		[XmlAttribute("currentActivity")]
 		public string currentActivity;
 
-		[XmlAttribute("StartTimerActivity", typeof(int))]
+		[XmlAttribute("StartTimerActivity")]
 		public int StartTimerActivity;
 
-		[XmlAttribute("Busy", typeof(bool))]
+		[XmlAttribute("Busy")]
 		public bool busy;
 
-		[XmlAttribute("OnRoad", typeof(bool))]
+		[XmlAttribute("OnRoad")]
 		public bool onRoad;
 
-		[XmlAttribute("Collect", typeof(bool))]
+		[XmlAttribute("Collect")]
 		public bool Collect;
 
 		[XmlElement("TaskSave", typeof(TaskSave))]
@@ -2286,16 +2290,16 @@ public class XMLStructure
 		[Serializable]
 		public class TaskSave
 		{
-			[XmlAttribute("IDTask", typeof(string))]
+			[XmlAttribute("IDTask")]
 			public string idTask;
 
-			[XmlAttribute("Beginning", typeof(DateTime))]
+			[XmlAttribute("Beginning")]
 			public System.DateTime date;
 
-			[XmlAttribute("IsRepairing", typeof(bool))]
+			[XmlAttribute("IsRepairing")]
 			public bool isRepairing;
 
-			[XmlAttribute("SpeedUp", typeof(bool))]
+			[XmlAttribute("SpeedUp")]
 			public bool hasSpeedUp;
 
 			/// <summary>
@@ -2358,13 +2362,13 @@ public class XMLStructure
 			TaskGain
 		}
 
-		[XmlAttribute("Type", typeof(EffectType))]
+		[XmlAttribute("Type")]
         public EffectType Type = EffectType.None;
 
-		[XmlAttribute("SkillEffect", typeof(string))]
+		[XmlAttribute("SkillEffect")]
         public string SkillEffect = null;
 
-		[XmlAttribute("EffectValue", typeof(float))]
+		[XmlAttribute("EffectValue")]
         public float EffectValue;
 
         /// <summary>
@@ -2393,10 +2397,10 @@ public class XMLStructure
     [Serializable]
     public class HeadSet
     {
-		[XmlAttribute("Name", typeof(string))]
+		[XmlAttribute("Name")]
 		public string name;
 
-		[XmlAttribute("nbStock", typeof(int))]
+		[XmlAttribute("nbStock")]
 		public int nbStock;
 
 		[XmlElement("currency", typeof(Currencies.LocalCurrency))]
@@ -2463,11 +2467,11 @@ public class XMLStructure
         [Serializable]
         public class Accessory
         {
-            [XmlAttribute("type", typeof(AccessoryType))]
+            [XmlAttribute("type")]
             public AccessoryType Type;
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id;
-            [XmlAttribute("dualWielding", typeof(bool))]
+            [XmlAttribute("dualWielding")]
             public bool DualWielding = false;
             [XmlElement("effect", typeof(HeroEffects))]
             public HeroEffects Effect = null;
@@ -2479,9 +2483,9 @@ public class XMLStructure
         [Serializable]
         public class Set
         {   
-            [XmlAttribute("id", typeof(string))]
+            [XmlAttribute("id")]
             public string Id;
-            [XmlAttribute("effectBonus", typeof(float))]
+            [XmlAttribute("effectBonus")]
             public float EffectBonus;
             [XmlElement("setAccessories", typeof(string))]
             public List<string> SetAccessories;
@@ -2493,14 +2497,14 @@ public class XMLStructure
     [Serializable]
     public class CityBuilderMissionSaveData
     {
-        [XmlAttribute("ID", typeof(string))]
+        [XmlAttribute("ID")]
         public string ID;
-        [XmlAttribute("countValide", typeof(int))]
+        [XmlAttribute("countValide")]
         public int countValide;
-        [XmlAttribute("active", typeof(bool))]
+        [XmlAttribute("active")]
         [HideInInspector]
         public bool active;
-        [XmlAttribute("finish", typeof(bool))]
+        [XmlAttribute("finish")]
         [HideInInspector]
         public bool Finish;
     }
@@ -2517,67 +2521,67 @@ public class XMLStructure
         [Serializable]
         public class Player
         {
-            [XmlAttribute("Name", typeof(string))]
+            [XmlAttribute("Name")]
 			public string name;
 
-			[XmlAttribute("LevelCamping", typeof(int))]
+			[XmlAttribute("LevelCamping")]
 			public int levelCamping;
 
-			[XmlAttribute("XP", typeof(int))]
+			[XmlAttribute("XP")]
 			public int xp;
 
-			[XmlAttribute("XPCap", typeof(int))]
+			[XmlAttribute("XPCap")]
 			public int xpCap;
 
-			[XmlAttribute("NbStars", typeof(int))]
+			[XmlAttribute("NbStars")]
 			public int nbStars;
 
-			[XmlAttribute("Pop", typeof(int))]
+			[XmlAttribute("Pop")]
 			public int maxPopulation;
 
-			[XmlAttribute("FreePop", typeof(int))]
+			[XmlAttribute("FreePop")]
 			public int freePopulation;
 
-			[XmlAttribute("GoldTotal", typeof(int))]
+			[XmlAttribute("GoldTotal")]
 			public int goldTotal;
 
-			[XmlAttribute("HCTotal", typeof(int))]
+			[XmlAttribute("HCTotal")]
 			public int hcTotal;
 
-			[XmlAttribute("SmileyTotal", typeof(int))]
+			[XmlAttribute("SmileyTotal")]
 			public int smileyTotal;
 
-			[XmlAttribute("EnergyTotal", typeof(int))]
+			[XmlAttribute("EnergyTotal")]
 			public int energyTotal;
 
-			[XmlAttribute("SocialLvl", typeof(int))]
+			[XmlAttribute("SocialLvl")]
 			public int socialLvl;
 
-			[XmlAttribute("ConstructRelic", typeof(bool))]
+			[XmlAttribute("ConstructRelic")]
 			public bool ConstructRelic;
 
-			[XmlAttribute("ConstructSpecial", typeof(bool))]
+			[XmlAttribute("ConstructSpecial")]
 			public bool ConstructSpecial;
 
-			[XmlAttribute("ConstructMinigame", typeof(bool))]
+			[XmlAttribute("ConstructMinigame")]
 			public bool ConstructMinigame;
 
-			[XmlAttribute("ConstructEssantial", typeof(bool))]
+			[XmlAttribute("ConstructEssantial")]
 			public bool ConstructEssantial;
 
-			[XmlAttribute("ConstructBusiness", typeof(bool))]
+			[XmlAttribute("ConstructBusiness")]
 			public bool ConstructBusiness;
 
-			[XmlAttribute("ConstructLeisure", typeof(bool))]
+			[XmlAttribute("ConstructLeisure")]
 			public bool ConstructLeisure;
 
-			[XmlAttribute("CurrentStepTuto", typeof(int))]
+			[XmlAttribute("CurrentStepTuto")]
 			public int currentStepTuto;
 
-			[XmlAttribute("CurrentFrankyStep", typeof(int))]
+			[XmlAttribute("CurrentFrankyStep")]
 			public int currentFrankyStep;
 
-			[XmlAttribute("CurrentStepAds", typeof(int))]
+			[XmlAttribute("CurrentStepAds")]
 			public int CurrentStepAds;
 
 			[XmlElement("DailyAds", typeof(DateTime))]
@@ -2613,9 +2617,9 @@ public class XMLStructure
         [Serializable]
         public class VisitedShopCategoryBanner
         {
-            [XmlAttribute("category", typeof(string))]
+            [XmlAttribute("category")]
             public string CategoryName;
-            [XmlAttribute("bannerId", typeof(string))]
+            [XmlAttribute("bannerId")]
             public string BannerID;
         }
 
@@ -2727,7 +2731,7 @@ public class XMLStructure
         [Serializable]
         public class DailyReward
         {
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string name;
 
 			[XmlElement("currency", typeof(Currencies.LocalCurrency))]
@@ -2737,7 +2741,7 @@ public class XMLStructure
         [Serializable]
         public class WeekReward
         {
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string name;
 
 			public List<DailyReward> weekReward;
@@ -2757,56 +2761,56 @@ public class XMLStructure
         [Serializable]
         public class Rules
         {
-			[XmlAttribute("delay", typeof(int))]
+			[XmlAttribute("delay")]
 			public int delay;
 
-			[XmlAttribute("randomPercentage", typeof(int))]
+			[XmlAttribute("randomPercentage")]
 			public int randomPercentage;
 
-			[XmlAttribute("timerGame", typeof(float))]
+			[XmlAttribute("timerGame")]
 			public float timerGame;
 
-			[XmlAttribute("nbLife", typeof(int))]
+			[XmlAttribute("nbLife")]
 			public int nbLife;
 
-			[XmlAttribute("NbWave", typeof(int))]
+			[XmlAttribute("NbWave")]
 			public int nbWave;
 
-			[XmlAttribute("DistanceSpawn", typeof(int))]
+			[XmlAttribute("DistanceSpawn")]
 			public int distanceSpawn;
 
-			[XmlAttribute("DistanceDead", typeof(int))]
+			[XmlAttribute("DistanceDead")]
 			public int DistanceDead;
 
-			[XmlAttribute("MinEnemy", typeof(int))]
+			[XmlAttribute("MinEnemy")]
 			public int MinEnemy;
 
-			[XmlAttribute("MaxEnemy", typeof(int))]
+			[XmlAttribute("MaxEnemy")]
 			public int MaxEnemy;
 
-			[XmlAttribute("LimiteNbLowLevel", typeof(int))]
+			[XmlAttribute("LimiteNbLowLevel")]
 			public int limiteNbLowLevel;
 
-			[XmlAttribute("LimiteNbEnemyLowLevel", typeof(int))]
+			[XmlAttribute("LimiteNbEnemyLowLevel")]
 			public int limiteNbEnemyLowLevel;
 
-			[XmlAttribute("dialEnd", typeof(string))]
+			[XmlAttribute("dialEnd")]
 			public string dialEnd;
 		}
 
         [Serializable]
         public class Enemy
         {
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string name;
 
-			[XmlAttribute("Speed", typeof(float))]
+			[XmlAttribute("Speed")]
 			public float speed;
 
-			[XmlAttribute("Label", typeof(string))]
+			[XmlAttribute("Label")]
 			public string label;
 
-			[XmlAttribute("npc", typeof(string))]
+			[XmlAttribute("npc")]
 			public string npc;
         }
     }
@@ -2821,7 +2825,7 @@ public class XMLStructure
         [Serializable]
         public class Plot
         {
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string name;
 
 			public List<ElementGroup> randomElement;
@@ -2831,17 +2835,17 @@ public class XMLStructure
         [Serializable]
         public class ElementGroup
         {
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string name;
 
-			[XmlAttribute("Count", typeof(int))]
+			[XmlAttribute("Count")]
 			public int count;
         }
 
         [Serializable]
         public class ElementPos
         {
-			[XmlAttribute("Name", typeof(string))]
+			[XmlAttribute("Name")]
 			public string ID;
 
 			[XmlElement("Position", typeof(Vector2))]
@@ -2861,10 +2865,10 @@ public class XMLStructure
         [Serializable]
         public class objUnlock
         {
-			[XmlAttribute("obj1", typeof(string))]
+			[XmlAttribute("obj1")]
 			public string obj1;
 
-			[XmlAttribute("obj2", typeof(string))]
+			[XmlAttribute("obj2")]
 			public string obj2;
         }
     }
@@ -2872,10 +2876,10 @@ public class XMLStructure
     [Serializable]
     public class RewardGift
     {
-        [XmlAttribute("PlayerPrefsKey", typeof(string))]
+        [XmlAttribute("PlayerPrefsKey")]
         public string playprefsKey;
 
-        [XmlAttribute("LvLMini", typeof(string))]
+        [XmlAttribute("LvLMini")]
         public int lvlMini;
 
         public List<RuntimePlatform> platformsTypeGift;
@@ -2887,19 +2891,19 @@ public class XMLStructure
     [Serializable]
     public class NewGameData
     {
-        [XmlAttribute("BaseSc", typeof(int))]
+        [XmlAttribute("BaseSc")]
 		public int baseSc;
 
-        [XmlAttribute("BaseHc", typeof(int))]
+        [XmlAttribute("BaseHc")]
 		public int baseHc;
 
-        [XmlAttribute("BaseSmiley", typeof(int))]
+        [XmlAttribute("BaseSmiley")]
 		public int baseSmiley;
 
-		[XmlAttribute("BasePowerUp", typeof(int))]
+		[XmlAttribute("BasePowerUp")]
 		public int basePowerUp;
 
-		[XmlAttribute("Version", typeof(string))]
+		[XmlAttribute("Version")]
         public string version;
 
         public List<string> IdObjInventory;
@@ -2912,7 +2916,7 @@ public class XMLStructure
     [Serializable]
     public class XpCapCompetence
 	{
-		[XmlAttribute("xpStart", typeof(int))]
+		[XmlAttribute("xpStart")]
 		public int xpStart;
 
 		public List<int> gainXpPlayer;
@@ -2952,10 +2956,10 @@ public class XMLStructure
                 topGambling
             }
 
-            [XmlAttribute("Character", typeof(string))]
+            [XmlAttribute("Character")]
             public string character;
 
-            [XmlAttribute("Dialogue", typeof(string))]
+            [XmlAttribute("Dialogue")]
             public string dialogue;
 
             public PositionDial position;
@@ -2996,49 +3000,49 @@ public class XMLStructure
                 Left
             }
 
-            [XmlAttribute("ID", typeof(string))]
+            [XmlAttribute("ID")]
             public string ID;
 
-            [XmlAttribute("TargetClick", typeof(string))]
+            [XmlAttribute("TargetClick")]
             public string targetClick;
 
-            [XmlAttribute("InterfaceStep", typeof(bool))]
+            [XmlAttribute("InterfaceStep")]
             public bool InterfaceStep;
-            [XmlAttribute("InterfaceElement", typeof(InterfaceTuto))]
+            [XmlAttribute("InterfaceElement")]
             public InterfaceTuto interfaceElement;
 
-            [XmlAttribute("DialogueStepMission", typeof(bool))]
+            [XmlAttribute("DialogueStepMission")]
             public bool StepMission;
 
-            [XmlAttribute("DialogueStep", typeof(bool))]
+            [XmlAttribute("DialogueStep")]
             public bool dialogueStep;
             public DialogueInfoTuto dial;
 
-            [XmlAttribute("MaskStep", typeof(bool))]
+            [XmlAttribute("MaskStep")]
             public bool maskStep;
             public MaskInfoTuto maskInfo;
 
-            [XmlAttribute("ArrowStep", typeof(bool))]
+            [XmlAttribute("ArrowStep")]
             public bool arrowStep;
-            [XmlAttribute("positionArrow", typeof(Position))]
+            [XmlAttribute("positionArrow")]
             public Position positionArrow;
 
-            [XmlAttribute("ArrowCustomStep", typeof(bool))]
+            [XmlAttribute("ArrowCustomStep")]
             public bool arrowCustomStep;
             public ArrowInfoTuto ArrowCustomInfo;
 
-            [XmlAttribute("AltDetection", typeof(bool))]
+            [XmlAttribute("AltDetection")]
             public bool altDetection;
 
-            [XmlAttribute("categoryShop", typeof(string))]
+            [XmlAttribute("categoryShop")]
             public string categoryShop;
 
-            [XmlAttribute("BuildStep", typeof(bool))]
+            [XmlAttribute("BuildStep")]
             public bool BuildStep;
             [XmlElement("PosBulding", typeof(Vector2))]
             public Vector2 PosBulding;
 
-            [XmlAttribute("focusCamera", typeof(bool))]
+            [XmlAttribute("focusCamera")]
             public bool focusCamera;
             [XmlElement("PosCamera", typeof(Vector2))]
             public Vector2 PosCamera;
@@ -3053,16 +3057,16 @@ public class XMLStructure
         [Serializable]
         public class MissionServer
         {
-            [XmlAttribute("ID", typeof(string))]
+            [XmlAttribute("ID")]
             public string ID;
 
-            [XmlAttribute("finish", typeof(bool))]
+            [XmlAttribute("finish")]
             public bool finish;
 
-            [XmlAttribute("active", typeof(bool))]
+            [XmlAttribute("active")]
             public bool active;
 
-            [XmlAttribute("nbTaskOk", typeof(bool))]
+            [XmlAttribute("nbTaskOk")]
             public int nbTaskOk;
         }
 
@@ -3098,25 +3102,25 @@ public class XMLStructure
         [Serializable]
         public class DisasterGUI
         {
-            [XmlAttribute("ID", typeof(TypeOfDisaster))]
+            [XmlAttribute("ID")]
             public TypeOfDisaster disaster;
 
-            [XmlAttribute("FX", typeof(string))]
+            [XmlAttribute("FX")]
             public string NameHolderFX;
 
-            [XmlAttribute("Character", typeof(string))]
+            [XmlAttribute("Character")]
             public string character;
 
-            [XmlAttribute("DialogueStart", typeof(string))]
+            [XmlAttribute("DialogueStart")]
             public string dialogueStart;
         }
 
         public List<DisasterGUI> disasterGUI;
 
-        [XmlAttribute("DialogueEnd", typeof(string))]
+        [XmlAttribute("DialogueEnd")]
         public string dialogueEnd;
 
-        [XmlAttribute("CharacterEnd", typeof(string))]
+        [XmlAttribute("CharacterEnd")]
         public string characterEnd;
     }
 
@@ -3141,10 +3145,10 @@ public class XMLStructure
         [Serializable]
         public class DialogueInfo
         {
-            [XmlAttribute("Dialogue", typeof(string))]
+            [XmlAttribute("Dialogue")]
             public string dialogue;
 
-            [XmlAttribute("Character", typeof(string))]
+            [XmlAttribute("Character")]
             public string character;
         }
 
@@ -3153,12 +3157,12 @@ public class XMLStructure
         public class Dialogue
         {
             public List<DialogueInfo> dialogues;
-			[XmlAttribute("ID", typeof(StartCondition))]
+			[XmlAttribute("ID")]
 			public StartCondition startCondition;
-			[XmlAttribute("level", typeof(int))]
+			[XmlAttribute("level")]
 			public int level;
 
-			[XmlAttribute("Type", typeof(CityBuilderBuildingsSettings.Settings.TypeOfBuilding))]
+			[XmlAttribute("Type")]
 			public CityBuilderBuildingsSettings.Settings.TypeOfBuilding CurrentType;
         }
     }
@@ -3173,10 +3177,10 @@ public class XMLStructure
         [Serializable]
         public class SocialPlayer
         {
-			[XmlAttribute("ID", typeof(int))]
+			[XmlAttribute("ID")]
 			public int playerId;
 
-			[XmlAttribute("LastVisit", typeof(DateTime))]
+			[XmlAttribute("LastVisit")]
 			public System.DateTime lastVisit;
 
             /// <summary>
@@ -3202,25 +3206,25 @@ public class XMLStructure
             }
             public Int64 dateBinary;
 
-			[XmlAttribute("GiftCollected", typeof(int))]
+			[XmlAttribute("GiftCollected")]
 			public int giftCollected;
 
-			[XmlAttribute("FacebookID", typeof(string))]
+			[XmlAttribute("FacebookID")]
 			public string facebookId;
 
-			[XmlAttribute("FriendLvl", typeof(int))]
+			[XmlAttribute("FriendLvl")]
 			public int friendLvl;
 
-			[XmlAttribute("NbStars", typeof(int))]
+			[XmlAttribute("NbStars")]
 			public int nbStars;
         }
 
 		public List<string> socialInvitation;
 
-		[XmlAttribute("SocialLvl", typeof(int))]
+		[XmlAttribute("SocialLvl")]
 		public int socialLvl;
 
-		[XmlAttribute("SocialCurrency", typeof(int))]
+		[XmlAttribute("SocialCurrency")]
 		public int socialXP;
     }
 
@@ -3232,10 +3236,10 @@ public class XMLStructure
         [Serializable]
         public class Step
         {
-			[XmlAttribute("xPCap", typeof(int))]
+			[XmlAttribute("xPCap")]
 			public int cap;
 
-			[XmlAttribute("LabelDeco", typeof(string))]
+			[XmlAttribute("LabelDeco")]
 			public string labelDeco;
         }
     }
@@ -3326,9 +3330,9 @@ public class XMLStructure
             [Serializable]
             public class RatingsValue
             {
-                [XmlAttribute("stars", typeof(int))]
+                [XmlAttribute("stars")]
                 public int stars;
-                [XmlAttribute("percent", typeof(float))]
+                [XmlAttribute("percent")]
                 public float percent;
             }
         }
@@ -3342,9 +3346,9 @@ public class XMLStructure
             [Serializable]
             public class CategoriesValue
             {
-                [XmlAttribute("id", typeof(string))]
+                [XmlAttribute("id")]
                 public string id;
-                [XmlAttribute("percent", typeof(float))]
+                [XmlAttribute("percent")]
                 public float percent;
             }
         }
@@ -3352,22 +3356,22 @@ public class XMLStructure
         [Serializable]
         public class TryCost
         {
-            [XmlAttribute("nbTry", typeof(int))]
+            [XmlAttribute("nbTry")]
             public int nbTry;
-            [XmlAttribute("launchType", typeof(ShotType))]
+            [XmlAttribute("launchType")]
             public ShotType launchType;
-            [XmlAttribute("cost", typeof(int))]
+            [XmlAttribute("cost")]
             public int cost;
         }
 
         [Serializable]
         public class CurrencyReward
         {
-            [XmlAttribute("rating", typeof(int))]
+            [XmlAttribute("rating")]
             public int rating;
-            [XmlAttribute("type", typeof(Currencies.TypeOfCurrency))]
+            [XmlAttribute("type")]
             public Currencies.TypeOfCurrency typeCurrency;
-            [XmlAttribute("amount", typeof(int))]
+            [XmlAttribute("amount")]
             public int amount;
         }
 
@@ -3423,22 +3427,22 @@ public class XMLStructure
             [XmlElement("item", typeof(Item))]
             public List<Item> item;
 
-            [XmlAttribute("HcDiscount", typeof(float))]
+            [XmlAttribute("HcDiscount")]
             public float HcDiscount;
 
-            [XmlAttribute("ScDiscount", typeof(float))]
+            [XmlAttribute("ScDiscount")]
             public float ScDiscount;
 
-            [XmlAttribute("MinimumHcCost", typeof(float))]
+            [XmlAttribute("MinimumHcCost")]
             public float MinimumHcCost;
 
             [Serializable]
             public class Item
             {
-                [XmlAttribute("id", typeof(string))]
+                [XmlAttribute("id")]
                 public string id;
 
-                [XmlAttribute("date", typeof(DateTime))]
+                [XmlAttribute("date")]
                 public System.DateTime date;
             }
         }

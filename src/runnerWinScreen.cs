@@ -1,9 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using XMLStructure.Runner;
-using XMLStructure.Currencies;
-using XMLStructure.Gacha;
+using static XMLStructure.Runner;
+using static XMLStructure.Currencies;
 
 /// <summary>
 /// End-of-run screen that fills one gauge per reward tier, then pays out only what this run earns

@@ -62,14 +62,13 @@ namespace IXSARIA.Server
         /// </summary>
         public bool RemoveFromItem(T item)
         {
-            System.Collections.Generic.SortedSet<T>.Node treeNode;
+            T treeNode;
             bool res = false;
             lock (_Set)
             {
-                treeNode = _Set.FindNode(item);
-                if (treeNode != null)
+                if (_Set.TryGetValue(item, out treeNode))
                 {
-                    res = _Set.Remove(treeNode.Item);
+                    res = _Set.Remove(treeNode);
                 }
                 else
                 {
@@ -80,8 +79,8 @@ namespace IXSARIA.Server
                 {
                     return res;
                 }
-                treeNode.Item.UpdateNode(SortedSetKeyAction.RemovePlayer);
-                if (_Set.Add(treeNode.Item))
+                treeNode.UpdateNode(SortedSetKeyAction.RemovePlayer);
+                if (_Set.Add(treeNode))
                 {
                     Debug.Log("Add item");
                 }
@@ -102,7 +101,7 @@ namespace IXSARIA.Server
         {
             lock (_Set)
             {
-                return _Set.AddIfNotPresent(item);
+                return _Set.Add(item);
             }
         }
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using IXSARIA.Common;
 namespace IXSARIA.Server
 {
     public class InstanceData : System.ICloneable, ISortedSetKey<InstanceData>

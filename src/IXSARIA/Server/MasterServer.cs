@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Networking;
-using NetworkLowAPI;
+using static NetworkLowAPI;
 using System.Threading;
 using System.Collections.Concurrent;
 using System.Net.Sockets;

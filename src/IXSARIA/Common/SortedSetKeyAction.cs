@@ -1,0 +1,8 @@
+namespace IXSARIA.Common
+{
+    public enum SortedSetKeyAction
+    {
+        AddPlayer,
+        RemovePlayer
+    }
+}
