@@ -19,3 +19,13 @@ CREATE TABLE IF NOT EXISTS PlayerMiniGameFirstLaunch (Id INT AUTO_INCREMENT PRIM
 CREATE TABLE IF NOT EXISTS PlayerPetanqueTutorial (Id INT AUTO_INCREMENT PRIMARY KEY, Player_Id INT NOT NULL, Result TINYINT NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS PetanqueTheme (Id INT AUTO_INCREMENT PRIMARY KEY, Name VARCHAR(64) NOT NULL UNIQUE);
 CREATE TABLE IF NOT EXISTS PlayerPetanqueTheme (Id INT AUTO_INCREMENT PRIMARY KEY, Player_Id INT NOT NULL, Theme_Id INT NOT NULL, Nb INT NOT NULL DEFAULT 0);
+
+-- Rows looked up by Name or Value, from Assets/Resources: every tenth camping level of
+-- City Builder/XML/XpCap.xml (Server.checkLvlUpCamping), the shop items of Base/XML/shop.xml bought
+-- with hard currency (Server.BuyItemHC; none is sold for real money yet, so ItemRealCurrency stays
+-- empty), the mini games (MiniGameManager sends its TypeOfGame) and the petanque themes
+-- (PetanqueManager sends theme_00, its default, or the number of the shop's Theme_NN).
+INSERT IGNORE INTO CheckLvl (Value) VALUES (10), (20), (30), (40), (50);
+INSERT IGNORE INTO ItemHC (Name) VALUES ('swimming_pool'), ('Ball_05');
+INSERT IGNORE INTO MiniGame (Name) VALUES ('MiniGolf'), ('Runner'), ('Petanque');
+INSERT IGNORE INTO PetanqueTheme (Name) VALUES ('theme_00'), ('theme_01');

@@ -33,3 +33,13 @@ CREATE TABLE IF NOT EXISTS PlayerPetanque (Id INT AUTO_INCREMENT PRIMARY KEY, Pl
 CREATE TABLE IF NOT EXISTS PowerUp (Id INT AUTO_INCREMENT PRIMARY KEY, Name VARCHAR(64) NOT NULL UNIQUE);
 CREATE TABLE IF NOT EXISTS PlayerPowerUp (Id INT AUTO_INCREMENT PRIMARY KEY, Player_Id INT NOT NULL, PowerUp_Id INT NOT NULL, Quantity INT NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS PlayerTimer (Id INT AUTO_INCREMENT PRIMARY KEY, Player_Id INT NOT NULL, Disconnection_Date DATETIME NOT NULL, Time_Before_Emergency INT NOT NULL DEFAULT 0);
+
+-- Rows looked up by Name, from Assets/Resources: the currencies of a new profile
+-- (ThreadedNewUserTask.NewCurrencies, CheckPoint*/Currencies_1.xml), the heroes of
+-- City Builder/XML/Heros.xml, the missions of City Builder/XML/mission.xml, the power-ups sold in
+-- Base/XML/shop.xml (a new player gets one of each) and the mini games.
+INSERT IGNORE INTO Currency (Name) VALUES ('Soft'), ('Hard'), ('Energy'), ('Smiley');
+INSERT IGNORE INTO Hero (Name) VALUES ('hero_1'), ('hero_2');
+INSERT IGNORE INTO Mission (Name) VALUES ('mission_1_1'), ('mission_1_2');
+INSERT IGNORE INTO PowerUp (Name) VALUES ('magnet'), ('shield');
+INSERT IGNORE INTO MiniGame (Name) VALUES ('MiniGolf'), ('Runner'), ('Petanque');

@@ -30,7 +30,7 @@ public static class Program
 /// <summary>
 /// What each scene holds.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
     public static bool Register(string program)
     {
@@ -47,6 +47,11 @@ public static class Scenes
                 return true;
             case "loadtest":
                 SceneManager.Register("loadtest", () => New("ClientCreation", typeof(ClientCreation)));
+                return true;
+            case "client":
+                RegisterClient();
+                RegisterMiniGames();
+                RegisterFriends();
                 return true;
         }
         return false;

@@ -179,8 +179,8 @@ public class UnitV2 : MonoBehaviour {
 		return false;
 	}
 	void OnNextPlotFound(Vector3[] _path,bool success){
-		PlotManager temptemptmp = MyNextPlot(_path[_path.Length-1]);
 		if (success) {
+			PlotManager temptemptmp = MyNextPlot(_path[_path.Length-1]);
 			Vector3[] temp = new Vector3 [path.Length + _path.Length +1 ];
 			path.CopyTo (temp, 0);
 			_path.CopyTo (temp, path.Length);
