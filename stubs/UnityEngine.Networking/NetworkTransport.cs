@@ -33,10 +33,12 @@ namespace UnityEngine.Networking
     public class HostTopology
     {
         internal readonly int maxConnections;
+        internal readonly ConnectionConfig config;
 
         public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections)
         {
             maxConnections = maxDefaultConnections;
+            config = defaultConfig;
         }
     }
 
@@ -44,7 +46,7 @@ namespace UnityEngine.Networking
     {
         private class Host
         {
-            public int id, nextConnectionId = 1, maxConnections;
+            public int id, nextConnectionId = 1, maxConnections, connectTimeout;
             public TcpListener listener;
             public readonly Dictionary<int, Connection> connections = new Dictionary<int, Connection>();
         }
@@ -81,7 +83,7 @@ namespace UnityEngine.Networking
 
         public static int AddHost(HostTopology topology, int port, string ip)
         {
-            Host host = new Host { maxConnections = topology.maxConnections };
+            Host host = new Host { maxConnections = topology.maxConnections, connectTimeout = (int)(topology.config == null ? 2000 : topology.config.ConnectTimeout) };
             if (port != 0)
             {
                 try
@@ -128,7 +130,9 @@ namespace UnityEngine.Networking
                 }
                 catch (Exception)
                 {
-                    // A refused connection ends as UNET ends it: a DisconnectEvent with Timeout.
+                    // A refused connection ends as UNET ends it: a DisconnectEvent with Timeout,
+                    // once the config's connect timeout has passed.
+                    Thread.Sleep(c.host.connectTimeout);
                     Close(c, NetworkError.Timeout);
                     return;
                 }
