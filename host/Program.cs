@@ -37,10 +37,15 @@ public static partial class Scenes
         switch (program)
         {
             case "server":
-                SceneManager.Register("server", () => New("Server", typeof(Server), typeof(ServerConsole)));
+                // The scene's Server keeps its players in the database.
+                SceneManager.Register("server", () => New("Server", typeof(Server), typeof(ServerConsole)).GetComponent<Server>().UseDB = true);
                 return true;
             case "master":
-                SceneManager.Register("master", () => New("MasterServer", typeof(MasterServer), typeof(MasterServerConsole)));
+                SceneManager.Register("master", () =>
+                {
+                    GameObject go = New("MasterServer", typeof(MasterServer), typeof(MasterServerConsole), typeof(CityBuilderTimer), typeof(MasterServerReporter));
+                    go.GetComponent<MasterServerReporter>().Timer = go.GetComponent<CityBuilderTimer>();
+                });
                 return true;
             case "servertest":
                 SceneManager.Register("servertest", () => New("ServerTest", typeof(ServerTest), typeof(ConsolerServerTest)));

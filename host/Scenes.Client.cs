@@ -1,12 +1,427 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using IXSARIA.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Windows;
 
 /// <summary>
-/// The client's scenes: the start scene, "fakeMenu" and "city".
+/// The client's scenes: the start scene, "fakeMenu" and "city". `host client offline` builds them
+/// with the profile managers' OfflineMode on, as the offline build's scenes have it. Typed lines
+/// stand for the player's presses: each word presses its button while that button is shown.
 /// </summary>
 public static partial class Scenes
 {
+    static readonly bool offline = Environment.GetCommandLineArgs().Skip(2).Contains("offline");
+    static readonly Dictionary<string, Button> presses = new Dictionary<string, Button>(StringComparer.OrdinalIgnoreCase);
+    static readonly ConsoleInput typed = new ConsoleInput();
+
     static void RegisterClient()
     {
+        typed.OnInputText += line =>
+        {
+            Button b;
+            if (presses.TryGetValue(line, out b) && b && b.gameObject.activeInHierarchy && b.interactable)
+                b.onClick.Invoke();
+        };
+        // DisconnectedScreen.TryToReconnect loads the start scene by this name.
+        SceneManager.Register("initialScene", BuildStart);
+        SceneManager.Register("start", BuildStart);
+        SceneManager.Register("fakeMenu", BuildFakeMenu);
+        SceneManager.Register("city", BuildCity);
+    }
+
+    /// <summary>
+    /// The licence screen, then the logo. ClientMasterServer asks the master server for a game
+    /// server here and, kept across the load when online, hands its answer over in "fakeMenu".
+    /// </summary>
+    public static void BuildStart()
+    {
+        List<GameObject> scene = new List<GameObject>();
+        ProfileManager pm = Off(scene, "ProfileManager", null).AddComponent<ProfileManager>();
+        pm.OfflineMode = offline;
+        ClientMasterServer cms = Off(scene, "ClientMasterServer", null).AddComponent<ClientMasterServer>();
+        cms.DisconnectedCanvasPrefab = Prefab("DisconnectedCanvas", DisconnectedCanvas);
+        InitialSceneManager ism = Off(scene, "InitialSceneManager", null).AddComponent<InitialSceneManager>();
+        ism.CLUFHolder = Off(scene, "CLUFHolder", null);
+        ism.TF1Holder = Off(scene, "TF1Holder", null);
+        ism.LoadingBar = Off(scene, "LoadingBar", null);
+        Button accept = Off(scene, "Accept", ism.CLUFHolder.transform).AddComponent<Button>();
+        accept.onClick.AddListener(ism.ValidCluf);
+        presses["accept"] = accept;
+        Activate(scene);
+        ism.StartCoroutine(Typed());
+    }
+
+    /// <summary>
+    /// The menu that preloads the assets, then loads "city".
+    /// </summary>
+    public static void BuildFakeMenu()
+    {
+        Debug.Log("DBG fakeMenu");
+        List<GameObject> scene = new List<GameObject>();
+        Off(scene, "Localization", null).AddComponent<Localization>();
+        PreloadAssets preload = Off(scene, "PreloadAssets", null).AddComponent<PreloadAssets>();
+        preload.path = "City Builder/Prefabs";
+        preload.ToLoad = AssetNames().Select(name => preload.path + "/" + name).ToList();
+        Activate(scene);
+    }
+
+    /// <summary>
+    /// The camping: its controller and managers on "CityManager", the six plots (each with its
+    /// "A*" pathfinding, "Build" and "fog" children), the loading screen, the client and the
+    /// game center.
+    /// </summary>
+    public static void BuildCity()
+    {
+        DressAssets();
+        List<GameObject> scene = new List<GameObject>();
+        foreach (string audio in new[] { "AudioInput", "AudioSFX", "AudioMusic" })
+            Off(scene, audio, null).AddComponent<CityBuilderAudioManager>();
+        Off(scene, "SavingIcon", null).AddComponent<SavingIconManager>();
+        Off(scene, "AdjustManager", null).AddComponent<AdjustManager>();
+        Off(scene, "DailyQuest", null).AddComponent<CityBuilderDailyQuest>();
+        Off(scene, "FacebookManager", null).AddComponent<FacebookManager>();
+
+        GameObject root = Off(scene, "CityBuilder", null);
+        GameObject city = Off(scene, "CityManager", root.transform);
+        CityBuilderManager cbm = city.AddComponent<CityBuilderManager>();
+        CityBuilderMissionManager missions = city.AddComponent<CityBuilderMissionManager>();
+        CityBuilderHerosManager heroes = city.AddComponent<CityBuilderHerosManager>();
+        GameObject loading = Off(scene, "CanvasLoading", null);
+        Button play = Off(scene, "Button", loading.transform).AddComponent<Button>();
+        presses["play"] = play;
+        cbm.loadingToFill = Off(scene, "Scrollbar", Off(scene, "LoadingBar", loading.transform).transform).AddComponent<Scrollbar>();
+
+        CityBuilderProfileManager profile = Off(scene, "ProfileManager", root.transform).AddComponent<CityBuilderProfileManager>();
+        profile.OfflineMode = offline;
+        profile.TextPressToContinue = Off(scene, "TextPressToContinue", loading.transform);
+        CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
+        CityBuilderMissionInterface missionInterface = city.AddComponent<CityBuilderMissionInterface>();
+        missionInterface.PrefabMission = Prefab("Mission", go =>
+        {
+            Ui(go.transform, "button/image/icon", typeof(Image));
+            Ui(go.transform, "daily");
+            go.AddComponent<CityBuilderButtonQuest>().clock = Ui(go.transform, "button/image/clock", typeof(Image), typeof(Animator)).GetComponent<Image>();
+        });
+        Emergency emergency = Off(scene, "Emergency", null).AddComponent<Emergency>();
+        emergency.Timers = emergency.gameObject.AddComponent<CityBuilderTimer>();
+        CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
+        CityBuilderCalendar calendar = Off(scene, "Calendar", null).AddComponent<CityBuilderCalendar>();
+        ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
+        // The shop builds its pools, then hides itself; the architect's shop is closed until opened.
+        GameObject shopPanel = Off(scene, "Shop", null);
+        shopPanel.AddComponent<RectTransform>();
+        ShopManagerV2 shop = shopPanel.AddComponent<ShopManagerV2>();
+        GameObject content = Off(scene, "Content", shopPanel.transform);
+        content.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
+        shop.contentHolder = content.AddComponent<GridLayoutGroup>().transform;
+        shop.discountCountDown = Off(scene, "DiscountCounter", shopPanel.transform).AddComponent<DiscountCounter>();
+        ShopManager archi = Panel(scene, "Architect").AddComponent<ShopManager>();
+        BuildingManager buildings = Off(scene, "BuildingManager", null).AddComponent<BuildingManager>();
+
+        profile.tutoManager = tuto;
+        profile.CBMI = missionInterface;
+        profile.EmergencyBehaviour = emergency;
+        tuto.CM = missionInterface.cm = emergency.CBManager = dial.CM = calendar.CBM = context.CM = shop.CBM = archi.CBM = buildings.CBM = heroes.CBM = cbm;
+        tuto.dial = missionInterface.dialogue = cbm.dial = dial;
+        shop.CBPM = archi.CBPM = heroes.profiler = missions.profile = profile;
+        shop.BM = buildings;
+        missions.missionInterface = missionInterface;
+        heroes.Context = cbm.Context = context;
+        cbm.AM = city.AddComponent<AchievementManager>();
+        cbm.ClassicShop = shop;
+        cbm.Archi = archi;
+        cbm.BuilderHerosManager = heroes;
+        cbm.CBC = calendar;
+        cbm.TutoManager = tuto;
+        cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
+        cbm.SetEnergy.CBM = cbm;
+        cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+
+        GameObject map = Off(scene, "Map", null);
+        for (int i = 1; i <= 6; i++)
+        {
+            GameObject go = Off(scene, "Plot" + i, map.transform);
+            // Side by side along -x; a plot's scale is its size in cells, which PlotManager.GetPositionInGrid reads.
+            go.transform.position = new Vector3(-CityBuilderProfileManager.GridSize * (i - 1), 0, 0);
+            go.transform.localScale = new Vector3(CityBuilderProfileManager.GridSize, 1, CityBuilderProfileManager.GridSize);
+            PlotManager plot = go.AddComponent<PlotManager>();
+            plot.CBPManager = go.AddComponent<CityBuilderPeonManager>();
+            Off(scene, "Build", go.transform);
+            Off(scene, "fog", go.transform);
+            Off(scene, "Character", go.transform);
+            GameObject astar = Off(scene, "A*", go.transform);
+            plot.MyGrid = astar.AddComponent<Grid>();
+            Pathfinding pathfinding = astar.AddComponent<Pathfinding>();
+            pathfinding.grid = plot.MyGrid;
+            plot.myPathRequest = plot.CBPManager.AStar = astar.AddComponent<PathRequestManager>();
+            plot.myPathRequest.myPlot = plot;
+            plot.myPathRequest.pathfinding = pathfinding;
+            plot.BManager = buildings;
+            plot.CBManager = cbm;
+            cbm.Plots.Add(plot);
+        }
+
+        heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();
+        heroes.CBIH.herosManager = heroes;
+        // The quest list and its fold buttons, which the plots and the tutorial open and close.
+        tuto.Mission = cbm.QuestObject = Off(scene, "Quest", null);
+        Off(scene, "quest_list", tuto.Mission.transform);
+        GameObject questButton = Off(scene, "btn_quest", tuto.Mission.transform);
+        Off(scene, "btn_unfold", questButton.transform).AddComponent<Button>();
+        Off(scene, "btn_fold", questButton.transform).AddComponent<Button>();
+        heroes.Spawn = Off(scene, "Spawn", cbm.Plots[0].transform.Find("Character"));
+        heroes.heroPrefab = Prefab("Hero", Hero);
+        foreach (XMLStructure.HerosModel.HeroModel model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero)
+        {
+            heroes.Models.Add(Prefab(model.model, HeroModel));
+            heroes.Textures.Add(new Texture2D { name = model.texture.ToLower() });
+        }
+
+        DisconnectedCanvas(Off(scene, "DisconnectedCanvas", null));
+        Client client = Off(scene, "Client", null).AddComponent<Client>();
+        play.onClick.AddListener(() => client.Load());
+        GameObject gpgs = Off(scene, "GPGS", null);
+        Off(scene, "GPGSCenter", gpgs.transform).AddComponent<GPGSCenter>();
+
+        foreach (GameObject go in scene)
+            foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
+                Plain(b, b.transform);
+        Activate(scene);
+        cbm.StartCoroutine(Typed());
+        cbm.StartCoroutine(DbgState(cbm));
+    }
+    static IEnumerator DbgState(CityBuilderManager cbm)
+    {
+        Application.logMessageReceived += (m, st, t) => { if (m.Contains("ErrorConnection")) System.Console.WriteLine("DBG STACK " + System.Environment.StackTrace); };
+        while (cbm.CurrentGamePhase != CityBuilderManager.GamePhase.Play) yield return null;
+        Debug.Log("DBG phase=" + cbm.CurrentGamePhase + " processed=" + CityBuilderProfileManager.SaveHasBeenProcessed + " lvl=" + CityBuilderProfileManager.PlayerSave.player.levelCamping
+            + " cur=" + string.Join(",", ProfileManager.currentCurrencies.listOfCurrency.Select(c => c.Id + ":" + c.Amount))
+            + " inv=" + string.Join(",", CityBuilderProfileManager.CurrentInventory.InventoryItem.Select(i => i.Name + "x" + i.Quantity))
+            + " blds=" + string.Join(",", cbm.Plots.Select(p => p.Buildings.Count)) + " data=" + string.Join(",", CityBuilderProfileManager.GlobalBuildingInGrid.ListPlotBuilding.Select(p => p.ListBuilding.Count))
+            + " heroes=" + cbm.BuilderHerosManager.Heros.Count + " possessed=" + string.Join(",", cbm.Plots.Select(p => p.IsPossessed)));
+    }
+
+    static List<XMLStructure.CityBuilderBuildingsSettings.Settings> BuildingsSettings()
+    {
+        return XMLManager.OpenXml<XMLStructure.CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings;
+    }
+
+    /// <summary>
+    /// The Building component that the prefab of each type of building holds.
+    /// </summary>
+    static readonly Dictionary<XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding, Func<GameObject, Building>> buildingTypes =
+        new Dictionary<XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding, Func<GameObject, Building>>
+    {
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Obstacles, go => go.AddComponent<CityBuilderObstacle>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Path, go => go.AddComponent<CityBuilderPathManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Deco, go => go.AddComponent<DecoManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Relic, go => go.AddComponent<GambleManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Special, go => go.AddComponent<SpecialManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.MiniGame, go => go.AddComponent<MiniGameManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Essential, go => go.AddComponent<EssentialManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Business, go => go.AddComponent<BusinessManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Leisure, go => go.AddComponent<LeisureManager>() },
+        { XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.House, go => go.AddComponent<HousingManager>() },
+    };
+
+    /// <summary>
+    /// The prefab assets that the code takes from PreloadAssets by name, other than the buildings,
+    /// and what each holds.
+    /// </summary>
+    static readonly Dictionary<string, Action<GameObject>> assets = new Dictionary<string, Action<GameObject>>
+    {
+        { "CategoryV2", go => go.AddComponent<ShopCategoryButton>() },
+        { "ItemV3", go => { go.AddComponent<Animator>(); go.AddComponent<ShopItemV2>(); } },
+        { "Scaffold", go => Mesh(go) },
+    };
+
+    static List<string> AssetNames()
+    {
+        return BuildingsSettings().Select(b => b.Name).Concat(assets.Keys).ToList();
+    }
+
+    /// <summary>
+    /// The stand-in's Resources gives blank objects for the prefabs that PreloadAssets loads; each
+    /// is given what its asset holds (a building: its type's Building, with its timer, its "mesh"
+    /// and its GUI), kept out of the scenes under the prefabs' holder.
+    /// </summary>
+    static void DressAssets()
+    {
+        foreach (XMLStructure.CityBuilderBuildingsSettings.Settings settings in BuildingsSettings())
+            Dress(settings.Name, go =>
+            {
+                Mesh(go);
+                Building b = buildingTypes[settings.CurrentType](go);
+                b.CBTimer = go.AddComponent<CityBuilderTimer>();
+                b.HolderGUI = new GameObject("HolderGUI", typeof(RectTransform), typeof(Canvas)).GetComponent<RectTransform>();
+                b.HolderGUI.SetParent(go.transform);
+                Plain(b, go.transform);
+                new GameObject("Image", typeof(Image)).transform.SetParent(b.GroundGUI);
+            });
+        foreach (KeyValuePair<string, Action<GameObject>> asset in assets)
+            Dress(asset.Key, asset.Value);
+    }
+
+    static void Dress(string name, Action<GameObject> fill)
+    {
+        GameObject asset = PreloadAssets.Instance.GetAssets(name);
+        if (asset == null || asset.transform.parent != null)
+            return;
+        asset.transform.SetParent(Prefabs().transform);
+        fill(asset);
+        foreach (MonoBehaviour b in asset.transform.GetComponents<MonoBehaviour>())
+            Plain(b, asset.transform);
+    }
+
+    /// <summary>
+    /// A model's "mesh" child, whose blend shapes show a building's levels.
+    /// </summary>
+    static void Mesh(GameObject go)
+    {
+        GameObject mesh = new GameObject("mesh", typeof(SkinnedMeshRenderer), typeof(ComplexBuildingAnim));
+        mesh.transform.SetParent(go.transform);
+        mesh.GetComponent<ComplexBuildingAnim>().sMR = mesh.GetComponent<SkinnedMeshRenderer>();
+        mesh.GetComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
+    }
+
+    static void Hero(GameObject go)
+    {
+        go.AddComponent<UnitV2>();
+        go.AddComponent<CityBuilderTaskInGame>();
+        go.AddComponent<CityBuilderHero>().timer = go.AddComponent<CityBuilderTimer>();
+    }
+
+    static void HeroModel(GameObject go)
+    {
+        go.AddComponent<SkinnedMeshRenderer>();
+        go.AddComponent<Animator>();
+        go.AddComponent<CityBuilderRefHead>();
+    }
+
+    static void DisconnectedCanvas(GameObject go)
+    {
+        DisconnectedScreen ds = go.AddComponent<DisconnectedScreen>();
+        ds.DisconnectScreen = Child(go.transform, "DisconnectScreen");
+        ds.DisconnectTxt = new GameObject("DisconnectTxt", typeof(Text));
+        ds.DisconnectTxt.transform.SetParent(go.transform);
+    }
+
+    /// <summary>
+    /// A GameObject of the scene being built, left inactive so that no component wakes before the
+    /// scene is wired; Activate then wakes the scene's objects in order, as Unity does on load.
+    /// </summary>
+    static GameObject Off(List<GameObject> scene, string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null)
+            go.transform.SetParent(parent);
+        scene.Add(go);
+        return go;
+    }
+
+    static GameObject Panel(List<GameObject> scene, string name)
+    {
+        GameObject go = Off(scene, name, null);
+        go.AddComponent<RectTransform>();
+        scene.Remove(go);
+        return go;
+    }
+
+    /// <summary>
+    /// The UI objects along a path below parent, the last one holding those components.
+    /// </summary>
+    static GameObject Ui(Transform parent, string path, params Type[] components)
+    {
+        string[] names = path.Split('/');
+        for (int i = 0; i < names.Length; i++)
+        {
+            Transform found = parent.Find(names[i]);
+            if (found == null)
+            {
+                found = new GameObject(names[i], i == names.Length - 1 ? components : new Type[0]).transform;
+                found.SetParent(parent);
+            }
+            parent = found;
+        }
+        return parent.gameObject;
+    }
+
+    static GameObject Child(Transform parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent);
+        return go;
+    }
+
+    /// <summary>
+    /// What the designer wired and no job reads beyond holding it: each GameObject, Transform or UI
+    /// field left empty, also in the component's serialized objects, gets a plain object of its
+    /// type, a child named after the field.
+    /// </summary>
+    static void Plain(object o, Transform parent)
+    {
+        foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            object value = f.GetValue(o);
+            if (value != null && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.FieldType.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)
+                && !f.FieldType.IsGenericType && f.FieldType.Namespace == null)
+                Plain(value, parent);
+            if (value != null || !(f.FieldType == typeof(GameObject) || f.FieldType == typeof(Transform) || f.FieldType == typeof(RectTransform)
+                || f.FieldType == typeof(Animator) || typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Namespace == "UnityEngine.UI"))
+                continue;
+            GameObject go = f.FieldType == typeof(GameObject) || f.FieldType == typeof(Transform) ? new GameObject(f.Name) : new GameObject(f.Name, f.FieldType);
+            go.transform.SetParent(parent);
+            f.SetValue(o, f.FieldType == typeof(GameObject) ? go : go.transform.GetComponents<Component>().First(f.FieldType.IsInstanceOfType));
+        }
+    }
+
+    static void Activate(List<GameObject> scene)
+    {
+        foreach (GameObject go in scene)
+            go.SetActive(true);
+    }
+
+    /// <summary>
+    /// What a prefab asset holds: kept out of the scenes' lifecycle under an inactive holder, so
+    /// that only its instances wake.
+    /// </summary>
+    static GameObject Prefab(string name, Action<GameObject> fill)
+    {
+        Transform found = Prefabs().transform.Find(name);
+        if (found != null)
+            return found.gameObject;
+        GameObject go = Child(prefabs.transform, name);
+        fill(go);
+        foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
+            Plain(b, b.transform);
+        return go;
+    }
+
+    static GameObject Prefabs()
+    {
+        if (prefabs == null)
+        {
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(prefabs);
+        }
+        return prefabs;
+    }
+    static GameObject prefabs;
+
+    static IEnumerator Typed()
+    {
+        while (true)
+        {
+            typed.Update();
+            yield return null;
+        }
     }
 }

@@ -1,12 +1,120 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>
-/// The client's scenes: the friends' camping.
+/// The client's scenes: the friends' camping, which CityBuilderManager.LoadSocialHub loads: the
+/// hub of the rival, the neighbours and the friends, and the six plots showing the camping visited.
 /// </summary>
 public static partial class Scenes
 {
     static void RegisterFriends()
     {
+        SceneManager.Register("friends", BuildFriends);
+    }
+
+    /// <summary>
+    /// The prefab assets the friends' camping takes from PreloadAssets by name, and what each holds.
+    /// </summary>
+    public static readonly Dictionary<string, Action<GameObject>> FriendsAssets = new Dictionary<string, Action<GameObject>>
+    {
+        { "gift", go => { Ui(go.transform, "fx"); Ui(go.transform, "mesh/gift", typeof(Animator)); go.AddComponent<GiftBehaviour>().aIE = go.AddComponent<AnimIsEnded>(); } },
+        { "reward", go => { Ui(go.transform, "Holder/pack", typeof(Image)); Ui(go.transform, "Holder/title/Text", typeof(Text)); go.AddComponent<SocialReward>(); } },
+        { "friend", go => FriendTile(go) },
+    };
+
+    /// <summary>
+    /// The hub (its rival's and neighbours' tiles, the friends' scroll and the social rewards'
+    /// gallery), the FriendsManager on "CityManager" with its six FriendsPlotManager plots, the
+    /// friends' profile manager and the Facebook sign-in panel. What outlives the city (client,
+    /// game center, audio, localisation, preloaded assets) is kept from it.
+    /// </summary>
+    public static void BuildFriends()
+    {
+        foreach (KeyValuePair<string, Action<GameObject>> asset in FriendsAssets)
+            Dress(asset.Key, asset.Value);
+        List<GameObject> scene = new List<GameObject>();
+        GameObject root = Off(scene, "CityBuilder", null);
+        GameObject city = Off(scene, "CityManager", root.transform);
+        FriendsManager fm = city.AddComponent<FriendsManager>();
+        fm.AM = city.AddComponent<AchievementManager>();
+        GameObject loading = Off(scene, "CanvasLoading", null);
+        fm.loadingToFill = Off(scene, "Scrollbar", Off(scene, "LoadingBar", loading.transform).transform).AddComponent<Scrollbar>();
+
+        FriendsProfileManager profile = Off(scene, "ProfileManager", root.transform).AddComponent<FriendsProfileManager>();
+        // The mode the game runs in, as the start scene's profile manager set it.
+        profile.OfflineMode = ProfileManager.offline;
+        CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
+        FriendsHubManager hub = Off(scene, "Hub", null).AddComponent<FriendsHubManager>();
+        hub.RivalUI = FriendTile(Off(scene, "Rival", hub.transform));
+        hub.Neighbour1 = FriendTile(Off(scene, "Neighbour1", hub.transform));
+        hub.Neighbour2 = FriendTile(Off(scene, "Neighbour2", hub.transform));
+        hub.GalleryParent = Off(scene, "Gallery", hub.transform).AddComponent<RectTransform>();
+        hub.FriendsParent = Off(scene, "Friends", hub.transform).AddComponent<RectTransform>();
+        // The collect-all buttons show once friends are listed.
+        GameObject collectAll = Child(hub.transform, "CollectAll");
+        collectAll.SetActive(false);
+        hub.CollectSoftButton = Off(scene, "CollectSoft", collectAll.transform).AddComponent<Button>();
+        hub.CollectHardButton = Off(scene, "CollectHard", collectAll.transform).AddComponent<Button>();
+        CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
+        ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
+        FriendsBuildingManager buildings = Off(scene, "BuildingManager", null).AddComponent<FriendsBuildingManager>();
+        FacebookSignUI sign = Off(scene, "FacebookSign", null).AddComponent<FacebookSignUI>();
+
+        profile.tutoManager = tuto;
+        profile.FHManager = fm.FHM = hub;
+        hub.FManager = fm;
+        tuto.CM = dial.CM = context.CM = buildings.CBM = fm;
+        tuto.dial = fm.dial = fm.dialFriend = dial;
+        fm.TutoManager = tuto;
+        fm.Context = context;
+        fm.SignIn = sign;
+        sign.FHM = hub;
+        fm.xPUI = Off(scene, "SocialXP", null).AddComponent<FriendsXPUI>();
+        fm.CurrentCameraHolder = Off(scene, "Main Camera", null).AddComponent<CityBuilderCamera>();
+        fm.Handler = fm.CurrentCameraHolder.gameObject.AddComponent<CityBuilderHandler>();
+        fm.CurrentCameraHolder.refHandler = fm.Handler;
+        fm.Handler.CameraHolder = fm.CurrentCameraHolder;
+        fm.Handler.refCityBuilderManager = fm;
+        dial.dialGo = Ui(dial.transform, "Dial", typeof(RectTransform), typeof(Button));
+
+        GameObject map = Off(scene, "Map", null);
+        for (int i = 1; i <= 6; i++)
+        {
+            GameObject go = Off(scene, "Plot" + i, map.transform);
+            go.tag = "Plot";
+            go.transform.position = new Vector3(-CityBuilderProfileManager.GridSize * (i - 1), 0, 0);
+            FriendsPlotManager plot = go.AddComponent<FriendsPlotManager>();
+            plot.CBPManager = go.AddComponent<CityBuilderPeonManager>();
+            Off(scene, "Build", go.transform);
+            Off(scene, "fog", go.transform);
+            plot.MyGrid = Off(scene, "A*", go.transform).AddComponent<Grid>();
+            plot.BManager = buildings;
+            plot.CBManager = fm;
+            fm.Plots.Add(plot);
+        }
+
+        foreach (GameObject go in scene)
+            foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
+                Plain(b, b.transform);
+        Activate(scene);
+    }
+
+    /// <summary>
+    /// A tile of the hub: the camping's name, level, stars and thumbnail, its three gifts and the
+    /// timer until they are back.
+    /// </summary>
+    static FriendsUIManager FriendTile(GameObject go)
+    {
+        FriendsUIManager tile = go.AddComponent<FriendsUIManager>();
+        tile.FriendsGift = Child(go.transform, "Gifts");
+        for (int i = 1; i <= 3; i++)
+            Ui(tile.FriendsGift.transform, "gift" + i, typeof(Image));
+        tile.FriendsTimer = Ui(go.transform, "Timer/Text", typeof(Text)).GetComponent<Text>();
+        tile.FriendsCBTimer = go.AddComponent<CityBuilderTimer>();
+        Plain(tile, go.transform);
+        return tile;
     }
 }

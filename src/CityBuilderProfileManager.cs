@@ -249,6 +249,7 @@ public class CityBuilderProfileManager : ProfileManager
     public static bool SaveIsReadyToProcess
     {
         get { return saveIsReadyToProcess; }
+        set { saveIsReadyToProcess = value; }
     }
 
     public static bool SaveHasBeenProcessed

@@ -1372,6 +1372,8 @@ public class Client : NetManager
                 {
                     _isLoading = false;
                     CBM.loadingToFill.size = percent;
+                    // The server's save is complete: it is processed as the local one is offline.
+                    CityBuilderProfileManager.SaveIsReadyToProcess = true;
                     CBM.LoadMap();
                 }
                 else

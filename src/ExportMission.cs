@@ -18,8 +18,8 @@ public class ExportMission : MonoBehaviour
 		string dir = Path.Combine("Assets", "Resources");
 		dir = Path.Combine(dir,"City Builder");
 		dir = Path.Combine(dir,"XML");
-		dir = Path.Combine(dir,"Mission");
-		// Import path and Export name must stay the same string, "Mission", or the round trip
+		dir = Path.Combine(dir,"mission");
+		// Import path and Export name must stay the same string, "mission", or the round trip
 		// breaks.
 		Task = XMLManager.OpenXml<CityBuilderMission>(dir);
 	}
@@ -29,6 +29,6 @@ public class ExportMission : MonoBehaviour
 		string dir = Path.Combine("Assets", "Resources");
 		dir = Path.Combine(dir,"City Builder");
 		dir = Path.Combine(dir,"XML");
-		XMLManager.SaveXml(dir, "Mission", Task);
+		XMLManager.SaveXml(dir, "mission", Task);
 	}
 }

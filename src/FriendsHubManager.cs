@@ -135,7 +135,7 @@ public class FriendsHubManager : MonoBehaviour
         SocialCapThumbUnFold.sprite = SocialCapThumbFold.sprite;
     }
 
-    void InitFriends()
+    public void InitFriends()
     {
         GameObject friend = PreloadAssets.Instance.GetAssets("friend");
         int f = FriendsProfileManager.socialProfile.players.Count > 50 ? 50 : FriendsProfileManager.socialProfile.players.Count;
@@ -241,7 +241,7 @@ public class FriendsHubManager : MonoBehaviour
         }
     }
 
-    void Init()
+    public void Init()
     {
         // Levels are clamped to 5, matching the five gallery rewards and keeping the xPStep index
         // in range.

@@ -62,11 +62,14 @@ public class FriendsManager : CityBuilderManager
     public override void Update()
     {
         base.Update();
-        // The player's own level and stars are filled in once, on the first frame after the social
-        // profile exists.
+        // The hub, and the player's own level and stars, are filled in once, on the first frame after
+        // the social profile exists; online the friends' tiles too.
         if (FriendsProfileManager.SocialProfile != null && !xPInit)
         {
             xPInit = true;
+            FHM.Init();
+            if (!ProfileManager.offline)
+                FHM.InitFriends();
             xPUI.RefreshUI();
             MyLvl.text = CityBuilderProfileManager.PlayerSave.player.levelCamping.ToString();
             // Stars up to the player's count are drawn opaque; the rest are dimmed to

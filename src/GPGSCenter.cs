@@ -284,6 +284,8 @@ public class GPGSCenter : MonoBehaviour, IGameCenter
             OnAuthentication(true);
             OnGameCenterReady(false);
         }
+        #else
+        OnGameCenterReady(false);
         #endif
     }
 

@@ -482,7 +482,9 @@ public partial class Server : NetManager
         {
             return;
         }
-        networkMap.Remove(connectionId);
+        List<string> playerRes = DatabaseManager.SelectRequest(DatabaseManager.DataBase.GameBase, "Id", "Player", false, string.Format("Hardware_Id = {0} OR GameCenter_Id = {0}", EncapsulateForDB(networkMap[connectionId].pID)));
+        Send(m_ConnectionId, NetworkLowAPI.CampingMsgType.FromServer, NetworkLowAPI.Request.TypeOfRequest.ClientDisconnected, IP + "@" + Port + "@" + playerRes[0], true);
+        StartCoroutine(DelayToExport(0f, connectionId, shutdown));
     }
 
     private void ExportTimeOnDisconnectedPlayer(int id, PlayerTimer timers)
@@ -1804,7 +1806,7 @@ public partial class Server : NetManager
             DateTime time = new DateTime(1753, 1, 1, 0, 0, 0);
             string[] col = new string[4] { p0[0], r0[0], 3.ToString(), EncapsulateForDB(time.ToString("s")) };
             DatabaseManager.InsertRequest(DatabaseManager.DataBase.GameBase, "PlayerVisit", col);
-            DatabaseManager.DeleteRequest(DatabaseManager.DataBase.GameBase, "PlayerInvitation", "Player_Id =" + p0[0] + " AND Friend_Id = " + r0[0]);
+            DatabaseManager.DeleteRequest(DatabaseManager.DataBase.GameBase, "PlayerInvitation", "Player_Id =" + r0[0] + " AND Friend_Id = " + p0[0]);
             Social.SocialPlayer newFriend = new Social.SocialPlayer();
             newFriend.playerId = int.Parse(r0[0]);
             newFriend.facebookId = data;
@@ -2009,7 +2011,7 @@ public partial class Server : NetManager
             SendDailyCombo(connectionId, "-1");
             return;
         }
-        if (networkMap[connectionId].timers.DisconnectionDate.ToString("s") == DateTime.Today.ToString("s"))
+        if (networkMap[connectionId].timers.DisconnectionDate.Date.ToString("s") == DateTime.Today.ToString("s"))
         {
             if (networkMap[connectionId].dailyCombo.status)
             {
@@ -2036,7 +2038,7 @@ public partial class Server : NetManager
 
     private void SendDailyCombo(int connectionId, string d)
     {
-        if (UseDB == false) return;
+        if (UseDB == false) d = "-1";
         string json = d;
         if (json.Length == 0)
         {

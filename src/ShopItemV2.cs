@@ -667,7 +667,7 @@ public class ShopItemV2 : MonoBehaviour
         // set in ActivateBannerIfNeeded is not overwritten.
         if (string.IsNullOrEmpty(currentItem.Banner))
         {
-            Text discountAmountTxt = banner.GetComponentInChildren<Text>();
+            Text discountAmountTxt = banner.GetComponentsInChildren<Text>(true).FirstOrDefault();
             // The fraction is shown as a whole percent, truncated. For example, 0.25 gives "-25 %
             // !!".
             discountAmountTxt.text = "-" + (int)(currentItem.DiscountAmount * 100) + " % !!";
@@ -677,7 +677,7 @@ public class ShopItemV2 : MonoBehaviour
 
     void ActivateBannerIfNeeded()
     {
-        Text bannerText = banner.GetComponentInChildren<Text>();
+        Text bannerText = banner.GetComponentsInChildren<Text>(true).FirstOrDefault();
         // This returns early when the banner has no Text child, which leaves the banner as ClearUI
         // set it.
         if (bannerText == null)

@@ -684,7 +684,9 @@ public class ThreadedExportTask : IThreadedTask
 		//------------------------------------------
 		UnityEngine.Debug.Log("Update Analytics started");
 
-		string SQL_AND = String.Format("Player_Id = {0}", _DbId);
+		List<string> analyticsId = DatabaseManager.SelectRequest(DatabaseManager.DataBase.Analytics, "Id", "Player", false,
+			String.Format("Hardware_Id = {0} OR GameCenter_Id = {0}", _Server.EncapsulateForDB(_PlayerData.pID)), string.Empty, string.Empty, string.Empty);
+		string SQL_AND = String.Format("Player_Id = {0}", analyticsId[0]);
 		// This is the only write to the Analytics database; every other step writes to GameBase.
 		DatabaseManager.UpdateRequest(DatabaseManager.DataBase.Analytics, "PlayerSession",
 			new DatabaseManager.UpdateCol[1]

@@ -810,10 +810,24 @@ public class ThreadedLoadTask : IThreadedTask
         }
 
         player.logs = LoadLogs(id, playerIdInDB[0]);
+        player.map = LoadCamping(id, playerIdInDB[0]);
+        player.inventory = LoadInventory(id, playerIdInDB[0]);
+        player.nbGift = LoadNbGift(id, playerIdInDB[0]);
+        player.dailyCombo = LoadDailyCombo(id, playerIdInDB[0]);
+        player.buildings = LoadBuildingInGrid(id, playerIdInDB[0], _Server.BasePlotBuildingsJSON.Count);
 
         #region Currencies
 		player.currencies = LoadCurrencies(id, playerIdInDB[0]);
         #endregion Currencies
+        player.social = LoadSocial(id, playerIdInDB[0]);
+        player.PlayerSave = LoadSavePlayer(id, playerIdInDB[0]);
+        player.minigolfProfile = LoadMiniGolfProfile(id, playerIdInDB[0]);
+        player.runnerProfile = LoadRunnerProfile(id, playerIdInDB[0]);
+        player.petanqueProfile = LoadPetanqueProfile(id, playerIdInDB[0]);
+        player.powerUp = LoadPowerUp(id, playerIdInDB[0]);
+        player.timers = LoadPlayerTimer(id, playerIdInDB[0]);
+        player.analytics = LoadAnalytics(id, pID);
+        player.connectionDate = DateTime.UtcNow;
 
         return player;
 

@@ -78,7 +78,11 @@ public class XMLManager
 		if (Directory.Exists(path))
 		{
 			string filename = Path.Combine(path, fileName + ".xml");
-			XMLManager.EncryptAndSerialize<T>(filename, data);
+			// The editor tools write into the project's Assets, which Resources.Load reads back as plain XML; saves stay encrypted.
+			if (path.StartsWith("Assets"))
+				using (StreamWriter streamWriter = new StreamWriter(filename)) new XmlSerializer(typeof(T)).Serialize(streamWriter, data);
+			else
+				XMLManager.EncryptAndSerialize<T>(filename, data);
 		}
 	}
 

@@ -20,7 +20,8 @@ namespace UnityEngine
         };
 
         public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, settings);
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
+        // Null or empty text gives the default, as in Unity.
+        public static T FromJson<T>(string json) => string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json, settings);
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);
 
         sealed class UnityContractResolver : DefaultContractResolver

@@ -230,7 +230,7 @@ namespace IXSARIA.Server
 
         public double GetLoad(InstanceData iD)
         {
-            return 0.0;
+            return GetLoad(iD.IP, iD.Port);
         }
 
         public void GetListServer()
@@ -369,6 +369,7 @@ namespace IXSARIA.Server
 
         protected override void Awake()
         {
+            ProfileManager.offline = false;
             base.Awake();
             FactoryMasterServer();
             RegisterCallback(MsgType.Connect, OnConnectClient);

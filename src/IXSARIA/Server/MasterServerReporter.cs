@@ -45,6 +45,7 @@ namespace IXSARIA.Server
             // 600 seconds gives one report every ten minutes; LaunchTimer reads this value, so it
             // has to be set before the first launch.
             SetTime(600);// 10 mn
+            LaunchTimer();
         }
         void Report(LinkedList<InstanceData> lID)
         {

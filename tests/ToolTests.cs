@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
+using MySqlConnector;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Xunit;
+using static XMLStructure;
+
+/// <summary>
+/// The editor tools, run as the editor runs them: in a project folder holding Assets/Resources. That
+/// folder is a copy of the shipped one beside the test binaries, which CAMPING_RESOURCES points the
+/// game's loaders at for the whole test run (the stand-in reads the setting once), so no test writes
+/// into the repo.
+/// </summary>
+public class ToolTests : IDisposable
+{
+    static string shipped, project = Path.Combine(AppContext.BaseDirectory, "project");
+    readonly string cwd = Directory.GetCurrentDirectory();
+    readonly Currencies wallet = ProfileManager.currentCurrencies;
+    readonly bool offline = ProfileManager.offline;
+
+    [ModuleInitializer]
+    internal static void PointResourcesAtCopy()
+    {
+        shipped = Environment.GetEnvironmentVariable("CAMPING_RESOURCES");
+        for (var d = new DirectoryInfo(AppContext.BaseDirectory); shipped == null && d != null; d = d.Parent)
+            if (Directory.Exists(Path.Combine(d.FullName, "Assets", "Resources"))) shipped = Path.Combine(d.FullName, "Assets", "Resources");
+        if (Directory.Exists(project)) Directory.Delete(project, true);
+        CopyShipped();
+        Environment.SetEnvironmentVariable("CAMPING_RESOURCES", Path.Combine(project, "Assets", "Resources"));
+    }
+
+    static void CopyShipped()
+    {
+        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(project, "Assets", "Resources", Path.GetRelativePath(shipped, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy, true);
+        }
+    }
+
+    public ToolTests() => Directory.SetCurrentDirectory(project);
+
+    public void Dispose()
+    {
+        Engine.Quit();
+        Directory.SetCurrentDirectory(cwd);
+        CopyShipped();
+        ProfileManager.currentCurrencies = wallet;
+        ProfileManager.offline = offline;
+    }
+
+    static string Xml(object o)
+    {
+        var writer = new StringWriter();
+        new XmlSerializer(o.GetType()).Serialize(writer, o);
+        return writer.ToString();
+    }
+
+    // The inspector's buttons: the import / export flag its Update reads, else its Import() / Export().
+    static void Press(MonoBehaviour tool, string button)
+    {
+        FieldInfo flag = tool.GetType().GetField(button);
+        if (flag != null)
+        {
+            flag.SetValue(tool, true);
+            Engine.Frame();
+        }
+        else
+            tool.GetType().GetMethod(char.ToUpper(button[0]) + button.Substring(1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(tool, null);
+    }
+
+    [Theory]
+    [InlineData(typeof(ExportAchievements), "achievements", "City Builder/XML/achievements")]
+    [InlineData(typeof(ExportBuildings), "Buildings", "City Builder/XML/buildings")]
+    [InlineData(typeof(ExportDataNewGame), "newGameData", "City Builder/XML/NewGameData")]
+    [InlineData(typeof(ExportDial), "dial", "City Builder/XML/Dial")]
+    [InlineData(typeof(ExportDisasterFX), "Disasters", "City Builder/XML/DisasterFX")]
+    [InlineData(typeof(ExportHero), "heros", "City Builder/XML/Heros")]
+    [InlineData(typeof(ExportMicroGame), "MicroGame", "City Builder/XML/MicroGame")]
+    [InlineData(typeof(ExportMission), "Task", "City Builder/XML/mission")]
+    [InlineData(typeof(ExportObstacle), "Obstacle", "City Builder/XML/Obstacle")]
+    [InlineData(typeof(ExportShopInterface), "ShopInterface", "City Builder/XML/shopInterface")]
+    [InlineData(typeof(ExportSocialCap), "cap", "City Builder/XML/SocialCap")]
+    [InlineData(typeof(ExportTask), "Task", "City Builder/XML/task")]
+    [InlineData(typeof(ExportTuto), "tuto", "City Builder/XML/TutorielCity")]
+    [InlineData(typeof(ExportXpCap), "xpCap", "City Builder/XML/XpCap")]
+    [InlineData(typeof(ExportXpCapCompetence), "xpCap", "City Builder/XML/XpCapCompetence")]
+    [InlineData(typeof(ExportShopItem), "shop", "Base/XML/shop")]
+    [InlineData(typeof(ExportShopMiniGolf), "shop", "Base/XML/shop")]
+    [InlineData(typeof(ExportTutoRunner), "tuto", "Runner/XML/Tutoriel")]
+    [InlineData(typeof(ExportSettings), "settings", "Petanque/XML/settings")]
+    public void ExportToolWritesWhatItImportedWhereTheGameLoadsIt(Type type, string field, string loaded)
+    {
+        var tool = new GameObject(type.Name, type).GetComponent<MonoBehaviour>();
+        Press(tool, "import");
+        object data = type.GetField(field).GetValue(tool);
+        Assert.NotNull(data);
+
+        File.Delete(Path.Combine(project, "Assets", "Resources", loaded + ".xml"));
+        Press(tool, "export");
+        object read = typeof(XMLManager).GetMethod("OpenXml").MakeGenericMethod(data.GetType()).Invoke(null, new object[] { loaded });
+        Assert.Equal(Xml(data), Xml(read));
+    }
+
+    [Fact]
+    public void WalkedMiniGolfTrackIsBuiltBackByItsLoader()
+    {
+        var tracks = new GameObject("tracks");
+        var track = new GameObject("track_01_0", typeof(MiniGolfReward));
+        track.transform.parent = tracks.transform;
+        track.GetComponent<MiniGolfReward>().currentRewards.minShot = 3;
+        var module = new GameObject("module_bend");
+        module.transform.parent = track.transform;
+        module.transform.localPosition = new Vector3(2, 0, 3);
+        module.transform.localScale = new Vector3(-1, 1, 1);
+        module.transform.localEulerAngles = new Vector3(0, 90, 0);
+        new GameObject("floor_1").transform.parent = module.transform;
+        var props = new GameObject("props");
+        props.transform.parent = track.transform;
+        var tree = new GameObject("tree");
+        tree.transform.parent = props.transform;
+        tree.transform.localPosition = new Vector3(4, 0, 5);
+        var endPoint = new GameObject("endPoint");
+        endPoint.transform.parent = track.transform;
+        endPoint.transform.localPosition = new Vector3(1, 0.5f, 7);
+        new GameObject("exporter", typeof(ExportMiniGolf)).GetComponent<ExportMiniGolf>().Go = tracks;
+        Engine.Frame();
+
+        // The Mini Golf scene's loader, with what LoadLvl and its screens reach.
+        new GameObject("Localization", typeof(Localization));
+        var loader = new GameObject("loader", typeof(LoadMiniGolf)).GetComponent<LoadMiniGolf>();
+        var end = new GameObject("End");
+        end.transform.parent = loader.transform;
+        loader.TabInGame = new GameObject("tab");
+        loader.BestScore = new GameObject("best", typeof(Image)).GetComponent<Image>();
+        loader.AManager = new GameObject("audio", typeof(AudioManager)).GetComponent<AudioManager>();
+        loader.AManager.ASource = loader.AManager.GetComponent<AudioSource>();
+        loader.AManager.ASource.clip = new AudioClip { name = "ingame" };
+        loader.load = true;
+        Engine.Frame();
+
+        Assert.Equal("track_01_0", loader.Track.name);
+        Transform built = loader.Track.transform.Find("module_bend");
+        Assert.Equal(module.transform.localPosition, built.localPosition);
+        Assert.Equal(module.transform.localScale, built.localScale);
+        Assert.Equal(90, built.localEulerAngles.y, 3);
+        Assert.Equal(tree.transform.localPosition, loader.Track.transform.Find("props/tree").localPosition);
+        Assert.Equal(endPoint.transform.localPosition, end.transform.localPosition);
+        Assert.Equal(3, loader.currentReward.minShot);
+    }
+
+    // The game server, pumped by the test, holding the profile its load task would give as soon as
+    // the player connects, and telling the player so.
+    sealed class ServerWithProfile : Server
+    {
+        public PlayerProfile Profile;
+        public int Host => m_GenericHostId;
+        protected override void Update() { }
+        protected override void ManageReception(Request r, int connectionId)
+        {
+            if (r.Id == Request.TypeOfRequest.Connection) AddPlayer(connectionId, Profile);
+            base.ManageReception(r, connectionId);
+            if (r.Id == Request.TypeOfRequest.Connection) Send(connectionId, CampingMsgType.FromServer, Request.TypeOfRequest.ProfilIsReady, string.Empty);
+        }
+    }
+
+    sealed class PumpedImportClient : ImportRewardClient
+    {
+        public int Host => m_GenericHostId;
+        protected override void Update() { }
+    }
+
+    // One event of the process-wide transport queue, handed to the side whose host it is.
+    static void Pump(ServerWithProfile server, PumpedImportClient client)
+    {
+        byte[] buffer = new byte[1 << 16];
+        NetworkEventType type = NetworkTransport.Receive(out int host, out int connection, out int channel, buffer, buffer.Length, out _, out _);
+        if (type == NetworkEventType.Nothing) return;
+        short msgType = type == NetworkEventType.ConnectEvent ? MsgType.Connect : type == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1;
+        (host == server.Host ? (NetworkLowAPI)server : client).Receive(connection, channel, host, buffer, msgType);
+    }
+
+    static List<string> Sql(string sql)
+    {
+        var rows = new List<string>();
+        using var connection = new MySqlConnection(new MySqlConnectionStringBuilder
+        {
+            Server = Environment.GetEnvironmentVariable("CAMPING_DB_HOST") ?? "127.0.0.1", Database = "camping paradis",
+            UserID = Environment.GetEnvironmentVariable("CAMPING_DB_USER"), Password = Environment.GetEnvironmentVariable("CAMPING_DB_PASSWORD"),
+        }.ConnectionString);
+        connection.Open();
+        var command = new MySqlCommand(sql, connection);
+        command.Parameters.AddWithValue("@device", SystemInfo.deviceUniqueIdentifier);
+        using var reader = command.ExecuteReader();
+        while (reader.Read()) rows.Add(reader.GetValue(0).ToString());
+        return rows;
+    }
+
+    static T Under<T>(int parents) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name, typeof(T));
+        for (Transform t = go.transform; parents-- > 0; t = t.parent) t.parent = new GameObject("parent").transform;
+        return go.GetComponent<T>();
+    }
+
+    static Currencies Wallet(int soft, int hard, int smiley, int energy)
+    {
+        var wallet = new Currencies { maxEnergy = 100 };
+        int[] amounts = { soft, hard, smiley, energy };
+        var ids = new[] { Currencies.TypeOfCurrency.Soft, Currencies.TypeOfCurrency.Hard, Currencies.TypeOfCurrency.Smiley, Currencies.TypeOfCurrency.Energy };
+        for (int i = 0; i < 4; i++) wallet.listOfCurrency.Add(new Currencies.LocalCurrency { Id = ids[i], Amount = amounts[i] });
+        return wallet;
+    }
+
+    [Fact]
+    public void ImportedRewardArrivesFromTheGameServerIsCreditedAndResetThere()
+    {
+        // The player's balance left on the game server by an earlier version, as its load task reads it.
+        Sql("DELETE FROM Player WHERE Hardware_Id = @device; INSERT INTO Player (Hardware_Id) VALUES (@device); " +
+            "INSERT INTO PlayerCurrency (Player_Id, Currency_Id, Value) SELECT LAST_INSERT_ID(), Id, CASE Name WHEN 'Soft' THEN 500 WHEN 'Hard' THEN 20 WHEN 'Smiley' THEN 7 ELSE 9 END FROM Currency");
+        var server = new GameObject("Server", typeof(ServerWithProfile)).GetComponent<ServerWithProfile>();
+        server.Profile = new Server.PlayerProfile { pID = SystemInfo.deviceUniqueIdentifier, currencies = Wallet(500, 20, 7, 9),
+            PlayerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player() }, logs = new Server.Logs { _Logs = new List<Server.Logs.Log>() } };
+        server.StartServer();
+
+        // The offline game's city and the objects that the import reaches: its dialog panel, the
+        // piñata, the player's wallet.
+        ProfileManager.offline = true;
+        var gpgs = new GameObject("GPGSCenter");
+        gpgs.transform.parent = new GameObject("Social").transform;
+        gpgs.AddComponent<GPGSCenter>();
+        new GameObject("Localization", typeof(Localization));
+        var off = new GameObject("off");
+        off.SetActive(false);
+        var dial = off.AddComponent<CityBuilderDial>();
+        dial.objectifCounter = Under<Text>(1);
+        dial.priceReward = Under<Text>(2);
+        dial.icon = Under<Image>(1);
+        dial.portrait = Under<Image>(0);
+        dial.texte = Under<Text>(0);
+        dial.Mask = new GameObject("mask");
+        dial.collectBtn = new GameObject("collect");
+        dial.btnOk = new GameObject("ok");
+        dial.dialGo = new GameObject("dial", typeof(Button));
+        dial.dialGo.SetActive(false);
+        dial.CM = off.AddComponent<CityBuilderManager>();
+        dial.CM.TutoManager = off.AddComponent<CityBuilderTutoManager>();
+        dial.CM.TutoManager.startTuto = false;
+        var client = off.AddComponent<PumpedImportClient>();
+        var manager = new GameObject("ImportReward", typeof(ImportRewardManager)).GetComponent<ImportRewardManager>();
+        manager.importClient = client;
+        client.importManager = manager;
+        manager.importButton = new GameObject("import", typeof(Button)).GetComponent<Button>();
+        manager.popUpDial = dial;
+        manager.Pinata = new GameObject("pinata");
+        manager.Pinata.SetActive(false);
+        ProfileManager.currentCurrencies = Wallet(1, 1, 1, 1);
+
+        manager.ImportPlayerReward();
+        Assert.True(Engine.RunUntil(() => { Pump(server, client); return dial.dialGo.activeSelf; }, 10));
+        Assert.Equal(CityBuilderDial.AfterDial.functionCall, dial.actionAfterDial);
+        dial.funcAfterDial();
+        Assert.True(manager.Pinata.activeSelf);
+        manager.CreditReward();
+        Assert.Equal(new[] { 501, 21, 8, 10 }, ProfileManager.currentCurrencies.listOfCurrency.Select(c => c.Amount));
+        Assert.True(Engine.RunUntil(() => { Pump(server, client); return !client; }, 10));
+        Assert.Equal(new[] { "0", "0", "0", "0" }, Sql("SELECT Value FROM PlayerCurrency JOIN Player ON Player.Id = Player_Id WHERE Hardware_Id = @device"));
+    }
+}
