@@ -6,16 +6,18 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Plays the engine's part for one program: registers the scenes it loads, each holding the
 /// GameObjects and components of the program's Unity scene, loads the first, and runs the frame
-/// loop until the process is stopped. Usage: host server|master|client|servertest|loadtest
+/// loop until the process is stopped. Usage: host server|master|client|servertest|loadtest, or
+/// host tool (see Tools)
 /// </summary>
 public static class Program
 {
     public static int Main(string[] args)
     {
         string program = args.Length > 0 ? args[0].ToLower() : string.Empty;
+        if (program == "tool") return Tools.Run(args);
         if (!Scenes.Register(program))
         {
-            Console.Error.WriteLine("usage: host server|master|client|servertest|loadtest");
+            Console.Error.WriteLine("usage: host server|master|client|servertest|loadtest|tool");
             return 2;
         }
         bool quit = false;

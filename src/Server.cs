@@ -2848,6 +2848,7 @@ public partial class Server : NetManager
                 DatabaseManager.UpdateCol[] col = new DatabaseManager.UpdateCol[1];
                 col[0] = new DatabaseManager.UpdateCol("Value", 0.ToString());
                 DatabaseManager.UpdateRequest(DatabaseManager.DataBase.GameBase, "PlayerCurrency", col, string.Format("Player_Id = {0}", r0[0]));
+                networkMap[connectionId].currencies.listOfCurrency.ForEach(c => c.Amount = 0);
                 type = NetworkLowAPI.Request.TypeOfRequest.ResetCurrencies;
                 data = string.Empty;
                 break;

@@ -371,7 +371,7 @@ public class MiniGameTests
         Camping(energy: 10);
         PetanqueManager pm = Petanque("Versus");
         Assert.Equal(10, Amount(TypeOfCurrency.Energy));
-        Time.timeScale = 4;
+        Time.timeScale = 10;
 
         // Every ball closer than all three of the other side's scores; a ball out is beaten.
         Round(pm, new float?[] { 1, 2, 3 }, new float?[] { 4, 5, null });
@@ -515,7 +515,7 @@ public class MiniGameTests
     public void MiniGolfTrackIsHoledCountedAndPaidByItsStarRows()
     {
         Camping(energy: 10);
-        Time.timeScale = 4;
+        Time.timeScale = 10;
         MiniGolfManager gm = Golf(1);
         Assert.Equal(6, Amount(TypeOfCurrency.Energy));
         Assert.Equal("track_01", gm.loader.Track.name);
@@ -550,7 +550,7 @@ public class MiniGameTests
     public void MiniGolfShotOutOfTheAreaIsReplayedAndTheRoundIsLostAtTheShotLimit()
     {
         Camping(energy: 10);
-        Time.timeScale = 4;
+        Time.timeScale = 10;
         MiniGolfManager gm = Golf(1);
         Shot(gm, gm.Ball.transform.position + new Vector3(0, 0, 2));
         Vector3 from = gm.Ball.transform.position;
@@ -577,7 +577,7 @@ public class MiniGameTests
     public void MiniGolfPowerUpsAimMagnetAndReShotSpendTheirCount()
     {
         Camping(energy: 10);
-        Time.timeScale = 4;
+        Time.timeScale = 10;
         MiniGolfManager gm = Golf(1);
         Transform canvas = gm.loader.PowerUpCanvas.transform;
         PowerUpAim aim = Find<PowerUpAim>("aim");
