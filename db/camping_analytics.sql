@@ -26,6 +26,6 @@ CREATE TABLE IF NOT EXISTS PlayerPetanqueTheme (Id INT AUTO_INCREMENT PRIMARY KE
 -- empty), the mini games (MiniGameManager sends its TypeOfGame) and the petanque themes
 -- (PetanqueManager sends theme_00, its default, or the number of the shop's Theme_NN).
 INSERT IGNORE INTO CheckLvl (Value) VALUES (10), (20), (30), (40), (50);
-INSERT IGNORE INTO ItemHC (Name) VALUES ('swimming_pool'), ('Ball_05');
+INSERT IGNORE INTO ItemHC (Name) VALUES ('swimming_pool'), ('Ball_05'), ('pack_sc_1000');
 INSERT IGNORE INTO MiniGame (Name) VALUES ('MiniGolf'), ('Runner'), ('Petanque');
 INSERT IGNORE INTO PetanqueTheme (Name) VALUES ('theme_00'), ('theme_01');

@@ -40,6 +40,6 @@ CREATE TABLE IF NOT EXISTS PlayerTimer (Id INT AUTO_INCREMENT PRIMARY KEY, Playe
 -- Base/XML/shop.xml (a new player gets one of each) and the mini games.
 INSERT IGNORE INTO Currency (Name) VALUES ('Soft'), ('Hard'), ('Energy'), ('Smiley');
 INSERT IGNORE INTO Hero (Name) VALUES ('hero_1'), ('hero_2');
-INSERT IGNORE INTO Mission (Name) VALUES ('mission_1_1'), ('mission_1_2');
+INSERT IGNORE INTO Mission (Name) VALUES ('mission_1_1'), ('mission_1_2'), ('mission_1_3');
 INSERT IGNORE INTO PowerUp (Name) VALUES ('magnet'), ('shield');
 INSERT IGNORE INTO MiniGame (Name) VALUES ('MiniGolf'), ('Runner'), ('Petanque');

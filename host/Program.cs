@@ -22,7 +22,7 @@ public static class Program
         }
         bool quit = false;
         Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit = true; };
-        SceneManager.LoadScene(program == "client" ? "start" : program);
+        SceneManager.LoadScene(program == "client" ? "initialScene" : program);
         Engine.RunUntil(() => quit, float.MaxValue);
         Engine.Quit();
         return 0;

@@ -16,18 +16,27 @@ using Windows;
 /// </summary>
 public static partial class Scenes
 {
-    static readonly bool offline = Environment.GetCommandLineArgs().Skip(2).Contains("offline");
+    /// <summary>
+    /// The build the player runs: `host client offline` is the offline one.
+    /// </summary>
+    public static bool Offline = Environment.GetCommandLineArgs().Skip(2).Contains("offline");
     static readonly Dictionary<string, Button> presses = new Dictionary<string, Button>(StringComparer.OrdinalIgnoreCase);
-    static readonly ConsoleInput typed = new ConsoleInput();
+    static readonly ConsoleInput typed = Typing();
 
-    static void RegisterClient()
+    static ConsoleInput Typing()
     {
-        typed.OnInputText += line =>
+        ConsoleInput input = new ConsoleInput();
+        input.OnInputText += line =>
         {
             Button b;
             if (presses.TryGetValue(line, out b) && b && b.gameObject.activeInHierarchy && b.interactable)
                 b.onClick.Invoke();
         };
+        return input;
+    }
+
+    static void RegisterClient()
+    {
         // DisconnectedScreen.TryToReconnect loads the start scene by this name.
         SceneManager.Register("initialScene", BuildStart);
         SceneManager.Register("start", BuildStart);
@@ -43,7 +52,7 @@ public static partial class Scenes
     {
         List<GameObject> scene = new List<GameObject>();
         ProfileManager pm = Off(scene, "ProfileManager", null).AddComponent<ProfileManager>();
-        pm.OfflineMode = offline;
+        pm.OfflineMode = Offline;
         ClientMasterServer cms = Off(scene, "ClientMasterServer", null).AddComponent<ClientMasterServer>();
         cms.DisconnectedCanvasPrefab = Prefab("DisconnectedCanvas", DisconnectedCanvas);
         InitialSceneManager ism = Off(scene, "InitialSceneManager", null).AddComponent<InitialSceneManager>();
@@ -62,26 +71,31 @@ public static partial class Scenes
     /// </summary>
     public static void BuildFakeMenu()
     {
-        Debug.Log("DBG fakeMenu");
         List<GameObject> scene = new List<GameObject>();
-        Off(scene, "Localization", null).AddComponent<Localization>();
+        Localization localization = Off(scene, "Localization", null).AddComponent<Localization>();
         PreloadAssets preload = Off(scene, "PreloadAssets", null).AddComponent<PreloadAssets>();
         preload.path = "City Builder/Prefabs";
         preload.ToLoad = AssetNames().Select(name => preload.path + "/" + name).ToList();
         Activate(scene);
+        // The kept Localization outlives the scenes: it reads the typed lines from now on.
+        if (Localization.Instance == localization)
+            localization.StartCoroutine(Typed());
     }
 
     /// <summary>
     /// The camping: its controller and managers on "CityManager", the six plots (each with its
-    /// "A*" pathfinding, "Build" and "fog" children), the loading screen, the client and the
-    /// game center.
+    /// "A*" pathfinding and its "Build", "fog" and "Character" children), the loading screen with
+    /// its "play" button (Client.Load), the client and the game center under its parent.
     /// </summary>
     public static void BuildCity()
     {
         DressAssets();
         List<GameObject> scene = new List<GameObject>();
         foreach (string audio in new[] { "AudioInput", "AudioSFX", "AudioMusic" })
-            Off(scene, audio, null).AddComponent<CityBuilderAudioManager>();
+        {
+            CityBuilderAudioManager am = Off(scene, audio, null).AddComponent<CityBuilderAudioManager>();
+            am.ASource = am.GetComponent<AudioSource>();
+        }
         Off(scene, "SavingIcon", null).AddComponent<SavingIconManager>();
         Off(scene, "AdjustManager", null).AddComponent<AdjustManager>();
         Off(scene, "DailyQuest", null).AddComponent<CityBuilderDailyQuest>();
@@ -98,7 +112,8 @@ public static partial class Scenes
         cbm.loadingToFill = Off(scene, "Scrollbar", Off(scene, "LoadingBar", loading.transform).transform).AddComponent<Scrollbar>();
 
         CityBuilderProfileManager profile = Off(scene, "ProfileManager", root.transform).AddComponent<CityBuilderProfileManager>();
-        profile.OfflineMode = offline;
+        // The mode the game runs in, as the start scene's profile manager set it.
+        profile.OfflineMode = ProfileManager.offline;
         profile.TextPressToContinue = Off(scene, "TextPressToContinue", loading.transform);
         CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
         CityBuilderMissionInterface missionInterface = city.AddComponent<CityBuilderMissionInterface>();
@@ -111,6 +126,10 @@ public static partial class Scenes
         Emergency emergency = Off(scene, "Emergency", null).AddComponent<Emergency>();
         emergency.Timers = emergency.gameObject.AddComponent<CityBuilderTimer>();
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
+        // The panel, and the texts whose holders the dialogue shows and hides.
+        dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
+        dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
+        dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
         CityBuilderCalendar calendar = Off(scene, "Calendar", null).AddComponent<CityBuilderCalendar>();
         ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
         // The shop builds its pools, then hides itself; the architect's shop is closed until opened.
@@ -121,7 +140,12 @@ public static partial class Scenes
         content.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
         shop.contentHolder = content.AddComponent<GridLayoutGroup>().transform;
         shop.discountCountDown = Off(scene, "DiscountCounter", shopPanel.transform).AddComponent<DiscountCounter>();
-        ShopManager archi = Panel(scene, "Architect").AddComponent<ShopManager>();
+        shop.dailyRoll = Off(scene, "DailyRoll", shopPanel.transform).AddComponent<DailyRoll>();
+        shop.dailyRoll.dealText = Off(scene, "DealText", shop.dailyRoll.transform).AddComponent<SetLabel>();
+        GameObject archiPanel = Off(scene, "Architect", null);
+        archiPanel.AddComponent<RectTransform>();
+        scene.Remove(archiPanel);
+        ShopManager archi = archiPanel.AddComponent<ShopManager>();
         BuildingManager buildings = Off(scene, "BuildingManager", null).AddComponent<BuildingManager>();
 
         profile.tutoManager = tuto;
@@ -129,7 +153,7 @@ public static partial class Scenes
         profile.EmergencyBehaviour = emergency;
         tuto.CM = missionInterface.cm = emergency.CBManager = dial.CM = calendar.CBM = context.CM = shop.CBM = archi.CBM = buildings.CBM = heroes.CBM = cbm;
         tuto.dial = missionInterface.dialogue = cbm.dial = dial;
-        shop.CBPM = archi.CBPM = heroes.profiler = missions.profile = profile;
+        shop.CBPM = shop.dailyRoll.CBPM = archi.CBPM = heroes.profiler = missions.profile = profile;
         shop.BM = buildings;
         missions.missionInterface = missionInterface;
         heroes.Context = cbm.Context = context;
@@ -193,23 +217,14 @@ public static partial class Scenes
             foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
                 Plain(b, b.transform);
         Activate(scene);
-        cbm.StartCoroutine(Typed());
-        cbm.StartCoroutine(DbgState(cbm));
-    }
-    static IEnumerator DbgState(CityBuilderManager cbm)
-    {
-        Application.logMessageReceived += (m, st, t) => { if (m.Contains("ErrorConnection")) System.Console.WriteLine("DBG STACK " + System.Environment.StackTrace); };
-        while (cbm.CurrentGamePhase != CityBuilderManager.GamePhase.Play) yield return null;
-        Debug.Log("DBG phase=" + cbm.CurrentGamePhase + " processed=" + CityBuilderProfileManager.SaveHasBeenProcessed + " lvl=" + CityBuilderProfileManager.PlayerSave.player.levelCamping
-            + " cur=" + string.Join(",", ProfileManager.currentCurrencies.listOfCurrency.Select(c => c.Id + ":" + c.Amount))
-            + " inv=" + string.Join(",", CityBuilderProfileManager.CurrentInventory.InventoryItem.Select(i => i.Name + "x" + i.Quantity))
-            + " blds=" + string.Join(",", cbm.Plots.Select(p => p.Buildings.Count)) + " data=" + string.Join(",", CityBuilderProfileManager.GlobalBuildingInGrid.ListPlotBuilding.Select(p => p.ListBuilding.Count))
-            + " heroes=" + cbm.BuilderHerosManager.Heros.Count + " possessed=" + string.Join(",", cbm.Plots.Select(p => p.IsPossessed)));
     }
 
-    static List<XMLStructure.CityBuilderBuildingsSettings.Settings> BuildingsSettings()
+    /// <summary>
+    /// The buildings that are built on the map (the plots, also sold as buildings, are not).
+    /// </summary>
+    static IEnumerable<XMLStructure.CityBuilderBuildingsSettings.Settings> BuildingsSettings()
     {
-        return XMLManager.OpenXml<XMLStructure.CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings;
+        return XMLManager.OpenXml<XMLStructure.CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings.Where(b => buildingTypes.ContainsKey(b.CurrentType));
     }
 
     /// <summary>
@@ -243,7 +258,7 @@ public static partial class Scenes
 
     static List<string> AssetNames()
     {
-        return BuildingsSettings().Select(b => b.Name).Concat(assets.Keys).ToList();
+        return BuildingsSettings().Select(b => b.Name).Concat(assets.Keys).Concat(FriendsAssets.Keys).ToList();
     }
 
     /// <summary>
@@ -323,14 +338,6 @@ public static partial class Scenes
         if (parent != null)
             go.transform.SetParent(parent);
         scene.Add(go);
-        return go;
-    }
-
-    static GameObject Panel(List<GameObject> scene, string name)
-    {
-        GameObject go = Off(scene, name, null);
-        go.AddComponent<RectTransform>();
-        scene.Remove(go);
         return go;
     }
 

@@ -36,12 +36,14 @@ public static partial class Scenes
         foreach (KeyValuePair<string, Action<GameObject>> asset in FriendsAssets)
             Dress(asset.Key, asset.Value);
         List<GameObject> scene = new List<GameObject>();
+        // The loading screen wakes first: FriendsManager hides it until a camping is visited.
+        GameObject loading = Off(scene, "CanvasLoading", null);
+        Scrollbar loadingBar = Off(scene, "Scrollbar", Off(scene, "LoadingBar", loading.transform).transform).AddComponent<Scrollbar>();
         GameObject root = Off(scene, "CityBuilder", null);
         GameObject city = Off(scene, "CityManager", root.transform);
         FriendsManager fm = city.AddComponent<FriendsManager>();
         fm.AM = city.AddComponent<AchievementManager>();
-        GameObject loading = Off(scene, "CanvasLoading", null);
-        fm.loadingToFill = Off(scene, "Scrollbar", Off(scene, "LoadingBar", loading.transform).transform).AddComponent<Scrollbar>();
+        fm.loadingToFill = loadingBar;
 
         FriendsProfileManager profile = Off(scene, "ProfileManager", root.transform).AddComponent<FriendsProfileManager>();
         // The mode the game runs in, as the start scene's profile manager set it.

@@ -19,7 +19,7 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The runner: the track selection of one world (the tracks of exportTrack), the daily quest,
+    /// The runner: the track selection of two worlds (the tracks of exportTrack), the daily quest,
     /// the player, the level root, and the screens the game opens (power-ups, defeat, victory).
     /// </summary>
     public static void BuildRunner()
@@ -111,7 +111,7 @@ public static partial class Scenes
 
         loader.defeat = pm.dieMenu = new GameObject("Defeat");
         pm.dieMenu.SetActive(false);
-        pm.restartInDie = Btn(pm.dieMenu.transform, "Restart", "retry", loader.RestartLevel);
+        pm.restartInDie = Btn(pm.dieMenu.transform, "Restart", "restart", loader.RestartLevel);
         pm.priceRestartInDead = Add<Text>(pm.restartInDie.transform, "Price");
 
         GameObject win = new GameObject("Victory");

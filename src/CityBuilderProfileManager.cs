@@ -313,6 +313,7 @@ public class CityBuilderProfileManager : ProfileManager
         sTuto = string.Format("{0}/{1}", sB, "TutorielCity");
 
         string sDailyCombo = string.Format("{0}/{1}", sB, "DailyCombo");
+        dailyRewards = XMLManager.OpenXml<List<Set>>(sDailyCombo);
         cityTuto = XMLManager.OpenXml<TutoCityData>(sTuto);
         shopInterface = XMLManager.OpenXml<CityBuilderShopInterface>(sI);
         buildings = XMLManager.OpenXml<CityBuilderBuildingsSettings>(sBS);
@@ -347,7 +348,6 @@ public class CityBuilderProfileManager : ProfileManager
             globalBuildingInGrid = new CityBuilderBuildingInGrid();
             CreateBuildingData(true);
             timers = XMLManager.OpenSaveFile<PlayerTimer>(sLC);
-            dailyRewards = XMLManager.OpenXml<List<Set>>(sDailyCombo);
             playerSave = XMLManager.OpenSaveFile<CityBuilderPlayerSave>(sPS);
             PetanqueProfileManager.currentPetanqueProfile = XMLManager.OpenSaveFile<XMLStructure.PetanqueProfile>("PetanqueProfile");
             miniGolfProfile = XMLManager.OpenSaveFile<MiniGolfProfile>(sPMG);

@@ -148,6 +148,8 @@ public class FriendsHubManager : MonoBehaviour
             f1.transform.SetParent(FriendsParent, false);
 
             FriendsUIManager r1 = f1.GetComponent<FriendsUIManager>();
+            SocialPlayer sP = FriendsProfileManager.socialProfile.players[i];
+            r1.Init(FManager, sP.facebookId, string.Empty, FManager.IsAvailable(sP.facebookId), null, sP.friendLvl.ToString(), sP.nbStars);
 
             FacebookManager.Instance.GetFacebookData(FriendsProfileManager.socialProfile.players[i].facebookId);
             friends.Add(r1);

@@ -235,7 +235,7 @@ public class FriendsManager : CityBuilderManager
         int fIdNum = 0;
         if ((fId == string.Empty) || (int.TryParse(fId, out fIdNum) && fIdNum < 0))
         {
-            return (NbGift - FriendsProfileManager.SocialProfile.players.Find(x => x.playerId == fIdNum).giftCollected);
+            return (NbGift - (FriendsProfileManager.SocialProfile.players.Find(x => x.playerId == fIdNum)?.giftCollected ?? 0));
         }
         else
         {

@@ -87,7 +87,9 @@ public class DataTests
         Assert.Equal(data.IdObjInventory.Count, inventory.InventoryItem.Sum(i => i.Quantity));
         Assert.All(inventory.InventoryItem, i => Assert.Contains(shop.CityBuilderShopItem.Items, s => s.Id == i.Name));
         HerosModel heroes = XMLManager.OpenXml<HerosModel>("City Builder/XML/Heros");
-        Assert.All(shop.CityBuilderShopItem.Items.Where(s => s.Type != ShopItems.TypeOfItem.Currency), s => Assert.True(buildings.BuildingsSettings.Any(b => b.Name == s.Id) || heroes.listHero.Any(h => h.name == s.Id), s.Id));
+        HeroAccessories accessories = XMLManager.OpenXml<HeroAccessories>("City Builder/XML/HeroAccessories");
+        Assert.All(shop.CityBuilderShopItem.Items.Where(s => s.Type != ShopItems.TypeOfItem.Currency && s.Type != ShopItems.TypeOfItem.Pack), s => Assert.True(buildings.BuildingsSettings.Any(b => b.Name == s.Id)
+            || heroes.listHero.Any(h => h.name == s.Id) || accessories.AccessoriesList.Any(a => a.Id == s.Id), s.Id));
         Engine.Quit();
     }
 }

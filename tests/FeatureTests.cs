@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static XMLStructure;
 using static XMLStructure.Currencies;
 using Item = XMLStructure.ShopItems.CityBuilderShop.Item;
+using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 
 /// <summary>
 /// The camping's shop, gambling, social, daily rewards and achievements, driven through their
@@ -18,7 +21,11 @@ public class FeatureTests : IDisposable
 {
     public void Dispose()
     {
+        ProfileManager.offline = true;
         Engine.Quit();
+        NetworkTransport.Shutdown();
+        foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            File.Delete(save);
         UnityEngine.Purchasing.UnityPurchasing.StoreAnswersPaidForTests = false;
     }
 
@@ -28,7 +35,6 @@ public class FeatureTests : IDisposable
     public void ShopOpensACategoryAndABuildingBoughtGoesToPlacement()
     {
         Camp c = City();
-        Engine.Frame();
         c.Tile("cat_buildings", "sanitary").Buy();
 
         Assert.Equal("sanitary", c.BM.BuildingToBuild);
@@ -42,11 +48,6 @@ public class FeatureTests : IDisposable
     public void ShopDebitsAPlotAndAnAccessoryAtOnceAndCreditsACurrencyPackBoughtInHardCurrency()
     {
         Camp c = City();
-        AddCategory("cat_plots", "cat_packs", "cat_accessories");
-        AddShopItem("plot_2", "cat_plots", "subcat_all", TypeOfCurrency.Soft, 300);
-        AddShopItem("hat_1", "cat_accessories", "subcat_all", TypeOfCurrency.Soft, 100);
-        AddShopItem("pack_sc_1000", "cat_packs", "subcat_sc", TypeOfCurrency.Hard, 10, ShopItems.TypeOfItem.Pack);
-        Engine.Frame();
 
         c.Tile("cat_plots", "plot_2").Buy();
         Assert.Equal(200, Amount(TypeOfCurrency.Soft));
@@ -54,6 +55,8 @@ public class FeatureTests : IDisposable
         Assert.True(c.CM.Plots[1].IsPossessed);
         Assert.Equal(CityBuilderManager.GamePhase.Play, c.CM.CurrentGamePhase);
 
+        // No hero free to put it on (the camping's first hero is out on a task): it goes to the inventory.
+        c.CM.BuilderHerosManager.Heros.ForEach(h => h.myHeroSave.busy = true);
         c.Tile("cat_accessories", "hat_1").Buy();
         Assert.Equal(100, Amount(TypeOfCurrency.Soft));
         Assert.Equal(1, CityBuilderProfileManager.GetQuantityItem("hat_1"));
@@ -64,6 +67,13 @@ public class FeatureTests : IDisposable
         c.Shop.FinishTransaction(true);
         Assert.Equal(10, Amount(TypeOfCurrency.Hard));
         Assert.Equal(1100, Amount(TypeOfCurrency.Soft));
+
+        SetAmount(TypeOfCurrency.Hard, 60);
+        c.Tile("cat_characters", "hero_2").Buy();
+        c.Shop.FinishTransaction(true);
+        Assert.Equal(10, Amount(TypeOfCurrency.Hard));
+        Assert.Equal(1, CityBuilderProfileManager.GetQuantityItem("hero_2"));
+        Assert.Contains(c.CM.BuilderHerosManager.Heros, h => h.Name == "hero_2");
     }
 
     [Fact]
@@ -71,7 +81,6 @@ public class FeatureTests : IDisposable
     {
         Camp c = City();
         CityBuilderProfileManager.AddInventoryItem("house_1", 1);
-        Engine.Frame();
 
         c.CM.OpenArchitectMode();
         c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
@@ -87,13 +96,13 @@ public class FeatureTests : IDisposable
     [Fact]
     public void DailyRollDealsTodaysMonthlySaleAndDiscountedFlashSales()
     {
-        Camp c = City();
-        AddCategory("cat_news");
-        c.Roll.monthlyXml.itemsList.item = new List<MonthlySales.ItemsList.Item> { new MonthlySales.ItemsList.Item { id = "deco_1", date = DateTime.Today } };
-        c.Roll.currentDeal = DailyRoll.CurrentDeal.DailyDeal;
-        foreach (string id in new[] { "road_1", "house_1", "deco_1", "swimming_pool" })
-            ShopItem(id).Categories.Add(new Item.Category { Id = "cat_news", filter = "subcat_all" });
-        Engine.Frame();
+        Camp c = City(data: camp =>
+        {
+            camp.Roll.monthlyXml.itemsList.item = new List<MonthlySales.ItemsList.Item> { new MonthlySales.ItemsList.Item { id = "deco_1", date = DateTime.Today } };
+            camp.Roll.currentDeal = DailyRoll.CurrentDeal.DailyDeal;
+            foreach (string id in new[] { "road_1", "house_1", "deco_1", "swimming_pool" })
+                ShopItem(id).Categories.Add(new Item.Category { Id = "cat_news", filter = "subcat_all" });
+        });
 
         ShopItemV2 hardSale = c.Tile("cat_news", "swimming_pool");
         Assert.True(c.Shop.discountCountDown.gameObject.activeSelf);
@@ -113,10 +122,10 @@ public class FeatureTests : IDisposable
     [Fact]
     public void RealMoneyPackIsCreditedWhenTheStorePays()
     {
-        Camp c = City();
-        AddCategory("cat_packs");
-        AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
-        Engine.Frame();
+        Camp c = City(data: _ =>
+        {
+            AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
+        });
         UnityEngine.Purchasing.UnityPurchasing.StoreAnswersPaidForTests = true;
         c.IAP.InitializePurchasing();
 
@@ -155,9 +164,7 @@ public class FeatureTests : IDisposable
         Camp c = City();
         CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone = true;
         CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
-        GambleableDecos();
         SetAmount(TypeOfCurrency.Hard, 100);
-        Engine.Frame();
         c.CM.OpenAnimGamble();
         Assert.Equal("20", c.CM.Gambling.textPrice.text);
 
@@ -210,6 +217,42 @@ public class FeatureTests : IDisposable
         Assert.Equal(3, fm.Gift.Count);
     }
 
+    [Fact]
+    public void VisitingAFriendOnlineAsksTheServerForTheirCampingAndLoadsIt()
+    {
+        Camp c = City();
+        ServerEnd server = ServerEnd.Connect(c);
+        FriendsProfileManager.socialProfile = null;
+        FriendsManager fm = Friends(c);
+        Assert.True(server.Wait(TypeOfRequest.Social));
+        XMLStructure.Social social = new XMLStructure.Social { socialLvl = 1, socialInvitation = new List<string>(), players = new List<XMLStructure.Social.SocialPlayer>
+        {
+            new XMLStructure.Social.SocialPlayer { playerId = -1, facebookId = string.Empty, friendLvl = 50, nbStars = 5 },
+            new XMLStructure.Social.SocialPlayer { playerId = 7, facebookId = "fb7", friendLvl = 12, nbStars = 2 },
+        } };
+        server.Answer(TypeOfRequest.Social, NetManager.SerializeJSON(social));
+        Assert.True(server.Until(() => fm.FHM.friends.Count == 1));
+        fm.SignIn.Sign();
+        Assert.False(fm.SignIn.signTry);
+
+        fm.FHM.friends[0].Load();
+        Assert.True(server.Wait(TypeOfRequest.GetFriendMap, "fb7"));
+        Assert.True(server.Wait(TypeOfRequest.GetFriendBuildingInGrid, "fb7"));
+        Assert.True(server.Wait(TypeOfRequest.GetFriendHero, "fb7"));
+        CityBuilderGrid grid = XMLManager.OpenXml<CityBuilderGrid>("City Builder/XML/Social/RivalMap/fakeGrid");
+        server.Answer(TypeOfRequest.GetFriendMap, NetManager.SerializeJSON(grid));
+        for (int i = 0; i < grid.globalGrid.Count; i++)
+            server.Answer(TypeOfRequest.GetFriendBuildingInGrid, i + "@" + NetManager.SerializeJSON(
+                XMLManager.OpenXml<CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/Social/RivalMap/PlotBuilding" + i)));
+        server.Answer(TypeOfRequest.GetFriendHero, "hero_1@hat_1");
+        Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
+        Assert.Contains(fm.Plots[0].Buildings, b => b.name == "house_1");
+
+        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
+        Assert.True(server.Wait(TypeOfRequest.SocialCollect, "7@1"));
+        Assert.Equal(1, SocialPlayer(7).giftCollected);
+    }
+
     // ---- daily rewards, achievements -------------------------------------------------------
 
     static DailyCombo.Combo Combo => CityBuilderProfileManager.timers.dailyComboStatus;
@@ -229,6 +272,26 @@ public class FeatureTests : IDisposable
         Assert.Equal(550, Amount(TypeOfCurrency.Soft));
         Assert.True(Combo.status);
         Assert.False(c.CM.CBC.lCalendarDay[0].CollectBtn.interactable);
+    }
+
+    [Fact]
+    public void CalendarShowsTheServersDailyComboAndCollectingTellsTheServer()
+    {
+        Camp c = City(level: 2);
+        ServerEnd server = ServerEnd.Connect(c);
+        Child("Button", c.CM.loadingToFill.transform.parent.parent).AddComponent<Button>();
+        server.Client.GetData();
+        Combo.consecutiveDays = 1;
+        string rewards = string.Join("@", CityBuilderProfileManager.DailyRewards[0].Reward.rewards.Select(r => NetManager.SerializeJSON(r.reward)));
+
+        server.Answer(TypeOfRequest.DailyCombo, "0@0@1@" + rewards + "@1");
+        Assert.True(server.Until(() => c.CM.CBC.Day == 1));
+        Assert.True(c.CM.CBC.lCalendarDay[1].CollectBtn.interactable);
+        c.CM.CBC.lCalendarDay[1].Collect();
+
+        Assert.Equal(560, Amount(TypeOfCurrency.Soft));
+        Assert.True(server.Wait(TypeOfRequest.CreditCurrency, "0@60"));
+        Assert.True(server.Wait(TypeOfRequest.DailyCombo, "1"));
     }
 
     [Fact]
@@ -275,7 +338,6 @@ public class FeatureTests : IDisposable
         List<string> log = new List<string>();
         Application.LogCallback record = (m, st, t) => log.Add(m);
         Application.logMessageReceived += record;
-        Engine.Frame();
 
         c.CM.AM.NewFriend();
         c.CM.AM.DailyCombo(5);
@@ -326,7 +388,6 @@ public class FeatureTests : IDisposable
     public void ShopRefusesWhatThePlayerCannotPayAndSaysSo()
     {
         Camp c = City();
-        Engine.Frame();
         SetAmount(TypeOfCurrency.Soft, 100);
         c.Tile("cat_buildings", "sanitary").Buy();
         Assert.Equal(string.Empty, c.BM.BuildingToBuild);
@@ -347,10 +408,10 @@ public class FeatureTests : IDisposable
     [Fact]
     public void RealMoneyPackIsNotCreditedWhileTheStoreAnswersUnpaid()
     {
-        Camp c = City();
-        AddCategory("cat_packs");
-        AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
-        Engine.Frame();
+        Camp c = City(data: _ =>
+        {
+            AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
+        });
         c.IAP.InitializePurchasing();
 
         c.Tile("cat_packs", "pack_hc_s_250").Buy();
@@ -364,10 +425,8 @@ public class FeatureTests : IDisposable
         Camp c = City();
         CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone = true;
         CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
-        GambleableDecos();
         SetAmount(TypeOfCurrency.Hard, 100);
         SetAmount(TypeOfCurrency.FreeTicket, 1);
-        Engine.Frame();
         c.CM.OpenAnimGamble();
         Assert.Equal("0", c.CM.Gambling.textPrice.text);
 
@@ -444,8 +503,88 @@ public class FeatureTests : IDisposable
     // ---- the camping, as the scene holds it -------------------------------------------------
 
     /// <summary>
-    /// A new GameObject, inactive until Camp.Start so that inspector references are set before
-    /// Awake/OnEnable, as in a loaded scene.
+    /// The game server's end of the client's connection, played here: it listens where
+    /// PreloadAssets sends the client, keeps the requests the client sends and answers them. The
+    /// transport has one event queue for the process, so the client's own events are handed to it
+    /// here, its Update being off.
+    /// </summary>
+    class ServerEnd
+    {
+        public readonly List<NetworkLowAPI.Request> Requests = new List<NetworkLowAPI.Request>();
+        public Client Client;
+        int host, connection = -1;
+
+        /// <summary>
+        /// The city goes online: the client joins the scene and connects to this end.
+        /// </summary>
+        public static ServerEnd Connect(Camp c)
+        {
+            ServerEnd end = new ServerEnd();
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            c.Preload.SPort = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            c.Preload.SIP = "127.0.0.1";
+            ConnectionConfig config = new ConnectionConfig();
+            config.AddChannel(QosType.ReliableSequenced);
+            config.AddChannel(QosType.ReliableFragmented);
+            end.host = NetworkTransport.AddHost(new HostTopology(config, 10), c.Preload.SPort);
+            ProfileManager.offline = false;
+            GameObject g = Off("Client");
+            end.Client = g.AddComponent<Client>();
+            end.Client.enabled = false;
+            Add<FacebookManager>(Off("FacebookManager")).gameObject.SetActive(true);
+            g.SetActive(true);
+            Assert.True(end.Wait(TypeOfRequest.Version));
+            return end;
+        }
+
+        public void Pump()
+        {
+            byte[] buffer = new byte[1 << 16];
+            NetworkEventType e;
+            while ((e = NetworkTransport.Receive(out int hostId, out int connectionId, out int channelId, buffer, buffer.Length, out int size, out byte error)) != NetworkEventType.Nothing)
+            {
+                byte[] data = buffer.Take(size).ToArray();
+                if (hostId != host)
+                    Client.Receive(connectionId, channelId, hostId, size == 0 ? new byte[4] : data, e == NetworkEventType.ConnectEvent ? MsgType.Connect
+                        : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1);
+                else if (e == NetworkEventType.ConnectEvent)
+                    connection = connectionId;
+                else if (e == NetworkEventType.DataEvent)
+                {
+                    NetworkReader reader = new NetworkReader(data);
+                    reader.ReadInt16();
+                    reader.ReadInt16();
+                    NetworkLowAPI.Request r = new NetworkLowAPI.Request();
+                    r.Deserialize(reader);
+                    Requests.Add(r);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until the client has sent that request (with that data, when given).
+        /// </summary>
+        public bool Wait(TypeOfRequest id, string data = null) =>
+            Engine.RunUntil(() => { Pump(); return Requests.Exists(r => r.Id == id && (data == null || r.Data == data)); }, 5);
+
+        public bool Until(Func<bool> done) => Engine.RunUntil(() => { Pump(); return done(); }, 5);
+
+        public void Answer(TypeOfRequest id, string data)
+        {
+            NetworkWriter writer = new NetworkWriter();
+            writer.StartMessage(NetworkLowAPI.CampingMsgType.FromServer);
+            new NetworkLowAPI.Request(id, data).Serialize(writer);
+            writer.FinishMessage();
+            byte[] b = writer.ToArray();
+            NetworkTransport.Send(host, connection, b.Length > 1024 ? 1 : 0, b, b.Length, out byte error);
+        }
+    }
+
+    /// <summary>
+    /// A new GameObject of the scene; a root stays inactive until the scene is joined, so that
+    /// inspector references are set before Awake/OnEnable, as in a loaded scene.
     /// </summary>
     static GameObject Off(string name, Transform parent = null)
     {
@@ -559,9 +698,6 @@ public class FeatureTests : IDisposable
     static void Set(object o, string field, object value) =>
         o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
 
-    static object Get(object o, string field) =>
-        o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-
     static void SetStatic(Type t, string field, object value) =>
         t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 
@@ -572,23 +708,6 @@ public class FeatureTests : IDisposable
         LocalCurrency c = ProfileManager.currentCurrencies.listOfCurrency.Find(x => x.Id == id);
         if (c == null) ProfileManager.currentCurrencies.listOfCurrency.Add(new LocalCurrency(id, amount));
         else c.Amount = amount;
-    }
-
-    static void AddCategory(params string[] names)
-    {
-        foreach (string name in names)
-            CityBuilderProfileManager.ShopInterface.ShopCategory.Add(new CityBuilderShopInterface.CityBuilderCategory { Name = name,
-                filters = new List<CityBuilderShopInterface.CityBuilderCategory.Filter> { new CityBuilderShopInterface.CityBuilderCategory.Filter { Name = "subcat_all" } } });
-    }
-
-    /// <summary>
-    /// Decorations of every rating in the wheel, as the full shop has them (shop.xml has two).
-    /// </summary>
-    static void GambleableDecos()
-    {
-        for (int rating = 1; rating <= 5; rating++)
-            AddShopItem("deco_gamble_" + rating, "cat_decos", "subcat_all", TypeOfCurrency.Soft, 10, ShopItems.TypeOfItem.PermanentlyUnlock).Gambling =
-                new Item.GamblingInfo { gambleable = true, rating = rating };
     }
 
     static Item ShopItem(string id) => ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items.Find(x => x.Id == id);
@@ -629,9 +748,19 @@ public class FeatureTests : IDisposable
     /// The "city" scene's objects this area runs through, joined by their inspector references,
     /// with a player past the tutorial holding the new game's currencies.
     /// </summary>
-    static Camp City(int level = 10)
+    static Camp City(int level = 5, Action<Camp> data = null)
     {
         Camp c = new Camp();
+        Engine.Quit();
+        // Offline, as the start scene's profile manager sets it for the offline build.
+        ProfileManager.offline = true;
+        // The "city" scene is the active one; its objects follow.
+        SceneManager.Register("city", () => { });
+        SceneManager.LoadScene("city");
+        Engine.Frame();
+        // A new player: no save left by another run.
+        foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            File.Delete(save);
         // What outlives the scenes: services, localisation, audio, the preloaded prefabs.
         GameObject gpgs = Off("GPGS");
         Add<GPGSCenter>(Off("GPGSCenter", gpgs.transform));
@@ -670,6 +799,9 @@ public class FeatureTests : IDisposable
         c.CBPM = Add<CityBuilderProfileManager>(Off("ProfileManager"));
         c.CBPM.tutoManager = c.Tuto;
         c.CBPM.OfflineMode = true;
+        c.CBPM.EmergencyBehaviour = Add<Emergency>(Off("Emergency", c.CBPM.transform));
+        c.CBPM.EmergencyBehaviour.Timers = c.CBPM.EmergencyBehaviour.gameObject.AddComponent<CityBuilderTimer>();
+        c.CBPM.EmergencyBehaviour.CBManager = c.CM;
 
         GameObject shop = Off("ClassicShop");
         shop.AddComponent<RectTransform>();
@@ -777,7 +909,7 @@ public class FeatureTests : IDisposable
         SetStatic(typeof(IAPManager), "m_StoreExtensionProvider", null);
 
         // The prefabs, as PreloadAssets holds them once loaded.
-        List<GameObject> prefabs = XMLManager.OpenXml<CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings.Select(BuildingPrefab).ToList();
+        List<GameObject> prefabs = XMLManager.OpenXml<CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings.Where(b => buildingTypes.ContainsKey(b.CurrentType)).Select(BuildingPrefab).ToList();
         GameObject scaffold = Prefab("Scaffold");
         Child("mesh", scaffold.transform).AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
         prefabs.Add(scaffold);
@@ -800,9 +932,29 @@ public class FeatureTests : IDisposable
         Child("Text", Child("Header", catArch.transform).AddComponent<Image>().transform).AddComponent<Text>();
         prefabs.Add(catArch);
         prefabs.Add(Prefab("item_arch").Also(x => Add<ShopItem>(x)));
+        // The heroes' prefab and their models.
+        GameObject hero = Prefab("Hero");
+        hero.AddComponent<UnitV2>();
+        hero.AddComponent<CityBuilderTaskInGame>();
+        hero.AddComponent<CityBuilderHero>().timer = hero.AddComponent<CityBuilderTimer>();
+        c.CM.BuilderHerosManager.heroPrefab = hero;
+        foreach (HerosModel.HeroModel model in XMLManager.OpenXml<HerosModel>("City Builder/XML/Heros").listHero)
+        {
+            GameObject body = Prefab(model.model);
+            body.AddComponent<SkinnedMeshRenderer>();
+            body.AddComponent<Animator>();
+            Add<CityBuilderRefHead>(body);
+            c.CM.BuilderHerosManager.Models.Add(body);
+            c.CM.BuilderHerosManager.Textures.Add(new Texture2D { name = model.texture.ToLower() });
+        }
+        c.CM.BuilderHerosManager.Spawn = Child("Spawn", c.CM.Plots[0].transform);
+        c.CM.BuilderHerosManager.CBM = c.CM;
+        c.CM.BuilderHerosManager.Context = c.CM.Context;
+        c.CM.BuilderHerosManager.CBIH = Add<CityBuilderInterfaceHeros>(Off("InterfaceHeros", hud.transform));
+        c.CM.BuilderHerosManager.CBIH.herosManager = c.CM.BuilderHerosManager;
         foreach (KeyValuePair<string, Action<GameObject>> asset in Scenes.FriendsAssets)
             prefabs.Add(Prefab(asset.Key).Also(asset.Value));
-        foreach (GameObject prefab in prefabs)
+        foreach (GameObject prefab in prefabs.Append(hero))
             foreach (MonoBehaviour b in prefab.transform.GetComponents<MonoBehaviour>())
                 Wire(b, prefab.transform);
         Set(c.Preload, "loaded", prefabs);
@@ -823,12 +975,13 @@ public class FeatureTests : IDisposable
         CityBuilderProfileManager.currentInventory.InventoryItem.Clear();
         foreach (LocalCurrency lc in ProfileManager.currentCurrencies.listOfCurrency)
             lc.Amount = lc.Id == TypeOfCurrency.Soft ? 500 : lc.Id == TypeOfCurrency.Hard ? 20 : 0;
+        CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow;
+        data?.Invoke(c);
+        // The game center answers (sign-in fails) and the save is processed: heroes, map, calendar.
+        Assert.True(Engine.RunUntil(() => c.CM.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 5));
         // The energy cap a camping with its mini-game buildings has.
         c.CM.MaxEnergy = 30;
         c.CM.SetEnergy.RefreshLabel();
-        foreach (PlotManager plot in c.CM.Plots)
-            plot.LoadMap();
-        c.CM.CurrentGamePhase = CityBuilderManager.GamePhase.Play;
         return c;
     }
 }

@@ -15,7 +15,7 @@ using static XMLStructure.Currencies;
 public class MiniGameTests
 {
     // What the camping leaves to a mini game: its singletons, the saved profiles and currencies.
-    static void Camping(int energy, int soft = 0)
+    static void Camping(int energy)
     {
         Engine.Quit();
         Time.timeScale = 1;
@@ -38,7 +38,7 @@ public class MiniGameTests
         CityBuilderProfileManager.miniGolfProfile = new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
             MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended };
         Currencies c = new Currencies { maxEnergy = 30 };
-        c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Soft, soft));
+        c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Soft, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Hard, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Energy, energy));
         XMLManager.SaveXml(Application.persistentDataPath, "Currencies", c);
@@ -501,7 +501,9 @@ public class MiniGameTests
             Callback(gm.loader.transform.Find("End").GetComponent<MiniGolfDetectEnd>(), "OnTriggerEnter", gm.Ball.GetComponent<Collider>());
         else
             gm.Ball.transform.position = stop.Value;
+        Time.timeScale = 10;
         Assert.True(Engine.RunUntil(() => gm.CurrentGamePhase != MiniGolfManager.GamePhase.OnMovePhase, 2));
+        Time.timeScale = 1;
     }
 
     static void Holed(MiniGolfManager gm, int shots)
@@ -515,7 +517,6 @@ public class MiniGameTests
     public void MiniGolfTrackIsHoledCountedAndPaidByItsStarRows()
     {
         Camping(energy: 10);
-        Time.timeScale = 10;
         MiniGolfManager gm = Golf(1);
         Assert.Equal(6, Amount(TypeOfCurrency.Energy));
         Assert.Equal("track_01", gm.loader.Track.name);
@@ -550,7 +551,6 @@ public class MiniGameTests
     public void MiniGolfShotOutOfTheAreaIsReplayedAndTheRoundIsLostAtTheShotLimit()
     {
         Camping(energy: 10);
-        Time.timeScale = 10;
         MiniGolfManager gm = Golf(1);
         Shot(gm, gm.Ball.transform.position + new Vector3(0, 0, 2));
         Vector3 from = gm.Ball.transform.position;
@@ -577,7 +577,6 @@ public class MiniGameTests
     public void MiniGolfPowerUpsAimMagnetAndReShotSpendTheirCount()
     {
         Camping(energy: 10);
-        Time.timeScale = 10;
         MiniGolfManager gm = Golf(1);
         Transform canvas = gm.loader.PowerUpCanvas.transform;
         PowerUpAim aim = Find<PowerUpAim>("aim");

@@ -1,4 +1,5 @@
-// Stands in for UnityEngine.Application, SystemInfo, Screen and the platform enums, plus the Android bridge (which answers nothing here).
+// Stands in for UnityEngine.Application, SystemInfo, Screen and the platform enums, plus the Android bridge (no Java runs here:
+// only the storage-path plugin answers, with this machine's data folder, where the app's storage is).
 using System;
 using System.IO;
 
@@ -61,13 +62,15 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
+        protected string className;
         public T GetStatic<T>(string fieldName) => default;
-        public T CallStatic<T>(string methodName, params object[] args) => default;
+        public T CallStatic<T>(string methodName, params object[] args) =>
+            className != null && className.EndsWith(".Storage") && methodName.EndsWith("StoragePath") ? (T)(object)Application.persistentDataPath : default;
         public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) { }
+        public AndroidJavaClass(string className) { this.className = className; }
     }
 }

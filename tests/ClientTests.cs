@@ -1,0 +1,179 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using IXSARIA.Server;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Windows;
+using Xunit;
+using static XMLStructure;
+
+/// <summary>
+/// The client program's scenes as `host client` builds them: the licence, then the camping loaded
+/// from the local save offline, or from a game server (with its master, in this process) online.
+/// </summary>
+public class ClientTests : IDisposable
+{
+    static readonly int ServerPort = FreePort(), MasterPort = FreePort();
+
+    // The transport's events are handed out by Pump (one queue for the whole process).
+    class PumpedServer : Server
+    {
+        protected override void Awake()
+        {
+            _PortMasterServer = MasterPort;
+            UseDB = true;
+            base.Awake();
+        }
+
+        protected override void Update()
+        {
+            bool started = _isStarted;
+            _isStarted = false;
+            base.Update();
+            _isStarted = started;
+        }
+
+        public bool Owns(int host)
+        {
+            return host == m_GenericHostId || host == m_MasterServerHostId;
+        }
+    }
+
+    class PumpedMaster : MasterServer
+    {
+        protected override void Awake()
+        {
+            _PortMasterServer = MasterPort;
+            base.Awake();
+        }
+
+        protected override void Update()
+        {
+            _isStarted = false;
+            base.Update();
+            _isStarted = true;
+        }
+    }
+
+    static readonly FieldInfo Started = typeof(NetworkLowAPI).GetField("_isStarted", BindingFlags.NonPublic | BindingFlags.Instance);
+    static readonly FieldInfo HostId = typeof(NetworkLowAPI).GetField("m_GenericHostId", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    public ClientTests()
+    {
+        Engine.Quit();
+        NetworkTransport.Shutdown();
+        Scenes.Register("client");
+    }
+
+    public void Dispose()
+    {
+        Engine.Quit();
+        NetworkTransport.Shutdown();
+        ProfileManager.offline = true;
+        Scenes.Offline = false;
+        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            System.IO.File.Delete(save);
+    }
+
+    [Fact]
+    public void LicenceHoldsTheStartUntilAcceptedThenTheLocalSaveLoadsOffline()
+    {
+        PlayerPrefs.SetInt("CLUF", 0);
+        string path = Application.persistentDataPath;
+        XMLManager.SaveXml(path, "Currencies", new Currencies { listOfCurrency = { new Currencies.LocalCurrency(Currencies.TypeOfCurrency.Soft, 1234) } });
+        XMLManager.SaveXml(path, "CityBuilderInventory", new CityBuilderInventory { InventoryItem = new List<CityBuilderInventory.Item> { new CityBuilderInventory.Item { Name = "house_1", Lvl = 1, Quantity = 3 } } });
+        XMLManager.SaveXml(path, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = 3, currentStepTuto = 100, heros = new List<HeroSave>() } });
+        Scenes.Offline = true;
+        SceneManager.LoadScene("start");
+        Engine.Frame();
+        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TimeToHideWELRANIX = 0.1f;
+
+        Assert.False(Engine.RunUntil(() => SceneManager.GetActiveScene().name != "start", 1));
+        GameObject.Find("CLUFHolder").transform.Find("Accept").GetComponent<Button>().onClick.Invoke();
+        CityBuilderManager cbm = null;
+        Assert.True(Engine.RunUntil(() => (cbm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cbm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 20));
+
+        Assert.True(CityBuilderProfileManager.SaveHasBeenProcessed);
+        Assert.Equal(3, CityBuilderProfileManager.PlayerSave.player.levelCamping);
+        Assert.Equal(1234, ProfileManager.GetCurrencyAmount(Currencies.TypeOfCurrency.Soft));
+        Assert.Equal(3, CityBuilderProfileManager.GetQuantityItem("house_1", 1));
+        Assert.Equal("relic_reception", cbm.relic_reception.BuildingData.ID);
+        Assert.Equal("hero_1", cbm.BuilderHerosManager.Heros.Single().Name);
+    }
+
+    [Fact]
+    public void PlayPressedAnswersTheLoadingQueueAndLoadsTheServersCamping()
+    {
+        // A new player: this device's profile from an earlier run is dropped.
+        DatabaseManager.DeleteRequest(DatabaseManager.DataBase.GameBase, "Player", "Hardware_Id = '" + SystemInfo.deviceUniqueIdentifier + "'");
+        // The servers first, none of them NetManager's instance, which the client is in its program.
+        ProfileManager.offline = true;
+        PumpedServer server = new GameObject("Server", typeof(PumpedServer)).GetComponent<PumpedServer>();
+        MasterServer master = new GameObject("MasterServer", typeof(PumpedMaster)).GetComponent<MasterServer>();
+        typeof(NetManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        UnityEngine.Object.DontDestroyOnLoad(server);
+        UnityEngine.Object.DontDestroyOnLoad(master);
+        master.StartServer();
+        ConsoleInput.Call(server, "StartClientOnPort " + ServerPort);
+        Pump(() => master.FindInstance("127.0.0.1", (uint)ServerPort).Count > 0, server, master);
+
+        // What the master answered, handed over as ClientMasterServer does in "fakeMenu", to a
+        // client without city data yet, as in a new process.
+        CityBuilderProfileManager.globalBuildingInGrid = null;
+        SceneManager.LoadScene("fakeMenu");
+        Engine.Frame();
+        PreloadAssets.Instance.SIP = "127.0.0.1";
+        PreloadAssets.Instance.SPort = ServerPort;
+        Client client = null;
+        Pump(() => (client = NetManager.Instance as Client) != null && client.IsServerAvailable, server, master);
+        GameObject.Find("CanvasLoading").transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        Pump(() => client.CBM != null && client.CBM.CurrentGamePhase == CityBuilderManager.GamePhase.Play && CityBuilderProfileManager.SaveHasBeenProcessed, server, master);
+
+        Server.PlayerProfile profile = ((IDictionary)typeof(Server).GetField("networkMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Values.Cast<Server.PlayerProfile>().Single();
+        Assert.Equal(profile.PlayerSave.player.levelCamping, CityBuilderProfileManager.PlayerSave.player.levelCamping);
+        Assert.Equal(profile.buildings.ListPlotBuilding.Select(p => p.ListBuilding.Count), client.CBM.Plots.Select(p => p.Buildings.Count));
+        Assert.All(client.CBM.Plots, p => Assert.True(p.AlreadyLoad));
+        Assert.NotEmpty(client.CBM.BuilderHerosManager.Heros);
+    }
+
+    /// <summary>
+    /// Runs frames, handing each transport event to the one whose host it is for; the client,
+    /// once there, reads none itself.
+    /// </summary>
+    static void Pump(Func<bool> done, PumpedServer server, MasterServer master)
+    {
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Client c = NetManager.Instance as Client;
+            if (c != null)
+                Started.SetValue(c, false);
+            NetworkEventType e;
+            // A fresh buffer for each event, as NetworkLowAPI.Update reads one: a Ping has no body.
+            byte[] buffer;
+            while ((e = NetworkTransport.Receive(out int host, out int conn, out int channel, buffer = new byte[65536], 65536, out int size, out byte error)) != NetworkEventType.Nothing)
+            {
+                short type = e == NetworkEventType.ConnectEvent ? MsgType.Connect : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1;
+                NetworkLowAPI to = c != null && host == (int)HostId.GetValue(c) ? c : server.Owns(host) ? server : master;
+                to.Receive(conn, channel, host, buffer, type);
+            }
+            return done();
+        }, 60));
+    }
+
+    static int FreePort()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
