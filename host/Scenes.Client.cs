@@ -130,8 +130,29 @@ public static partial class Scenes
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
+        // The level-up popup, its level and medal.
+        CityBuilderPopupLvlUp levelUp = Off(scene, "PopupLvlUp", null).AddComponent<CityBuilderPopupLvlUp>();
+        levelUp.UILevel = Ui(levelUp.transform, "level", typeof(Text)).GetComponent<Text>();
+        levelUp.picMedal = Ui(levelUp.transform, "medal", typeof(Image)).GetComponent<Image>();
+        levelUp.dial = dial;
+        profile.popupLevelUp = levelUp;
         CityBuilderCalendar calendar = Off(scene, "Calendar", null).AddComponent<CityBuilderCalendar>();
         ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
+        // The buildings' and heroes' menu: its title, its help button and its five action buttons.
+        context.Label = Child(context.transform, "Title").AddComponent<MiniGolfSetLabel>();
+        context.sLD = Child(context.transform, "ShopLoadData").AddComponent<ShopLoadData>();
+        Ui(context.transform, "holder/title/btn_help/on");
+        Ui(context.transform, "holder/title/btn_help/off");
+        Plain(context, context.transform);
+        for (int i = 0; i < 5; i++)
+        {
+            ContextualAction.CA_CallBacks cb = new ContextualAction.CA_CallBacks();
+            Plain(cb, Child(context.transform, "Action" + i).transform);
+            Child(cb.button.transform, "Image").AddComponent<Image>();
+            Child(cb.button.transform, "Action").AddComponent<Text>();
+            cb.price.AddComponent<Text>();
+            context.CallBacks.Add(cb);
+        }
         // The shop builds its pools, then hides itself; the architect's shop is closed until opened.
         GameObject shopPanel = Off(scene, "Shop", null);
         shopPanel.AddComponent<RectTransform>();
@@ -166,6 +187,11 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        cbm.CurrentCameraHolder = Off(scene, "Main Camera", null).AddComponent<CityBuilderCamera>();
+        cbm.Handler = cbm.CurrentCameraHolder.gameObject.AddComponent<CityBuilderHandler>();
+        cbm.CurrentCameraHolder.refHandler = cbm.Handler;
+        cbm.Handler.CameraHolder = cbm.CurrentCameraHolder;
+        cbm.Handler.refCityBuilderManager = cbm;
 
         GameObject map = Off(scene, "Map", null);
         for (int i = 1; i <= 6; i++)
@@ -189,6 +215,16 @@ public static partial class Scenes
             plot.BManager = buildings;
             plot.CBManager = cbm;
             cbm.Plots.Add(plot);
+        }
+        // The A* links between neighbouring plots: a cell each side of their border, mid-way along
+        // it; a link's exit is the neighbour's link's enter.
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject a = Off(scene, "Link" + (i + 1) + "-" + (i + 2), map.transform), b = Off(scene, "Link" + (i + 2) + "-" + (i + 1), map.transform);
+            a.transform.position = new Vector3(-CityBuilderProfileManager.GridSize * (i + 1) + 0.5f, 0, CityBuilderProfileManager.GridSize / 2 + 0.5f);
+            b.transform.position = a.transform.position + Vector3.left;
+            cbm.Plots[i].linkAstars.Add(new PlotManager.LinkAstars { direction = PlotManager.Direction.left, plot = cbm.Plots[i + 1], enter = a, exit = b, nextRequest = cbm.Plots[i + 1].myPathRequest });
+            cbm.Plots[i + 1].linkAstars.Add(new PlotManager.LinkAstars { direction = PlotManager.Direction.right, plot = cbm.Plots[i], enter = b, exit = a, nextRequest = cbm.Plots[i].myPathRequest });
         }
 
         heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();

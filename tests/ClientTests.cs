@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using IXSARIA.Server;
 using UnityEngine;
@@ -18,68 +16,16 @@ using static XMLStructure;
 /// The client program's scenes as `host client` builds them: the licence, then the camping loaded
 /// from the local save offline, or from a game server (with its master, in this process) online.
 /// </summary>
-public class ClientTests : IDisposable
+public class ClientTests
 {
-    static readonly int ServerPort = FreePort(), MasterPort = FreePort();
-
-    // The transport's events are handed out by Pump (one queue for the whole process).
-    class PumpedServer : Server
-    {
-        protected override void Awake()
-        {
-            _PortMasterServer = MasterPort;
-            UseDB = true;
-            base.Awake();
-        }
-
-        protected override void Update()
-        {
-            bool started = _isStarted;
-            _isStarted = false;
-            base.Update();
-            _isStarted = started;
-        }
-
-        public bool Owns(int host)
-        {
-            return host == m_GenericHostId || host == m_MasterServerHostId;
-        }
-    }
-
-    class PumpedMaster : MasterServer
-    {
-        protected override void Awake()
-        {
-            _PortMasterServer = MasterPort;
-            base.Awake();
-        }
-
-        protected override void Update()
-        {
-            _isStarted = false;
-            base.Update();
-            _isStarted = true;
-        }
-    }
+    static readonly int ServerPort = Pumped.FreePort();
 
     static readonly FieldInfo Started = typeof(NetworkLowAPI).GetField("_isStarted", BindingFlags.NonPublic | BindingFlags.Instance);
     static readonly FieldInfo HostId = typeof(NetworkLowAPI).GetField("m_GenericHostId", BindingFlags.NonPublic | BindingFlags.Instance);
 
     public ClientTests()
     {
-        Engine.Quit();
-        NetworkTransport.Shutdown();
         Scenes.Register("client");
-    }
-
-    public void Dispose()
-    {
-        Engine.Quit();
-        NetworkTransport.Shutdown();
-        ProfileManager.offline = true;
-        Scenes.Offline = false;
-        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
-            System.IO.File.Delete(save);
     }
 
     [Fact]
@@ -116,8 +62,8 @@ public class ClientTests : IDisposable
         DatabaseManager.DeleteRequest(DatabaseManager.DataBase.GameBase, "Player", "Hardware_Id = '" + SystemInfo.deviceUniqueIdentifier + "'");
         // The servers first, none of them NetManager's instance, which the client is in its program.
         ProfileManager.offline = true;
-        PumpedServer server = new GameObject("Server", typeof(PumpedServer)).GetComponent<PumpedServer>();
-        MasterServer master = new GameObject("MasterServer", typeof(PumpedMaster)).GetComponent<MasterServer>();
+        Pumped.Server server = new GameObject("Server", typeof(Pumped.Server)).GetComponent<Pumped.Server>();
+        MasterServer master = new GameObject("MasterServer", typeof(Pumped.Master)).GetComponent<MasterServer>();
         typeof(NetManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         UnityEngine.Object.DontDestroyOnLoad(server);
         UnityEngine.Object.DontDestroyOnLoad(master);
@@ -148,7 +94,7 @@ public class ClientTests : IDisposable
     /// Runs frames, handing each transport event to the one whose host it is for; the client,
     /// once there, reads none itself.
     /// </summary>
-    static void Pump(Func<bool> done, PumpedServer server, MasterServer master)
+    static void Pump(Func<bool> done, Pumped.Server server, MasterServer master)
     {
         Assert.True(Engine.RunUntil(() =>
         {
@@ -163,17 +109,12 @@ public class ClientTests : IDisposable
                 short type = e == NetworkEventType.ConnectEvent ? MsgType.Connect : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1;
                 NetworkLowAPI to = c != null && host == (int)HostId.GetValue(c) ? c : server.Owns(host) ? server : master;
                 to.Receive(conn, channel, host, buffer, type);
+                // The client reads one event per frame, as its Update does: its Update, which acts
+                // on what it read (the city's references once connected), runs before the next.
+                if (to == c)
+                    break;
             }
             return done();
         }, 60));
-    }
-
-    static int FreePort()
-    {
-        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

@@ -17,18 +17,8 @@ using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 /// The camping's shop, gambling, social, daily rewards and achievements, driven through their
 /// handlers as the UI calls them, offline, in a camping joined as the "city" scene joins it.
 /// </summary>
-public class FeatureTests : IDisposable
+public class FeatureTests
 {
-    public void Dispose()
-    {
-        ProfileManager.offline = true;
-        Engine.Quit();
-        NetworkTransport.Shutdown();
-        foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
-            File.Delete(save);
-        UnityEngine.Purchasing.UnityPurchasing.StoreAnswersPaidForTests = false;
-    }
-
     // ---- shop -----------------------------------------------------------------------------
 
     [Fact]

@@ -11,34 +11,13 @@ using Windows;
 using Xunit;
 using static NetworkLowAPI.Request;
 
-public class MasterServerTests : IDisposable
+public class MasterServerTests
 {
-    // Off the master program's port, so that a running master doesn't meet these tests.
-    const int MasterPort = 17075;
-
-    // The master's frames still send placed players their server (its Update), but the transport's
-    // events, one queue for the whole process, are handed out by Pump to the role whose host they reach.
-    class PumpedMaster : MasterServer
-    {
-        protected override void Awake()
-        {
-            _PortMasterServer = MasterPort;
-            base.Awake();
-        }
-
-        protected override void Update()
-        {
-            _isStarted = false;
-            base.Update();
-            _isStarted = true;
-        }
-    }
-
     class PortedClient : ClientMasterServer
     {
         protected override void Awake()
         {
-            _PortMasterServer = MasterPort;
+            _PortMasterServer = Pumped.MasterPort;
             base.Awake();
         }
     }
@@ -50,19 +29,13 @@ public class MasterServerTests : IDisposable
 
     public MasterServerTests()
     {
-        Engine.Quit();
-        NetworkTransport.Shutdown();
-        master = new GameObject("MasterServer", typeof(PumpedMaster)).GetComponent<MasterServer>();
+        // The master's frames still send placed players their server (its Update), but the
+        // transport's events are handed out by Pump to the role whose host they reach.
+        master = new GameObject("MasterServer", typeof(Pumped.Master)).GetComponent<MasterServer>();
         // The clients of this process must not meet the master as NetManager's instance.
         ProfileManager.offline = true;
         master.StartServer();
         roles[(int)HostId.GetValue(master)] = master;
-    }
-
-    public void Dispose()
-    {
-        Engine.Quit();
-        NetworkTransport.Shutdown();
     }
 
     List<string> Received(int host, TypeOfRequest id)
@@ -111,7 +84,7 @@ public class MasterServerTests : IDisposable
     int GameServer(uint port, uint capacity)
     {
         int host = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 10), 0);
-        NetworkTransport.Connect(host, "127.0.0.1", MasterPort, 0, out byte error);
+        NetworkTransport.Connect(host, "127.0.0.1", Pumped.MasterPort, 0, out byte error);
         Pump(() => Received(host, TypeOfRequest.Connection).Count == 1);
         Send(host, TypeOfRequest.ServerData, "127.0.0.1@" + port + "@" + capacity);
         Pump(() => master.FindInstance("127.0.0.1", port).Count == 200);

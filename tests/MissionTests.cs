@@ -11,16 +11,8 @@ using static XMLStructure;
 /// The area-purchase quest: its locked area's level, read from the shipped missions and buildings,
 /// and its click once the player reaches it, in the camping that `host client` builds offline.
 /// </summary>
-public class MissionTests : IDisposable
+public class MissionTests
 {
-    public void Dispose()
-    {
-        Engine.Quit();
-        Scenes.Offline = false;
-        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
-            System.IO.File.Delete(save);
-    }
-
     static int Plot2UnlockLevel() =>
         XMLManager.OpenXml<CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings.Single(b => b.Name == "plot_2").BuildingsEvolutionSettings[0].UnlockLvl;
 

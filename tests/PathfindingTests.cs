@@ -72,4 +72,53 @@ public class PathfindingTests
         Assert.True(path.Count(p => grid.NodeFromWorldPoint(p) == grid.NodeFromWorldPoint(Cell(1, (int)p.z))) >= 9);
         Engine.Quit();
     }
+
+    // The hero is sent as a leisure building's Start sends it (StartActivity); the path it then
+    // walks must cross only free cells of the plots it goes through, and it must get there.
+    static void Walk(CityBuilderManager cm, CityBuilderHero hero, Building target)
+    {
+        hero.myHeroSave.busy = false;
+        Assert.Equal(1, hero.myTaskManager.StartActivity(target.transform.position, 1));
+        System.Reflection.FieldInfo walked = typeof(UnitV2).GetField("path", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Vector3[] path = null;
+        Assert.True(Engine.RunUntil(() => (path = (Vector3[])walked.GetValue(hero.myUnit)).Length > 0, 5));
+        foreach (Vector3 p in path.Skip(1).SkipLast(1))
+            Assert.True(cm.Plots.First(plot => plot.PosIsInThisPlot(p)).MyGrid.NodeFromWorldPoint(p).walkable, p + " is taken");
+        Assert.True(Engine.RunUntil(() => hero.myUnit.pathEnd, 30));
+        Assert.True(Vector3.Distance(hero.transform.position, target.transform.position) < 1);
+    }
+
+    [Fact]
+    public void HeroWalksToABuildingOnItsPlotAndOnAnother()
+    {
+        Engine.Quit();
+        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            System.IO.File.Delete(save);
+        Scenes.Register("client");
+        PlayerPrefs.SetInt("CLUF", 1);
+        Scenes.Offline = true;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("start");
+        Engine.Frame();
+        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TF1Holder.SetActive(false);
+        CityBuilderManager cm = null;
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        // The first frames of play restore the heroes' saved tasks.
+        Engine.RunUntil(() => false, 1);
+        CityBuilderHero hero = cm.BuilderHerosManager.Heros[0];
+        Building rock = cm.Plots[1].Buildings.Single();
+
+        // The hero spawns on the relic, whose 2x2 cells fill Plot1's corner so that A* can't leave
+        // them: it is put on free cells, then sent on its plot (Plot2) and from Plot1 to Plot2.
+        hero.transform.parent = cm.Plots[1].transform.Find("Character");
+        hero.transform.position = cm.Plots[1].transform.position + Cell(10, 10);
+        Walk(cm, hero, rock);
+
+        hero.transform.parent = cm.Plots[0].transform.Find("Character");
+        hero.transform.position = Cell(10, 10);
+        Walk(cm, hero, rock);
+        Assert.Equal(cm.Plots[1].transform, hero.transform.parent.parent);
+        Scenes.Offline = false;
+        Engine.Quit();
+    }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using IXSARIA.Server;
@@ -15,52 +13,12 @@ using Q = NetworkLowAPI.Request.TypeOfRequest;
 
 public class ServerTests : IDisposable
 {
-    // Free ports, off the programs' ones, so that no running server or master meets these tests.
-    static readonly int ServerPort = FreePort(), MasterPort = FreePort();
-
-    // The server scene's Server, on the database, started as typed; its frames run its tasks and
-    // coroutines while Pump hands it the transport's events (one queue for the whole process).
-    class PumpedServer : Server
-    {
-        protected override void Awake()
-        {
-            _PortMasterServer = MasterPort;
-            UseDB = true;
-            base.Awake();
-        }
-
-        protected override void Update()
-        {
-            bool started = _isStarted;
-            _isStarted = false;
-            base.Update();
-            _isStarted = started;
-        }
-
-        public bool Owns(int host)
-        {
-            return host == m_GenericHostId || host == m_MasterServerHostId;
-        }
-    }
-
-    class PumpedMaster : MasterServer
-    {
-        protected override void Awake()
-        {
-            _PortMasterServer = MasterPort;
-            base.Awake();
-        }
-
-        protected override void Update()
-        {
-            _isStarted = false;
-            base.Update();
-            _isStarted = true;
-        }
-    }
+    static readonly int ServerPort = Pumped.FreePort();
 
     static readonly FieldInfo NetworkMap = typeof(Server).GetField("networkMap", BindingFlags.NonPublic | BindingFlags.Instance);
-    readonly PumpedServer server;
+    // The server scene's Server, on the database, started as typed; its frames run its tasks and
+    // coroutines while Pump hands it the transport's events.
+    readonly Pumped.Server server;
     readonly MasterServer master;
     readonly List<string> logs = new List<string>();
     readonly List<NetworkLowAPI.Request> answers = new List<NetworkLowAPI.Request>();
@@ -69,13 +27,10 @@ public class ServerTests : IDisposable
 
     public ServerTests()
     {
-        Engine.Quit();
-        NetworkTransport.Shutdown();
-        ProfileManager.offline = true;
         Application.logMessageReceived += OnLog;
         // The server first: the master, NetManager's instance in its own program, must not meet it as one.
-        server = new GameObject("Server", typeof(PumpedServer)).GetComponent<PumpedServer>();
-        master = new GameObject("MasterServer", typeof(PumpedMaster)).GetComponent<MasterServer>();
+        server = new GameObject("Server", typeof(Pumped.Server)).GetComponent<Pumped.Server>();
+        master = new GameObject("MasterServer", typeof(Pumped.Master)).GetComponent<MasterServer>();
         master.StartServer();
         ConsoleInput.Call(server, "StartClientOnPort " + ServerPort);
         Pump(() => master.FindInstance("127.0.0.1", (uint)ServerPort).Count == 200);
@@ -84,8 +39,6 @@ public class ServerTests : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;
-        Engine.Quit();
-        NetworkTransport.Shutdown();
     }
 
     void OnLog(string text, string stack, LogType type)
@@ -182,15 +135,6 @@ public class ServerTests : IDisposable
     static string Column(string column, string table, string hardwareId)
     {
         return DatabaseManager.SelectRequest(DatabaseManager.DataBase.GameBase, column, "Player p JOIN " + table + " t ON t.Player_Id = p.Id", false, "p.Hardware_Id = '" + hardwareId + "'")[0];
-    }
-
-    static int FreePort()
-    {
-        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     static string NewId()

@@ -23,7 +23,6 @@ public class ToolTests : IDisposable
     static string shipped, project = Path.Combine(AppContext.BaseDirectory, "project");
     readonly string cwd = Directory.GetCurrentDirectory();
     readonly Currencies wallet = ProfileManager.currentCurrencies;
-    readonly bool offline = ProfileManager.offline;
 
     [ModuleInitializer]
     internal static void PointResourcesAtCopy()
@@ -50,11 +49,9 @@ public class ToolTests : IDisposable
 
     public void Dispose()
     {
-        Engine.Quit();
         Directory.SetCurrentDirectory(cwd);
         CopyShipped();
         ProfileManager.currentCurrencies = wallet;
-        ProfileManager.offline = offline;
     }
 
     static string Xml(object o)

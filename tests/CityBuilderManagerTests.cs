@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static XMLStructure.Currencies;
+
+/// <summary>
+/// The camping's controller in the offline "city" scene that `host client offline` builds.
+/// </summary>
+public class CityBuilderManagerTests : IDisposable
+{
+    public void Dispose()
+    {
+        Engine.Quit();
+        Scenes.Offline = false;
+        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            System.IO.File.Delete(save);
+    }
+
+    static CityBuilderManager LoadedCamping()
+    {
+        Engine.Quit();
+        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            System.IO.File.Delete(save);
+        Scenes.Register("client");
+        PlayerPrefs.SetInt("CLUF", 1);
+        Scenes.Offline = true;
+        SceneManager.LoadScene("start");
+        Engine.Frame();
+        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TF1Holder.SetActive(false);
+        CityBuilderManager cm = null;
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        return cm;
+    }
+
+    static RaycastHit HitAt(Vector3 point)
+    {
+        object hit = new RaycastHit();
+        typeof(RaycastHit).GetProperty("point").SetValue(hit, point);
+        return (RaycastHit)hit;
+    }
+
+    [Fact]
+    public void MapLoadsThenCurrenciesXpAndClicksGoThroughTheController()
+    {
+        CityBuilderManager cm = LoadedCamping();
+        Assert.False(cm.loadingMapInProgress);
+        Assert.Equal(6, cm.Plots.Count);
+        Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "relic_reception");
+
+        // A debit beyond what the player has is refused; one within it is taken.
+        int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value;
+        Assert.False(cm.DebitCurrencyCB(TypeOfCurrency.Soft, soft + 1));
+        Assert.Equal(soft, ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft));
+        Assert.True(cm.DebitCurrencyCB(TypeOfCurrency.Soft, 10));
+        Assert.Equal(soft - 10, ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft));
+
+        int level = CityBuilderProfileManager.GetLevelCamping();
+        cm.SetXPCampingCB(100000);
+        Assert.True(CityBuilderProfileManager.GetLevelCamping() > level);
+
+        // A click on the relic selects it while playing, and only places while building.
+        Building relic = cm.Plots[0].Buildings.First(b => b.BuildingSettings.Name == "relic_reception");
+        Vector3 onRelic = relic.transform.position + new Vector3(-0.5f, 0, 0.5f);
+        GameObject focus;
+        cm.ClickUp(HitAt(onRelic), out focus);
+        Assert.Equal(relic.gameObject, focus);
+        cm.CurrentGamePhase = CityBuilderManager.GamePhase.Build;
+        Assert.False(cm.ClickUp(HitAt(onRelic), out focus));
+        Assert.Null(focus);
+    }
+}
