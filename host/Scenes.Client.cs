@@ -168,6 +168,10 @@ public static partial class Scenes
         scene.Remove(archiPanel);
         ShopManager archi = archiPanel.AddComponent<ShopManager>();
         BuildingManager buildings = Off(scene, "BuildingManager", null).AddComponent<BuildingManager>();
+        // The placement preview holds its mesh under its first child, over its ground footprint.
+        Plain(buildings, buildings.transform);
+        Ui(buildings.Preview.transform, "0/mesh");
+        buildings.PreviewGround.gameObject.AddComponent<Image>();
 
         profile.tutoManager = tuto;
         profile.CBMI = missionInterface;
@@ -288,7 +292,21 @@ public static partial class Scenes
     static readonly Dictionary<string, Action<GameObject>> assets = new Dictionary<string, Action<GameObject>>
     {
         { "CategoryV2", go => go.AddComponent<ShopCategoryButton>() },
-        { "ItemV3", go => { go.AddComponent<Animator>(); go.AddComponent<ShopItemV2>(); } },
+        { "ItemV3", go =>
+            {
+                go.AddComponent<Animator>();
+                ShopItemV2 item = go.AddComponent<ShopItemV2>();
+                // Its three rows of cycle gains and of accessory effects, and its banner's text.
+                for (int i = 0; i < 3; i++)
+                {
+                    item.cycleGainList.Add(new ShopItemV2.UIData());
+                    item.AccessoryEffectList.Add(new ShopItemV2.UIData());
+                    Plain(item.cycleGainList[i], go.transform);
+                    Plain(item.AccessoryEffectList[i], go.transform);
+                }
+                Plain(item, go.transform);
+                Child(item.banner.transform, "Text").AddComponent<Text>();
+            } },
         { "Scaffold", go => Mesh(go) },
     };
 

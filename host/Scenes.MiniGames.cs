@@ -407,7 +407,16 @@ public static partial class Scenes
         loader.AudioName = "ingame";
         loader.ObjectToHide = new List<GameObject> { menu };
         Add<MiniGolfDetectEnd>(loader.transform, "End");
-        GameObject core = new GameObject("Core");
+        // A press that loads a track: the round waits under its holder until the modules are dressed.
+        GameObject round = new GameObject("Round");
+        UnityAction Round(UnityAction click) => () =>
+        {
+            round.SetActive(false);
+            click();
+            Modules(loader);
+            round.SetActive(true);
+        };
+        GameObject core = Child(round.transform, "Core");
         core.SetActive(false);
         loader.Core = core;
         GameObject inGame = Child(core.transform, "UI");
@@ -477,7 +486,7 @@ public static partial class Scenes
         next.mGM = gm;
         next.WinScreen = gm.WinCanvas;
         next.ShowTrackSelection = new List<GameObject> { menu };
-        Btn(next.transform, "Button", "next", next.Click);
+        Btn(next.transform, "Button", "next", Round(next.Click));
         for (int k = 0; k < 6; k++)
         {
             GameObject row = Child(gm.WinCanvas.transform, "row" + k);
@@ -559,7 +568,7 @@ public static partial class Scenes
                 lockEnergy.Loader = loader;
                 Button b = lockEnergy.gameObject.AddComponent<Button>();
                 b.interactable = i == 0;
-                b.onClick.AddListener(() => lockEnergy.Click(track));
+                b.onClick.AddListener(Round(() => lockEnergy.Click(track)));
                 presses["golf" + (track + 1)] = b;
                 Transform cup = Child(lockEnergy.transform, "cup").transform;
                 Add<Image>(cup, "status");
@@ -574,6 +583,18 @@ public static partial class Scenes
         Btn(shop.transform, "Buy", "buymagnet", shop.Click);
         Plain(loader, loader.transform);
         Activate(scene);
+    }
+
+    /// <summary>
+    /// The stand-in's Resources gives blank objects for the module prefabs that LoadMiniGolf loads;
+    /// each loaded one is given the floor its prefab holds: the start module's "floor_start", where
+    /// the ball is placed, and the others' "floor", whose renderers bound the end module.
+    /// </summary>
+    static void Modules(LoadMiniGolf loader)
+    {
+        foreach (GameObject m in loader.module)
+            if (m.transform.childCount == 0)
+                new GameObject(m == loader.module[0] ? "floor_start" : "floor", typeof(BoxCollider), typeof(MeshRenderer)).transform.SetParent(m.transform, false);
     }
 
     /// <summary>

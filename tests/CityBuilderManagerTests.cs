@@ -71,4 +71,20 @@ public class CityBuilderManagerTests : IDisposable
         Assert.False(cm.ClickUp(HitAt(onRelic), out focus));
         Assert.Null(focus);
     }
+
+    [Fact]
+    public void ABuildingBoughtInTheShopIsPlacedAndPaid()
+    {
+        CityBuilderManager cm = LoadedCamping();
+        int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value;
+        cm.OpenShop();
+        cm.ClassicShop.SetCategory("cat_buildings");
+        cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "sanitary").Buy();
+        Assert.Equal(CityBuilderManager.GamePhase.Build, cm.CurrentGamePhase);
+
+        // The placement's confirm button.
+        cm.Plots[0].Build();
+        Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "sanitary");
+        Assert.True(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft) < soft);
+    }
 }

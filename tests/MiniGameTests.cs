@@ -469,20 +469,12 @@ public class MiniGameTests
 
     #region Mini Golf
 
-    // A track from the selection. The placeholders that stand for the module prefabs lack the floors
-    // their prefabs hold (the start one, where the ball is placed, and the end one, which bound the
-    // camera with it): they are added, and the round woken again as MiniGolfManager.Reset does. The
-    // loading animation then reaches its end state.
+    // A track from the selection; the loading animation then reaches its end state.
     static MiniGolfManager Golf(int track)
     {
         Load("Mini Golf");
         Find<MiniGolfProfileManager>("MiniGolfProfileManager").TrackSelectionParent[0].transform.Find("tracks/" + track).GetComponent<Button>().onClick.Invoke();
-        LoadMiniGolf loader = Find<LoadMiniGolf>("Loader");
-        new GameObject("floor_start", typeof(BoxCollider), typeof(MeshRenderer)).transform.SetParent(loader.module[0].transform, false);
-        new GameObject("floor", typeof(MeshRenderer)).transform.SetParent(loader.module.Find(m => m.name.Contains("end")).transform, false);
-        loader.Core.SetActive(false);
-        loader.Core.SetActive(true);
-        loader.AnimWhenLoad.Play("end");
+        Find<LoadMiniGolf>("Loader").AnimWhenLoad.Play("end");
         MiniGolfManager gm = Find<MiniGolfManager>("GameManager");
         Assert.True(Engine.RunUntil(() => gm.CurrentGamePhase == MiniGolfManager.GamePhase.BallSelection, 3));
         return gm;
