@@ -191,6 +191,26 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // The gambling wheel's screen, closed until CityBuilderManager.OpenAnimGamble opens it.
+        GameObject wheel = new GameObject("Gambling", typeof(Animator));
+        wheel.SetActive(false);
+        GamblingManager gambling = cbm.Gambling = wheel.AddComponent<GamblingManager>();
+        Plain(gambling, wheel.transform);
+        gambling.rewardOnWheel = Child(wheel.transform, "RewardOnWheel").AddComponent<GamblingRewards>();
+        gambling.gambleRewards = Enumerable.Range(0, 10).Select(i => Child(gambling.winnerPanel.transform, "Reward" + i).AddComponent<GamblingRewards>()).ToList();
+        foreach (GamblingRewards r in gambling.gambleRewards.Append(gambling.rewardOnWheel))
+        {
+            Plain(r, r.transform);
+            r.starsImage = Enumerable.Range(0, 5).Select(i => Child(r.transform, "star" + i).AddComponent<Image>()).ToArray();
+            r.medalModels = Enumerable.Range(1, 5).Select(i => Resources.Load<Sprite>("medal_" + i)).ToArray();
+        }
+        Child(gambling.winnerPanel.transform, "Layout").AddComponent<HorizontalLayoutGroup>().gameObject.AddComponent<RectTransform>();
+        gambling.launchAfterAnimIn = Child(wheel.transform, "AnimIn").AddComponent<LaunchFunctionAfterAnim>();
+        gambling.launchAfterAnimOut = Child(wheel.transform, "AnimOut").AddComponent<LaunchFunctionAfterAnim>();
+        gambling.animatorPrice.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip(), new AnimationClip(), new AnimationClip() } };
+        foreach (GameObject b in new[] { gambling.leftButton, gambling.rightButton })
+            for (int i = 0; i < 3; i++)
+                Child(b.transform, "state" + i);
         cbm.CurrentCameraHolder = Off(scene, "Main Camera", null).AddComponent<CityBuilderCamera>();
         cbm.Handler = cbm.CurrentCameraHolder.gameObject.AddComponent<CityBuilderHandler>();
         cbm.CurrentCameraHolder.refHandler = cbm.Handler;
@@ -240,6 +260,8 @@ public static partial class Scenes
         Off(scene, "btn_unfold", questButton.transform).AddComponent<Button>();
         Off(scene, "btn_fold", questButton.transform).AddComponent<Button>();
         heroes.Spawn = Off(scene, "Spawn", cbm.Plots[0].transform.Find("Character"));
+        // Plot1's middle cell: the relic fills the 2x2 cells of its corner, which A* can't leave.
+        heroes.Spawn.transform.position = new Vector3(-CityBuilderProfileManager.GridSize / 2 - 0.5f, 0, CityBuilderProfileManager.GridSize / 2 + 0.5f);
         heroes.heroPrefab = Prefab("Hero", Hero);
         foreach (XMLStructure.HerosModel.HeroModel model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero)
         {

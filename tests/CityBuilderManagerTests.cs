@@ -87,4 +87,20 @@ public class CityBuilderManagerTests : IDisposable
         Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "sanitary");
         Assert.True(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft) < soft);
     }
+
+    [Fact]
+    public void TheGamblingWheelOpensAndASpinPaidInHardCurrencyCreditsItsPrize()
+    {
+        CityBuilderManager cm = LoadedCamping();
+        CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone = true;
+        CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
+        cm.CreditCurrencyCB(TypeOfCurrency.Hard, 100);
+        int hard = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value;
+        cm.OpenAnimGamble();
+        Assert.True(cm.Gambling.gameObject.activeInHierarchy);
+        int price = int.Parse(cm.Gambling.textPrice.text);
+
+        cm.Gambling.LaunchGambling();
+        Assert.InRange(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value, hard - price, hard - price + 5);
+    }
 }
