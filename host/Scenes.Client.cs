@@ -191,6 +191,19 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
+        Plain(calendar, calendar.transform);
+        typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,
+            Enumerable.Range(0, 5).Select(i => Child(calendar.transform, "Row" + i).AddComponent<Image>()).ToArray());
+        for (int i = 0; i < 25; i++)
+        {
+            CalendarDay day = Child(calendar.transform, "Day" + i).AddComponent<CalendarDay>();
+            Plain(day, day.transform);
+            day.HintText = Child(day.transform, "Hint").AddComponent<SetLabel>();
+            calendar.lCalendarDay.Add(day);
+        }
+        shop.InAppPurchasesManager = Off(scene, "IAP", null).AddComponent<IAPManager>();
+        shop.InAppPurchasesManager.CBManager = cbm;
         // The gambling wheel's screen, closed until CityBuilderManager.OpenAnimGamble opens it.
         GameObject wheel = new GameObject("Gambling", typeof(Animator));
         wheel.SetActive(false);

@@ -103,4 +103,20 @@ public class CityBuilderManagerTests : IDisposable
         cm.Gambling.LaunchGambling();
         Assert.InRange(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value, hard - price, hard - price + 5);
     }
+
+    [Fact]
+    public void TheNextDaysCalendarOpensAndItsRewardIsCollectedOnce()
+    {
+        CityBuilderManager cm = LoadedCamping();
+        // A player past the tutorial, back the next day.
+        CityBuilderProfileManager.PlayerSave.player.currentStepTuto = 100;
+        CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow.AddDays(-1);
+        cm.CheckDailyCombo();
+        Assert.True(cm.CBC.gameObject.activeSelf);
+        CalendarDay today = cm.CBC.lCalendarDay.Single(d => d.CollectBtn.interactable);
+        int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value, hard = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value;
+        today.Collect();
+        Assert.True(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft) + ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard) > soft + hard);
+        Assert.False(today.CollectBtn.interactable);
+    }
 }
