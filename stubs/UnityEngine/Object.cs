@@ -1,4 +1,5 @@
-// Stands in for UnityEngine.Object: names, Unity's "fake null" for destroyed objects, Instantiate, Destroy, DontDestroyOnLoad.
+// Stands in for UnityEngine.Object: names, Unity's "fake null" for destroyed objects, Instantiate (serialized lists and objects copied), Destroy, DontDestroyOnLoad.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
@@ -69,8 +70,38 @@ namespace UnityEngine
                     for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
                         foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                             if (f.GetValue(c) is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(c, mapped);
+                            else if (Serialized(f)) f.SetValue(c, CopyValue(f.GetValue(c), map, 0));
             if (root.activeInHierarchy) Engine.Activate(root, true);
             return map[original];
+        }
+
+        static bool Serialized(FieldInfo f) => !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+
+        // As Unity's serialization copies them: lists, arrays and the game's [Serializable] objects are
+        // copied (ten levels deep at most), and references into the cloned tree point at the copies.
+        static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
+        {
+            if (v == null || v is string || depth > 10) return v;
+            if (v is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
+            Type type = v.GetType();
+            if (v is Array a && a.Rank == 1 && !type.GetElementType().IsPrimitive)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), a.Length);
+                for (int i = 0; i < a.Length; i++) array.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+                return array;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (System.Collections.IList)Activator.CreateInstance(type);
+                foreach (object item in (System.Collections.IList)v) list.Add(CopyValue(item, map, depth + 1));
+                return list;
+            }
+            if (!type.IsClass || !type.IsDefined(typeof(SerializableAttribute), false) || (type.Namespace ?? "").StartsWith("UnityEngine") || (type.Namespace ?? "").StartsWith("System"))
+                return v;
+            object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
+            foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (Serialized(f)) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
+            return copy;
         }
 
         static GameObject CloneTree(GameObject go, Transform parent, Dictionary<Object, Object> map)
