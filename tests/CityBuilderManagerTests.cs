@@ -8,33 +8,8 @@ using static XMLStructure.Currencies;
 /// <summary>
 /// The camping's controller in the offline "city" scene that `host client offline` builds.
 /// </summary>
-public class CityBuilderManagerTests : IDisposable
+public class CityBuilderManagerTests
 {
-    public void Dispose()
-    {
-        Engine.Quit();
-        Scenes.Offline = false;
-        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
-            System.IO.File.Delete(save);
-    }
-
-    static CityBuilderManager LoadedCamping()
-    {
-        Engine.Quit();
-        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
-            System.IO.File.Delete(save);
-        Scenes.Register("client");
-        PlayerPrefs.SetInt("CLUF", 1);
-        Scenes.Offline = true;
-        SceneManager.LoadScene("start");
-        Engine.Frame();
-        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TF1Holder.SetActive(false);
-        CityBuilderManager cm = null;
-        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
-            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
-        return cm;
-    }
-
     static RaycastHit HitAt(Vector3 point)
     {
         object hit = new RaycastHit();
@@ -45,7 +20,7 @@ public class CityBuilderManagerTests : IDisposable
     [Fact]
     public void MapLoadsThenCurrenciesXpAndClicksGoThroughTheController()
     {
-        CityBuilderManager cm = LoadedCamping();
+        CityBuilderManager cm = OfflineCamping.Loaded();
         Assert.False(cm.loadingMapInProgress);
         Assert.Equal(6, cm.Plots.Count);
         Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "relic_reception");
@@ -75,7 +50,7 @@ public class CityBuilderManagerTests : IDisposable
     [Fact]
     public void ABuildingBoughtInTheShopIsPlacedAndPaid()
     {
-        CityBuilderManager cm = LoadedCamping();
+        CityBuilderManager cm = OfflineCamping.Loaded();
         int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value;
         cm.OpenShop();
         cm.ClassicShop.SetCategory("cat_buildings");
@@ -91,7 +66,7 @@ public class CityBuilderManagerTests : IDisposable
     [Fact]
     public void TheGamblingWheelOpensAndASpinPaidInHardCurrencyCreditsItsPrize()
     {
-        CityBuilderManager cm = LoadedCamping();
+        CityBuilderManager cm = OfflineCamping.Loaded();
         CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone = true;
         CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
         cm.CreditCurrencyCB(TypeOfCurrency.Hard, 100);
@@ -107,7 +82,7 @@ public class CityBuilderManagerTests : IDisposable
     [Fact]
     public void TheNextDaysCalendarOpensAndItsRewardIsCollectedOnce()
     {
-        CityBuilderManager cm = LoadedCamping();
+        CityBuilderManager cm = OfflineCamping.Loaded();
         // A player past the tutorial, back the next day.
         CityBuilderProfileManager.PlayerSave.player.currentStepTuto = 100;
         CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow.AddDays(-1);

@@ -32,16 +32,10 @@ public class MissionTests
     public void TheAreaQuestIsClickedOnlyOnceThePlayersLevelMeetsItsPlot(int levelAbovePlot, bool clicked)
     {
         Engine.Quit();
-        Scenes.Register("client");
-        PlayerPrefs.SetInt("CLUF", 1);
         // The quests before it are done, so the area quest comes next.
         XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player {
             levelCamping = Plot2UnlockLevel() + levelAbovePlot, currentStepTuto = 100, heros = new List<HeroSave>(), MissionComplete = new List<string> { "mission_1_1", "mission_1_2" } } });
-        Scenes.Offline = true;
-        SceneManager.LoadScene("start");
-        Engine.Frame();
-        // The logo's time is up.
-        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TF1Holder.SetActive(false);
+        OfflineCamping.Start();
 
         CityBuilderMissionInterface quests = null;
         Assert.True(Engine.RunUntil(() => (quests = GameObject.Find("CityManager")?.GetComponent<CityBuilderMissionInterface>()) != null

@@ -91,18 +91,7 @@ public class PathfindingTests
     [Fact]
     public void HeroWalksToABuildingOnItsPlotAndOnAnother()
     {
-        Engine.Quit();
-        foreach (string save in System.IO.Directory.GetFiles(Application.persistentDataPath, "*.xml"))
-            System.IO.File.Delete(save);
-        Scenes.Register("client");
-        PlayerPrefs.SetInt("CLUF", 1);
-        Scenes.Offline = true;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("start");
-        Engine.Frame();
-        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TF1Holder.SetActive(false);
-        CityBuilderManager cm = null;
-        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
-            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        CityBuilderManager cm = OfflineCamping.Loaded();
         // The first frames of play restore the heroes' saved tasks.
         Engine.RunUntil(() => false, 1);
         CityBuilderHero hero = cm.BuilderHerosManager.Heros[0];

@@ -94,3 +94,35 @@ static class Pumped
         return port;
     }
 }
+
+/// <summary>
+/// The offline camping as `host client offline` opens it, the licence already accepted and the
+/// logo's time up.
+/// </summary>
+static class OfflineCamping
+{
+    public static void Start()
+    {
+        Scenes.Register("client");
+        PlayerPrefs.SetInt("CLUF", 1);
+        Scenes.Offline = true;
+        SceneManager.LoadScene("start");
+        Engine.Frame();
+        GameObject.Find("InitialSceneManager").GetComponent<InitialSceneManager>().TF1Holder.SetActive(false);
+    }
+
+    /// <summary>
+    /// A new player's camping, once its map is loaded and played.
+    /// </summary>
+    public static CityBuilderManager Loaded()
+    {
+        Engine.Quit();
+        foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            File.Delete(save);
+        Start();
+        CityBuilderManager cm = null;
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        return cm;
+    }
+}
