@@ -384,10 +384,13 @@ public class CityBuilderManager : GameManager
     /// <summary>
     /// Offline daily calendar, on Server.CheckDailyCombo's rules: none before the end of the tutorial
     /// or once today's reward is taken; a missed day, or yesterday's reward left, restarts the streak,
-    /// and lastConsecutiveDays keeps where it stopped so it can be bought back.
+    /// and lastConsecutiveDays keeps where it stopped so it can be bought back. Online the server's
+    /// DailyCombo sets the calendar.
     /// </summary>
     public void CheckDailyCombo()
     {
+        if (!ProfileManager.offline)
+            return;
         DailyCombo.Combo combo = CityBuilderProfileManager.timers.dailyComboStatus;
         DateTime last = CityBuilderProfileManager.timers.DisconnectionDate.Date;
         if (CityBuilderProfileManager.PlayerSave.player.currentStepTuto < 69 || (last == DateTime.Today && combo.status))

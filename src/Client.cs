@@ -562,13 +562,15 @@ public class Client : NetManager
         if (initialConnection)
         {
             LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.ProfilIsReady, string.Empty));
-            LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.DailyCombo, string.Empty));
         }
 
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.Currency, string.Empty));
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.PlayerSave, string.Empty));
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.Inventory, string.Empty));
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.PlayerTimers, string.Empty));
+        // The calendar reads the timers, so it is asked for once they are in.
+        if (initialConnection)
+            LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.DailyCombo, string.Empty));
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.Disaster, string.Empty));
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.MiniGameCup, string.Empty));
         LoadingRequest.Enqueue(new NetworkLowAPI.Request(NetworkLowAPI.Request.TypeOfRequest.Camping, string.Empty));
@@ -1011,6 +1013,7 @@ public class Client : NetManager
                 }
             }
 
+            CityBuilderProfileManager.timers.dailyComboStatus.consecutiveDays = int.Parse(buildingCycle[buildingCycle.Length - 1]);
             CBM.CBC.SetDailyCombo(point, consecutiveDays, CityBuilderProfileManager.timers.dailyComboStatus.consecutiveDays, CBM.lastConsecutiveDays, CityBuilderProfileManager.DailyRewards, rg);
         }
         // Dequeued in both branches, so a "-1" reply still advances loading.

@@ -227,7 +227,7 @@ public class FriendsManager : CityBuilderManager
 
     public int GetNbGiftGathered(int iD)
     {
-        return FriendsProfileManager.SocialProfile.players.Find(x => x.playerId == iD).giftCollected;
+        return FriendsProfileManager.SocialProfile.players.Find(x => x.playerId == iD)?.giftCollected ?? 0;
     }
 
     public int GetNbGiftRemaining(string fId)
@@ -313,6 +313,7 @@ public class FriendsManager : CityBuilderManager
                     sPNew.LastVisit = DateTime.UtcNow;
                 }
                 FriendsProfileManager.SocialProfile.players.Add(sPNew);
+                sP = sPNew;
             }
 
             FriendsProfileManager.CreditSocial(SocialPointPerGift);
@@ -376,7 +377,7 @@ public class FriendsManager : CityBuilderManager
 
         if ((fId == string.Empty) || (int.TryParse(fId, out fIdNum) && fIdNum < 0))
         {
-            sP = FriendsProfileManager.socialProfile.players.Find(x => x.playerId == fIdNum);
+            sP = FriendsProfileManager.socialProfile.players.Find(x => x.playerId == fIdNum) ?? new XMLStructure.Social.SocialPlayer { playerId = fIdNum };
         }
         else
         {

@@ -22,6 +22,7 @@ public class ClientTests
 
     static readonly FieldInfo Started = typeof(NetworkLowAPI).GetField("_isStarted", BindingFlags.NonPublic | BindingFlags.Instance);
     static readonly FieldInfo HostId = typeof(NetworkLowAPI).GetField("m_GenericHostId", BindingFlags.NonPublic | BindingFlags.Instance);
+    static readonly FieldInfo Connection = typeof(NetworkLowAPI).GetField("m_ConnectionId", BindingFlags.NonPublic | BindingFlags.Instance);
 
     public ClientTests()
     {
@@ -56,23 +57,60 @@ public class ClientTests
     }
 
     [Fact]
-    public void PlayPressedAnswersTheLoadingQueueAndLoadsTheServersCamping()
+    public void PlayPressedAnswersTheLoadingQueueAndLoadsTheServersCampingAndItsCalendarTheNextDay()
     {
         // A new player: this device's profile from an earlier run is dropped.
         DatabaseManager.DeleteRequest(DatabaseManager.DataBase.GameBase, "Player", "Hardware_Id = '" + SystemInfo.deviceUniqueIdentifier + "'");
-        // The servers first, none of them NetManager's instance, which the client is in its program.
+        Pumped.Server server = Servers(out MasterServer master);
+        Client client = PlayPressed(server, master);
+
+        Server.PlayerProfile profile = ((IDictionary)typeof(Server).GetField("networkMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Values.Cast<Server.PlayerProfile>().Single();
+        Assert.Equal(profile.PlayerSave.player.levelCamping, CityBuilderProfileManager.PlayerSave.player.levelCamping);
+        Assert.Equal(profile.buildings.ListPlotBuilding.Select(p => p.ListBuilding.Count), client.CBM.Plots.Select(p => p.Buildings.Count));
+        Assert.All(client.CBM.Plots, p => Assert.True(p.AlreadyLoad));
+        Assert.NotEmpty(client.CBM.BuilderHerosManager.Heros);
+        Assert.False(client.CBM.CBC.gameObject.activeSelf);
+
+        // Back the next day, the tutorial done and yesterday's reward (third day) collected.
+        profile.PlayerSave.player.currentStepTuto = 70;
+        profile.dailyCombo.consecutiveDays = 2;
+        profile.dailyCombo.status = true;
+        bool exported = false;
+        Application.LogCallback onLog = (text, stack, type) => exported |= text == "profil is exported";
+        Application.logMessageReceived += onLog;
+        NetworkTransport.Disconnect((int)HostId.GetValue(client), (int)Connection.GetValue(client), out byte error);
+        Pump(() => exported, server, master);
+        Application.logMessageReceived -= onLog;
+        DatabaseManager.UpdateRequest(DatabaseManager.DataBase.GameBase, "PlayerTimer", new[] { new DatabaseManager.UpdateCol("Disconnection_Date", server.EncapsulateForDB(DateTime.Today.AddDays(-1).ToString("s"))) }, "Player_Id = (SELECT Id FROM Player WHERE Hardware_Id = " + server.EncapsulateForDB(SystemInfo.deviceUniqueIdentifier) + ")");
+        new FreshProcess().After(null);
+        server = Servers(out master);
+        client = PlayPressed(server, master);
+
+        Assert.True(client.CBM.CBC.gameObject.activeSelf);
+        Assert.True(client.CBM.CBC.lCalendarDay[3].CollectBtn.interactable);
+        Assert.True(client.CBM.CBC.lCalendarDay[2].AlreadyCollectImg.activeSelf);
+    }
+
+    // The servers first, none of them NetManager's instance, which the client is in its program.
+    static Pumped.Server Servers(out MasterServer master)
+    {
         ProfileManager.offline = true;
         Pumped.Server server = new GameObject("Server", typeof(Pumped.Server)).GetComponent<Pumped.Server>();
-        MasterServer master = new GameObject("MasterServer", typeof(Pumped.Master)).GetComponent<MasterServer>();
+        master = new GameObject("MasterServer", typeof(Pumped.Master)).GetComponent<MasterServer>();
         typeof(NetManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         UnityEngine.Object.DontDestroyOnLoad(server);
         UnityEngine.Object.DontDestroyOnLoad(master);
         master.StartServer();
         ConsoleInput.Call(server, "StartClientOnPort " + ServerPort);
-        Pump(() => master.FindInstance("127.0.0.1", (uint)ServerPort).Count > 0, server, master);
+        MasterServer m = master;
+        Pump(() => m.FindInstance("127.0.0.1", (uint)ServerPort).Count > 0, server, master);
+        return server;
+    }
 
-        // What the master answered, handed over as ClientMasterServer does in "fakeMenu", to a
-        // client without city data yet, as in a new process.
+    // What the master answered, handed over as ClientMasterServer does in "fakeMenu", to a
+    // client without city data yet, as in a new process; then the loading screen's button.
+    static Client PlayPressed(Pumped.Server server, MasterServer master)
+    {
         CityBuilderProfileManager.globalBuildingInGrid = null;
         SceneManager.LoadScene("fakeMenu");
         Engine.Frame();
@@ -82,12 +120,7 @@ public class ClientTests
         Pump(() => (client = NetManager.Instance as Client) != null && client.IsServerAvailable, server, master);
         GameObject.Find("CanvasLoading").transform.Find("Button").GetComponent<Button>().onClick.Invoke();
         Pump(() => client.CBM != null && client.CBM.CurrentGamePhase == CityBuilderManager.GamePhase.Play && CityBuilderProfileManager.SaveHasBeenProcessed, server, master);
-
-        Server.PlayerProfile profile = ((IDictionary)typeof(Server).GetField("networkMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Values.Cast<Server.PlayerProfile>().Single();
-        Assert.Equal(profile.PlayerSave.player.levelCamping, CityBuilderProfileManager.PlayerSave.player.levelCamping);
-        Assert.Equal(profile.buildings.ListPlotBuilding.Select(p => p.ListBuilding.Count), client.CBM.Plots.Select(p => p.Buildings.Count));
-        Assert.All(client.CBM.Plots, p => Assert.True(p.AlreadyLoad));
-        Assert.NotEmpty(client.CBM.BuilderHerosManager.Heros);
+        return client;
     }
 
     /// <summary>

@@ -241,6 +241,14 @@ public class FeatureTests
         fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
         Assert.True(server.Wait(TypeOfRequest.SocialCollect, "7@1"));
         Assert.Equal(1, SocialPlayer(7).giftCollected);
+
+        // A neighbour is in the server's profile only once a gift of theirs is collected.
+        fm.FHM.Neighbour1.Load();
+        Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
+        Assert.Equal("0/3", fm.GiftText.text);
+        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
+        Assert.True(server.Wait(TypeOfRequest.SocialCollect, "-2@1"));
+        Assert.Equal(1, SocialPlayer(-2).giftCollected);
     }
 
     // ---- daily rewards, achievements -------------------------------------------------------
@@ -271,7 +279,6 @@ public class FeatureTests
         ServerEnd server = ServerEnd.Connect(c);
         Child("Button", c.CM.loadingToFill.transform.parent.parent).AddComponent<Button>();
         server.Client.GetData();
-        Combo.consecutiveDays = 1;
         string rewards = string.Join("@", CityBuilderProfileManager.DailyRewards[0].Reward.rewards.Select(r => NetManager.SerializeJSON(r.reward)));
 
         server.Answer(TypeOfRequest.DailyCombo, "0@0@1@" + rewards + "@1");
