@@ -153,7 +153,7 @@ public static partial class Scenes
             cb.price.AddComponent<Text>();
             context.CallBacks.Add(cb);
         }
-        // The shop builds its pools, then hides itself; the architect's shop is closed until opened.
+        // Each shop, the live one and the architect's, builds its pools, then hides itself.
         GameObject shopPanel = Off(scene, "Shop", null);
         shopPanel.AddComponent<RectTransform>();
         ShopManagerV2 shop = shopPanel.AddComponent<ShopManagerV2>();
@@ -165,9 +165,21 @@ public static partial class Scenes
         shop.dailyRoll.dealText = Off(scene, "DealText", shop.dailyRoll.transform).AddComponent<SetLabel>();
         GameObject archiPanel = Off(scene, "Architect", null);
         archiPanel.AddComponent<RectTransform>();
-        scene.Remove(archiPanel);
         ShopManager archi = archiPanel.AddComponent<ShopManager>();
-        BuildingManager buildings = Off(scene, "BuildingManager", null).AddComponent<BuildingManager>();
+        // The inventory: its category, filter and item lists, the items' list scrolled and fitted.
+        archi.IsArchitect = true;
+        archi.CategoryHolder = Ui(archiPanel.transform, "CategoryHolder", typeof(RectTransform)).GetComponent<RectTransform>();
+        archi.FilterHolder = Ui(archiPanel.transform, "FilterHolder", typeof(RectTransform)).GetComponent<RectTransform>();
+        archi.ItemHolder = Ui(archiPanel.transform, "ItemHolder", typeof(RectTransform), typeof(ContentSizeFitter)).GetComponent<RectTransform>();
+        Plain(archi, archiPanel.transform);
+        archiPanel.AddComponent<ScrollRect>();
+        // Closed until shown: the hard currency's confirmation (its title and icon), the missing currency's popup.
+        shop.hcConfirmPopup = Child(shopPanel.transform, "hcConfirmPopup");
+        shop.hcConfirmPopup.SetActive(false);
+        Plain(shop.hcConfirmPopup.AddComponent<SetTextAndIcon>(), shop.hcConfirmPopup.transform);
+        profile.buyMoreCurrencyPopup = Child(profile.transform, "buyMoreCurrencyPopup");
+        profile.buyMoreCurrencyPopup.SetActive(false);
+        BuildingManager buildings = Off(scene, "BuildManager", null).AddComponent<BuildingManager>();
         // The placement preview holds its mesh under its first child, over its ground footprint.
         Plain(buildings, buildings.transform);
         Ui(buildings.Preview.transform, "0/mesh");
@@ -343,6 +355,14 @@ public static partial class Scenes
                 Child(item.banner.transform, "Text").AddComponent<Text>();
             } },
         { "Scaffold", go => Mesh(go) },
+        // The architect's category buttons, with their header's label, and its inventory's items.
+        { "Category_arch", go =>
+            {
+                go.AddComponent<ShopButton>();
+                Ui(go.transform, "Header", typeof(Image));
+                Ui(go.transform, "Header/Text", typeof(Text));
+            } },
+        { "item_arch", go => go.AddComponent<ShopItem>() },
     };
 
     static List<string> AssetNames()
@@ -365,6 +385,9 @@ public static partial class Scenes
                 b.CBTimer = go.AddComponent<CityBuilderTimer>();
                 b.HolderGUI = new GameObject("HolderGUI", typeof(RectTransform), typeof(Canvas)).GetComponent<RectTransform>();
                 b.HolderGUI.SetParent(go.transform);
+                // The gain's text, under the bubble that plays its animation.
+                b.GainGUICurrency1Text = Ui(go.transform, "GainGUI/Text", typeof(Text)).GetComponent<Text>();
+                b.GainGUICurrency1Parent.AddComponent<Animator>();
                 Plain(b, go.transform);
                 new GameObject("Image", typeof(Image)).transform.SetParent(b.GroundGUI);
             });

@@ -18,7 +18,7 @@ public static partial class Scenes
     /// <summary>
     /// The prefab assets the friends' camping takes from PreloadAssets by name, and what each holds.
     /// </summary>
-    public static readonly Dictionary<string, Action<GameObject>> FriendsAssets = new Dictionary<string, Action<GameObject>>
+    static readonly Dictionary<string, Action<GameObject>> FriendsAssets = new Dictionary<string, Action<GameObject>>
     {
         { "gift", go => { Ui(go.transform, "fx"); Ui(go.transform, "mesh/gift", typeof(Animator)); go.AddComponent<GiftBehaviour>().aIE = go.AddComponent<AnimIsEnded>(); } },
         { "reward", go => { Ui(go.transform, "Holder/pack", typeof(Image)); Ui(go.transform, "Holder/title/Text", typeof(Text)); go.AddComponent<SocialReward>(); } },

@@ -15,7 +15,7 @@ using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 
 /// <summary>
 /// The camping's shop, gambling, social, daily rewards and achievements, driven through their
-/// handlers as the UI calls them, offline, in a camping joined as the "city" scene joins it.
+/// handlers as the UI calls them, in the camping that `host client offline` opens.
 /// </summary>
 public class FeatureTests
 {
@@ -75,7 +75,7 @@ public class FeatureTests
         c.CM.OpenArchitectMode();
         c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
         ShopItem tile = c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf);
-        Assert.Equal("x1", tile.Price.text);
+        Assert.Equal("x" + CityBuilderProfileManager.GetQuantityItem("house_1", 1), tile.Price.text);
         tile.Build();
 
         Assert.Equal("house_1", c.BM.BuildingToBuild);
@@ -174,7 +174,6 @@ public class FeatureTests
     /// </summary>
     static FriendsManager Friends(Camp c)
     {
-        SceneManager.Register("friends", Scenes.BuildFriends);
         c.CM.LoadSocialHub();
         Engine.Frame();
         FriendsManager fm = GameObject.Find("CityManager").GetComponent<FriendsManager>();
@@ -497,7 +496,7 @@ public class FeatureTests
         Assert.False(c.CM.CBC.gameObject.activeSelf);
     }
 
-    // ---- the camping, as the scene holds it -------------------------------------------------
+    // ---- the camping ------------------------------------------------------------------------
 
     /// <summary>
     /// The game server's end of the client's connection, played here: it listens where
@@ -644,60 +643,6 @@ public class FeatureTests
     static Component AddComponent(GameObject g, Type t) =>
         (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(g, null);
 
-    /// <summary>
-    /// A prefab asset: held under an inactive holder outside the scenes, so only its instances wake.
-    /// </summary>
-    static GameObject Prefab(string name)
-    {
-        if (prefabs == null)
-        {
-            prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(prefabs);
-        }
-        return Child(name, prefabs.transform);
-    }
-
-    static GameObject prefabs;
-
-    /// <summary>
-    /// The Building component that the prefab of each type of building holds.
-    /// </summary>
-    static readonly Dictionary<CityBuilderBuildingsSettings.Settings.TypeOfBuilding, Type> buildingTypes = new Dictionary<CityBuilderBuildingsSettings.Settings.TypeOfBuilding, Type>
-    {
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Relic, typeof(GambleManager) },
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.House, typeof(HousingManager) },
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Path, typeof(CityBuilderPathManager) },
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Deco, typeof(DecoManager) },
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Essential, typeof(EssentialManager) },
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Leisure, typeof(LeisureManager) },
-        { CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Obstacles, typeof(CityBuilderObstacle) },
-    };
-
-    /// <summary>
-    /// A building's prefab: its "mesh" (first child), its type's Building with its timer and GUI.
-    /// </summary>
-    static GameObject BuildingPrefab(CityBuilderBuildingsSettings.Settings settings)
-    {
-        GameObject go = Prefab(settings.Name);
-        GameObject mesh = Child("mesh", go.transform);
-        mesh.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
-        Add<ComplexBuildingAnim>(mesh).sMR = mesh.GetComponent<SkinnedMeshRenderer>();
-        Building b = (Building)AddComponent(go, buildingTypes[settings.CurrentType]);
-        b.CBTimer = go.AddComponent<CityBuilderTimer>();
-        Wire(b, go.transform);
-        b.HolderGUI.gameObject.AddComponent<Canvas>();
-        Child("Image", b.GroundGUI).AddComponent<Image>();
-        b.GainGUICurrency1Text.transform.parent.gameObject.AddComponent<Animator>();
-        return go;
-    }
-
-    static void Set(object o, string field, object value) =>
-        o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
-
-    static void SetStatic(Type t, string field, object value) =>
-        t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
-
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
 
     static void SetAmount(TypeOfCurrency id, int amount)
@@ -723,7 +668,6 @@ public class FeatureTests
     {
         public CityBuilderProfileManager CBPM;
         public CityBuilderManager CM;
-        public CityBuilderTutoManager Tuto;
         public ShopManagerV2 Shop;
         public BuildingManager BM;
         public IAPManager IAP;
@@ -742,252 +686,36 @@ public class FeatureTests
     }
 
     /// <summary>
-    /// The "city" scene's objects this area runs through, joined by their inspector references,
-    /// with a player past the tutorial holding the new game's currencies.
+    /// The camping that `host client offline` opens, for a player past the tutorial at that level
+    /// with the new game's currencies, as its offline save holds them; data runs once the "city"
+    /// scene is joined, before its save is processed.
     /// </summary>
     static Camp City(int level = 5, Action<Camp> data = null)
     {
-        Camp c = new Camp();
         Engine.Quit();
-        // Offline, as the start scene's profile manager sets it for the offline build.
-        ProfileManager.offline = true;
-        // The "city" scene is the active one; its objects follow.
-        SceneManager.Register("city", () => { });
-        SceneManager.LoadScene("city");
-        Engine.Frame();
-        // A new player: no save left by another run.
         foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
             File.Delete(save);
-        // What outlives the scenes: services, localisation, audio, the preloaded prefabs.
-        GameObject gpgs = Off("GPGS");
-        Add<GPGSCenter>(Off("GPGSCenter", gpgs.transform));
-        GameObject adjust = Off("Adjust");
-        Add<AdjustManager>(adjust);
-        GameObject loca = Off("Localization");
-        Add<Localization>(loca);
-        foreach (string a in new[] { "AudioInput", "AudioSFX", "AudioMusic" })
+        XMLManager.SaveXml(Application.persistentDataPath, "Currencies", new Currencies { maxEnergy = 30, listOfCurrency = { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Energy, 0), new LocalCurrency(TypeOfCurrency.Smiley, 0) } });
+        XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = level, currentStepTuto = 100, heros = new List<HeroSave>() } });
+        OfflineCamping.Start();
+        Camp c = new Camp();
+        SceneManager.Register("city", () =>
         {
-            GameObject g = Off(a);
-            CityBuilderAudioManager am = Add<CityBuilderAudioManager>(g);
-            am.ASource = g.GetComponent<AudioSource>();
-            g.SetActive(true);
-        }
-        GameObject preload = Off("PreloadAssets");
-        c.Preload = Add<PreloadAssets>(preload);
-
-        GameObject city = Off("CityManager");
-        c.CM = Add<CityBuilderManager>(city);
-        Add<CityBuilderMissionManager>(city);
-        c.Tuto = Add<CityBuilderTutoManager>(Off("Tuto"));
-        c.Tuto.CM = c.CM;
-        c.Tuto.startTuto = false;
-        c.CM.TutoManager = c.Tuto;
-        c.CM.AM = Add<AchievementManager>(city);
-        c.CM.BuilderHerosManager = Add<CityBuilderHerosManager>(city);
-        GameObject loading = Off("CanvasLoading");
-        c.CM.loadingToFill = Add<Scrollbar>(Off("bar", Off("panel", loading.transform).transform));
-        GameObject hud = Off("HUD");
-        c.CM.Shop = Off("btn_shop", hud.transform);
-        c.CM.SetEnergy = Add<SetCurrencyScrollBar>(Off("Energy", hud.transform));
-        c.CM.SetEnergy.CBM = c.CM;
-        c.CM.SetEnergy.typeCurrency = TypeOfCurrency.Energy;
-        c.CM.SetXp = Add<SetExpLabel>(Off("XP", hud.transform));
-
-        c.CBPM = Add<CityBuilderProfileManager>(Off("ProfileManager"));
-        c.CBPM.tutoManager = c.Tuto;
-        c.CBPM.OfflineMode = true;
-        c.CBPM.EmergencyBehaviour = Add<Emergency>(Off("Emergency", c.CBPM.transform));
-        c.CBPM.EmergencyBehaviour.Timers = c.CBPM.EmergencyBehaviour.gameObject.AddComponent<CityBuilderTimer>();
-        c.CBPM.EmergencyBehaviour.CBManager = c.CM;
-
-        GameObject shop = Off("ClassicShop");
-        shop.AddComponent<RectTransform>();
-        c.Shop = Add<ShopManagerV2>(shop);
-        c.Shop.contentHolder.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(300, 600);
-        c.Shop.contentHolder.gameObject.AddComponent<GridLayoutGroup>();
-        c.Shop.CBPM = c.CBPM;
-        c.Shop.CBM = c.CM;
-        c.BM = Add<BuildingManager>(Off("BuildManager"));
-        c.BM.CBM = c.CM;
-        c.Shop.BM = c.BM;
-        c.IAP = Add<IAPManager>(Off("IAP"));
-        c.IAP.CBManager = c.CM;
-        c.Shop.InAppPurchasesManager = c.IAP;
-        c.Shop.discountCountDown = Add<DiscountCounter>(Off("Discount", shop.transform));
-        c.Roll = Add<DailyRoll>(Off("DailyRoll", shop.transform));
-        c.Roll.CBPM = c.CBPM;
-        c.Roll.dealText = Add<SetLabel>(Off("DealText", c.Roll.transform));
-        c.Shop.dailyRoll = c.Roll;
-        c.Shop.hcConfirmPopup.AddComponent<SetTextAndIcon>().Also(x => Wire(x, x.transform));
-        c.CM.ClassicShop = c.Shop;
-        c.Shop.hcConfirmPopup.SetActive(false);
-        c.CBPM.buyMoreCurrencyPopup.SetActive(false);
-        // The buildings' and heroes' context menu: its title and its five action buttons.
-        c.CM.Context = Add<ContextualAction>(Off("Context", hud.transform));
-        c.CM.Context.CM = c.CM;
-        c.CM.Context.Label = Add<MiniGolfSetLabel>(Off("Title", c.CM.Context.transform));
-        GameObject help = Child("btn_help", Child("title", Child("holder", c.CM.Context.transform).transform).transform);
-        Child("on", help.transform);
-        Child("off", help.transform);
-        c.CM.Context.sLD = Add<ShopLoadData>(Off("ShopLoadData", c.CM.Context.transform));
-        for (int i = 0; i < 5; i++)
-        {
-            ContextualAction.CA_CallBacks cb = new ContextualAction.CA_CallBacks();
-            Wire(cb, c.CM.Context.transform);
-            Child("Image", cb.button.transform).AddComponent<Image>();
-            Child("Action", cb.button.transform).AddComponent<Text>();
-            cb.price.AddComponent<Text>();
-            c.CM.Context.CallBacks.Add(cb);
-        }
-        c.CBPM.CBMI = Add<CityBuilderMissionInterface>(Off("MissionInterface", hud.transform));
-        c.CBPM.CBMI.cm = c.CM;
-        city.GetComponent<CityBuilderMissionManager>().missionInterface = c.CBPM.CBMI;
-
-        // The daily calendar: five rows of five days.
-        c.CM.CBC = Add<CityBuilderCalendar>(Off("Calendar", hud.transform));
-        c.CM.CBC.CBM = c.CM;
-        c.CM.CBC.Scroll.verticalScrollbar = Child("Scrollbar", c.CM.CBC.Scroll.transform).AddComponent<Scrollbar>();
-        Set(c.CM.CBC, "Row", Enumerable.Range(0, 5).Select(i => Child("Row" + i, c.CM.CBC.transform).Also(x => x.AddComponent<RectTransform>()).AddComponent<Image>()).ToArray());
-        for (int i = 0; i < 25; i++)
-        {
-            CalendarDay day = Add<CalendarDay>(Off("Day" + i, c.CM.CBC.transform));
-            day.HintText = Add<SetLabel>(Off("Hint", day.transform));
-            c.CM.CBC.lCalendarDay.Add(day);
-        }
-
-        // The gambling wheel's screen.
-        GameObject wheel = Off("Gambling", hud.transform);
-        wheel.AddComponent<Animator>();
-        c.CM.Gambling = Add<GamblingManager>(wheel);
-        c.CM.Gambling.rewardOnWheel = Add<GamblingRewards>(Off("RewardOnWheel", wheel.transform));
-        c.CM.Gambling.gambleRewards = Enumerable.Range(0, 10).Select(i => Add<GamblingRewards>(Off("Reward" + i, c.CM.Gambling.winnerPanel.transform))).ToList();
-        foreach (GamblingRewards r in c.CM.Gambling.gambleRewards.Append(c.CM.Gambling.rewardOnWheel))
-        {
-            r.starsImage = Enumerable.Range(0, 5).Select(i => Child("star" + i, r.transform).AddComponent<Image>()).ToArray();
-            r.medalModels = Enumerable.Range(1, 5).Select(i => Resources.Load<Sprite>("medal_" + i)).ToArray();
-        }
-        Child("Layout", c.CM.Gambling.winnerPanel.transform).AddComponent<HorizontalLayoutGroup>().gameObject.AddComponent<RectTransform>();
-        c.CM.Gambling.launchAfterAnimIn = Add<LaunchFunctionAfterAnim>(Off("AnimIn", wheel.transform));
-        c.CM.Gambling.launchAfterAnimOut = Add<LaunchFunctionAfterAnim>(Off("AnimOut", wheel.transform));
-        c.CM.Gambling.animatorPrice.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip(), new AnimationClip(), new AnimationClip() } };
-        foreach (GameObject b in new[] { c.CM.Gambling.leftButton, c.CM.Gambling.rightButton })
-            for (int i = 0; i < 3; i++) Child("state" + i, b.transform);
-        wheel.SetActive(false);
-        GameObject archi = Off("ArchitectShop");
-        c.CM.Archi = Add<ShopManager>(archi);
-        c.CM.Archi.IsArchitect = true;
-        c.CM.Archi.CBPM = c.CBPM;
-        c.CM.Archi.CBM = c.CM;
-        c.CM.Archi.CategoryHolder = c.CM.Archi.CategoryHolder.gameObject.AddComponent<RectTransform>();
-        c.CM.Archi.FilterHolder = c.CM.Archi.FilterHolder.gameObject.AddComponent<RectTransform>();
-        c.CM.Archi.ItemHolder = c.CM.Archi.ItemHolder.gameObject.AddComponent<RectTransform>();
-        c.CM.Archi.ItemHolder.gameObject.AddComponent<ContentSizeFitter>();
-        c.CM.Archi.ItemHolder.parent.gameObject.AddComponent<ScrollRect>();
-        Child("mesh", Child("0", c.BM.Preview.transform).transform);
-        c.BM.PreviewGround.gameObject.AddComponent<Image>();
-        c.CM.Plots = new List<PlotManager>();
-        foreach (string name in new[] { "Plot1", "Plot2" })
-        {
-            GameObject plotGo = Off(name);
-            Child("fog", plotGo.transform);
-            Child("Build", plotGo.transform);
-            PlotManager plot = Add<PlotManager>(plotGo);
-            plot.BManager = c.BM;
-            plot.CBManager = c.CM;
-            plot.MyGrid = plotGo.AddComponent<Grid>();
-            c.CM.Plots.Add(plot);
-        }
-        c.CM.CurrentCameraHolder = Add<CityBuilderCamera>(Off("Main Camera"));
-        c.CM.Handler = c.CM.CurrentCameraHolder.gameObject.AddComponent<CityBuilderHandler>();
-        c.CM.CurrentCameraHolder.refHandler = c.CM.Handler;
-        c.CM.Handler.CameraHolder = c.CM.CurrentCameraHolder;
-        c.CM.Handler.refCityBuilderManager = c.CM;
-        SetStatic(typeof(IAPManager), "m_StoreController", null);
-        SetStatic(typeof(IAPManager), "m_StoreExtensionProvider", null);
-
-        // The prefabs, as PreloadAssets holds them once loaded.
-        List<GameObject> prefabs = XMLManager.OpenXml<CityBuilderBuildingsSettings>("City Builder/XML/buildings").BuildingsSettings.Where(b => buildingTypes.ContainsKey(b.CurrentType)).Select(BuildingPrefab).ToList();
-        GameObject scaffold = Prefab("Scaffold");
-        Child("mesh", scaffold.transform).AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
-        prefabs.Add(scaffold);
-        GameObject cat = Prefab("CategoryV2");
-        Add<ShopCategoryButton>(cat);
-        prefabs.Add(cat);
-        GameObject itemV3 = Prefab("ItemV3");
-        ShopItemV2 si = Add<ShopItemV2>(itemV3);
-        Child("Text", si.banner.transform).AddComponent<Text>();
-        for (int i = 0; i < 3; i++)
-        {
-            si.cycleGainList.Add(new ShopItemV2.UIData().Also(u => Wire(u, itemV3.transform)));
-            si.AccessoryEffectList.Add(new ShopItemV2.UIData().Also(u => Wire(u, itemV3.transform)));
-        }
-        itemV3.AddComponent<Animator>();
-        itemV3.AddComponent<RectTransform>();
-        prefabs.Add(itemV3);
-        GameObject catArch = Prefab("Category_arch");
-        catArch.AddComponent<ShopButton>();
-        Child("Text", Child("Header", catArch.transform).AddComponent<Image>().transform).AddComponent<Text>();
-        prefabs.Add(catArch);
-        prefabs.Add(Prefab("item_arch").Also(x => Add<ShopItem>(x)));
-        // The heroes' prefab and their models.
-        GameObject hero = Prefab("Hero");
-        hero.AddComponent<UnitV2>();
-        hero.AddComponent<CityBuilderTaskInGame>();
-        hero.AddComponent<CityBuilderHero>().timer = hero.AddComponent<CityBuilderTimer>();
-        c.CM.BuilderHerosManager.heroPrefab = hero;
-        foreach (HerosModel.HeroModel model in XMLManager.OpenXml<HerosModel>("City Builder/XML/Heros").listHero)
-        {
-            GameObject body = Prefab(model.model);
-            body.AddComponent<SkinnedMeshRenderer>();
-            body.AddComponent<Animator>();
-            Add<CityBuilderRefHead>(body);
-            c.CM.BuilderHerosManager.Models.Add(body);
-            c.CM.BuilderHerosManager.Textures.Add(new Texture2D { name = model.texture.ToLower() });
-        }
-        c.CM.BuilderHerosManager.Spawn = Child("Spawn", c.CM.Plots[0].transform);
-        c.CM.BuilderHerosManager.CBM = c.CM;
-        c.CM.BuilderHerosManager.Context = c.CM.Context;
-        c.CM.BuilderHerosManager.CBIH = Add<CityBuilderInterfaceHeros>(Off("InterfaceHeros", hud.transform));
-        c.CM.BuilderHerosManager.CBIH.herosManager = c.CM.BuilderHerosManager;
-        foreach (KeyValuePair<string, Action<GameObject>> asset in Scenes.FriendsAssets)
-            prefabs.Add(Prefab(asset.Key).Also(asset.Value));
-        foreach (GameObject prefab in prefabs.Append(hero))
-            foreach (MonoBehaviour b in prefab.transform.GetComponents<MonoBehaviour>())
-                Wire(b, prefab.transform);
-        Set(c.Preload, "loaded", prefabs);
-
-        foreach (GameObject g in new[] { gpgs, adjust, loca, preload, loading, hud, c.CBPM.gameObject, city, c.Tuto.gameObject, c.BM.gameObject, c.IAP.gameObject, shop, archi, c.CM.CurrentCameraHolder.gameObject }.Concat(c.CM.Plots.Select(x => x.gameObject)))
-            g.SetActive(true);
-
-        // A player past the tutorial (as the save process leaves it), the new game's currencies.
-        CityBuilderProfileManager.playerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player() };
-        CityBuilderPlayerSave.Player p = CityBuilderProfileManager.playerSave.player;
-        p.levelCamping = level;
-        p.currentStepTuto = 100;
-        p.gambleProgress = new CityBuilderPlayerSave.GamblerProgress();
-        p.heros = new List<HeroSave>();
-        CityBuilderProfileManager.timers = new PlayerTimer();
-        if (CityBuilderProfileManager.currentInventory == null)
-            CityBuilderProfileManager.currentInventory = new CityBuilderInventory { InventoryItem = new List<CityBuilderInventory.Item>() };
-        CityBuilderProfileManager.currentInventory.InventoryItem.Clear();
-        foreach (LocalCurrency lc in ProfileManager.currentCurrencies.listOfCurrency)
-            lc.Amount = lc.Id == TypeOfCurrency.Soft ? 500 : lc.Id == TypeOfCurrency.Hard ? 20 : 0;
-        CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow;
-        data?.Invoke(c);
-        // The game center answers (sign-in fails) and the save is processed: heroes, map, calendar.
-        Assert.True(Engine.RunUntil(() => c.CM.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 5));
+            SceneManager.Register("city", Scenes.BuildCity);
+            Scenes.BuildCity();
+            c.CM = GameObject.Find("CityManager").GetComponent<CityBuilderManager>();
+            c.Shop = c.CM.ClassicShop;
+            c.CBPM = c.Shop.CBPM;
+            c.BM = c.Shop.BM;
+            c.IAP = c.Shop.InAppPurchasesManager;
+            c.Roll = c.Shop.dailyRoll;
+            c.Preload = PreloadAssets.Instance;
+            data?.Invoke(c);
+        });
+        Assert.True(Engine.RunUntil(() => c.CM != null && c.CM.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
         // The energy cap a camping with its mini-game buildings has.
         c.CM.MaxEnergy = 30;
         c.CM.SetEnergy.RefreshLabel();
         return c;
-    }
-}
-
-static class TestExtensions
-{
-    public static T Also<T>(this T o, Action<T> a)
-    {
-        a(o);
-        return o;
     }
 }

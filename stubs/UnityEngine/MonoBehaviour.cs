@@ -96,6 +96,9 @@ namespace UnityEngine
                 {
                     case WaitForSeconds w: resumeAt = Time.time + w.seconds; return;
                     case Coroutine c: waitFor = c; break;
+                    // A wait is first checked on the frame's coroutine pass, as Unity does: never
+                    // within the Awake or Start that yields it.
+                    case CustomYieldInstruction y: stack.Push(y); return;
                     case IEnumerator nested: stack.Push(nested); break;
                     default: return;
                 }
