@@ -276,6 +276,21 @@ public static partial class Scenes
             cbm.Plots[i + 1].linkAstars.Add(new PlotManager.LinkAstars { direction = PlotManager.Direction.right, plot = cbm.Plots[i], enter = b, exit = a, nextRequest = cbm.Plots[i].myPathRequest });
         }
 
+        // The daily quests' HUD button and popup (its panel's fifth child is the gain's animation),
+        // laid out as CityBuilderDailyQuest reads them, by child index.
+        profile.dailyQuestPrefab = Off(scene, "DailyQuestButton", null);
+        At(profile.dailyQuestPrefab.transform, 0, 0, 0, 0).AddComponent<Image>();
+        GameObject questPanel = Off(scene, "DailyQuestPanel", null);
+        At(questPanel.transform, 4);
+        profile.dailyQuestPopup = At(questPanel.transform, 0);
+        At(profile.dailyQuestPopup.transform, 1, 0, 5).AddComponent<Text>();
+        for (int i = 0; i < 3; i++)
+        {
+            At(profile.dailyQuestPopup.transform, 1, 1, i, 0).AddComponent<SetLabel>();
+            At(profile.dailyQuestPopup.transform, 1, 1, i, 1).AddComponent<Scrollbar>();
+        }
+        At(profile.dailyQuestPopup.transform, 1, 1, 2, 4);
+        At(At(profile.dailyQuestPopup.transform, 1, 2, 0).AddComponent<Button>().transform, 1).AddComponent<Text>();
         heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();
         heroes.CBIH.herosManager = heroes;
         // The quest list and its fold buttons, which the plots and the tutorial open and close.
@@ -470,6 +485,20 @@ public static partial class Scenes
             parent = found;
         }
         return parent.gameObject;
+    }
+
+    /// <summary>
+    /// The object at that path of child indexes below root, making the missing ones.
+    /// </summary>
+    static GameObject At(Transform root, params int[] path)
+    {
+        foreach (int i in path)
+        {
+            while (root.childCount <= i)
+                Child(root, "child" + root.childCount);
+            root = root.GetChild(i);
+        }
+        return root.gameObject;
     }
 
     static GameObject Child(Transform parent, string name)

@@ -276,7 +276,6 @@ public class FeatureTests
     {
         Camp c = City(level: 2);
         ServerEnd server = ServerEnd.Connect(c);
-        Child("Button", c.CM.loadingToFill.transform.parent.parent).AddComponent<Button>();
         server.Client.GetData();
         string rewards = string.Join("@", CityBuilderProfileManager.DailyRewards[0].Reward.rewards.Select(r => NetManager.SerializeJSON(r.reward)));
 
@@ -293,27 +292,10 @@ public class FeatureTests
     [Fact]
     public void DailyQuestsDoneUnlockTheirRewardInHardCurrency()
     {
-        Camp c = City();
-        CityBuilderProfileManager.miniGolfProfile = new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>() };
-        CityBuilderDailyQuest quest = Add<CityBuilderDailyQuest>(Off("DailyQuest"));
-        quest.gameObject.SetActive(true);
-        // The quest's HUD button and its popup, as their prefabs are laid out.
-        GameObject prefab = Child("DailyQuestButton", c.CM.transform);
-        At(prefab, 0, 0, 0, 0).AddComponent<Image>();
-        GameObject popup = At(Child("DailyQuestPanel", c.CM.transform), 0);
-        At(popup.transform.parent.gameObject, 4);
-        At(popup, 1, 0, 5).AddComponent<Text>();
-        for (int i = 0; i < 3; i++)
-        {
-            At(popup, 1, 1, i, 0).AddComponent<SetLabel>();
-            At(popup, 1, 1, i, 1).AddComponent<Scrollbar>();
-        }
-        At(popup, 1, 1, 2, 4);
-        GameObject reward = At(popup, 1, 2, 0);
-        Button collect = reward.AddComponent<Button>();
-        At(reward, 1).AddComponent<Text>();
-
-        quest.InitDailyQuests(prefab, popup);
+        // From level 8 the camping's save process sets them up.
+        Camp c = City(level: 8);
+        CityBuilderDailyQuest quest = CityBuilderDailyQuest.Instance;
+        Button collect = c.CBPM.dailyQuestPopup.transform.GetChild(1).GetChild(2).GetComponentInChildren<Button>();
         Assert.Equal("mission_daily_1", quest.GetDailyCityMission().ID);
         Assert.False(collect.interactable);
 
@@ -324,7 +306,7 @@ public class FeatureTests
         Assert.True(collect.interactable);
         collect.onClick.Invoke();
         Assert.Equal(28, Amount(TypeOfCurrency.Hard));
-        Assert.False(prefab.activeSelf);
+        Assert.False(c.CBPM.dailyQuestPrefab.activeSelf);
     }
 
     [Fact]
@@ -617,20 +599,6 @@ public class FeatureTests
                 else if (v != null && ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Namespace == null && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
                     Wire(v, t);
             }
-    }
-
-    /// <summary>
-    /// The object at that path of child indexes below root, making the missing ones.
-    /// </summary>
-    static GameObject At(GameObject root, params int[] path)
-    {
-        Transform t = root.transform;
-        foreach (int i in path)
-        {
-            while (t.childCount <= i) Child("child" + t.childCount, t);
-            t = t.GetChild(i);
-        }
-        return t.gameObject;
     }
 
     static GameObject Child(string name, Transform parent)
