@@ -1291,7 +1291,7 @@ public partial class Server : NetManager
             networkMap[connectionId].social.players.Add(pl);
         }
 
-        if (pl.giftCollected == 3 && pl.playerId != -1 && UseDB)
+        if (pl.giftCollected == 3 && pl.playerId > 0 && UseDB)
         {
             List<string> nbGiftResult = DatabaseManager.SelectRequest(DatabaseManager.DataBase.GameBase, "Nb_Gift", "PlayerInventory", false, "Player_Id = " + pl.playerId);
             if (nbGiftResult[0].Length > 0)

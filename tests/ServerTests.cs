@@ -246,6 +246,15 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void GiftsCollectedInANeighboursCampingAreCountedAndCreditSocialXp()
+    {
+        Connect(NewId());
+        Assert.Equal("1", Ask(Q.SocialCollect, "-2@3"));
+        Assert.Equal(3, Profile().social.players.Single(p => p.playerId == -2).giftCollected);
+        Assert.Equal(15, Profile().social.socialXP);
+    }
+
+    [Fact]
     public void DailyComboGoesOnTheNextDayAndRestartsWhenTheChainIsBroken()
     {
         Connect(NewId());
