@@ -93,6 +93,8 @@ public class FeatureTests
             foreach (string id in new[] { "road_1", "house_1", "deco_1", "swimming_pool" })
                 ShopItem(id).Categories.Add(new Item.Category { Id = "cat_news", filter = "subcat_all" });
         });
+        // Yesterday's flash sales are over.
+        CityBuilderProfileManager.timers.flashSales.FinishSales = DateTime.Today.AddDays(-1);
 
         ShopItemV2 hardSale = c.Tile("cat_news", "swimming_pool");
         Assert.True(c.Shop.discountCountDown.gameObject.activeSelf);
