@@ -171,7 +171,6 @@ public static partial class Scenes
         archi.CategoryHolder = Ui(archiPanel.transform, "CategoryHolder", typeof(RectTransform)).GetComponent<RectTransform>();
         archi.FilterHolder = Ui(archiPanel.transform, "FilterHolder", typeof(RectTransform)).GetComponent<RectTransform>();
         archi.ItemHolder = Ui(archiPanel.transform, "ItemHolder", typeof(RectTransform), typeof(ContentSizeFitter)).GetComponent<RectTransform>();
-        Plain(archi, archiPanel.transform);
         archiPanel.AddComponent<ScrollRect>();
         // Closed until shown: the hard currency's confirmation (its title and icon), the missing currency's popup.
         shop.hcConfirmPopup = Child(shopPanel.transform, "hcConfirmPopup");
@@ -513,7 +512,7 @@ public static partial class Scenes
     /// field left empty, also in the component's serialized objects, gets a plain object of its
     /// type, a child named after the field.
     /// </summary>
-    static void Plain(object o, Transform parent)
+    public static void Plain(object o, Transform parent)
     {
         foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {

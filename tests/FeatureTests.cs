@@ -575,32 +575,13 @@ public class FeatureTests
     }
 
     /// <summary>
-    /// Adds T, and gives every engine-typed inspector field left empty its own child object, as
-    /// the prefab's hierarchy does (a holder per field, so a parent shown or hidden is its own).
+    /// Adds T with its inspector's fields filled as the program's scenes fill them.
     /// </summary>
     static T Add<T>(GameObject g) where T : Component
     {
         T c = g.AddComponent<T>();
-        Wire(c, g.transform);
+        Scenes.Plain(c, g.transform);
         return c;
-    }
-
-    static void Wire(object o, Transform t)
-    {
-        for (Type type = o.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
-            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
-                Type ft = f.FieldType;
-                object v = f.GetValue(o);
-                bool engine = (ft.Namespace ?? "").StartsWith("UnityEngine") && !ft.IsAbstract;
-                if (engine && ft == typeof(GameObject) && (v as GameObject) == null)
-                    f.SetValue(o, Child(f.Name, Child(f.Name, t).transform));
-                else if (engine && typeof(Component).IsAssignableFrom(ft) && (v as Component) == null)
-                    f.SetValue(o, AddComponent(Child(f.Name, Child(f.Name, t).transform), ft));
-                else if (v != null && ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Namespace == null && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
-                    Wire(v, t);
-            }
     }
 
     static GameObject Child(string name, Transform parent)
@@ -609,9 +590,6 @@ public class FeatureTests
         g.transform.SetParent(parent, false);
         return g;
     }
-
-    static Component AddComponent(GameObject g, Type t) =>
-        (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(g, null);
 
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
 
@@ -636,13 +614,13 @@ public class FeatureTests
 
     class Camp
     {
-        public CityBuilderProfileManager CBPM;
         public CityBuilderManager CM;
-        public ShopManagerV2 Shop;
-        public BuildingManager BM;
-        public IAPManager IAP;
-        public DailyRoll Roll;
-        public PreloadAssets Preload;
+        public ShopManagerV2 Shop => CM.ClassicShop;
+        public CityBuilderProfileManager CBPM => Shop.CBPM;
+        public BuildingManager BM => Shop.BM;
+        public IAPManager IAP => Shop.InAppPurchasesManager;
+        public DailyRoll Roll => Shop.dailyRoll;
+        public PreloadAssets Preload => PreloadAssets.Instance;
 
         /// <summary>
         /// The shop's tile showing that item, once its category is opened as the category button does.
@@ -674,12 +652,6 @@ public class FeatureTests
             SceneManager.Register("city", Scenes.BuildCity);
             Scenes.BuildCity();
             c.CM = GameObject.Find("CityManager").GetComponent<CityBuilderManager>();
-            c.Shop = c.CM.ClassicShop;
-            c.CBPM = c.Shop.CBPM;
-            c.BM = c.Shop.BM;
-            c.IAP = c.Shop.InAppPurchasesManager;
-            c.Roll = c.Shop.dailyRoll;
-            c.Preload = PreloadAssets.Instance;
             data?.Invoke(c);
         });
         Assert.True(Engine.RunUntil(() => c.CM != null && c.CM.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
