@@ -116,6 +116,8 @@ public static partial class Scenes
         profile.OfflineMode = ProfileManager.offline;
         profile.TextPressToContinue = Off(scene, "TextPressToContinue", loading.transform);
         CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
+        // The tutorial's mask (its raycaster turned off where a step lets clicks through), under the holder shown with it.
+        tuto.tutoMask = Ui(tuto.transform, "Mask/tutoMask", typeof(RectTransform), typeof(GraphicRaycaster)).GetComponent<RectTransform>();
         CityBuilderMissionInterface missionInterface = city.AddComponent<CityBuilderMissionInterface>();
         missionInterface.PrefabMission = Prefab("Mission", go =>
         {
@@ -130,6 +132,32 @@ public static partial class Scenes
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
+        // Its OK and collect buttons (NextAction); a mission's go-to button and skip button (its label,
+        // then its closed hard-currency confirmation); the gambling tutorial's quest panel.
+        dial.btnOk = Ui(dial.dialGo.transform, "btnOk", typeof(Button));
+        dial.collectBtn = Ui(dial.dialGo.transform, "collectBtn", typeof(Button));
+        dial.goToButton = Ui(dial.dialGo.transform, "goToButton", typeof(Button));
+        dial.skipMissionButton = Ui(dial.dialGo.transform, "skipMissionButton", typeof(Button));
+        Ui(dial.skipMissionButton.transform, "Text", typeof(SetLabel));
+        dial.skipMissionConfirmPopup = Child(dial.transform, "skipMissionConfirmPopup");
+        dial.skipMissionConfirmPopup.SetActive(false);
+        Plain(dial.skipMissionConfirmPopup.AddComponent<SetTextAndIcon>(), dial.skipMissionConfirmPopup.transform);
+        Button confirmSkip = Ui(dial.skipMissionConfirmPopup.transform, "btnYes", typeof(Button)).GetComponent<Button>();
+        dial.questGo = Ui(dial.transform, "questGo", typeof(Button));
+        foreach (GameObject b in new[] { dial.btnOk, dial.collectBtn })
+            b.GetComponent<Button>().onClick.AddListener(dial.NextAction);
+        dial.skipMissionButton.GetComponent<Button>().onClick.AddListener(dial.ConfirmSkipMission);
+        confirmSkip.onClick.AddListener(dial.skipMission);
+        confirmSkip.onClick.AddListener(() => dial.skipMissionConfirmPopup.SetActive(false));
+        // The star mission's popup (its goals' panel, closed until shown), shared by the dialogue and
+        // the quest list, and the HUD's stars.
+        CityBuilderStarPopup starPopup = Off(scene, "PopupStar", null).AddComponent<CityBuilderStarPopup>();
+        Plain(starPopup, starPopup.transform);
+        starPopup.questPopup.SetActive(false);
+        dial.missionEtoile = starPopup;
+        missionInterface.popupStar = starPopup.gameObject;
+        missionInterface.starsInterface = Off(scene, "Stars", null).AddComponent<CityBuilderStarsInterface>();
+        missionInterface.starsInterface.stars = Enumerable.Range(0, 5).Select(i => Ui(missionInterface.starsInterface.transform, "star" + i, typeof(Image))).ToList();
         // The level-up popup, its level and medal.
         CityBuilderPopupLvlUp levelUp = Off(scene, "PopupLvlUp", null).AddComponent<CityBuilderPopupLvlUp>();
         levelUp.UILevel = Ui(levelUp.transform, "level", typeof(Text)).GetComponent<Text>();
@@ -143,6 +171,8 @@ public static partial class Scenes
         context.sLD = Child(context.transform, "ShopLoadData").AddComponent<ShopLoadData>();
         Ui(context.transform, "holder/title/btn_help/on");
         Ui(context.transform, "holder/title/btn_help/off");
+        // The cycle's countdown, under its own holder that UpdateFillOut shows and hides.
+        context.cooldownImg = Ui(context.transform, "holder/cooldown/cooldownImg", typeof(Image)).GetComponent<Image>();
         Plain(context, context.transform);
         for (int i = 0; i < 5; i++)
         {
@@ -218,7 +248,9 @@ public static partial class Scenes
         // The gambling wheel's screen, closed until CityBuilderManager.OpenAnimGamble opens it.
         GameObject wheel = new GameObject("Gambling", typeof(Animator));
         wheel.SetActive(false);
-        GamblingManager gambling = cbm.Gambling = wheel.AddComponent<GamblingManager>();
+        // The state its controller's entry animation ends in, where a new player's tutorial starts.
+        wheel.GetComponent<Animator>().Play("GachaScreen");
+        GamblingManager gambling = cbm.Gambling = dial.gamblingManager = wheel.AddComponent<GamblingManager>();
         Plain(gambling, wheel.transform);
         gambling.rewardOnWheel = Child(wheel.transform, "RewardOnWheel").AddComponent<GamblingRewards>();
         gambling.gambleRewards = Enumerable.Range(0, 10).Select(i => Child(gambling.winnerPanel.transform, "Reward" + i).AddComponent<GamblingRewards>()).ToList();
@@ -235,7 +267,15 @@ public static partial class Scenes
         foreach (GameObject b in new[] { gambling.leftButton, gambling.rightButton })
             for (int i = 0; i < 3; i++)
                 Child(b.transform, "state" + i);
+        // The emergency's micro game, closed until a building's emergency launches it.
+        GameObject micro = new GameObject("MicroGame");
+        micro.SetActive(false);
+        cbm.MicroGame = micro.AddComponent<CityBuilderMicroGame>();
+        cbm.MicroGame.CBM = cbm;
+        Plain(cbm.MicroGame, micro.transform);
         cbm.CurrentCameraHolder = Off(scene, "Main Camera", null).AddComponent<CityBuilderCamera>();
+        // The camera that Camera.main finds (the micro game's enemies face it).
+        cbm.CurrentCameraHolder.gameObject.AddComponent<Camera>();
         cbm.Handler = cbm.CurrentCameraHolder.gameObject.AddComponent<CityBuilderHandler>();
         cbm.CurrentCameraHolder.refHandler = cbm.Handler;
         cbm.Handler.CameraHolder = cbm.CurrentCameraHolder;
@@ -407,11 +447,23 @@ public static partial class Scenes
             });
         foreach (KeyValuePair<string, Action<GameObject>> asset in assets)
             Dress(asset.Key, asset.Value);
+        // The emergency's enemies, which CityBuilderMicroGame loads by name: each its unit, with the
+        // "holder" that its model is scaled under.
+        foreach (XMLStructure.MicroGame.Enemy enemy in XMLManager.OpenXml<XMLStructure.MicroGame>("City Builder/XML/MicroGame").listEnemy)
+            Dress(Resources.Load<GameObject>("City Builder/Prefabs/MicroGame/" + enemy.name), go =>
+            {
+                go.AddComponent<CityBuilderMicroUnit>();
+                Child(go.transform, "holder");
+            });
     }
 
     static void Dress(string name, Action<GameObject> fill)
     {
-        GameObject asset = PreloadAssets.Instance.GetAssets(name);
+        Dress(PreloadAssets.Instance.GetAssets(name), fill);
+    }
+
+    static void Dress(GameObject asset, Action<GameObject> fill)
+    {
         if (asset == null || asset.transform.parent != null)
             return;
         asset.transform.SetParent(Prefabs().transform);

@@ -26,24 +26,81 @@ public class MissionTests
         Assert.Null(LockedAreaPlayMakerHelper.GetLockedAreaRequirementsFromMission("mission_1_1"));
     }
 
-    [Theory]
-    [InlineData(0, true)]
-    [InlineData(-1, false)]
-    public void TheAreaQuestIsClickedOnlyOnceThePlayersLevelMeetsItsPlot(int levelAbovePlot, bool clicked)
+    /// <summary>
+    /// The quest list of a player past the tutorial at that level, those missions done, once it is shown.
+    /// </summary>
+    static CityBuilderMissionInterface Quests(int level, params string[] done)
     {
         Engine.Quit();
-        // The quests before it are done, so the area quest comes next.
         XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player {
-            levelCamping = Plot2UnlockLevel() + levelAbovePlot, currentStepTuto = 100, heros = new List<HeroSave>(), MissionComplete = new List<string> { "mission_1_1", "mission_1_2" } } });
+            levelCamping = level, currentStepTuto = 100, heros = new List<HeroSave>(), MissionComplete = done.ToList() } });
         OfflineCamping.Start();
 
         CityBuilderMissionInterface quests = null;
         Assert.True(Engine.RunUntil(() => (quests = GameObject.Find("CityManager")?.GetComponent<CityBuilderMissionInterface>()) != null
             && quests.listButtonQuest.Count > 0, 20));
+        // Its buttons start.
+        Engine.Frame();
+        return quests;
+    }
+
+    static void Press(GameObject button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+    static int Amount(Currencies.TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
+
+    [Theory]
+    [InlineData(0, true)]
+    [InlineData(-1, false)]
+    public void TheAreaQuestIsClickedOnlyOnceThePlayersLevelMeetsItsPlot(int levelAbovePlot, bool clicked)
+    {
+        // The quests before it are done, so the area quest comes next.
+        CityBuilderMissionInterface quests = Quests(Plot2UnlockLevel() + levelAbovePlot, "mission_1_1", "mission_1_2");
 
         GameObject button = quests.listButtonQuest.Single();
         Assert.Equal("mission_1_3", button.GetComponent<CityBuilderButtonQuest>().mission.ID);
         Assert.Equal(clicked, quests.dialogue.objAfterDial == button);
         Assert.Equal(clicked, quests.dialogue.actionAfterDial == CityBuilderDial.AfterDial.quest);
+    }
+
+    [Fact]
+    public void AMissionShowsItsProgressAndIsSkippedForHardCurrency()
+    {
+        CityBuilderMissionInterface quests = Quests(1);
+        CityBuilderDial dial = quests.dialogue;
+        int hard = Amount(Currencies.TypeOfCurrency.Hard), soft = Amount(Currencies.TypeOfCurrency.Soft);
+        quests.listButtonQuest.Single().GetComponent<CityBuilderButtonQuest>().BehaviorOnClicked();
+        Press(dial.btnOk);
+
+        Assert.Equal("0/1", dial.objectifCounter.text);
+        Assert.True(dial.goToButton.activeSelf);
+        Assert.True(dial.skipMissionButton.activeSelf);
+        Assert.Equal("5", dial.skipMissionButton.GetComponentInChildren<SetLabel>().suffix);
+
+        Press(dial.skipMissionButton);
+        Assert.True(dial.skipMissionConfirmPopup.activeSelf);
+        Press(dial.skipMissionConfirmPopup.transform.Find("btnYes").gameObject);
+        Assert.Equal(hard - 5, Amount(Currencies.TypeOfCurrency.Hard));
+        Assert.Equal(soft + 100, Amount(Currencies.TypeOfCurrency.Soft));
+        Assert.Contains("mission_1_1", CityBuilderProfileManager.PlayerSave.player.MissionComplete);
+        Assert.Equal("mission_1_2", CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single().ID);
+    }
+
+    [Fact]
+    public void AStarMissionsDialogueEndsOnItsPopupOfThreeGoals()
+    {
+        CityBuilderMissionInterface quests = Quests(2, "mission_1_1", "mission_1_2", "mission_1_3");
+        CityBuilderDial dial = quests.dialogue;
+        CityBuilderButtonQuest star = quests.listButtonQuest.Single().GetComponent<CityBuilderButtonQuest>();
+        Assert.Equal(3, star.mission.goals.Count);
+
+        star.BehaviorOnClicked();
+        CityBuilderStarPopup popup = quests.popupStar.GetComponent<CityBuilderStarPopup>();
+        Assert.Equal(star.mission.goals.Select(g => g.count.ToString()), new[] { popup.currentObjectif1.text, popup.currentObjectif2.text, popup.currentObjectif3.text });
+        // Its dialogue's second line, then the popup.
+        Press(dial.btnOk);
+        Assert.False(popup.questPopup.activeSelf);
+        Press(dial.btnOk);
+        Assert.True(popup.questPopup.activeSelf);
+        Assert.False(dial.dialGo.activeSelf);
     }
 }

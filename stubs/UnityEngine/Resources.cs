@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.Resources, TextAsset and ResourceRequest: text assets are files under Assets/Resources, other assets blank placeholders.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -44,11 +45,18 @@ namespace UnityEngine
                 if (file != null) return new TextAsset { name = name, text = File.ReadAllText(file) };
                 if (systemTypeInstance == typeof(TextAsset)) return null;
             }
-            if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject)) return new GameObject(name, true, new Transform(), false);
+            // A prefab is one asset, as in Unity: each load of its path gives the same object (until it is destroyed).
+            if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject))
+            {
+                if (!prefabs.TryGetValue(path, out var prefab) || !prefab) prefabs[path] = prefab = new GameObject(name, true, new Transform(), false);
+                return prefab;
+            }
             var asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
             asset.name = name;
             return asset;
         }
+
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
 
         static string FindFile(string path)
         {
