@@ -169,6 +169,50 @@ public class FeatureTests
         Assert.Equal("15", c.CM.Gambling.textPrice.text);
     }
 
+    [Fact]
+    public void ANewPlayersFirstWheelIsItsTutorialSpunWithTheFreeTicketItGives()
+    {
+        Camp c = City();
+        c.CM.OpenAnimGamble();
+        // The screen reaches its state: the tutorial's one step, the lever, is shown and done.
+        Engine.Frame();
+        Assert.True(CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone);
+        Assert.Equal("0", c.CM.Gambling.textPrice.text);
+
+        c.CM.Gambling.LaunchGambling();
+        Assert.Equal(0, Amount(TypeOfCurrency.FreeTicket));
+        Assert.InRange(Amount(TypeOfCurrency.Hard), 20, 25);
+        Assert.Equal("20", c.CM.Gambling.textPrice.text);
+    }
+
+    // ---- emergency --------------------------------------------------------------------------
+
+    [Fact]
+    public void AnEmergencysMicroGameIsPlayedAndPaysSmileys()
+    {
+        Camp c = City(map: "CheckPoint1");
+        Building house = c.CM.Plots[0].Buildings.Single(b => b.BuildingSettings.Name == "house_1");
+        CityBuilderMicroGame game = c.CM.MicroGame;
+        // What the emergency's countdown calls.
+        c.CM.LaunchEmergency();
+        Assert.True(house.BuildingData.Emergency);
+
+        Assert.True(house.ClickUp());
+        Assert.Equal(CityBuilderManager.GamePhase.MicroGame, c.CM.CurrentGamePhase);
+        c.CM.dial.btnOk.GetComponent<Button>().onClick.Invoke();
+        // Each enemy tapped as it comes.
+        while (game.gameObject.activeSelf)
+        {
+            Assert.True(Engine.RunUntil(() => game.listEnemy.Count > 0 || !game.gameObject.activeSelf, 10));
+            foreach (GameObject enemy in game.listEnemy.ToList())
+                enemy.GetComponent<CityBuilderMicroUnit>().DestroyUnit();
+        }
+        Assert.Equal(CityBuilderManager.GamePhase.Play, c.CM.CurrentGamePhase);
+        Assert.False(house.BuildingData.Emergency);
+        c.CM.dial.btnOk.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(5 * 5, Amount(TypeOfCurrency.Smiley));
+    }
+
     // ---- social ---------------------------------------------------------------------------
 
     /// <summary>
@@ -635,14 +679,19 @@ public class FeatureTests
 
     /// <summary>
     /// The camping that `host client offline` opens, for a player past the tutorial at that level
-    /// with the new game's currencies, as its offline save holds them; data runs once the "city"
-    /// scene is joined, before its save is processed.
+    /// with the new game's currencies, as its offline save holds them (with the map of that tutorial
+    /// checkpoint, when given); data runs once the "city" scene is joined, before its save is processed.
     /// </summary>
-    static Camp City(int level = 5, Action<Camp> data = null)
+    static Camp City(int level = 5, Action<Camp> data = null, string map = null)
     {
         Engine.Quit();
         foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
             File.Delete(save);
+        if (map != null)
+        {
+            XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderGrid", XMLManager.OpenXml<CityBuilderGrid>("City Builder/XML/" + map + "/CityBuilderGrid_1"));
+            XMLManager.SaveXml(Application.persistentDataPath, "PlotBuilding0", XMLManager.OpenXml<CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/" + map + "/PlotBuilding0_1"));
+        }
         XMLManager.SaveXml(Application.persistentDataPath, "Currencies", new Currencies { maxEnergy = 30, listOfCurrency = { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Energy, 0), new LocalCurrency(TypeOfCurrency.Smiley, 0) } });
         XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = level, currentStepTuto = 100, heros = new List<HeroSave>() } });
         OfflineCamping.Start();
