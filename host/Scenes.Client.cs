@@ -191,6 +191,7 @@ public static partial class Scenes
         content.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
         shop.contentHolder = content.AddComponent<GridLayoutGroup>().transform;
         shop.discountCountDown = Off(scene, "DiscountCounter", shopPanel.transform).AddComponent<DiscountCounter>();
+        shop.Pop = Resources.Load<Sprite>("pop");
         shop.dailyRoll = Off(scene, "DailyRoll", shopPanel.transform).AddComponent<DailyRoll>();
         shop.dailyRoll.dealText = Off(scene, "DealText", shop.dailyRoll.transform).AddComponent<SetLabel>();
         GameObject archiPanel = Off(scene, "Architect", null);
@@ -442,7 +443,11 @@ public static partial class Scenes
                 // The gain's text, under the bubble that plays its animation.
                 b.GainGUICurrency1Text = Ui(go.transform, "GainGUI/Text", typeof(Text)).GetComponent<Text>();
                 b.GainGUICurrency1Parent.AddComponent<Animator>();
+                // A second currency's, under its own (a leisure's collect plays it).
+                b.GainGUICurrency2Text = Ui(go.transform, "GainGUI2/Text", typeof(Text)).GetComponent<Text>();
+                b.GainGUICurrency2Text.transform.parent.gameObject.AddComponent<Animator>();
                 Plain(b, go.transform);
+                b.StaffGUIImage.sprite = Resources.Load<Sprite>("staff");
                 new GameObject("Image", typeof(Image)).transform.SetParent(b.GroundGUI);
             });
         foreach (KeyValuePair<string, Action<GameObject>> asset in assets)

@@ -213,6 +213,56 @@ public class FeatureTests
         Assert.Equal(5 * 5, Amount(TypeOfCurrency.Smiley));
     }
 
+    // ---- leisure ----------------------------------------------------------------------------
+
+    /// <summary>
+    /// A tap on that building (the press, then the release), as the camera's handler passes it on.
+    /// </summary>
+    static void Tap(Camp c, Building b)
+    {
+        object hit = new RaycastHit();
+        typeof(RaycastHit).GetProperty("point").SetValue(hit, b.transform.position + new Vector3(-0.5f, 0, 0.5f));
+        c.CM.ClickOn((RaycastHit)hit);
+        c.CM.ClickUp((RaycastHit)hit, out GameObject focus);
+    }
+
+    /// <summary>
+    /// The building's menu button of that action, as the menu numbers them from its centre.
+    /// </summary>
+    static void Action(Camp c, ContextualAction.TypeOfAction action) =>
+        c.CM.Context.OnClick(new[] { 0, 1, -1, 2, -2 }[c.CM.Context.ListOfContext.IndexOf(action)]);
+
+    [Fact]
+    public void APlaygroundsActivityIsRunByTheHeroAndPaysItsSmileys()
+    {
+        Camp c = City(map: "CheckPoint1");
+        // The hero's walks and the speed-ups' cancel times pass faster.
+        Time.timeScale = 5;
+        PlotManager plot = c.CM.Plots[0];
+        c.Tile("cat_buildings", "playground").Buy();
+        plot.Move(new Vector3(-6.5f, 0, 6.5f));
+        plot.Build();
+        Building playground = plot.Buildings.Single(b => b.BuildingSettings.Name == "playground");
+        // Built by the hero, sped up for hard currency (once its cancel time is over), then inaugurated.
+        Tap(c, playground);
+        Action(c, ContextualAction.TypeOfAction.Hero);
+        Assert.True(Engine.RunUntil(() => playground.UpgradeInProgress, 10));
+        Tap(c, playground);
+        Action(c, ContextualAction.TypeOfAction.SpeedUp);
+        Assert.True(Engine.RunUntil(() => playground.EvolutionMustBeValidated, 10));
+        Tap(c, playground);
+
+        Action(c, ContextualAction.TypeOfAction.Start);
+        Action(c, ContextualAction.TypeOfAction.Hero);
+        Assert.True(Engine.RunUntil(() => playground.CycleInProgress, 10));
+        Tap(c, playground);
+        Action(c, ContextualAction.TypeOfAction.SpeedUp);
+        Assert.True(Engine.RunUntil(() => playground.CycleCanBeCollected, 10));
+        Tap(c, playground);
+        Assert.Equal(10, Amount(TypeOfCurrency.Smiley));
+        Assert.Equal(18, Amount(TypeOfCurrency.Hard));
+    }
+
     // ---- social ---------------------------------------------------------------------------
 
     /// <summary>
