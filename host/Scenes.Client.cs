@@ -149,6 +149,10 @@ public static partial class Scenes
         dial.skipMissionButton.GetComponent<Button>().onClick.AddListener(dial.ConfirmSkipMission);
         confirmSkip.onClick.AddListener(dial.skipMission);
         confirmSkip.onClick.AddListener(() => dial.skipMissionConfirmPopup.SetActive(false));
+        presses["ok"] = dial.btnOk.GetComponent<Button>();
+        presses["collect"] = dial.collectBtn.GetComponent<Button>();
+        presses["skip"] = dial.skipMissionButton.GetComponent<Button>();
+        presses["confirm"] = confirmSkip;
         // The star mission's popup (its goals' panel, closed until shown), shared by the dialogue and
         // the quest list, and the HUD's stars.
         CityBuilderStarPopup starPopup = Off(scene, "PopupStar", null).AddComponent<CityBuilderStarPopup>();
@@ -191,6 +195,7 @@ public static partial class Scenes
         content.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
         shop.contentHolder = content.AddComponent<GridLayoutGroup>().transform;
         shop.discountCountDown = Off(scene, "DiscountCounter", shopPanel.transform).AddComponent<DiscountCounter>();
+        // Its population icon (blank), which a leisure's menu and staff bubble show.
         shop.Pop = Resources.Load<Sprite>("pop");
         shop.dailyRoll = Off(scene, "DailyRoll", shopPanel.transform).AddComponent<DailyRoll>();
         shop.dailyRoll.dealText = Off(scene, "DealText", shop.dailyRoll.transform).AddComponent<SetLabel>();
@@ -447,6 +452,7 @@ public static partial class Scenes
                 b.GainGUICurrency2Text = Ui(go.transform, "GainGUI2/Text", typeof(Text)).GetComponent<Text>();
                 b.GainGUICurrency2Text.transform.parent.gameObject.AddComponent<Animator>();
                 Plain(b, go.transform);
+                // The staff bubble's icon (blank), until a hero's face takes its place.
                 b.StaffGUIImage.sprite = Resources.Load<Sprite>("staff");
                 new GameObject("Image", typeof(Image)).transform.SetParent(b.GroundGUI);
             });
