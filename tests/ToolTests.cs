@@ -37,9 +37,11 @@ public class ToolTests : IDisposable
 
     static void CopyShipped()
     {
-        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        // The whole Assets folder: the sounds' tool also lists the editor's Assets/Sounds.
+        string assets = Path.GetFullPath(Path.Combine(shipped, ".."));
+        foreach (string file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories))
         {
-            string copy = Path.Combine(project, "Assets", "Resources", Path.GetRelativePath(shipped, file));
+            string copy = Path.Combine(project, "Assets", Path.GetRelativePath(assets, file));
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy, true);
         }
@@ -77,6 +79,7 @@ public class ToolTests : IDisposable
     [Theory]
     [InlineData(typeof(ExportAchievements), "achievements", "City Builder/XML/achievements")]
     [InlineData(typeof(ExportBuildings), "Buildings", "City Builder/XML/buildings")]
+    [InlineData(typeof(ExportDaily), "Daily", "City Builder/XML/DailyCity")]
     [InlineData(typeof(ExportDataNewGame), "newGameData", "City Builder/XML/NewGameData")]
     [InlineData(typeof(ExportDial), "dial", "City Builder/XML/Dial")]
     [InlineData(typeof(ExportDisasterFX), "Disasters", "City Builder/XML/DisasterFX")]
@@ -84,6 +87,7 @@ public class ToolTests : IDisposable
     [InlineData(typeof(ExportMicroGame), "MicroGame", "City Builder/XML/MicroGame")]
     [InlineData(typeof(ExportMission), "Task", "City Builder/XML/mission")]
     [InlineData(typeof(ExportObstacle), "Obstacle", "City Builder/XML/Obstacle")]
+    [InlineData(typeof(ExportSDTweak), "tweak", "City Builder/XML/sdTweak")]
     [InlineData(typeof(ExportShopInterface), "ShopInterface", "City Builder/XML/shopInterface")]
     [InlineData(typeof(ExportSocialCap), "cap", "City Builder/XML/SocialCap")]
     [InlineData(typeof(ExportTask), "Task", "City Builder/XML/task")]
@@ -98,7 +102,7 @@ public class ToolTests : IDisposable
     {
         var tool = new GameObject(type.Name, type).GetComponent<MonoBehaviour>();
         Press(tool, "import");
-        object data = type.GetField(field).GetValue(tool);
+        object data = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(tool);
         Assert.NotNull(data);
 
         File.Delete(Path.Combine(project, "Assets", "Resources", loaded + ".xml"));
