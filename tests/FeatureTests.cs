@@ -114,10 +114,7 @@ public class FeatureTests
     [Fact]
     public void RealMoneyPackIsCreditedWhenTheStorePays()
     {
-        Camp c = City(data: _ =>
-        {
-            AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
-        });
+        Camp c = City();
         UnityEngine.Purchasing.UnityPurchasing.StoreAnswersPaidForTests = true;
         c.IAP.InitializePurchasing();
 
@@ -388,10 +385,7 @@ public class FeatureTests
     [Fact]
     public void RealMoneyPackIsNotCreditedWhileTheStoreAnswersUnpaid()
     {
-        Camp c = City(data: _ =>
-        {
-            AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
-        });
+        Camp c = City();
         c.IAP.InitializePurchasing();
 
         c.Tile("cat_packs", "pack_hc_s_250").Buy();
@@ -601,16 +595,6 @@ public class FeatureTests
     }
 
     static Item ShopItem(string id) => ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items.Find(x => x.Id == id);
-
-    /// <summary>
-    /// An item of the shop's data in the shape of shop.xml, for what the plain data file lacks.
-    /// </summary>
-    static Item AddShopItem(string id, string category, string filter, TypeOfCurrency currency, int price, ShopItems.TypeOfItem type = ShopItems.TypeOfItem.Unique)
-    {
-        Item item = new Item { Id = id, Type = type, Currency = new LocalCurrency(currency, price), Categories = new List<Item.Category> { new Item.Category { Id = category, filter = filter } } };
-        ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items.Add(item);
-        return item;
-    }
 
     class Camp
     {
