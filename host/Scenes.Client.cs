@@ -130,17 +130,33 @@ public static partial class Scenes
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
-        // The level-up popup, its level and medal.
+        // The level-up popup, its level and medal, its two unlocks (each picture in its frame, in
+        // the holder it shows or hides), and its button, which opens the level's dialogue; the
+        // dialogue closes the popup with itself.
         CityBuilderPopupLvlUp levelUp = Off(scene, "PopupLvlUp", null).AddComponent<CityBuilderPopupLvlUp>();
         levelUp.UILevel = Ui(levelUp.transform, "level", typeof(Text)).GetComponent<Text>();
         levelUp.picMedal = Ui(levelUp.transform, "medal", typeof(Image)).GetComponent<Image>();
+        levelUp.picElement1 = Ui(levelUp.transform, "unlock1/frame/pic", typeof(Image)).GetComponent<Image>();
+        levelUp.picElement2 = Ui(levelUp.transform, "unlock2/frame/pic", typeof(Image)).GetComponent<Image>();
+        Ui(levelUp.transform, "btn_ok", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => dial.SetActive(true));
         levelUp.dial = dial;
+        dial.levelupGo = levelUp.gameObject;
         profile.popupLevelUp = levelUp;
         CityBuilderCalendar calendar = Off(scene, "Calendar", null).AddComponent<CityBuilderCalendar>();
         ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
         // The buildings' and heroes' menu: its title, its help button and its five action buttons.
         context.Label = Child(context.transform, "Title").AddComponent<MiniGolfSetLabel>();
         context.sLD = Child(context.transform, "ShopLoadData").AddComponent<ShopLoadData>();
+        // Its panel of a building's next level, found by name: the preview, the build time, the
+        // cycle's cost and time, the two gains (each a text with its icon) and the cooldown.
+        foreach (string path in new[] { "previewHolder/Text", "BuildHelpView/content/Text", "MaxHelpView/content/Text" })
+            Ui(context.sLD.transform, path, typeof(Text));
+        foreach (string path in new[] { "previewHolder", "CycleHelpView/costContent/cost", "CycleHelpView/costContent/time", "CycleHelpView/gainContent/gain01", "CycleHelpView/gainContent/gain02" })
+            Ui(Ui(context.sLD.transform, path, typeof(Text)).transform, "Image", typeof(Image));
+        context.sLD.BuildHelpView = context.sLD.transform.Find("BuildHelpView").gameObject;
+        context.sLD.CycleHelpView = context.sLD.transform.Find("CycleHelpView").gameObject;
+        context.sLD.MaxHelpView = context.sLD.transform.Find("MaxHelpView").gameObject;
+        Plain(context.sLD, context.sLD.transform);
         Ui(context.transform, "holder/title/btn_help/on");
         Ui(context.transform, "holder/title/btn_help/off");
         Plain(context, context.transform);

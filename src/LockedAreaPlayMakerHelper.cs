@@ -23,7 +23,7 @@ public class LockedAreaPlayMakerHelper
 		List<int> requirements = new List<int>();
 		foreach (Goals goal in mission.goals)
 		{
-			if (goal.WinCondition != UNLOCKEDWIN.buyItem || goal.ElementID == null || !goal.ElementID.StartsWith("plot_"))
+			if (goal.WinCondition != UNLOCKEDWIN.buyItem && goal.WinCondition != UNLOCKEDWIN.ownItem || goal.ElementID == null || !goal.ElementID.StartsWith("plot_"))
 				continue;
 
 			CityBuilderBuildingsSettings.Settings settings = CityBuilderProfileManager.Buildings.BuildingsSettings.Find(x => x.Name == goal.ElementID);

@@ -109,6 +109,57 @@ public class FeatureTests
         Assert.Equal(14, c.BM.Currency.Amount);
     }
 
+    // ---- levels, upgrades -----------------------------------------------------------------
+
+    [Fact]
+    public void LevelUpPopupShowsTheLevelsUnlocksThenItsDialogue()
+    {
+        Camp c = City(level: 1);
+        CityBuilderPopupLvlUp popup = c.CBPM.popupLevelUp;
+        c.CM.SetXPCampingCB(CityBuilderProfileManager.XpCap.xpCap[1]);
+
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("2", popup.UILevel.text);
+        Assert.Equal(new[] { "playground", "niveau 1", "house_1", "niveau 2" }, new[] { popup.titleElement1.text, popup.levelElement1.text, popup.titleElement2.text, popup.levelElement2.text });
+        popup.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+        Assert.True(c.CM.dial.dialGo.activeSelf);
+        Assert.Equal("dial_level_2", c.CM.dial.texte.text);
+        Assert.Same(popup.gameObject, c.CM.dial.levelupGo);
+    }
+
+    [Fact]
+    public void AHouseIsUpgradedToItsSecondLevelAndSpedUp()
+    {
+        Camp c = City();
+        // The first frame's emergency check is over before the house stands (it may strike it).
+        Engine.Frame();
+        c.CM.OpenArchitectMode();
+        c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
+        c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf).Build();
+        c.CM.Plots[0].Build();
+        c.CM.ExitShop();
+        Building house = c.CM.Plots[0].Buildings.Last();
+        Assert.Equal(1, house.BuildingData.EvolutionLvl);
+
+        house.OpenContext();
+        Press(c, ContextualAction.TypeOfAction.Upgrade);
+        // A house needs no hero: its upgrade starts at once, paid in soft currency.
+        Press(c, ContextualAction.TypeOfAction.Upgrade);
+        Assert.Equal(300, Amount(TypeOfCurrency.Soft));
+        house.OpenContext();
+        Press(c, ContextualAction.TypeOfAction.SpeedUp);
+        // The speed-up is paid once its cancel window runs out; the construction ends and is validated.
+        Assert.True(Engine.RunUntil(() => Amount(TypeOfCurrency.Hard) == 19, 10));
+        house.OpenContext();
+        Assert.Equal(2, house.BuildingData.EvolutionLvl);
+    }
+
+    /// <summary>
+    /// The building menu's button holding that action (its slot's button index, as the menu's buttons send it).
+    /// </summary>
+    static void Press(Camp c, ContextualAction.TypeOfAction action) =>
+        c.CM.Context.OnClick(new[] { 0, 1, -1, 2, -2 }[c.CM.Context.ListOfContext.IndexOf(action)]);
+
     // ---- real money, ads ------------------------------------------------------------------
 
     [Fact]
@@ -298,7 +349,22 @@ public class FeatureTests
         Assert.Equal("mission_daily_1", quest.GetDailyCityMission().ID);
         Assert.False(collect.interactable);
 
-        quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.CampingTask, true);
+        // The camping's part is today's quest in the list: tapped, its tasks done, then collected.
+        CityBuilderMissionInterface quests = c.CM.GetComponent<CityBuilderMissionInterface>();
+        Assert.True(Engine.RunUntil(() => quests.listButtonQuest.Count > 0, 3));
+        Engine.Frame();
+        CityBuilderButtonQuest daily = quests.listButtonQuest[0].GetComponent<CityBuilderButtonQuest>();
+        daily.BehaviorOnClicked();
+        Assert.Equal("mission_daily_start", quests.dialogue.texte.text);
+        quests.dialogue.NextAction();
+        for (int i = 0; i < quest.GetDailyCityMission().goals[0].count; i++)
+            c.CM.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
+        Assert.True(quest.IsDailyCityMissionDone());
+        daily.BehaviorOnClicked();
+        Assert.Equal("mission_daily_end", quests.dialogue.texte.text);
+        quests.dialogue.NextAction();
+        Assert.Equal(500 + 8 * 8, Amount(TypeOfCurrency.Soft));
+        Assert.Contains("mission_daily_1", CityBuilderProfileManager.PlayerSave.player.MissionComplete);
         quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.PetanqueTask, true);
         quest.GetMinigolfDailyStatus().status = true;
         quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.MinigolfTask, true);

@@ -26,6 +26,52 @@ public class MissionTests
         Assert.Null(LockedAreaPlayMakerHelper.GetLockedAreaRequirementsFromMission("mission_1_1"));
     }
 
+    [Fact]
+    public void TheFirstMissionsAreCountedPaidAndEachGivesTheNext()
+    {
+        Engine.Quit();
+        // A new player past the tutorial, at the level of the area that the third mission buys.
+        XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player {
+            levelCamping = Plot2UnlockLevel(), currentStepTuto = 100, heros = new List<HeroSave>() } });
+        OfflineCamping.Start();
+        CityBuilderMissionInterface quests = null;
+        Assert.True(Engine.RunUntil(() => (quests = GameObject.Find("CityManager")?.GetComponent<CityBuilderMissionInterface>()) != null
+            && quests.listButtonQuest.Count > 0, 20));
+        CityBuilderManager cm = quests.cm;
+        int Soft() => ProfileManager.GetCurrencyAmount(Currencies.TypeOfCurrency.Soft).Value;
+        // The quest's button once its list shows it, tapped, then its end dialogue's button.
+        void Collect(string id)
+        {
+            Assert.True(Engine.RunUntil(() => quests.listButtonQuest.Exists(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id), 3));
+            Engine.Frame();
+            Assert.True(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single(m => m.ID == id).Finish);
+            quests.listButtonQuest.Single(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id).GetComponent<CityBuilderButtonQuest>().BehaviorOnClicked();
+            Assert.Equal(id + "_end", quests.dialogue.texte.text);
+            quests.dialogue.NextAction();
+            Assert.Contains(id, CityBuilderProfileManager.PlayerSave.player.MissionComplete);
+        }
+
+        // The new game's house, in the inventory, counts for the first.
+        int soft = Soft();
+        Collect("mission_1_1");
+        Assert.Equal(soft + 100, Soft());
+
+        // The second asks for a hero's task, which reports itself done.
+        Engine.Frame();
+        cm.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
+        Collect("mission_1_2");
+
+        // The third, the area bought in the shop.
+        Engine.Frame();
+        cm.OpenShop();
+        cm.ClassicShop.SetCategory("cat_plots");
+        cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "plot_2").Buy();
+        soft = Soft();
+        Collect("mission_1_3");
+        Assert.Equal(soft + 200, Soft());
+        Assert.Empty(CityBuilderProfileManager.PlayerSave.player.MissionsStock);
+    }
+
     [Theory]
     [InlineData(0, true)]
     [InlineData(-1, false)]
