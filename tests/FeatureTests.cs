@@ -14,8 +14,8 @@ using Item = XMLStructure.ShopItems.CityBuilderShop.Item;
 using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 
 /// <summary>
-/// The camping's shop, gambling, social, daily rewards and achievements, driven through their
-/// handlers as the UI calls them, in the camping that `host client offline` opens.
+/// The camping's shop, gambling, social, daily rewards and achievements, level-ups and upgrades,
+/// driven through their handlers as the UI calls them, in the camping that `host client offline` opens.
 /// </summary>
 public class FeatureTests
 {

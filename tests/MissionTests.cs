@@ -8,8 +8,9 @@ using Xunit;
 using static XMLStructure;
 
 /// <summary>
-/// The area-purchase quest: its locked area's level, read from the shipped missions and buildings,
-/// and its click once the player reaches it, in the camping that `host client` builds offline.
+/// The first missions, counted, paid and followed by the next; the area-purchase quest: its locked
+/// area's level, read from the shipped missions and buildings, and its click once the player reaches
+/// it, in the camping that `host client` builds offline.
 /// </summary>
 public class MissionTests
 {
@@ -39,35 +40,40 @@ public class MissionTests
             && quests.listButtonQuest.Count > 0, 20));
         CityBuilderManager cm = quests.cm;
         int Soft() => ProfileManager.GetCurrencyAmount(Currencies.TypeOfCurrency.Soft).Value;
-        // The quest's button once its list shows it, tapped, then its end dialogue's button.
-        void Collect(string id)
+        // The quest's button once its list shows it (and the mission is started).
+        CityBuilderButtonQuest Given(string id)
         {
             Assert.True(Engine.RunUntil(() => quests.listButtonQuest.Exists(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id), 3));
             Engine.Frame();
-            Assert.True(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single(m => m.ID == id).Finish);
-            quests.listButtonQuest.Single(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id).GetComponent<CityBuilderButtonQuest>().BehaviorOnClicked();
-            Assert.Equal(id + "_end", quests.dialogue.texte.text);
+            return quests.listButtonQuest.Single(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id).GetComponent<CityBuilderButtonQuest>();
+        }
+        // The finished quest tapped, then its end dialogue's button.
+        void Collect(CityBuilderButtonQuest quest)
+        {
+            Assert.True(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single(m => m.ID == quest.mission.ID).Finish);
+            quest.BehaviorOnClicked();
+            Assert.Equal(quest.mission.ID + "_end", quests.dialogue.texte.text);
             quests.dialogue.NextAction();
-            Assert.Contains(id, CityBuilderProfileManager.PlayerSave.player.MissionComplete);
+            Assert.Contains(quest.mission.ID, CityBuilderProfileManager.PlayerSave.player.MissionComplete);
         }
 
         // The new game's house, in the inventory, counts for the first.
         int soft = Soft();
-        Collect("mission_1_1");
+        Collect(Given("mission_1_1"));
         Assert.Equal(soft + 100, Soft());
 
         // The second asks for a hero's task, which reports itself done.
-        Engine.Frame();
+        CityBuilderButtonQuest second = Given("mission_1_2");
         cm.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
-        Collect("mission_1_2");
+        Collect(second);
 
         // The third, the area bought in the shop.
-        Engine.Frame();
+        CityBuilderButtonQuest third = Given("mission_1_3");
         cm.OpenShop();
         cm.ClassicShop.SetCategory("cat_plots");
         cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "plot_2").Buy();
         soft = Soft();
-        Collect("mission_1_3");
+        Collect(third);
         Assert.Equal(soft + 200, Soft());
         Assert.Empty(CityBuilderProfileManager.PlayerSave.player.MissionsStock);
     }
