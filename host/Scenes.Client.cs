@@ -308,6 +308,59 @@ public static partial class Scenes
             heroes.Textures.Add(new Texture2D { name = model.texture.ToLower() });
         }
 
+        // The popups PopupManager shows once the save is processed, closed until due: the reward
+        // info (whose RewardInfoPopup opens the dialogue) and the rate-us prompt with its answers.
+        PopupManager popups = Off(scene, "Popups", null).AddComponent<PopupManager>();
+        GameObject rewardInfo = Child(popups.transform, "RewardInfo"), rateUs = Child(popups.transform, "RateUs");
+        rewardInfo.AddComponent<SimplePopup>().playerPrefKey = "POPUP_REWARD";
+        rewardInfo.AddComponent<RewardInfoPopup>().popUpDial = dial;
+        PopupRateUs rate = rateUs.AddComponent<PopupRateUs>();
+        popups.popupList = new List<GameObject> { rewardInfo, rateUs };
+        foreach (KeyValuePair<string, UnityEngine.Events.UnityAction> answer in new Dictionary<string, UnityEngine.Events.UnityAction>
+            { { "rate", rate.RedirectToTheStore }, { "later", rate.RemindMeLater }, { "never", rate.DoNotRemindMeLater } })
+            (presses[answer.Key] = Child(rateUs.transform, answer.Key).AddComponent<Button>()).onClick.AddListener(answer.Value);
+        rewardInfo.SetActive(false);
+        rateUs.SetActive(false);
+        // The options, closed until their HUD button sets the music and sound toggles from their
+        // preferences and opens them; the offline build's reward import button is there too.
+        cbm.Options = Child(root.transform, "Options");
+        cbm.Options.SetActive(false);
+        Button options = Off(scene, "OptionsButton", null).AddComponent<Button>();
+        presses["options"] = options;
+        foreach (string audio in new[] { "Music", "SFX" })
+        {
+            GameObject t = Child(cbm.Options.transform, audio);
+            t.AddComponent<Toggle>();
+            CityVolumeManager volume = t.AddComponent<CityVolumeManager>();
+            volume.ASource = new List<AudioSource>();
+            volume.IsMusic = audio == "Music";
+            volume.IsSFX = audio == "SFX";
+            options.onClick.AddListener(volume.InitToggle);
+        }
+        options.onClick.AddListener(cbm.OpenOptions);
+        // The bug report, its button on the loading screen, shown when the loading is stuck.
+        EmailManager email = Off(scene, "EmailManager", null).AddComponent<EmailManager>();
+        email.bugReportButtonOnLoad = Child(loading.transform, "BugReport");
+        email.bugReportButtonOnLoad.SetActive(false);
+        (presses["report"] = email.bugReportButtonOnLoad.AddComponent<Button>()).onClick.AddListener(email.CallSendBugReport);
+        if (Offline)
+        {
+            // The reward import: its client wakes when the button is pressed; the piñata shown at
+            // the dialogue's end credits the reward when tapped.
+            ImportRewardManager import = Off(scene, "ImportReward", null).AddComponent<ImportRewardManager>();
+            import.popUpDial = dial;
+            (presses["import"] = import.importButton = Child(cbm.Options.transform, "Import").AddComponent<Button>()).onClick.AddListener(import.ImportPlayerReward);
+            GameObject importClient = Child(import.transform, "ImportRewardClient");
+            importClient.SetActive(false);
+            import.importClient = importClient.AddComponent<ImportRewardClient>();
+            import.importClient.importManager = import;
+            import.Pinata = Child(import.transform, "Pinata");
+            import.Pinata.SetActive(false);
+            Button pinata = presses["pinata"] = import.Pinata.AddComponent<Button>();
+            pinata.onClick.AddListener(import.CreditReward);
+            pinata.onClick.AddListener(() => import.Pinata.SetActive(false));
+        }
+
         DisconnectedCanvas(Off(scene, "DisconnectedCanvas", null));
         Client client = Off(scene, "Client", null).AddComponent<Client>();
         play.onClick.AddListener(() => client.Load());

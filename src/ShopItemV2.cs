@@ -160,7 +160,7 @@ public class ShopItemV2 : MonoBehaviour
         else
         {
             if (currentItem.Currency.Id == XMLStructure.Currencies.TypeOfCurrency.RealMoney)
-                price.Text.text = (currentItem.Currency.Amount * .01f).ToString();
+                price.Text.text = (currentItem.Currency.Amount * .01).ToString("G7");
             else
                 price.Text.text = currentItem.Currency.Amount.ToString();
         }

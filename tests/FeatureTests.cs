@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
+using MySqlConnector;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -252,6 +253,77 @@ public class FeatureTests
         Assert.Equal(1, SocialPlayer(-2).giftCollected);
     }
 
+    // ---- reward import --------------------------------------------------------------------
+
+    // The game server holding the profile its load task would give as soon as the player connects,
+    // and telling the player so.
+    sealed class ServerWithProfile : Server
+    {
+        public PlayerProfile Profile;
+        public int Host => m_GenericHostId;
+        protected override void Update() { }
+        protected override void ManageReception(NetworkLowAPI.Request r, int connectionId)
+        {
+            if (r.Id == TypeOfRequest.Connection) AddPlayer(connectionId, Profile);
+            base.ManageReception(r, connectionId);
+            if (r.Id == TypeOfRequest.Connection) Send(connectionId, NetworkLowAPI.CampingMsgType.FromServer, TypeOfRequest.ProfilIsReady, string.Empty);
+        }
+    }
+
+    static List<string> Sql(string sql)
+    {
+        List<string> rows = new List<string>();
+        using MySqlConnection connection = new MySqlConnection(new MySqlConnectionStringBuilder
+        {
+            Server = Environment.GetEnvironmentVariable("CAMPING_DB_HOST") ?? "127.0.0.1", Database = "camping paradis",
+            UserID = Environment.GetEnvironmentVariable("CAMPING_DB_USER"), Password = Environment.GetEnvironmentVariable("CAMPING_DB_PASSWORD"),
+        }.ConnectionString);
+        connection.Open();
+        MySqlCommand command = new MySqlCommand(sql, connection);
+        command.Parameters.AddWithValue("@device", SystemInfo.deviceUniqueIdentifier);
+        using MySqlDataReader reader = command.ExecuteReader();
+        while (reader.Read()) rows.Add(reader.GetValue(0).ToString());
+        return rows;
+    }
+
+    [Fact]
+    public void ImportedRewardArrivesFromTheGameServerIsCreditedOnceAndResetThere()
+    {
+        // The player's balance left on the game server by an earlier version, as its load task reads it.
+        Sql("DELETE FROM Player WHERE Hardware_Id = @device; INSERT INTO Player (Hardware_Id) VALUES (@device); " +
+            "INSERT INTO PlayerCurrency (Player_Id, Currency_Id, Value) SELECT LAST_INSERT_ID(), Id, CASE Name WHEN 'Soft' THEN 500 WHEN 'Hard' THEN 20 WHEN 'Smiley' THEN 7 ELSE 9 END FROM Currency");
+        Camp c = City();
+        ServerWithProfile server = Off("Server").AddComponent<ServerWithProfile>();
+        server.gameObject.SetActive(true);
+        server.Profile = new Server.PlayerProfile { pID = SystemInfo.deviceUniqueIdentifier, currencies = new Currencies { maxEnergy = 100, listOfCurrency =
+            { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Smiley, 7), new LocalCurrency(TypeOfCurrency.Energy, 9) } },
+            PlayerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player() }, logs = new Server.Logs { _Logs = new List<Server.Logs.Log>() } };
+        server.StartServer();
+
+        // The options' import button wakes the client; the server's events are handed to each side by hand.
+        ImportRewardManager import = GameObject.Find("ImportReward").GetComponent<ImportRewardManager>();
+        import.importButton.onClick.Invoke();
+        Assert.False(import.importButton.interactable);
+        ImportRewardClient client = import.importClient;
+        client.enabled = false;
+        Func<bool> pumped = () =>
+        {
+            byte[] buffer = new byte[1 << 16];
+            NetworkEventType e = NetworkTransport.Receive(out int host, out int connection, out int channel, buffer, buffer.Length, out _, out _);
+            if (e != NetworkEventType.Nothing)
+                (host == server.Host ? (NetworkLowAPI)server : client).Receive(connection, channel, host, buffer,
+                    e == NetworkEventType.ConnectEvent ? MsgType.Connect : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1);
+            return true;
+        };
+        Assert.True(Engine.RunUntil(() => pumped() && c.CM.dial.actionAfterDial == CityBuilderDial.AfterDial.functionCall, 10));
+        c.CM.dial.funcAfterDial();
+        Assert.True(import.Pinata.activeSelf);
+        import.Pinata.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(new[] { 1000, 40, 9, 7 }, new[] { TypeOfCurrency.Soft, TypeOfCurrency.Hard, TypeOfCurrency.Energy, TypeOfCurrency.Smiley }.Select(Amount));
+        Assert.True(Engine.RunUntil(() => pumped() && !client, 10));
+        Assert.Equal(new[] { "0", "0", "0", "0" }, Sql("SELECT Value FROM PlayerCurrency JOIN Player ON Player.Id = Player_Id WHERE Hardware_Id = @device"));
+    }
+
     // ---- daily rewards, achievements -------------------------------------------------------
 
     static DailyCombo.Combo Combo => CityBuilderProfileManager.timers.dailyComboStatus;
@@ -335,24 +407,22 @@ public class FeatureTests
     public void LabelsAreLocalisedAndSoundsFollowTheVolumeToggle()
     {
         Camp c = City();
-        GameObject g = Off("Title");
-        SetLabel label = Add<SetLabel>(g);
+        SetLabel label = c.Roll.dealText;
         label.SetLabelNameWithSuffix("neighbor_2", " !");
-        g.SetActive(true);
-        Assert.Equal("Voisin 2 !", g.GetComponent<Text>().text);
+        label.ForceRefresh();
+        Assert.Equal("Voisin 2 !", label.GetComponent<Text>().text);
 
         AudioClip gold = new AudioClip { name = "collect_gold" };
         CityBuilderManager.AudioInput.ListOfSound.Add(gold);
         c.CM.CreditCurrencyCB(TypeOfCurrency.Soft, 10, true);
         Assert.Same(gold, CityBuilderManager.AudioInput.ASource.clip);
 
+        // The sound's toggle, as the options button shows it, follows the kept preference.
         PlayerPrefs.SetInt("SFX", 0);
-        GameObject t = Off("SFX");
-        Toggle toggle = t.AddComponent<Toggle>();
-        CityVolumeManager volume = Add<CityVolumeManager>(t);
-        volume.IsSFX = true;
-        volume.InitToggle();
-        t.SetActive(true);
+        GameObject.Find("OptionsButton").GetComponent<Button>().onClick.Invoke();
+        CityVolumeManager volume = c.CM.Options.transform.Find("SFX").GetComponent<CityVolumeManager>();
+        Toggle toggle = volume.GetComponent<Toggle>();
+        Assert.True(c.CM.Options.activeSelf);
         Assert.True(CityBuilderManager.AudioSFX.ASource.mute);
         Assert.False(toggle.isOn);
         toggle.isOn = true;
@@ -360,6 +430,53 @@ public class FeatureTests
         volume.ChangePlayerPrefsPublic();
         Assert.False(CityBuilderManager.AudioInput.ASource.mute);
         Assert.Equal(1, PlayerPrefs.GetInt("SFX"));
+    }
+
+    [Fact]
+    public void ADuePopupShowsOnceThenTheRateUsPrompt()
+    {
+        // Below level 4 the first popup not yet shown uses up the chance, hidden.
+        Camp c = City(level: 3);
+        Engine.RunUntil(() => false, 0.3f);
+        Transform popups = GameObject.Find("Popups").transform;
+        Assert.False(popups.Find("RewardInfo").gameObject.activeSelf);
+        Assert.False(popups.Find("RateUs").gameObject.activeSelf);
+
+        c = City(level: 8);
+        popups = GameObject.Find("Popups").transform;
+        Assert.True(Engine.RunUntil(() => popups.Find("RewardInfo").gameObject.activeSelf, 1));
+        Assert.True(c.CM.dial.dialGo.activeSelf);
+        Assert.False(popups.Find("RateUs").gameObject.activeSelf);
+
+        // Next time the reward popup is spent and the rate-us one is due.
+        City(level: 8);
+        popups = GameObject.Find("Popups").transform;
+        Assert.True(Engine.RunUntil(() => popups.Find("RateUs").gameObject.activeSelf, 1));
+        Assert.False(popups.Find("RewardInfo").gameObject.activeSelf);
+        popups.Find("RateUs/later").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(9, PlayerPrefs.GetInt("RATEUS"));
+    }
+
+    [Fact]
+    public void ABugReportMailsTheSaveWhichReadsBack()
+    {
+        City();
+        List<string> log = new List<string>();
+        Application.LogCallback record = (m, st, t) => log.Add(m);
+        Application.logMessageReceived += record;
+        EmailManager.ActivateBugReportButtonOnLoad();
+        Button report = GameObject.Find("CanvasLoading").transform.Find("BugReport").GetComponent<Button>();
+        Assert.True(report.gameObject.activeSelf);
+        report.onClick.Invoke();
+        Application.logMessageReceived -= record;
+
+        string mail = log.Single(m => m.StartsWith("OpenURL mailto:"));
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, Uri.UnescapeDataString(mail.Substring(mail.IndexOf("&body=") + 6)).Split("-----------")[3].Trim());
+        SetAmount(TypeOfCurrency.Soft, 1);
+        DataImportation.ImportDataFromReportFile(file);
+        File.Delete(file);
+        Assert.Equal(500, Amount(TypeOfCurrency.Soft));
     }
 
     // ---- the rules ------------------------------------------------------------------------

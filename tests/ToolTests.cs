@@ -5,9 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using MySqlConnector;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 using static XMLStructure;
@@ -152,123 +150,5 @@ public class ToolTests : IDisposable
         Assert.Equal(tree.transform.localPosition, loader.Track.transform.Find("props/tree").localPosition);
         Assert.Equal(endPoint.transform.localPosition, end.transform.localPosition);
         Assert.Equal(3, loader.currentReward.minShot);
-    }
-
-    // The game server, pumped by the test, holding the profile its load task would give as soon as
-    // the player connects, and telling the player so.
-    sealed class ServerWithProfile : Server
-    {
-        public PlayerProfile Profile;
-        public int Host => m_GenericHostId;
-        protected override void Update() { }
-        protected override void ManageReception(Request r, int connectionId)
-        {
-            if (r.Id == Request.TypeOfRequest.Connection) AddPlayer(connectionId, Profile);
-            base.ManageReception(r, connectionId);
-            if (r.Id == Request.TypeOfRequest.Connection) Send(connectionId, CampingMsgType.FromServer, Request.TypeOfRequest.ProfilIsReady, string.Empty);
-        }
-    }
-
-    sealed class PumpedImportClient : ImportRewardClient
-    {
-        public int Host => m_GenericHostId;
-        protected override void Update() { }
-    }
-
-    // One event of the process-wide transport queue, handed to the side whose host it is.
-    static void Pump(ServerWithProfile server, PumpedImportClient client)
-    {
-        byte[] buffer = new byte[1 << 16];
-        NetworkEventType type = NetworkTransport.Receive(out int host, out int connection, out int channel, buffer, buffer.Length, out _, out _);
-        if (type == NetworkEventType.Nothing) return;
-        short msgType = type == NetworkEventType.ConnectEvent ? MsgType.Connect : type == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1;
-        (host == server.Host ? (NetworkLowAPI)server : client).Receive(connection, channel, host, buffer, msgType);
-    }
-
-    static List<string> Sql(string sql)
-    {
-        var rows = new List<string>();
-        using var connection = new MySqlConnection(new MySqlConnectionStringBuilder
-        {
-            Server = Environment.GetEnvironmentVariable("CAMPING_DB_HOST") ?? "127.0.0.1", Database = "camping paradis",
-            UserID = Environment.GetEnvironmentVariable("CAMPING_DB_USER"), Password = Environment.GetEnvironmentVariable("CAMPING_DB_PASSWORD"),
-        }.ConnectionString);
-        connection.Open();
-        var command = new MySqlCommand(sql, connection);
-        command.Parameters.AddWithValue("@device", SystemInfo.deviceUniqueIdentifier);
-        using var reader = command.ExecuteReader();
-        while (reader.Read()) rows.Add(reader.GetValue(0).ToString());
-        return rows;
-    }
-
-    static T Under<T>(int parents) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name, typeof(T));
-        for (Transform t = go.transform; parents-- > 0; t = t.parent) t.parent = new GameObject("parent").transform;
-        return go.GetComponent<T>();
-    }
-
-    static Currencies Wallet(int soft, int hard, int smiley, int energy)
-    {
-        var wallet = new Currencies { maxEnergy = 100 };
-        int[] amounts = { soft, hard, smiley, energy };
-        var ids = new[] { Currencies.TypeOfCurrency.Soft, Currencies.TypeOfCurrency.Hard, Currencies.TypeOfCurrency.Smiley, Currencies.TypeOfCurrency.Energy };
-        for (int i = 0; i < 4; i++) wallet.listOfCurrency.Add(new Currencies.LocalCurrency { Id = ids[i], Amount = amounts[i] });
-        return wallet;
-    }
-
-    [Fact]
-    public void ImportedRewardArrivesFromTheGameServerIsCreditedAndResetThere()
-    {
-        // The player's balance left on the game server by an earlier version, as its load task reads it.
-        Sql("DELETE FROM Player WHERE Hardware_Id = @device; INSERT INTO Player (Hardware_Id) VALUES (@device); " +
-            "INSERT INTO PlayerCurrency (Player_Id, Currency_Id, Value) SELECT LAST_INSERT_ID(), Id, CASE Name WHEN 'Soft' THEN 500 WHEN 'Hard' THEN 20 WHEN 'Smiley' THEN 7 ELSE 9 END FROM Currency");
-        var server = new GameObject("Server", typeof(ServerWithProfile)).GetComponent<ServerWithProfile>();
-        server.Profile = new Server.PlayerProfile { pID = SystemInfo.deviceUniqueIdentifier, currencies = Wallet(500, 20, 7, 9),
-            PlayerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player() }, logs = new Server.Logs { _Logs = new List<Server.Logs.Log>() } };
-        server.StartServer();
-
-        // The offline game's city and the objects that the import reaches: its dialog panel, the
-        // piñata, the player's wallet.
-        ProfileManager.offline = true;
-        var gpgs = new GameObject("GPGSCenter");
-        gpgs.transform.parent = new GameObject("Social").transform;
-        gpgs.AddComponent<GPGSCenter>();
-        new GameObject("Localization", typeof(Localization));
-        var off = new GameObject("off");
-        off.SetActive(false);
-        var dial = off.AddComponent<CityBuilderDial>();
-        dial.objectifCounter = Under<Text>(1);
-        dial.priceReward = Under<Text>(2);
-        dial.icon = Under<Image>(1);
-        dial.portrait = Under<Image>(0);
-        dial.texte = Under<Text>(0);
-        dial.Mask = new GameObject("mask");
-        dial.collectBtn = new GameObject("collect");
-        dial.btnOk = new GameObject("ok");
-        dial.dialGo = new GameObject("dial", typeof(Button));
-        dial.dialGo.SetActive(false);
-        dial.CM = off.AddComponent<CityBuilderManager>();
-        dial.CM.TutoManager = off.AddComponent<CityBuilderTutoManager>();
-        dial.CM.TutoManager.startTuto = false;
-        var client = off.AddComponent<PumpedImportClient>();
-        var manager = new GameObject("ImportReward", typeof(ImportRewardManager)).GetComponent<ImportRewardManager>();
-        manager.importClient = client;
-        client.importManager = manager;
-        manager.importButton = new GameObject("import", typeof(Button)).GetComponent<Button>();
-        manager.popUpDial = dial;
-        manager.Pinata = new GameObject("pinata");
-        manager.Pinata.SetActive(false);
-        ProfileManager.currentCurrencies = Wallet(1, 1, 1, 1);
-
-        manager.ImportPlayerReward();
-        Assert.True(Engine.RunUntil(() => { Pump(server, client); return dial.dialGo.activeSelf; }, 10));
-        Assert.Equal(CityBuilderDial.AfterDial.functionCall, dial.actionAfterDial);
-        dial.funcAfterDial();
-        Assert.True(manager.Pinata.activeSelf);
-        manager.CreditReward();
-        Assert.Equal(new[] { 501, 21, 8, 10 }, ProfileManager.currentCurrencies.listOfCurrency.Select(c => c.Amount));
-        Assert.True(Engine.RunUntil(() => { Pump(server, client); return !client; }, 10));
-        Assert.Equal(new[] { "0", "0", "0", "0" }, Sql("SELECT Value FROM PlayerCurrency JOIN Player ON Player.Id = Player_Id WHERE Hardware_Id = @device"));
     }
 }

@@ -28,7 +28,8 @@ namespace UnityEngine
         public static bool isShowingSplashScreen => false;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string version => "1.0";
-        public static void OpenURL(string url) { }
+        // No browser or mail app here: the link opened (a store page, a bug report's mail) goes to the console.
+        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
         public static void Quit() => Engine.Quit();
     }
 
