@@ -332,7 +332,6 @@ public static partial class Scenes
             GameObject t = Child(cbm.Options.transform, audio);
             t.AddComponent<Toggle>();
             CityVolumeManager volume = t.AddComponent<CityVolumeManager>();
-            volume.ASource = new List<AudioSource>();
             volume.IsMusic = audio == "Music";
             volume.IsSFX = audio == "SFX";
             options.onClick.AddListener(volume.InitToggle);
@@ -460,6 +459,7 @@ public static partial class Scenes
             });
         foreach (KeyValuePair<string, Action<GameObject>> asset in assets)
             Dress(asset.Key, asset.Value);
+        Peons();
     }
 
     static void Dress(string name, Action<GameObject> fill)
@@ -471,6 +471,43 @@ public static partial class Scenes
         fill(asset);
         foreach (MonoBehaviour b in asset.transform.GetComponents<MonoBehaviour>())
             Plain(b, asset.transform);
+    }
+
+    /// <summary>
+    /// A prefab that the code loads from Resources by its path, given what it holds once and kept
+    /// out of the scenes with the others.
+    /// </summary>
+    static GameObject Resource(string path, Action<GameObject> fill)
+    {
+        GameObject asset = Resources.Load<GameObject>(path);
+        if (asset.transform.parent == null)
+        {
+            asset.transform.SetParent(Prefabs().transform);
+            fill(asset);
+            foreach (MonoBehaviour b in asset.transform.GetComponents<MonoBehaviour>())
+                Plain(b, asset.transform);
+        }
+        return asset;
+    }
+
+    /// <summary>
+    /// The townspeople that CityBuilderPeonManager loads by path: the walker (its UnitV2 and
+    /// CityBuilderPeon, with the bodies, heads and textures it picks among) and the bodies, the
+    /// heroes' models too (the heroes' own prefabs), which a friend's camping shows.
+    /// </summary>
+    static void Peons()
+    {
+        const string path = "City Builder/Prefabs/";
+        Resource(path + "Characters/Male_1", go =>
+        {
+            go.AddComponent<UnitV2>();
+            CityBuilderPeon peon = go.AddComponent<CityBuilderPeon>();
+            peon.bodys.Add(Resource(path + "Characters/Models/male_1", HeroModel));
+            peon.heads_m.Add(Resource(path + "HeadSets/head_1", _ => { }));
+            peon.textures_m.Add(new Texture2D { name = "male_1" });
+        });
+        foreach (XMLStructure.HerosModel.HeroModel model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero)
+            Resource(path + "Characters/Models/" + model.model, HeroModel);
     }
 
     /// <summary>

@@ -35,6 +35,7 @@ public static partial class Scenes
     {
         foreach (KeyValuePair<string, Action<GameObject>> asset in FriendsAssets)
             Dress(asset.Key, asset.Value);
+        Peons();
         List<GameObject> scene = new List<GameObject>();
         // The loading screen wakes first: FriendsManager hides it until a camping is visited.
         GameObject loading = Off(scene, "CanvasLoading", null);
@@ -92,7 +93,15 @@ public static partial class Scenes
             plot.CBPManager = go.AddComponent<CityBuilderPeonManager>();
             Off(scene, "Build", go.transform);
             Off(scene, "fog", go.transform);
-            plot.MyGrid = Off(scene, "A*", go.transform).AddComponent<Grid>();
+            // The townspeople walk under "Character", on the plot's A*.
+            Off(scene, "Character", go.transform);
+            GameObject astar = Off(scene, "A*", go.transform);
+            plot.MyGrid = astar.AddComponent<Grid>();
+            Pathfinding pathfinding = astar.AddComponent<Pathfinding>();
+            pathfinding.grid = plot.MyGrid;
+            plot.myPathRequest = plot.CBPManager.AStar = astar.AddComponent<PathRequestManager>();
+            plot.myPathRequest.myPlot = plot;
+            plot.myPathRequest.pathfinding = pathfinding;
             plot.BManager = buildings;
             plot.CBManager = fm;
             fm.Plots.Add(plot);

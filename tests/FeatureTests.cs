@@ -193,10 +193,17 @@ public class FeatureTests
         FriendsProfileManager.socialProfile = null;
         FriendsManager fm = Friends(c);
         Assert.Equal("Francky", fm.FHM.RivalUI.FriendsName.text);
+        List<string> thrown = new List<string>();
+        Application.LogCallback record = (m, st, t) => { if (t == LogType.Exception) thrown.Add(m); };
+        Application.logMessageReceived += record;
 
         fm.FHM.RivalUI.Load();
         Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "relic_reception");
+        // Its townspeople walk out of its buildings, one every half second.
+        Assert.True(Engine.RunUntil(() => fm.Plots[0].transform.Find("Character").childCount == 3, 3));
+        Application.logMessageReceived -= record;
+        Assert.Empty(thrown);
         Assert.Equal(3, fm.Gift.Count);
         fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
         Assert.Equal(5, FriendsProfileManager.SocialProfile.socialXP);
@@ -236,7 +243,7 @@ public class FeatureTests
         for (int i = 0; i < grid.globalGrid.Count; i++)
             server.Answer(TypeOfRequest.GetFriendBuildingInGrid, i + "@" + NetManager.SerializeJSON(
                 XMLManager.OpenXml<CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/Social/RivalMap/PlotBuilding" + i)));
-        server.Answer(TypeOfRequest.GetFriendHero, "hero_1@hat_1");
+        server.Answer(TypeOfRequest.GetFriendHero, "1@hat_1");
         Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "house_1");
 

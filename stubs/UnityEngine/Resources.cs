@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.Resources, TextAsset and ResourceRequest: text assets are files under Assets/Resources, other assets blank placeholders.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 
@@ -17,6 +18,7 @@ namespace UnityEngine
 
     public static class Resources
     {
+        static readonly ConcurrentDictionary<string, GameObject> prefabs = new ConcurrentDictionary<string, GameObject>();
         static readonly string[] textExtensions = { ".xml", ".txt", ".json", ".bytes" };
 
         // $CAMPING_RESOURCES, else the first Assets/Resources found above the current or the program's folder.
@@ -34,7 +36,8 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
 
         // A TextAsset from the file at that path (letter case ignored), null when there is none; any other type a blank
-        // object named after the path (an untyped load that finds no text file is taken for a prefab).
+        // object named after the path (an untyped load that finds no text file is taken for a prefab). A prefab is the
+        // same object at each load of its path, as Unity's loaded asset, until it is destroyed.
         public static Object Load(string path, Type systemTypeInstance)
         {
             string name = Path.GetFileName(path);
@@ -44,7 +47,8 @@ namespace UnityEngine
                 if (file != null) return new TextAsset { name = name, text = File.ReadAllText(file) };
                 if (systemTypeInstance == typeof(TextAsset)) return null;
             }
-            if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject)) return new GameObject(name, true, new Transform(), false);
+            if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject))
+                return prefabs.AddOrUpdate(path.ToLowerInvariant(), _ => new GameObject(name, true, new Transform(), false), (_, p) => p != null ? p : new GameObject(name, true, new Transform(), false));
             var asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
             asset.name = name;
             return asset;
