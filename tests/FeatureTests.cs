@@ -26,6 +26,8 @@ public class FeatureTests
     public void ShopOpensACategoryAndABuildingBoughtGoesToPlacement()
     {
         Camp c = City();
+        // A real-money price, in hundredths, shows as the game's runtime showed it.
+        Assert.Equal("0.99", c.Tile("cat_packs", "pack_hc_xxs_50").price.Text.text);
         c.Tile("cat_buildings", "sanitary").Buy();
 
         Assert.Equal("sanitary", c.BM.BuildingToBuild);

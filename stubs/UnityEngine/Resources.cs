@@ -1,6 +1,6 @@
 // Stands in for UnityEngine.Resources, TextAsset and ResourceRequest: text assets are files under Assets/Resources, other assets blank placeholders.
 using System;
-using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -18,7 +18,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly ConcurrentDictionary<string, GameObject> prefabs = new ConcurrentDictionary<string, GameObject>();
         static readonly string[] textExtensions = { ".xml", ".txt", ".json", ".bytes" };
 
         // $CAMPING_RESOURCES, else the first Assets/Resources found above the current or the program's folder.
@@ -36,8 +35,7 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
 
         // A TextAsset from the file at that path (letter case ignored), null when there is none; any other type a blank
-        // object named after the path (an untyped load that finds no text file is taken for a prefab). A prefab is the
-        // same object at each load of its path, as Unity's loaded asset, until it is destroyed.
+        // object named after the path (an untyped load that finds no text file is taken for a prefab).
         public static Object Load(string path, Type systemTypeInstance)
         {
             string name = Path.GetFileName(path);
@@ -47,12 +45,18 @@ namespace UnityEngine
                 if (file != null) return new TextAsset { name = name, text = File.ReadAllText(file) };
                 if (systemTypeInstance == typeof(TextAsset)) return null;
             }
+            // A prefab is one asset, as in Unity: each load of its path gives the same object (until it is destroyed).
             if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject))
-                return prefabs.AddOrUpdate(path.ToLowerInvariant(), _ => new GameObject(name, true, new Transform(), false), (_, p) => p != null ? p : new GameObject(name, true, new Transform(), false));
+            {
+                if (!prefabs.TryGetValue(path, out var prefab) || !prefab) prefabs[path] = prefab = new GameObject(name, true, new Transform(), false);
+                return prefab;
+            }
             var asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
             asset.name = name;
             return asset;
         }
+
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
 
         static string FindFile(string path)
         {
