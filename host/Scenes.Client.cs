@@ -90,6 +90,7 @@ public static partial class Scenes
     public static void BuildCity()
     {
         DressAssets();
+        Peons();
         List<GameObject> scene = new List<GameObject>();
         foreach (string audio in new[] { "AudioInput", "AudioSFX", "AudioMusic" })
         {
@@ -459,55 +460,21 @@ public static partial class Scenes
             });
         foreach (KeyValuePair<string, Action<GameObject>> asset in assets)
             Dress(asset.Key, asset.Value);
-        Peons();
     }
 
     static void Dress(string name, Action<GameObject> fill)
     {
-        GameObject asset = PreloadAssets.Instance.GetAssets(name);
+        Dress(PreloadAssets.Instance.GetAssets(name), fill);
+    }
+
+    static void Dress(GameObject asset, Action<GameObject> fill)
+    {
         if (asset == null || asset.transform.parent != null)
             return;
         asset.transform.SetParent(Prefabs().transform);
         fill(asset);
         foreach (MonoBehaviour b in asset.transform.GetComponents<MonoBehaviour>())
             Plain(b, asset.transform);
-    }
-
-    /// <summary>
-    /// A prefab that the code loads from Resources by its path, given what it holds once and kept
-    /// out of the scenes with the others.
-    /// </summary>
-    static GameObject Resource(string path, Action<GameObject> fill)
-    {
-        GameObject asset = Resources.Load<GameObject>(path);
-        if (asset.transform.parent == null)
-        {
-            asset.transform.SetParent(Prefabs().transform);
-            fill(asset);
-            foreach (MonoBehaviour b in asset.transform.GetComponents<MonoBehaviour>())
-                Plain(b, asset.transform);
-        }
-        return asset;
-    }
-
-    /// <summary>
-    /// The townspeople that CityBuilderPeonManager loads by path: the walker (its UnitV2 and
-    /// CityBuilderPeon, with the bodies, heads and textures it picks among) and the bodies, the
-    /// heroes' models too (the heroes' own prefabs), which a friend's camping shows.
-    /// </summary>
-    static void Peons()
-    {
-        const string path = "City Builder/Prefabs/";
-        Resource(path + "Characters/Male_1", go =>
-        {
-            go.AddComponent<UnitV2>();
-            CityBuilderPeon peon = go.AddComponent<CityBuilderPeon>();
-            peon.bodys.Add(Resource(path + "Characters/Models/male_1", HeroModel));
-            peon.heads_m.Add(Resource(path + "HeadSets/head_1", _ => { }));
-            peon.textures_m.Add(new Texture2D { name = "male_1" });
-        });
-        foreach (XMLStructure.HerosModel.HeroModel model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero)
-            Resource(path + "Characters/Models/" + model.model, HeroModel);
     }
 
     /// <summary>
@@ -533,6 +500,26 @@ public static partial class Scenes
         go.AddComponent<SkinnedMeshRenderer>();
         go.AddComponent<Animator>();
         go.AddComponent<CityBuilderRefHead>();
+    }
+
+    /// <summary>
+    /// The townspeople that CityBuilderPeonManager loads by path: the walker (its UnitV2 and
+    /// CityBuilderPeon, with the body, head and texture it picks among) and the bodies it wears, the
+    /// heroes' models too (the heroes' own prefabs), which a friend's camping shows.
+    /// </summary>
+    static void Peons()
+    {
+        const string path = "City Builder/Prefabs/";
+        foreach (string model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero.Select(h => h.model).Append("male_1"))
+            Dress(Resources.Load<GameObject>(path + "Characters/Models/" + model), HeroModel);
+        Dress(Resources.Load<GameObject>(path + "Characters/Male_1"), go =>
+        {
+            go.AddComponent<UnitV2>();
+            CityBuilderPeon peon = go.AddComponent<CityBuilderPeon>();
+            peon.bodys.Add(Resources.Load<GameObject>(path + "Characters/Models/male_1"));
+            peon.heads_m.Add(Resources.Load<GameObject>(path + "HeadSets/head_1"));
+            peon.textures_m.Add(new Texture2D { name = "male_1" });
+        });
     }
 
     static void DisconnectedCanvas(GameObject go)
