@@ -90,6 +90,7 @@ public static partial class Scenes
     public static void BuildCity()
     {
         DressAssets();
+        Peons();
         List<GameObject> scene = new List<GameObject>();
         foreach (string audio in new[] { "AudioInput", "AudioSFX", "AudioMusic" })
         {
@@ -324,6 +325,58 @@ public static partial class Scenes
             heroes.Textures.Add(new Texture2D { name = model.texture.ToLower() });
         }
 
+        // The popups PopupManager shows once the save is processed, closed until due: the reward
+        // info (whose RewardInfoPopup opens the dialogue) and the rate-us prompt with its answers.
+        PopupManager popups = Off(scene, "Popups", null).AddComponent<PopupManager>();
+        GameObject rewardInfo = Child(popups.transform, "RewardInfo"), rateUs = Child(popups.transform, "RateUs");
+        rewardInfo.AddComponent<SimplePopup>().playerPrefKey = "POPUP_REWARD";
+        rewardInfo.AddComponent<RewardInfoPopup>().popUpDial = dial;
+        PopupRateUs rate = rateUs.AddComponent<PopupRateUs>();
+        popups.popupList = new List<GameObject> { rewardInfo, rateUs };
+        foreach (KeyValuePair<string, UnityEngine.Events.UnityAction> answer in new Dictionary<string, UnityEngine.Events.UnityAction>
+            { { "rate", rate.RedirectToTheStore }, { "later", rate.RemindMeLater }, { "never", rate.DoNotRemindMeLater } })
+            (presses[answer.Key] = Child(rateUs.transform, answer.Key).AddComponent<Button>()).onClick.AddListener(answer.Value);
+        rewardInfo.SetActive(false);
+        rateUs.SetActive(false);
+        // The options, closed until their HUD button sets the music and sound toggles from their
+        // preferences and opens them; the offline build's reward import button is there too.
+        cbm.Options = Child(root.transform, "Options");
+        cbm.Options.SetActive(false);
+        Button options = Off(scene, "OptionsButton", null).AddComponent<Button>();
+        presses["options"] = options;
+        foreach (string audio in new[] { "Music", "SFX" })
+        {
+            GameObject t = Child(cbm.Options.transform, audio);
+            t.AddComponent<Toggle>();
+            CityVolumeManager volume = t.AddComponent<CityVolumeManager>();
+            volume.IsMusic = audio == "Music";
+            volume.IsSFX = audio == "SFX";
+            options.onClick.AddListener(volume.InitToggle);
+        }
+        options.onClick.AddListener(cbm.OpenOptions);
+        // The bug report, its button on the loading screen, shown when the loading is stuck.
+        EmailManager email = Off(scene, "EmailManager", null).AddComponent<EmailManager>();
+        email.bugReportButtonOnLoad = Child(loading.transform, "BugReport");
+        email.bugReportButtonOnLoad.SetActive(false);
+        (presses["report"] = email.bugReportButtonOnLoad.AddComponent<Button>()).onClick.AddListener(email.CallSendBugReport);
+        if (Offline)
+        {
+            // The reward import: its client wakes when the button is pressed; the piñata shown at
+            // the dialogue's end credits the reward when tapped.
+            ImportRewardManager import = Off(scene, "ImportReward", null).AddComponent<ImportRewardManager>();
+            import.popUpDial = dial;
+            (presses["import"] = import.importButton = Child(cbm.Options.transform, "Import").AddComponent<Button>()).onClick.AddListener(import.ImportPlayerReward);
+            GameObject importClient = Child(import.transform, "ImportRewardClient");
+            importClient.SetActive(false);
+            import.importClient = importClient.AddComponent<ImportRewardClient>();
+            import.importClient.importManager = import;
+            import.Pinata = Child(import.transform, "Pinata");
+            import.Pinata.SetActive(false);
+            Button pinata = presses["pinata"] = import.Pinata.AddComponent<Button>();
+            pinata.onClick.AddListener(import.CreditReward);
+            pinata.onClick.AddListener(() => import.Pinata.SetActive(false));
+        }
+
         DisconnectedCanvas(Off(scene, "DisconnectedCanvas", null));
         Client client = Off(scene, "Client", null).AddComponent<Client>();
         play.onClick.AddListener(() => client.Load());
@@ -427,7 +480,11 @@ public static partial class Scenes
 
     static void Dress(string name, Action<GameObject> fill)
     {
-        GameObject asset = PreloadAssets.Instance.GetAssets(name);
+        Dress(PreloadAssets.Instance.GetAssets(name), fill);
+    }
+
+    static void Dress(GameObject asset, Action<GameObject> fill)
+    {
         if (asset == null || asset.transform.parent != null)
             return;
         asset.transform.SetParent(Prefabs().transform);
@@ -459,6 +516,26 @@ public static partial class Scenes
         go.AddComponent<SkinnedMeshRenderer>();
         go.AddComponent<Animator>();
         go.AddComponent<CityBuilderRefHead>();
+    }
+
+    /// <summary>
+    /// The townspeople that CityBuilderPeonManager loads by path: the walker (its UnitV2 and
+    /// CityBuilderPeon, with the body, head and texture it picks among) and the bodies it wears, the
+    /// heroes' models too (the heroes' own prefabs), which a friend's camping shows.
+    /// </summary>
+    static void Peons()
+    {
+        const string path = "City Builder/Prefabs/";
+        foreach (string model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero.Select(h => h.model).Append("male_1"))
+            Dress(Resources.Load<GameObject>(path + "Characters/Models/" + model), HeroModel);
+        Dress(Resources.Load<GameObject>(path + "Characters/Male_1"), go =>
+        {
+            go.AddComponent<UnitV2>();
+            CityBuilderPeon peon = go.AddComponent<CityBuilderPeon>();
+            peon.bodys.Add(Resources.Load<GameObject>(path + "Characters/Models/male_1"));
+            peon.heads_m.Add(Resources.Load<GameObject>(path + "HeadSets/head_1"));
+            peon.textures_m.Add(new Texture2D { name = "male_1" });
+        });
     }
 
     static void DisconnectedCanvas(GameObject go)
