@@ -116,6 +116,10 @@ public static partial class Scenes
         profile.OfflineMode = ProfileManager.offline;
         profile.TextPressToContinue = Off(scene, "TextPressToContinue", loading.transform);
         CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
+        // The tutorial's skip button.
+        Button skipTuto = Child(tuto.transform, "btn_skip").AddComponent<Button>();
+        skipTuto.onClick.AddListener(tuto.SkipTutorial);
+        presses["skiptuto"] = skipTuto;
         CityBuilderMissionInterface missionInterface = city.AddComponent<CityBuilderMissionInterface>();
         missionInterface.PrefabMission = Prefab("Mission", go =>
         {
@@ -128,6 +132,12 @@ public static partial class Scenes
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
         // The panel, and the texts whose holders the dialogue shows and hides.
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
+        // The panel is the dialogue's button: a press goes on to what follows the line.
+        dial.dialGo.GetComponent<Button>().onClick.AddListener(dial.NextAction);
+        presses["next"] = dial.dialGo.GetComponent<Button>();
+        // The star missions' popup, which a dialogue's end closes.
+        dial.missionEtoile = Child(dial.transform, "missionEtoile").AddComponent<CityBuilderStarPopup>();
+        Plain(dial.missionEtoile, dial.missionEtoile.transform);
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
         // The level-up popup, its level and medal.

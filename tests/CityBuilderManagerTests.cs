@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using static XMLStructure.Currencies;
 
@@ -77,6 +78,58 @@ public class CityBuilderManagerTests
 
         cm.Gambling.LaunchGambling();
         Assert.InRange(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value, hard - price, hard - price + 5);
+    }
+
+    [Fact]
+    public void ANewPlayerPlaysTheTutorialToItsEndAndKeepsTheCampingOnReload()
+    {
+        CityBuilderManager cm = OfflineCamping.Loaded();
+        CityBuilderTutoManager tuto = cm.TutoManager;
+        Assert.True(Engine.RunUntil(() => tuto.start, 5));
+        Button next = cm.dial.dialGo.GetComponent<Button>();
+        while (tuto.startTuto)
+        {
+            // The click that the shown step waits for, made as the player makes it.
+            int step = tuto.currentStep;
+            string target = CityBuilderProfileManager.CityTuto.stepTuto[step - 1].targetClick;
+            GameObject focus;
+            if (target == "Dial")
+                next.onClick.Invoke();
+            else if (target == "hero_1")
+                cm.ClickUp(HitAt(cm.BuilderHerosManager.Heros[0].transform.position), out focus);
+            else
+            {
+                // The shop's tent, then the placement's confirm button.
+                cm.OpenShop();
+                cm.ClassicShop.SetCategory("cat_houses");
+                cm.ClassicShop.Items.First(x => x.name == target).GetComponent<ShopItemV2>().Buy();
+                cm.Plots[0].Build();
+            }
+            Engine.Frame();
+            Assert.Equal(step + 1, tuto.currentStep);
+        }
+        Assert.True(CityBuilderProfileManager.CityTuto.stepTuto.Count >= 70);
+
+        // The next start keeps the tent and shows the calendar.
+        Engine.Quit();
+        OfflineCamping.Start();
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        Engine.Frame();
+        Assert.False(cm.TutoManager.startTuto);
+        Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "house_1");
+        Assert.True(cm.CBC.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheTutorialIsSkippedToItsLastStep()
+    {
+        CityBuilderManager cm = OfflineCamping.Loaded();
+        Assert.True(Engine.RunUntil(() => cm.TutoManager.start, 5));
+        cm.TutoManager.transform.Find("btn_skip").GetComponent<Button>().onClick.Invoke();
+        Engine.Frame();
+        Assert.False(cm.TutoManager.startTuto);
+        Assert.Equal(CityBuilderProfileManager.CityTuto.stepTuto.Count, CityBuilderProfileManager.PlayerSave.player.currentStepTuto);
+        Assert.True(cm.TutoManager.Menu.activeSelf);
     }
 
     [Fact]
