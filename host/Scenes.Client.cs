@@ -212,6 +212,9 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // The population's counter: its text three levels below the HUD element that the tutorial reveals.
+        tuto.Pop = Off(scene, "Pop", null);
+        cbm.PopText = Ui(tuto.Pop.transform, "holder/counter/Text", typeof(Text)).GetComponent<Text>();
         // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
         Plain(calendar, calendar.transform);
         typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,
@@ -302,6 +305,15 @@ public static partial class Scenes
         At(At(profile.dailyQuestPopup.transform, 1, 2, 0).AddComponent<Button>().transform, 1).AddComponent<Text>();
         heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();
         heroes.CBIH.herosManager = heroes;
+        // The HUD's staff button: it selects the next hero, and tells the tutorial of its press
+        // under the "Staff" element that the tutorial reveals.
+        tuto.Staff = Off(scene, "Staff", null);
+        Button staff = Child(tuto.Staff.transform, "btn_staff").AddComponent<Button>();
+        CityBuilderCustumBtn staffTuto = staff.gameObject.AddComponent<CityBuilderCustumBtn>();
+        staffTuto.tuto = tuto;
+        staff.onClick.AddListener(heroes.CBIH.ClickHero);
+        staff.onClick.AddListener(staffTuto.NextStepTuto);
+        presses["staff"] = staff;
         // The quest list and its fold buttons, which the plots and the tutorial open and close.
         tuto.Mission = cbm.QuestObject = Off(scene, "Quest", null);
         Off(scene, "quest_list", tuto.Mission.transform);

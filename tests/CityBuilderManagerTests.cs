@@ -97,6 +97,8 @@ public class CityBuilderManagerTests
                 next.onClick.Invoke();
             else if (target == "hero_1")
                 cm.ClickUp(HitAt(cm.BuilderHerosManager.Heros[0].transform.position), out focus);
+            else if (target == "Staff")
+                cm.TutoManager.Staff.GetComponentInChildren<Button>().onClick.Invoke();
             else
             {
                 // The shop's tent, then the placement's confirm button.

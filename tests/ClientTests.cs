@@ -71,6 +71,8 @@ public class ClientTests
         Assert.NotEmpty(client.CBM.BuilderHerosManager.Heros);
         Assert.False(client.CBM.CBC.gameObject.activeSelf);
 
+        // The new player's tutorial has begun: its first step has reached the server.
+        Pump(() => profile.PlayerSave.player.currentStepTuto == 1, server, master);
         // Back the next day, the tutorial done and yesterday's reward (third day) collected.
         profile.PlayerSave.player.currentStepTuto = 70;
         profile.dailyCombo.consecutiveDays = 2;
