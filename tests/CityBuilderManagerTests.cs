@@ -98,7 +98,7 @@ public class CityBuilderManagerTests
             else if (target == "hero_1")
                 cm.ClickUp(HitAt(cm.BuilderHerosManager.Heros[0].transform.position), out focus);
             else if (target == "Staff")
-                cm.TutoManager.Staff.GetComponentInChildren<Button>().onClick.Invoke();
+                tuto.Staff.GetComponentInChildren<Button>().onClick.Invoke();
             else
             {
                 // The shop's tent, then the placement's confirm button.
