@@ -117,6 +117,10 @@ public static partial class Scenes
         profile.OfflineMode = ProfileManager.offline;
         profile.TextPressToContinue = Off(scene, "TextPressToContinue", loading.transform);
         CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
+        // The tutorial's skip button.
+        Button skipTuto = Child(tuto.transform, "btn_skip").AddComponent<Button>();
+        skipTuto.onClick.AddListener(tuto.SkipTutorial);
+        presses["skiptuto"] = skipTuto;
         CityBuilderMissionInterface missionInterface = city.AddComponent<CityBuilderMissionInterface>();
         missionInterface.PrefabMission = Prefab("Mission", go =>
         {
@@ -129,6 +133,12 @@ public static partial class Scenes
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
         // The panel, and the texts whose holders the dialogue shows and hides.
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
+        // The panel is the dialogue's button: a press goes on to what follows the line.
+        dial.dialGo.GetComponent<Button>().onClick.AddListener(dial.NextAction);
+        presses["next"] = dial.dialGo.GetComponent<Button>();
+        // The star missions' popup, which a dialogue's end closes.
+        dial.missionEtoile = Child(dial.transform, "missionEtoile").AddComponent<CityBuilderStarPopup>();
+        Plain(dial.missionEtoile, dial.missionEtoile.transform);
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
         // The level-up popup, its level and medal, its two unlocks (each picture in its frame, in
@@ -219,6 +229,9 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // The population's counter: its text three levels below the HUD element that the tutorial reveals.
+        tuto.Pop = Off(scene, "Pop", null);
+        cbm.PopText = Ui(tuto.Pop.transform, "holder/counter/Text", typeof(Text)).GetComponent<Text>();
         // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
         Plain(calendar, calendar.transform);
         typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,
@@ -309,6 +322,15 @@ public static partial class Scenes
         At(At(profile.dailyQuestPopup.transform, 1, 2, 0).AddComponent<Button>().transform, 1).AddComponent<Text>();
         heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();
         heroes.CBIH.herosManager = heroes;
+        // The HUD's staff button: it selects the next hero, and tells the tutorial of its press
+        // under the "Staff" element that the tutorial reveals.
+        tuto.Staff = Off(scene, "Staff", null);
+        Button staff = Child(tuto.Staff.transform, "btn_staff").AddComponent<Button>();
+        CityBuilderCustumBtn staffTuto = staff.gameObject.AddComponent<CityBuilderCustumBtn>();
+        staffTuto.tuto = tuto;
+        staff.onClick.AddListener(heroes.CBIH.ClickHero);
+        staff.onClick.AddListener(staffTuto.NextStepTuto);
+        presses["staff"] = staff;
         // The quest list and its fold buttons, which the plots and the tutorial open and close.
         tuto.Mission = cbm.QuestObject = Off(scene, "Quest", null);
         Off(scene, "quest_list", tuto.Mission.transform);
