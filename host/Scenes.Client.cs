@@ -90,6 +90,7 @@ public static partial class Scenes
     public static void BuildCity()
     {
         DressAssets();
+        Peons();
         List<GameObject> scene = new List<GameObject>();
         foreach (string audio in new[] { "AudioInput", "AudioSFX", "AudioMusic" })
         {
@@ -118,6 +119,10 @@ public static partial class Scenes
         CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
         // The tutorial's mask (its raycaster turned off where a step lets clicks through), under the holder shown with it.
         tuto.tutoMask = Ui(tuto.transform, "Mask/tutoMask", typeof(RectTransform), typeof(GraphicRaycaster)).GetComponent<RectTransform>();
+        // The tutorial's skip button.
+        Button skipTuto = Child(tuto.transform, "btn_skip").AddComponent<Button>();
+        skipTuto.onClick.AddListener(tuto.SkipTutorial);
+        presses["skiptuto"] = skipTuto;
         CityBuilderMissionInterface missionInterface = city.AddComponent<CityBuilderMissionInterface>();
         missionInterface.PrefabMission = Prefab("Mission", go =>
         {
@@ -130,6 +135,12 @@ public static partial class Scenes
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
         // The panel, and the texts whose holders the dialogue shows and hides.
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
+        // The panel is the dialogue's button: a press goes on to what follows the line.
+        dial.dialGo.GetComponent<Button>().onClick.AddListener(dial.NextAction);
+        presses["next"] = dial.dialGo.GetComponent<Button>();
+        // The star missions' popup, which a dialogue's end closes.
+        dial.missionEtoile = Child(dial.transform, "missionEtoile").AddComponent<CityBuilderStarPopup>();
+        Plain(dial.missionEtoile, dial.missionEtoile.transform);
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
         // Its OK and collect buttons (NextAction); a mission's go-to button and skip button (its label,
@@ -153,26 +164,38 @@ public static partial class Scenes
         presses["collect"] = dial.collectBtn.GetComponent<Button>();
         presses["skip"] = dial.skipMissionButton.GetComponent<Button>();
         presses["confirm"] = confirmSkip;
-        // The star mission's popup (its goals' panel, closed until shown), shared by the dialogue and
-        // the quest list, and the HUD's stars.
-        CityBuilderStarPopup starPopup = Off(scene, "PopupStar", null).AddComponent<CityBuilderStarPopup>();
-        Plain(starPopup, starPopup.transform);
-        starPopup.questPopup.SetActive(false);
-        dial.missionEtoile = starPopup;
-        missionInterface.popupStar = starPopup.gameObject;
+        // The star popup's goals panel, closed until shown, is the quest list's star popup too; the HUD's stars.
+        dial.missionEtoile.questPopup.SetActive(false);
+        missionInterface.popupStar = dial.missionEtoile.gameObject;
         missionInterface.starsInterface = Off(scene, "Stars", null).AddComponent<CityBuilderStarsInterface>();
         missionInterface.starsInterface.stars = Enumerable.Range(0, 5).Select(i => Ui(missionInterface.starsInterface.transform, "star" + i, typeof(Image))).ToList();
-        // The level-up popup, its level and medal.
+        // The level-up popup, its level and medal, its two unlocks (each picture in its frame, in
+        // the holder it shows or hides), and its button, which opens the level's dialogue; the
+        // dialogue closes the popup with itself.
         CityBuilderPopupLvlUp levelUp = Off(scene, "PopupLvlUp", null).AddComponent<CityBuilderPopupLvlUp>();
         levelUp.UILevel = Ui(levelUp.transform, "level", typeof(Text)).GetComponent<Text>();
         levelUp.picMedal = Ui(levelUp.transform, "medal", typeof(Image)).GetComponent<Image>();
+        levelUp.picElement1 = Ui(levelUp.transform, "unlock1/frame/pic", typeof(Image)).GetComponent<Image>();
+        levelUp.picElement2 = Ui(levelUp.transform, "unlock2/frame/pic", typeof(Image)).GetComponent<Image>();
+        Ui(levelUp.transform, "btn_ok", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => dial.SetActive(true));
         levelUp.dial = dial;
+        dial.levelupGo = levelUp.gameObject;
         profile.popupLevelUp = levelUp;
         CityBuilderCalendar calendar = Off(scene, "Calendar", null).AddComponent<CityBuilderCalendar>();
         ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
         // The buildings' and heroes' menu: its title, its help button and its five action buttons.
         context.Label = Child(context.transform, "Title").AddComponent<MiniGolfSetLabel>();
         context.sLD = Child(context.transform, "ShopLoadData").AddComponent<ShopLoadData>();
+        // Its panel of a building's next level, found by name: the preview, the build time, the
+        // cycle's cost and time, the two gains (each a text with its icon) and the cooldown.
+        foreach (string path in new[] { "previewHolder/Text", "BuildHelpView/content/Text", "MaxHelpView/content/Text" })
+            Ui(context.sLD.transform, path, typeof(Text));
+        foreach (string path in new[] { "previewHolder", "CycleHelpView/costContent/cost", "CycleHelpView/costContent/time", "CycleHelpView/gainContent/gain01", "CycleHelpView/gainContent/gain02" })
+            Ui(Ui(context.sLD.transform, path, typeof(Text)).transform, "Image", typeof(Image));
+        context.sLD.BuildHelpView = context.sLD.transform.Find("BuildHelpView").gameObject;
+        context.sLD.CycleHelpView = context.sLD.transform.Find("CycleHelpView").gameObject;
+        context.sLD.MaxHelpView = context.sLD.transform.Find("MaxHelpView").gameObject;
+        Plain(context.sLD, context.sLD.transform);
         Ui(context.transform, "holder/title/btn_help/on");
         Ui(context.transform, "holder/title/btn_help/off");
         // The cycle's countdown, under its own holder that UpdateFillOut shows and hides.
@@ -238,6 +261,9 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // The population's counter: its text three levels below the HUD element that the tutorial reveals.
+        tuto.Pop = Off(scene, "Pop", null);
+        cbm.PopText = Ui(tuto.Pop.transform, "holder/counter/Text", typeof(Text)).GetComponent<Text>();
         // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
         Plain(calendar, calendar.transform);
         typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,
@@ -338,6 +364,15 @@ public static partial class Scenes
         At(At(profile.dailyQuestPopup.transform, 1, 2, 0).AddComponent<Button>().transform, 1).AddComponent<Text>();
         heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();
         heroes.CBIH.herosManager = heroes;
+        // The HUD's staff button: it selects the next hero, and tells the tutorial of its press
+        // under the "Staff" element that the tutorial reveals.
+        tuto.Staff = Off(scene, "Staff", null);
+        Button staff = Child(tuto.Staff.transform, "btn_staff").AddComponent<Button>();
+        CityBuilderCustumBtn staffTuto = staff.gameObject.AddComponent<CityBuilderCustumBtn>();
+        staffTuto.tuto = tuto;
+        staff.onClick.AddListener(heroes.CBIH.ClickHero);
+        staff.onClick.AddListener(staffTuto.NextStepTuto);
+        presses["staff"] = staff;
         // The quest list and its fold buttons, which the plots and the tutorial open and close.
         tuto.Mission = cbm.QuestObject = Off(scene, "Quest", null);
         Off(scene, "quest_list", tuto.Mission.transform);
@@ -352,6 +387,58 @@ public static partial class Scenes
         {
             heroes.Models.Add(Prefab(model.model, HeroModel));
             heroes.Textures.Add(new Texture2D { name = model.texture.ToLower() });
+        }
+
+        // The popups PopupManager shows once the save is processed, closed until due: the reward
+        // info (whose RewardInfoPopup opens the dialogue) and the rate-us prompt with its answers.
+        PopupManager popups = Off(scene, "Popups", null).AddComponent<PopupManager>();
+        GameObject rewardInfo = Child(popups.transform, "RewardInfo"), rateUs = Child(popups.transform, "RateUs");
+        rewardInfo.AddComponent<SimplePopup>().playerPrefKey = "POPUP_REWARD";
+        rewardInfo.AddComponent<RewardInfoPopup>().popUpDial = dial;
+        PopupRateUs rate = rateUs.AddComponent<PopupRateUs>();
+        popups.popupList = new List<GameObject> { rewardInfo, rateUs };
+        foreach (KeyValuePair<string, UnityEngine.Events.UnityAction> answer in new Dictionary<string, UnityEngine.Events.UnityAction>
+            { { "rate", rate.RedirectToTheStore }, { "later", rate.RemindMeLater }, { "never", rate.DoNotRemindMeLater } })
+            (presses[answer.Key] = Child(rateUs.transform, answer.Key).AddComponent<Button>()).onClick.AddListener(answer.Value);
+        rewardInfo.SetActive(false);
+        rateUs.SetActive(false);
+        // The options, closed until their HUD button sets the music and sound toggles from their
+        // preferences and opens them; the offline build's reward import button is there too.
+        cbm.Options = Child(root.transform, "Options");
+        cbm.Options.SetActive(false);
+        Button options = Off(scene, "OptionsButton", null).AddComponent<Button>();
+        presses["options"] = options;
+        foreach (string audio in new[] { "Music", "SFX" })
+        {
+            GameObject t = Child(cbm.Options.transform, audio);
+            t.AddComponent<Toggle>();
+            CityVolumeManager volume = t.AddComponent<CityVolumeManager>();
+            volume.IsMusic = audio == "Music";
+            volume.IsSFX = audio == "SFX";
+            options.onClick.AddListener(volume.InitToggle);
+        }
+        options.onClick.AddListener(cbm.OpenOptions);
+        // The bug report, its button on the loading screen, shown when the loading is stuck.
+        EmailManager email = Off(scene, "EmailManager", null).AddComponent<EmailManager>();
+        email.bugReportButtonOnLoad = Child(loading.transform, "BugReport");
+        email.bugReportButtonOnLoad.SetActive(false);
+        (presses["report"] = email.bugReportButtonOnLoad.AddComponent<Button>()).onClick.AddListener(email.CallSendBugReport);
+        if (Offline)
+        {
+            // The reward import: its client wakes when the button is pressed; the piñata shown at
+            // the dialogue's end credits the reward when tapped.
+            ImportRewardManager import = Off(scene, "ImportReward", null).AddComponent<ImportRewardManager>();
+            import.popUpDial = dial;
+            (presses["import"] = import.importButton = Child(cbm.Options.transform, "Import").AddComponent<Button>()).onClick.AddListener(import.ImportPlayerReward);
+            GameObject importClient = Child(import.transform, "ImportRewardClient");
+            importClient.SetActive(false);
+            import.importClient = importClient.AddComponent<ImportRewardClient>();
+            import.importClient.importManager = import;
+            import.Pinata = Child(import.transform, "Pinata");
+            import.Pinata.SetActive(false);
+            Button pinata = presses["pinata"] = import.Pinata.AddComponent<Button>();
+            pinata.onClick.AddListener(import.CreditReward);
+            pinata.onClick.AddListener(() => import.Pinata.SetActive(false));
         }
 
         DisconnectedCanvas(Off(scene, "DisconnectedCanvas", null));
@@ -506,6 +593,26 @@ public static partial class Scenes
         go.AddComponent<SkinnedMeshRenderer>();
         go.AddComponent<Animator>();
         go.AddComponent<CityBuilderRefHead>();
+    }
+
+    /// <summary>
+    /// The townspeople that CityBuilderPeonManager loads by path: the walker (its UnitV2 and
+    /// CityBuilderPeon, with the body, head and texture it picks among) and the bodies it wears, the
+    /// heroes' models too (the heroes' own prefabs), which a friend's camping shows.
+    /// </summary>
+    static void Peons()
+    {
+        const string path = "City Builder/Prefabs/";
+        foreach (string model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero.Select(h => h.model).Append("male_1"))
+            Dress(Resources.Load<GameObject>(path + "Characters/Models/" + model), HeroModel);
+        Dress(Resources.Load<GameObject>(path + "Characters/Male_1"), go =>
+        {
+            go.AddComponent<UnitV2>();
+            CityBuilderPeon peon = go.AddComponent<CityBuilderPeon>();
+            peon.bodys.Add(Resources.Load<GameObject>(path + "Characters/Models/male_1"));
+            peon.heads_m.Add(Resources.Load<GameObject>(path + "HeadSets/head_1"));
+            peon.textures_m.Add(new Texture2D { name = "male_1" });
+        });
     }
 
     static void DisconnectedCanvas(GameObject go)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
+using MySqlConnector;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -14,8 +15,8 @@ using Item = XMLStructure.ShopItems.CityBuilderShop.Item;
 using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 
 /// <summary>
-/// The camping's shop, gambling, social, daily rewards and achievements, driven through their
-/// handlers as the UI calls them, in the camping that `host client offline` opens.
+/// The camping's shop, gambling, social, daily rewards and achievements, level-ups and upgrades,
+/// driven through their handlers as the UI calls them, in the camping that `host client offline` opens.
 /// </summary>
 public class FeatureTests
 {
@@ -25,6 +26,8 @@ public class FeatureTests
     public void ShopOpensACategoryAndABuildingBoughtGoesToPlacement()
     {
         Camp c = City();
+        // A real-money price, in hundredths, shows as the game's runtime showed it.
+        Assert.Equal("0.99", c.Tile("cat_packs", "pack_hc_xxs_50").price.Text.text);
         c.Tile("cat_buildings", "sanitary").Buy();
 
         Assert.Equal("sanitary", c.BM.BuildingToBuild);
@@ -109,15 +112,63 @@ public class FeatureTests
         Assert.Equal(14, c.BM.Currency.Amount);
     }
 
+    // ---- levels, upgrades -----------------------------------------------------------------
+
+    [Fact]
+    public void LevelUpPopupShowsTheLevelsUnlocksThenItsDialogue()
+    {
+        Camp c = City(level: 1);
+        CityBuilderPopupLvlUp popup = c.CBPM.popupLevelUp;
+        c.CM.SetXPCampingCB(CityBuilderProfileManager.XpCap.xpCap[1]);
+
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("2", popup.UILevel.text);
+        Assert.Equal(new[] { "playground", "niveau 1", "house_1", "niveau 2" }, new[] { popup.titleElement1.text, popup.levelElement1.text, popup.titleElement2.text, popup.levelElement2.text });
+        popup.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+        Assert.True(c.CM.dial.dialGo.activeSelf);
+        Assert.Equal("dial_level_2", c.CM.dial.texte.text);
+        Assert.Same(popup.gameObject, c.CM.dial.levelupGo);
+    }
+
+    [Fact]
+    public void AHouseIsUpgradedToItsSecondLevelAndSpedUp()
+    {
+        Camp c = City();
+        // The first frame's emergency check is over before the house stands (it may strike it).
+        Engine.Frame();
+        c.CM.OpenArchitectMode();
+        c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
+        c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf).Build();
+        c.CM.Plots[0].Build();
+        c.CM.ExitShop();
+        Building house = c.CM.Plots[0].Buildings.Last();
+        Assert.Equal(1, house.BuildingData.EvolutionLvl);
+
+        house.OpenContext();
+        Press(c, ContextualAction.TypeOfAction.Upgrade);
+        // A house needs no hero: its upgrade starts at once, paid in soft currency.
+        Press(c, ContextualAction.TypeOfAction.Upgrade);
+        Assert.Equal(300, Amount(TypeOfCurrency.Soft));
+        house.OpenContext();
+        Press(c, ContextualAction.TypeOfAction.SpeedUp);
+        // The speed-up is paid once its cancel window runs out; the construction ends and is validated.
+        Assert.True(Engine.RunUntil(() => Amount(TypeOfCurrency.Hard) == 19, 10));
+        house.OpenContext();
+        Assert.Equal(2, house.BuildingData.EvolutionLvl);
+    }
+
+    /// <summary>
+    /// The building menu's button holding that action (its slot's button index, as the menu's buttons send it).
+    /// </summary>
+    static void Press(Camp c, ContextualAction.TypeOfAction action) =>
+        c.CM.Context.OnClick(new[] { 0, 1, -1, 2, -2 }[c.CM.Context.ListOfContext.IndexOf(action)]);
+
     // ---- real money, ads ------------------------------------------------------------------
 
     [Fact]
     public void RealMoneyPackIsCreditedWhenTheStorePays()
     {
-        Camp c = City(data: _ =>
-        {
-            AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
-        });
+        Camp c = City();
         UnityEngine.Purchasing.UnityPurchasing.StoreAnswersPaidForTests = true;
         c.IAP.InitializePurchasing();
 
@@ -190,7 +241,8 @@ public class FeatureTests
     [Fact]
     public void AnEmergencysMicroGameIsPlayedAndPaysSmileys()
     {
-        Camp c = City(map: "CheckPoint1");
+        // Below level 4, no reward-info dialogue comes up over the game.
+        Camp c = City(level: 3, map: "CheckPoint1");
         Building house = c.CM.Plots[0].Buildings.Single(b => b.BuildingSettings.Name == "house_1");
         CityBuilderMicroGame game = c.CM.MicroGame;
         // What the emergency's countdown calls.
@@ -210,7 +262,7 @@ public class FeatureTests
         Assert.Equal(CityBuilderManager.GamePhase.Play, c.CM.CurrentGamePhase);
         Assert.False(house.BuildingData.Emergency);
         c.CM.dial.btnOk.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal(5 * 5, Amount(TypeOfCurrency.Smiley));
+        Assert.Equal(3 * 5, Amount(TypeOfCurrency.Smiley));
     }
 
     // ---- leisure ----------------------------------------------------------------------------
@@ -235,7 +287,7 @@ public class FeatureTests
     [Fact]
     public void APlaygroundsActivityIsRunByTheHeroAndPaysItsSmileys()
     {
-        Camp c = City(map: "CheckPoint1");
+        Camp c = City(level: 3, map: "CheckPoint1");
         // The hero's walks and the speed-ups' cancel times pass faster.
         Time.timeScale = 5;
         PlotManager plot = c.CM.Plots[0];
@@ -286,10 +338,17 @@ public class FeatureTests
         FriendsProfileManager.socialProfile = null;
         FriendsManager fm = Friends(c);
         Assert.Equal("Francky", fm.FHM.RivalUI.FriendsName.text);
+        List<string> thrown = new List<string>();
+        Application.LogCallback record = (m, st, t) => { if (t == LogType.Exception) thrown.Add(m); };
+        Application.logMessageReceived += record;
 
         fm.FHM.RivalUI.Load();
         Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "relic_reception");
+        // Its townspeople walk out of its buildings, one every half second.
+        Assert.True(Engine.RunUntil(() => fm.Plots[0].transform.Find("Character").childCount == 3, 3));
+        Application.logMessageReceived -= record;
+        Assert.Empty(thrown);
         Assert.Equal(3, fm.Gift.Count);
         fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
         Assert.Equal(5, FriendsProfileManager.SocialProfile.socialXP);
@@ -329,7 +388,7 @@ public class FeatureTests
         for (int i = 0; i < grid.globalGrid.Count; i++)
             server.Answer(TypeOfRequest.GetFriendBuildingInGrid, i + "@" + NetManager.SerializeJSON(
                 XMLManager.OpenXml<CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/Social/RivalMap/PlotBuilding" + i)));
-        server.Answer(TypeOfRequest.GetFriendHero, "hero_1@hat_1");
+        server.Answer(TypeOfRequest.GetFriendHero, "1@hat_1");
         Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "house_1");
 
@@ -344,6 +403,77 @@ public class FeatureTests
         fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
         Assert.True(server.Wait(TypeOfRequest.SocialCollect, "-2@1"));
         Assert.Equal(1, SocialPlayer(-2).giftCollected);
+    }
+
+    // ---- reward import --------------------------------------------------------------------
+
+    // The game server holding the profile its load task would give as soon as the player connects,
+    // and telling the player so.
+    sealed class ServerWithProfile : Server
+    {
+        public PlayerProfile Profile;
+        public int Host => m_GenericHostId;
+        protected override void Update() { }
+        protected override void ManageReception(NetworkLowAPI.Request r, int connectionId)
+        {
+            if (r.Id == TypeOfRequest.Connection) AddPlayer(connectionId, Profile);
+            base.ManageReception(r, connectionId);
+            if (r.Id == TypeOfRequest.Connection) Send(connectionId, NetworkLowAPI.CampingMsgType.FromServer, TypeOfRequest.ProfilIsReady, string.Empty);
+        }
+    }
+
+    static List<string> Sql(string sql)
+    {
+        List<string> rows = new List<string>();
+        using MySqlConnection connection = new MySqlConnection(new MySqlConnectionStringBuilder
+        {
+            Server = Environment.GetEnvironmentVariable("CAMPING_DB_HOST") ?? "127.0.0.1", Database = "camping paradis",
+            UserID = Environment.GetEnvironmentVariable("CAMPING_DB_USER"), Password = Environment.GetEnvironmentVariable("CAMPING_DB_PASSWORD"),
+        }.ConnectionString);
+        connection.Open();
+        MySqlCommand command = new MySqlCommand(sql, connection);
+        command.Parameters.AddWithValue("@device", SystemInfo.deviceUniqueIdentifier);
+        using MySqlDataReader reader = command.ExecuteReader();
+        while (reader.Read()) rows.Add(reader.GetValue(0).ToString());
+        return rows;
+    }
+
+    [Fact]
+    public void ImportedRewardArrivesFromTheGameServerIsCreditedOnceAndResetThere()
+    {
+        // The player's balance left on the game server by an earlier version, as its load task reads it.
+        Sql("DELETE FROM Player WHERE Hardware_Id = @device; INSERT INTO Player (Hardware_Id) VALUES (@device); " +
+            "INSERT INTO PlayerCurrency (Player_Id, Currency_Id, Value) SELECT LAST_INSERT_ID(), Id, CASE Name WHEN 'Soft' THEN 500 WHEN 'Hard' THEN 20 WHEN 'Smiley' THEN 7 ELSE 9 END FROM Currency");
+        Camp c = City();
+        ServerWithProfile server = Off("Server").AddComponent<ServerWithProfile>();
+        server.gameObject.SetActive(true);
+        server.Profile = new Server.PlayerProfile { pID = SystemInfo.deviceUniqueIdentifier, currencies = new Currencies { maxEnergy = 100, listOfCurrency =
+            { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Smiley, 7), new LocalCurrency(TypeOfCurrency.Energy, 9) } },
+            PlayerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player() }, logs = new Server.Logs { _Logs = new List<Server.Logs.Log>() } };
+        server.StartServer();
+
+        // The options' import button wakes the client; the server's events are handed to each side by hand.
+        ImportRewardManager import = GameObject.Find("ImportReward").GetComponent<ImportRewardManager>();
+        import.importButton.onClick.Invoke();
+        Assert.False(import.importButton.interactable);
+        ImportRewardClient client = import.importClient;
+        client.enabled = false;
+        Func<bool> pumped = () =>
+        {
+            byte[] buffer = new byte[1 << 16];
+            NetworkEventType e = NetworkTransport.Receive(out int host, out int connection, out int channel, buffer, buffer.Length, out _, out _);
+            if (e != NetworkEventType.Nothing)
+                (host == server.Host ? (NetworkLowAPI)server : client).Receive(connection, channel, host, buffer,
+                    e == NetworkEventType.ConnectEvent ? MsgType.Connect : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1);
+            return true;
+        };
+        Assert.True(Engine.RunUntil(() => pumped() && c.CM.dial.actionAfterDial == CityBuilderDial.AfterDial.functionCall, 10));
+        c.CM.dial.funcAfterDial();
+        Assert.True(import.Pinata.activeSelf);
+        import.Pinata.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(new[] { 1000, 40, 9, 7 }, new[] { TypeOfCurrency.Soft, TypeOfCurrency.Hard, TypeOfCurrency.Energy, TypeOfCurrency.Smiley }.Select(Amount));
+        Assert.True(Engine.RunUntil(() => pumped() && !client, 10));
+        Assert.Equal(new[] { "0", "0", "0", "0" }, Sql("SELECT Value FROM PlayerCurrency JOIN Player ON Player.Id = Player_Id WHERE Hardware_Id = @device"));
     }
 
     // ---- daily rewards, achievements -------------------------------------------------------
@@ -395,7 +525,22 @@ public class FeatureTests
         Assert.Equal("mission_daily_1", quest.GetDailyCityMission().ID);
         Assert.False(collect.interactable);
 
-        quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.CampingTask, true);
+        // The camping's part is today's quest in the list: tapped, its tasks done, then collected.
+        CityBuilderMissionInterface quests = c.CM.GetComponent<CityBuilderMissionInterface>();
+        Assert.True(Engine.RunUntil(() => quests.listButtonQuest.Count > 0, 3));
+        Engine.Frame();
+        CityBuilderButtonQuest daily = quests.listButtonQuest[0].GetComponent<CityBuilderButtonQuest>();
+        daily.BehaviorOnClicked();
+        Assert.Equal("mission_daily_start", quests.dialogue.texte.text);
+        quests.dialogue.NextAction();
+        for (int i = 0; i < quest.GetDailyCityMission().goals[0].count; i++)
+            c.CM.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
+        Assert.True(quest.IsDailyCityMissionDone());
+        daily.BehaviorOnClicked();
+        Assert.Equal("mission_daily_end", quests.dialogue.texte.text);
+        quests.dialogue.NextAction();
+        Assert.Equal(500 + 8 * 8, Amount(TypeOfCurrency.Soft));
+        Assert.Contains("mission_daily_1", CityBuilderProfileManager.PlayerSave.player.MissionComplete);
         quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.PetanqueTask, true);
         quest.GetMinigolfDailyStatus().status = true;
         quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.MinigolfTask, true);
@@ -429,24 +574,22 @@ public class FeatureTests
     public void LabelsAreLocalisedAndSoundsFollowTheVolumeToggle()
     {
         Camp c = City();
-        GameObject g = Off("Title");
-        SetLabel label = Add<SetLabel>(g);
+        SetLabel label = c.Roll.dealText;
         label.SetLabelNameWithSuffix("neighbor_2", " !");
-        g.SetActive(true);
-        Assert.Equal("Voisin 2 !", g.GetComponent<Text>().text);
+        label.ForceRefresh();
+        Assert.Equal("Voisin 2 !", label.GetComponent<Text>().text);
 
         AudioClip gold = new AudioClip { name = "collect_gold" };
         CityBuilderManager.AudioInput.ListOfSound.Add(gold);
         c.CM.CreditCurrencyCB(TypeOfCurrency.Soft, 10, true);
         Assert.Same(gold, CityBuilderManager.AudioInput.ASource.clip);
 
+        // The sound's toggle, as the options button shows it, follows the kept preference.
         PlayerPrefs.SetInt("SFX", 0);
-        GameObject t = Off("SFX");
-        Toggle toggle = t.AddComponent<Toggle>();
-        CityVolumeManager volume = Add<CityVolumeManager>(t);
-        volume.IsSFX = true;
-        volume.InitToggle();
-        t.SetActive(true);
+        GameObject.Find("OptionsButton").GetComponent<Button>().onClick.Invoke();
+        CityVolumeManager volume = c.CM.Options.transform.Find("SFX").GetComponent<CityVolumeManager>();
+        Toggle toggle = volume.GetComponent<Toggle>();
+        Assert.True(c.CM.Options.activeSelf);
         Assert.True(CityBuilderManager.AudioSFX.ASource.mute);
         Assert.False(toggle.isOn);
         toggle.isOn = true;
@@ -454,6 +597,53 @@ public class FeatureTests
         volume.ChangePlayerPrefsPublic();
         Assert.False(CityBuilderManager.AudioInput.ASource.mute);
         Assert.Equal(1, PlayerPrefs.GetInt("SFX"));
+    }
+
+    [Fact]
+    public void ADuePopupShowsOnceThenTheRateUsPrompt()
+    {
+        // Below level 4 the first popup not yet shown uses up the chance, hidden.
+        Camp c = City(level: 3);
+        Engine.RunUntil(() => false, 0.3f);
+        Transform popups = GameObject.Find("Popups").transform;
+        Assert.False(popups.Find("RewardInfo").gameObject.activeSelf);
+        Assert.False(popups.Find("RateUs").gameObject.activeSelf);
+
+        c = City(level: 8);
+        popups = GameObject.Find("Popups").transform;
+        Assert.True(Engine.RunUntil(() => popups.Find("RewardInfo").gameObject.activeSelf, 1));
+        Assert.True(c.CM.dial.dialGo.activeSelf);
+        Assert.False(popups.Find("RateUs").gameObject.activeSelf);
+
+        // Next time the reward popup is spent and the rate-us one is due.
+        City(level: 8);
+        popups = GameObject.Find("Popups").transform;
+        Assert.True(Engine.RunUntil(() => popups.Find("RateUs").gameObject.activeSelf, 1));
+        Assert.False(popups.Find("RewardInfo").gameObject.activeSelf);
+        popups.Find("RateUs/later").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(9, PlayerPrefs.GetInt("RATEUS"));
+    }
+
+    [Fact]
+    public void ABugReportMailsTheSaveWhichReadsBack()
+    {
+        City();
+        List<string> log = new List<string>();
+        Application.LogCallback record = (m, st, t) => log.Add(m);
+        Application.logMessageReceived += record;
+        EmailManager.ActivateBugReportButtonOnLoad();
+        Button report = GameObject.Find("CanvasLoading").transform.Find("BugReport").GetComponent<Button>();
+        Assert.True(report.gameObject.activeSelf);
+        report.onClick.Invoke();
+        Application.logMessageReceived -= record;
+
+        string mail = log.Single(m => m.StartsWith("OpenURL mailto:"));
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, Uri.UnescapeDataString(mail.Substring(mail.IndexOf("&body=") + 6)).Split("-----------")[3].Trim());
+        SetAmount(TypeOfCurrency.Soft, 1);
+        DataImportation.ImportDataFromReportFile(file);
+        File.Delete(file);
+        Assert.Equal(500, Amount(TypeOfCurrency.Soft));
     }
 
     // ---- the rules ------------------------------------------------------------------------
@@ -482,10 +672,7 @@ public class FeatureTests
     [Fact]
     public void RealMoneyPackIsNotCreditedWhileTheStoreAnswersUnpaid()
     {
-        Camp c = City(data: _ =>
-        {
-            AddShopItem("pack_hc_s_250", "cat_packs", "subcat_hc", TypeOfCurrency.RealMoney, 499, ShopItems.TypeOfItem.Pack);
-        });
+        Camp c = City();
         c.IAP.InitializePurchasing();
 
         c.Tile("cat_packs", "pack_hc_s_250").Buy();
@@ -695,16 +882,6 @@ public class FeatureTests
     }
 
     static Item ShopItem(string id) => ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items.Find(x => x.Id == id);
-
-    /// <summary>
-    /// An item of the shop's data in the shape of shop.xml, for what the plain data file lacks.
-    /// </summary>
-    static Item AddShopItem(string id, string category, string filter, TypeOfCurrency currency, int price, ShopItems.TypeOfItem type = ShopItems.TypeOfItem.Unique)
-    {
-        Item item = new Item { Id = id, Type = type, Currency = new LocalCurrency(currency, price), Categories = new List<Item.Category> { new Item.Category { Id = category, filter = filter } } };
-        ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items.Add(item);
-        return item;
-    }
 
     class Camp
     {

@@ -8,8 +8,10 @@ using Xunit;
 using static XMLStructure;
 
 /// <summary>
-/// The area-purchase quest: its locked area's level, read from the shipped missions and buildings,
-/// and its click once the player reaches it, in the camping that `host client` builds offline.
+/// The first missions, counted, paid and followed by the next (the star mission last); a mission's
+/// progress shown and skipped for hard currency; the star mission's popup; the area-purchase quest: its locked
+/// area's level, read from the shipped missions and buildings, and its click once the player reaches
+/// it, in the camping that `host client` builds offline.
 /// </summary>
 public class MissionTests
 {
@@ -48,6 +50,52 @@ public class MissionTests
 
     static int Amount(Currencies.TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
 
+    [Fact]
+    public void TheFirstMissionsAreCountedPaidAndEachGivesTheNext()
+    {
+        // A new player past the tutorial, at the level of the area that the third mission buys.
+        CityBuilderMissionInterface quests = Quests(Plot2UnlockLevel());
+        CityBuilderManager cm = quests.cm;
+        int Soft() => ProfileManager.GetCurrencyAmount(Currencies.TypeOfCurrency.Soft).Value;
+        // The quest's button once its list shows it (and the mission is started).
+        CityBuilderButtonQuest Given(string id)
+        {
+            Assert.True(Engine.RunUntil(() => quests.listButtonQuest.Exists(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id), 3));
+            Engine.Frame();
+            return quests.listButtonQuest.Single(b => b.GetComponent<CityBuilderButtonQuest>().mission.ID == id).GetComponent<CityBuilderButtonQuest>();
+        }
+        // The finished quest tapped, then its end dialogue's button.
+        void Collect(CityBuilderButtonQuest quest)
+        {
+            Assert.True(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single(m => m.ID == quest.mission.ID).Finish);
+            quest.BehaviorOnClicked();
+            Assert.Equal(quest.mission.ID + "_end", quests.dialogue.texte.text);
+            quests.dialogue.NextAction();
+            Assert.Contains(quest.mission.ID, CityBuilderProfileManager.PlayerSave.player.MissionComplete);
+        }
+
+        // The new game's house, in the inventory, counts for the first.
+        int soft = Soft();
+        Collect(Given("mission_1_1"));
+        Assert.Equal(soft + 100, Soft());
+
+        // The second asks for a hero's task, which reports itself done.
+        CityBuilderButtonQuest second = Given("mission_1_2");
+        cm.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
+        Collect(second);
+
+        // The third, the area bought in the shop.
+        CityBuilderButtonQuest third = Given("mission_1_3");
+        cm.OpenShop();
+        cm.ClassicShop.SetCategory("cat_plots");
+        cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "plot_2").Buy();
+        soft = Soft();
+        Collect(third);
+        Assert.Equal(soft + 200, Soft());
+        // The star mission comes next.
+        Assert.Equal("mission_star_1", CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single().ID);
+    }
+
     [Theory]
     [InlineData(0, true)]
     [InlineData(-1, false)]
@@ -65,7 +113,8 @@ public class MissionTests
     [Fact]
     public void AMissionShowsItsProgressAndIsSkippedForHardCurrency()
     {
-        CityBuilderMissionInterface quests = Quests(1);
+        // The area quest, below its plot's level (so not clicked at once).
+        CityBuilderMissionInterface quests = Quests(Plot2UnlockLevel() - 1, "mission_1_1", "mission_1_2");
         CityBuilderDial dial = quests.dialogue;
         int hard = Amount(Currencies.TypeOfCurrency.Hard), soft = Amount(Currencies.TypeOfCurrency.Soft);
         quests.listButtonQuest.Single().GetComponent<CityBuilderButtonQuest>().BehaviorOnClicked();
@@ -80,9 +129,9 @@ public class MissionTests
         Assert.True(dial.skipMissionConfirmPopup.activeSelf);
         Press(dial.skipMissionConfirmPopup.transform.Find("btnYes").gameObject);
         Assert.Equal(hard - 5, Amount(Currencies.TypeOfCurrency.Hard));
-        Assert.Equal(soft + 100, Amount(Currencies.TypeOfCurrency.Soft));
-        Assert.Contains("mission_1_1", CityBuilderProfileManager.PlayerSave.player.MissionComplete);
-        Assert.Equal("mission_1_2", CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single().ID);
+        Assert.Equal(soft + 200, Amount(Currencies.TypeOfCurrency.Soft));
+        Assert.Contains("mission_1_3", CityBuilderProfileManager.PlayerSave.player.MissionComplete);
+        Assert.Equal("mission_star_1", CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single().ID);
     }
 
     [Fact]
