@@ -128,7 +128,10 @@ public static partial class Scenes
         {
             Ui(go.transform, "button/image/icon", typeof(Image));
             Ui(go.transform, "daily");
-            go.AddComponent<CityBuilderButtonQuest>().clock = Ui(go.transform, "button/image/clock", typeof(Image), typeof(Animator)).GetComponent<Image>();
+            CityBuilderButtonQuest quest = go.AddComponent<CityBuilderButtonQuest>();
+            quest.clock = Ui(go.transform, "button/image/clock", typeof(Image), typeof(Animator)).GetComponent<Image>();
+            // Its button, a tap on the quest.
+            Ui(go.transform, "button").AddComponent<Button>().onClick.AddListener(quest.BehaviorOnClicked);
         });
         Emergency emergency = Off(scene, "Emergency", null).AddComponent<Emergency>();
         emergency.Timers = emergency.gameObject.AddComponent<CityBuilderTimer>();
@@ -550,8 +553,11 @@ public static partial class Scenes
         foreach (XMLStructure.MicroGame.Enemy enemy in XMLManager.OpenXml<XMLStructure.MicroGame>("City Builder/XML/MicroGame").listEnemy)
             Dress(Resources.Load<GameObject>("City Builder/Prefabs/MicroGame/" + enemy.name), go =>
             {
-                go.AddComponent<CityBuilderMicroUnit>();
+                CityBuilderMicroUnit unit = go.AddComponent<CityBuilderMicroUnit>();
                 Child(go.transform, "holder");
+                // Its button, a tap on the enemy.
+                unit.myBtn = Child(go.transform, "myBtn");
+                unit.myBtn.AddComponent<Button>().onClick.AddListener(unit.DestroyUnit);
             });
     }
 

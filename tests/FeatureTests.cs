@@ -257,7 +257,7 @@ public class FeatureTests
         {
             Assert.True(Engine.RunUntil(() => game.listEnemy.Count > 0 || !game.gameObject.activeSelf, 10));
             foreach (GameObject enemy in game.listEnemy.ToList())
-                enemy.GetComponent<CityBuilderMicroUnit>().DestroyUnit();
+                enemy.GetComponent<CityBuilderMicroUnit>().myBtn.GetComponent<Button>().onClick.Invoke();
         }
         Assert.Equal(CityBuilderManager.GamePhase.Play, c.CM.CurrentGamePhase);
         Assert.False(house.BuildingData.Emergency);
@@ -530,13 +530,13 @@ public class FeatureTests
         Assert.True(Engine.RunUntil(() => quests.listButtonQuest.Count > 0, 3));
         Engine.Frame();
         CityBuilderButtonQuest daily = quests.listButtonQuest[0].GetComponent<CityBuilderButtonQuest>();
-        daily.BehaviorOnClicked();
+        daily.transform.Find("button").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("mission_daily_start", quests.dialogue.texte.text);
         quests.dialogue.NextAction();
         for (int i = 0; i < quest.GetDailyCityMission().goals[0].count; i++)
             c.CM.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
         Assert.True(quest.IsDailyCityMissionDone());
-        daily.BehaviorOnClicked();
+        daily.transform.Find("button").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("mission_daily_end", quests.dialogue.texte.text);
         quests.dialogue.NextAction();
         Assert.Equal(500 + 8 * 8, Amount(TypeOfCurrency.Soft));

@@ -68,7 +68,7 @@ public class MissionTests
         void Collect(CityBuilderButtonQuest quest)
         {
             Assert.True(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single(m => m.ID == quest.mission.ID).Finish);
-            quest.BehaviorOnClicked();
+            Press(quest.transform.Find("button").gameObject);
             Assert.Equal(quest.mission.ID + "_end", quests.dialogue.texte.text);
             quests.dialogue.NextAction();
             Assert.Contains(quest.mission.ID, CityBuilderProfileManager.PlayerSave.player.MissionComplete);
@@ -117,7 +117,7 @@ public class MissionTests
         CityBuilderMissionInterface quests = Quests(Plot2UnlockLevel() - 1, "mission_1_1", "mission_1_2");
         CityBuilderDial dial = quests.dialogue;
         int hard = Amount(Currencies.TypeOfCurrency.Hard), soft = Amount(Currencies.TypeOfCurrency.Soft);
-        quests.listButtonQuest.Single().GetComponent<CityBuilderButtonQuest>().BehaviorOnClicked();
+        Press(quests.listButtonQuest.Single().transform.Find("button").gameObject);
         Press(dial.btnOk);
 
         Assert.Equal("0/1", dial.objectifCounter.text);
@@ -142,7 +142,7 @@ public class MissionTests
         CityBuilderButtonQuest star = quests.listButtonQuest.Single().GetComponent<CityBuilderButtonQuest>();
         Assert.Equal(3, star.mission.goals.Count);
 
-        star.BehaviorOnClicked();
+        Press(star.transform.Find("button").gameObject);
         CityBuilderStarPopup popup = quests.popupStar.GetComponent<CityBuilderStarPopup>();
         Assert.Equal(star.mission.goals.Select(g => g.count.ToString()), new[] { popup.currentObjectif1.text, popup.currentObjectif2.text, popup.currentObjectif3.text });
         // Its dialogue's second line, then the popup.
