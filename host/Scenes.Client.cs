@@ -202,6 +202,11 @@ public static partial class Scenes
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // The wait screen shown while a mini game's or the friends' scene loads: one closed screen
+        // per scene, and the hint whose holder it opens.
+        cbm.wS = Off(scene, "WaitScreen", null).AddComponent<WaitScreen>();
+        cbm.wS.Screens = new[] { "Runner", "Mini Golf", "Petanque", "friends" }.Select(name => { GameObject go = Child(cbm.wS.transform, name); go.SetActive(false); return go; }).ToList();
+        cbm.wS.Hint = Ui(cbm.wS.transform, "Tip/Hint", typeof(Text)).GetComponent<Text>();
         // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
         Plain(calendar, calendar.transform);
         typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,
@@ -396,6 +401,9 @@ public static partial class Scenes
             {
                 Mesh(go);
                 Building b = buildingTypes[settings.CurrentType](go);
+                // A mini-game building's prefab carries its game, the one the building is named after.
+                if (b is MiniGameManager game)
+                    game.TypeOfGame = (XMLStructure.TypeOfGame)Enum.Parse(typeof(XMLStructure.TypeOfGame), settings.Name, true);
                 b.CBTimer = go.AddComponent<CityBuilderTimer>();
                 b.HolderGUI = new GameObject("HolderGUI", typeof(RectTransform), typeof(Canvas)).GetComponent<RectTransform>();
                 b.HolderGUI.SetParent(go.transform);

@@ -144,6 +144,7 @@ public static partial class Scenes
         ws.next = Btn(nextTrack.transform, "Button", "next", nextTrack.Click);
         Add<Text>(Child(ws.next.transform.parent, "bubble_retry").transform, "Text");
         Plain(ws, ws.transform);
+        Back(scene, menu.transform, win.transform);
 
         // The track selection: per world, its button and its tracks' buttons, named by number; the
         // world's button shows its rewards.
@@ -192,11 +193,8 @@ public static partial class Scenes
         Btn(menu.transform, "DailyButton", "daily", rdm.LoadDQ);
         RunnerLockEnergy daily = Add<RunnerLockEnergy>(rdm.QuestScreen.transform, "Play");
         daily.Loader = loader;
-        Btn(daily.transform, "Button", "play", () =>
-        {
-            daily.DebitDailyEnergyCost();
-            loader.Load(pm.world * 9 + pm.level);
-        });
+        // The lock pays the day's track (world and level set by LoadDQ) and loads it, or refuses.
+        Btn(daily.transform, "Button", "play", () => daily.Click(pm.world * 9 + pm.level));
 
         Plain(pm, pm.transform);
         Activate(scene);
@@ -323,6 +321,7 @@ public static partial class Scenes
         Transform bottom = Child(pm.EndScreen.transform, "bot_holder").transform;
         Add<Text>(Child(bottom, "bubble_retry").transform, "Text");
         Btn(bottom, "btn_retry", "retry", () => pm.ResetGame(false));
+        Back(scene, menu.transform, bottom);
         pm.EndScreen.SetActive(false);
         pm.btnResetPause = Child(ui, "Reset");
         pm.btnResetPause.AddComponent<Button>();
@@ -482,6 +481,7 @@ public static partial class Scenes
         Add<Text>(Child(gm.WinCanvasBtns, "bubble_next").transform, "Text");
         Add<Text>(Child(gm.WinCanvasBtns, "bubble_retry").transform, "Text");
         Btn(gm.WinCanvasBtns, "Retry", "retry", gm.Reset);
+        Back(scene, menu.transform, gm.WinCanvasBtns);
         MiniGolfNextTrack next = Add<MiniGolfNextTrack>(gm.WinCanvasBtns, "Next");
         next.mGM = gm;
         next.WinScreen = gm.WinCanvas;
@@ -542,9 +542,21 @@ public static partial class Scenes
         MiniGolfDailyManager daily = Off(scene, "MiniGolfDailyManager", null).AddComponent<MiniGolfDailyManager>();
         daily.mGM = gm;
         daily.QuestScreen = Child(menu.transform, "QuestScreen");
-        Add<RunnerLockEnergy>(daily.QuestScreen.transform, "Play").Loader = loader;
+        // Its play button: the lock shows the day's energy cost (its second child), is refreshed
+        // when the quest is shown, and pays the quest's track (set by LoadDQ) and loads it, to be
+        // checked from then on.
+        GameObject play = Child(daily.QuestScreen.transform, "Play");
+        Button playButton = play.AddComponent<Button>();
+        RunnerLockEnergy playLock = play.AddComponent<RunnerLockEnergy>();
+        playLock.Loader = loader;
+        Child(play.transform, "Text");
+        Add<Text>(Child(play.transform, "Cost").transform, "Text");
+        playButton.onClick.AddListener(Round(() => playLock.Click(loader.course * LoadMiniGolf.MaxTrackPerCourse + loader.index)));
+        playButton.onClick.AddListener(() => daily.checkDQ = true);
+        presses["golfplay"] = playButton;
         daily.ObjShortIG = Add<Text>(Child(inGame.transform, "ShortObjective").transform, "Text");
         daily.questButton = Btn(menu.transform, "DailyButton", "golfdaily", daily.LoadDQ);
+        daily.questButton.onClick.AddListener(playLock.UpdateBtn);
         Plain(daily, daily.transform);
         gm.mGDM = loader.mGDM = daily;
         Plain(gm, gm.transform);
@@ -595,6 +607,25 @@ public static partial class Scenes
         foreach (GameObject m in loader.module)
             if (m.transform.childCount == 0)
                 new GameObject(m == loader.module[0] ? "floor_start" : "floor", typeof(BoxCollider), typeof(MeshRenderer)).transform.SetParent(m.transform, false);
+        // A daily quest's targets: their prefab's renderer, trigger and behaviour.
+        foreach (GameObject t in loader.targets)
+            if (!t.GetComponent<TargetBehaviour>())
+            {
+                t.AddComponent<MeshRenderer>();
+                t.AddComponent<SphereCollider>();
+                t.AddComponent<TargetBehaviour>();
+            }
+    }
+
+    /// <summary>
+    /// The way back to the camping, from the menu and from the end screen: LoadScene loads the
+    /// menu that preloads the camping's assets again (the mini-game building destroyed them).
+    /// </summary>
+    static void Back(List<GameObject> scene, Transform menu, Transform end)
+    {
+        LoadScene load = Off(scene, "LoadScene", null).AddComponent<LoadScene>();
+        Btn(menu, "Back", "camping", () => load.Load("fakeMenu"));
+        Btn(end, "Home", "home", () => load.Load("fakeMenu"));
     }
 
     /// <summary>

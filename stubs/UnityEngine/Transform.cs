@@ -13,6 +13,7 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
+        internal Vector3 lossyScale => parentTransform ? Vector3.Scale(parentTransform.lossyScale, localScale) : localScale;
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
         internal Transform root => parentTransform ? parentTransform.root : this;
