@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,47 +10,54 @@ using static XMLStructure;
 using static XMLStructure.Currencies;
 
 /// <summary>
-/// The mini games, offline, entered from the camping as MiniGameManager loads their scenes. Physics
-/// is a stand-in, so the tests play its part: they move the runner and the balls and call the
-/// collision and trigger callbacks the engine would, with the collider a prefab would carry.
+/// The mini games, offline, entered from the program's camping through their buildings. Physics is a
+/// stand-in, so the tests play its part: they move the runner and the balls and call the collision
+/// and trigger callbacks the engine would, with the collider a prefab would carry.
 /// </summary>
 public class MiniGameTests
 {
-    // What the camping leaves to a mini game: its singletons, the saved profiles and currencies.
-    static void Camping(int energy)
+    // The camping that `host client offline` opens, for a level-6 player past the camping's and the golf's tutorials,
+    // with that much energy and no currency; its energy cap comes from its mini-game buildings.
+    static CityBuilderManager Camping(int energy)
     {
         Engine.Quit();
-        Time.timeScale = 1;
-        ProfileManager.offline = true;
-        ProfileManager.currentPowerUpProfile = new PowerUpProfile();
+        foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            File.Delete(save);
+        ProfileManager.currentPowerUpProfile = null;
         RunnerProfileManager.currentRunnerProfile = null;
-        new GameObject("Localization", typeof(Localization));
-        new GameObject("AdjustManager", typeof(AdjustManager));
-        new GameObject("CityBuilderDailyQuest", typeof(CityBuilderDailyQuest));
-        GameObject gpgs = new GameObject("GPGS");
-        GameObject center = new GameObject("GPGSCenter");
-        center.SetActive(false);
-        center.transform.SetParent(gpgs.transform);
-        center.AddComponent<GPGSCenter>();
-        center.SetActive(true);
-        CityBuilderProfileManager.playerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = 6 } };
-        CityBuilderProfileManager.runnerProfile = new RunnerProfile();
-        PetanqueProfileManager.currentPetanqueProfile = null;
         MiniGolfProfileManager.currentMiniGolfProfile = null;
-        CityBuilderProfileManager.miniGolfProfile = new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
-            MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended };
-        Currencies c = new Currencies { maxEnergy = 30 };
+        Currencies c = new Currencies();
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Soft, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Hard, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Energy, energy));
         XMLManager.SaveXml(Application.persistentDataPath, "Currencies", c);
-        ProfileManager.currentCurrencies = c;
-        Scenes.Register("client");
+        XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = 6, currentStepTuto = 100, heros = new List<HeroSave>() } });
+        XMLManager.SaveXml(Application.persistentDataPath, "RunnerProfile", new RunnerProfile());
+        XMLManager.SaveXml(Application.persistentDataPath, "MiniGolfProfile", new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
+            MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended });
+        OfflineCamping.Start();
+        return InCamping();
     }
 
+    static CityBuilderManager InCamping()
+    {
+        CityBuilderManager cm = null;
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        return cm;
+    }
+
+    // The mini game's scene, entered through its building's menu in the camping; from another mini game, its menu's
+    // way back to the camping first.
     static void Load(string scene)
     {
-        SceneManager.LoadScene(scene);
+        if (!GameObject.Find("CityManager"))
+            Press(Find<MiniGameLoader>("Loader").ObjectToHide[0], "Back");
+        CityBuilderManager cm = InCamping();
+        MiniGameManager building = cm.Plots[0].Buildings.OfType<MiniGameManager>().Single(b => b.BuildingSettings.Name == scene.Replace(" ", "").ToLower());
+        building.ClickUp();
+        Assert.Equal(ContextualAction.TypeOfAction.PlayMiniGame, cm.Context.ListOfContext[1]);
+        cm.Context.OnClick(1);
         Engine.Frame();
         Engine.Frame();
     }
@@ -312,6 +321,7 @@ public class MiniGameTests
             Items = new PetanqueProfile.lItem { pItem = new List<PetanqueProfile.PetanqueItem>() } };
         foreach (string item in new[] { "Ball_02", "Ball_11", "Theme_01", "Ball_05" })
             PetanqueProfileManager.currentPetanqueProfile.Items.pItem.Add(new PetanqueProfile.PetanqueItem { Id = item, Purchased = item != "Ball_05" });
+        XMLManager.SaveXml(Application.persistentDataPath, "PetanqueProfile", PetanqueProfileManager.currentPetanqueProfile);
     }
 
     static PetanqueManager Match(string opponent)
