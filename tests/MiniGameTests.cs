@@ -62,6 +62,13 @@ public class MiniGameTests
         Engine.Frame();
     }
 
+    // The way back from an end screen: the camping again, as its save now holds it.
+    static CityBuilderManager Home(GameObject screen, string path)
+    {
+        Press(screen, path);
+        return InCamping();
+    }
+
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id).Value;
 
     static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
@@ -149,6 +156,12 @@ public class MiniGameTests
         Assert.Equal(3, record.BestScore);
         Assert.Equal(new[] { true, true, true, true, false, false }, record.Rewards.ConvertAll(r => r.validate));
         Assert.True(Track(1, 2).interactable);
+
+        // Back in the camping, with the reward, the energy spent and the cap of its mini-game buildings.
+        CityBuilderManager cm = Home(loader.screenEnd, "Home");
+        Assert.Equal(20, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(6, Amount(TypeOfCurrency.Energy));
+        Assert.Equal(30, cm.MaxEnergy);
     }
 
     [Fact]
@@ -336,21 +349,26 @@ public class MiniGameTests
     // One throw by the player whose turn it is, as the touch handler passes it on: the throw
     // button, the aim held ahead of the ball, the release; then the ball lands where physics puts
     // it, or goes out over the edge when landing is null.
+    // The computer chooses its shot and throws by itself.
     static void Throw(PetanqueManager pm, Vector3? landing)
     {
+        bool computer = pm.Players[pm.CurrentPlayerID] is PetanqueIAManager ia && ia.isIA;
         Assert.True(Engine.RunUntil(() =>
         {
             if (pm.Interlude.gameObject.activeSelf)
                 pm.Interlude.gameObject.SendMessage("End");
-            return pm.CurrentGamePhase == PetanqueManager.GamePhase.BallSelection;
-        }, 3));
-        Press(pm.transform.parent.gameObject, "UI/Throw");
+            return pm.CurrentGamePhase == (computer ? PetanqueManager.GamePhase.OnMovePhase : PetanqueManager.GamePhase.BallSelection);
+        }, 5));
         PetanqueBallPhysic ball = pm.Players[pm.CurrentPlayerID].GetCurrentBall();
-        RaycastHit aim = Hit(pm.transform.parent.Find("Floor"), ball.transform.position + new Vector3(0, 0, 3));
-        pm.HoldWithBall(aim);
-        Engine.RunUntil(() => false, 0.03f);
-        pm.HoldWithBall(aim);
-        pm.ClickUp(aim);
+        if (!computer)
+        {
+            Press(pm.transform.parent.gameObject, "UI/Throw");
+            RaycastHit aim = Hit(pm.transform.parent.Find("Floor"), ball.transform.position + new Vector3(0, 0, 3));
+            pm.HoldWithBall(aim);
+            Engine.RunUntil(() => false, 0.03f);
+            pm.HoldWithBall(aim);
+            pm.ClickUp(aim);
+        }
         Assert.Equal(PetanqueManager.GamePhase.OnMovePhase, pm.CurrentGamePhase);
         ball.transform.position = landing ?? new Vector3(9, 0.5f, 20);
         if (landing == null)
@@ -397,38 +415,29 @@ public class MiniGameTests
     }
 
     [Fact]
-    public void PetanqueComputerCostsItsEnergyChoosesItsShotAndAWinPaysItsReward()
+    public void PetanqueMatchAgainstTheComputerCostsItsEnergyAndItsWinnerIsPaidBackInTheCamping()
     {
         Camping(energy: 10);
         PetanqueManager pm = Petanque("IA_1");
         Assert.Equal(9, Amount(TypeOfCurrency.Energy));
         PetanqueIAManager ia = (PetanqueIAManager)pm.Players[1];
-        List<Petanque.ShotTweak> shots = PetanqueProfileManager.GetShotTweak();
+        Time.timeScale = 10;
 
-        // The jack not yet thrown, the computer throws it; then, both sides near the jack and the
-        // computer ahead, it lobs. (ManageWait's calls: past the jack the computer's first ball
-        // needs a ray to hit the jack, and the stand-in's rays hit nothing.)
-        ia.InitTurn(pm.MaxPower, pm.PowerPerUnitOfSquareDistance, pm.PrecisionCircle);
-        ia.CalcContext(pm.Players[0].Balls);
-        ia.CalcShot(-1, -1, pm.Players[0].Balls, shots);
-        Assert.Equal(PetanqueIAManager.IACONTEXT.Jack, ia.CurrentContext);
-        Assert.Equal(3, ia.GetAngleID());
-        pm.Jack.transform.position = new Vector3(0, 0.5f, 20);
-        pm.Jack.tag = pm.Players[0].Balls[0].tag = ia.Balls[0].tag = "InGame";
-        pm.Players[0].Balls[0].transform.position = new Vector3(0, 0.5f, 17);
-        ia.Balls[0].transform.position = new Vector3(0, 0.5f, 18);
-        ia.CurrentBallID = 1;
-        ia.CalcContext(pm.Players[0].Balls);
-        ia.CalcShot(1, 0, pm.Players[0].Balls, shots);
-        Assert.Equal(PetanqueIAManager.IACONTEXT.SameCriticArea, ia.CurrentContext);
-        Assert.Equal(1, ia.GetAngleID());
+        // The computer throws the jack when it starts, then aims at it along its ray (a roll when the
+        // ray meets the jack first); the player's balls are closer each round.
+        Round(pm, new float?[] { 1, 2, 3 }, new float?[] { 4, 5, 6 });
+        Assert.Equal("Score : 3 - 0", pm.ScoreText.text);
+        Assert.Equal(0, ia.GetAngleID());
+        Round(pm, new float?[] { 1, 2, 3 }, new float?[] { 4, 5, 6 });
+        Assert.True(pm.EndScreen.activeSelf);
+        Assert.True(pm.Players[0].Win);
 
-        // Only a win against the computer pays its reward: camping level 6, 6 * 6 / 2.
-        pm.ShowResult(false);
-        Assert.Equal(0, Amount(TypeOfCurrency.Soft));
-        pm.ShowResult(true);
+        // The win against the computer pays its reward: camping level 6, 6 * 6 / 2.
         Assert.Equal(18, Amount(TypeOfCurrency.Soft));
         Assert.Equal("18", ia.RewardContestMode.transform.Find("value").GetComponent<Text>().text);
+        Home(pm.EndScreen, "bot_holder/Home");
+        Assert.Equal(18, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(9, Amount(TypeOfCurrency.Energy));
     }
 
     [Fact]
@@ -547,6 +556,10 @@ public class MiniGameTests
         Press(gm.WinCanvas, "buttons/Next/Button");
         Assert.Equal(1, Amount(TypeOfCurrency.Energy));
         Assert.Equal("track_02", gm.loader.Track.name);
+
+        Home(gm.WinCanvas, "buttons/Home");
+        Assert.Equal(210, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(1, Amount(TypeOfCurrency.Energy));
     }
 
     [Fact]
