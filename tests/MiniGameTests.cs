@@ -16,9 +16,9 @@ using static XMLStructure.Currencies;
 /// </summary>
 public class MiniGameTests
 {
-    // The camping that `host client offline` opens, for a level-6 player past the camping's and the golf's tutorials,
-    // with that much energy and no currency; its energy cap comes from its mini-game buildings.
-    static CityBuilderManager Camping(int energy)
+    // The camping that `host client offline` opens, for a player at that level past the camping's and the golf's
+    // tutorials, with that much energy and no currency; its energy cap comes from its mini-game buildings.
+    static CityBuilderManager Camping(int energy, int level = 6)
     {
         Engine.Quit();
         foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
@@ -31,7 +31,7 @@ public class MiniGameTests
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Hard, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Energy, energy));
         XMLManager.SaveXml(Application.persistentDataPath, "Currencies", c);
-        XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = 6, currentStepTuto = 100, heros = new List<HeroSave>() } });
+        XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = level, currentStepTuto = 100, heros = new List<HeroSave>() } });
         XMLManager.SaveXml(Application.persistentDataPath, "RunnerProfile", new RunnerProfile());
         XMLManager.SaveXml(Application.persistentDataPath, "MiniGolfProfile", new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
             MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended });
@@ -251,7 +251,7 @@ public class MiniGameTests
     }
 
     [Fact]
-    public void RunnerDailyQuestPaysAtTheFinishAndFailsOnDeath()
+    public void RunnerDailyQuestPaysAtTheFinishFailsOnDeathAndIsRefusedShortOfEnergy()
     {
         Camping(energy: 10);
         Load("Runner");
@@ -285,6 +285,15 @@ public class MiniGameTests
         RunnerProfile.DailyStatus status = RunnerProfileManager.currentRunnerProfile.RunnerDailyStatus;
         Assert.Equal(1, status.lastDay);
         Assert.False(status.status);
+
+        // Short of the quest's energy, its play is refused.
+        Camping(energy: 3);
+        Load("Runner");
+        (pm, pc, loader) = Runner();
+        Press(GameObject.Find("Menu"), "DailyButton");
+        Press(pm.RDM.QuestScreen, "Play/Button");
+        Assert.Equal(3, Amount(TypeOfCurrency.Energy));
+        Assert.Equal(0, loader.scenes.transform.childCount);
     }
 
     [Fact]
@@ -500,14 +509,17 @@ public class MiniGameTests
     }
 
     // A shot as the touch handler passes it on: the tap on the ball's ring, the drag held behind the
-    // ball, the release; the ball then stops where physics leaves it, or drops into the hole.
-    static void Shot(MiniGolfManager gm, Vector3? stop)
+    // ball, the release; the ball then stops where physics leaves it, or drops into the hole, past
+    // the targets given.
+    static void Shot(MiniGolfManager gm, Vector3? stop, params GameObject[] targets)
     {
         Assert.True(Engine.RunUntil(() => gm.CurrentGamePhase == MiniGolfManager.GamePhase.BallSelection, 2));
         gm.mGBS.BallSelection.transform.Find("Button").GetComponent<Button>().onClick.Invoke();
         RaycastHit drag = Hit(gm.loader.Track.transform, gm.Ball.transform.position - new Vector3(0, 0, 3));
         gm.HoldWithBall(drag);
         Assert.True(gm.ClickUp(drag));
+        foreach (GameObject target in targets)
+            Callback(target.GetComponent<TargetBehaviour>(), "OnTriggerEnter", gm.Ball.GetComponent<Collider>());
         if (stop == null)
             Callback(gm.loader.transform.Find("End").GetComponent<MiniGolfDetectEnd>(), "OnTriggerEnter", gm.Ball.GetComponent<Collider>());
         else
@@ -560,6 +572,41 @@ public class MiniGameTests
         Home(gm.WinCanvas, "buttons/Home");
         Assert.Equal(210, Amount(TypeOfCurrency.Soft));
         Assert.Equal(1, Amount(TypeOfCurrency.Energy));
+    }
+
+    [Fact]
+    public void MiniGolfDailyQuestPaysItsTargetsHitOnTheWayToTheHoleAndIsRefusedShortOfEnergy()
+    {
+        // The daily quests run from camping level 8.
+        Camping(energy: 10, level: 8);
+        Load("Mini Golf");
+        MiniGolfDailyManager daily = Find<MiniGolfDailyManager>("MiniGolfDailyManager");
+        Press(GameObject.Find("Menu"), "DailyButton");
+        Button play = daily.QuestScreen.transform.Find("Play").GetComponent<Button>();
+        Assert.True(play.interactable);
+        play.onClick.Invoke();
+        Assert.Equal(7, Amount(TypeOfCurrency.Energy));
+        MiniGolfManager gm = daily.mGM;
+        gm.loader.AnimWhenLoad.Play("end");
+        Assert.True(Engine.RunUntil(() => gm.CurrentGamePhase == MiniGolfManager.GamePhase.BallSelection, 3));
+        Assert.Equal("Cibles : 1", daily.ObjShortIG.text);
+
+        // One shot through the day's target into the hole: camping level 8, 8 * 8.
+        Shot(gm, null, gm.loader.targets.ToArray());
+        Frames(2);
+        Assert.True(daily.WinDQ.activeSelf);
+        Assert.Equal(64, Amount(TypeOfCurrency.Soft));
+        Assert.True(MiniGolfProfileManager.currentMiniGolfProfile.MiniGolfDailyStatus.status);
+
+        Camping(energy: 2, level: 8);
+        Load("Mini Golf");
+        daily = Find<MiniGolfDailyManager>("MiniGolfDailyManager");
+        Press(GameObject.Find("Menu"), "DailyButton");
+        play = daily.QuestScreen.transform.Find("Play").GetComponent<Button>();
+        Assert.False(play.interactable);
+        play.onClick.Invoke();
+        Assert.Equal(2, Amount(TypeOfCurrency.Energy));
+        Assert.False(daily.mGM.loader.Core.activeSelf);
     }
 
     [Fact]
