@@ -201,12 +201,27 @@ public static partial class Scenes
         cbm.TutoManager = tuto;
         cbm.SetEnergy = Off(scene, "Energy", null).AddComponent<SetCurrencyScrollBar>();
         cbm.SetEnergy.CBM = cbm;
+        cbm.SetEnergy.typeCurrency = XMLStructure.Currencies.TypeOfCurrency.Energy;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
         // The wait screen shown while a mini game's or the friends' scene loads: one closed screen
         // per scene, and the hint whose holder it opens.
         cbm.wS = Off(scene, "WaitScreen", null).AddComponent<WaitScreen>();
         cbm.wS.Screens = new[] { "Runner", "Mini Golf", "Petanque", "friends" }.Select(name => { GameObject go = Child(cbm.wS.transform, name); go.SetActive(false); return go; }).ToList();
         cbm.wS.Hint = Ui(cbm.wS.transform, "Tip/Hint", typeof(Text)).GetComponent<Text>();
+        // The energy popup, closed until the energy bar's button opens it: its ad button and the
+        // button that buys the energy missing below 30 with hard currency, at the price its text shows.
+        GameObject energyPopup = new GameObject("EnergyPopup");
+        energyPopup.SetActive(false);
+        AdsSystem ads = energyPopup.AddComponent<AdsSystem>();
+        ads.energyCount = cbm.SetEnergy;
+        ads.MG_HC = Add<Text>(Btn(energyPopup.transform, "BuyEnergy", "buyenergy", ads.BuyErnergy).transform, "Text");
+        ads.Ads_Btn_MG = Btn(energyPopup.transform, "AdEnergy", "adenergy", () => ads.ShowAd("rewardedVideo"));
+        Plain(ads, energyPopup.transform);
+        Btn(cbm.SetEnergy.transform, "AddEnergy", "energy", () =>
+        {
+            energyPopup.SetActive(true);
+            ads.Init_MG_Popup();
+        });
         // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
         Plain(calendar, calendar.transform);
         typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,

@@ -127,22 +127,25 @@ public class FeatureTests
     }
 
     [Fact]
-    public void NoAdIsReadyAndEnergyIsBoughtWithHardCurrency()
+    public void NoAdIsReadyAndEnergyIsBoughtWithHardCurrencyOrRefusedShort()
     {
         Camp c = City();
-        AdsSystem ads = Add<AdsSystem>(Off("EnergyPopup"));
-        ads.MG_HC.transform.parent.gameObject.AddComponent<Button>();
-        ads.gameObject.SetActive(true);
+        Button open = c.CM.SetEnergy.transform.Find("AddEnergy").GetComponent<Button>();
         SetAmount(TypeOfCurrency.Energy, 10);
+        SetAmount(TypeOfCurrency.Hard, 19);
+        open.onClick.Invoke();
+        AdsSystem ads = GameObject.Find("EnergyPopup").GetComponent<AdsSystem>();
+        Button buy = ads.MG_HC.transform.parent.GetComponent<Button>();
+        Assert.Equal("20", ads.MG_HC.text);
+        Assert.False(buy.interactable);
 
-        ads.ShowAd("rewardedVideo");
+        SetAmount(TypeOfCurrency.Hard, 20);
+        open.onClick.Invoke();
+        ads.Ads_Btn_MG.onClick.Invoke();
         Assert.Equal(0, CityBuilderProfileManager.playerSave.player.CurrentStepAds);
         Assert.Equal(500, Amount(TypeOfCurrency.Soft));
-
-        ads.Init_MG_Popup();
-        Assert.Equal("20", ads.MG_HC.text);
-        Assert.True(ads.MG_HC.transform.parent.GetComponent<Button>().interactable);
-        ads.BuyErnergy();
+        Assert.True(buy.interactable);
+        buy.onClick.Invoke();
         Assert.Equal(30, Amount(TypeOfCurrency.Energy));
         Assert.Equal(0, Amount(TypeOfCurrency.Hard));
         Assert.False(ads.gameObject.activeSelf);
@@ -643,7 +646,7 @@ public class FeatureTests
         Engine.Quit();
         foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
             File.Delete(save);
-        XMLManager.SaveXml(Application.persistentDataPath, "Currencies", new Currencies { maxEnergy = 30, listOfCurrency = { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Energy, 0), new LocalCurrency(TypeOfCurrency.Smiley, 0) } });
+        XMLManager.SaveXml(Application.persistentDataPath, "Currencies", new Currencies { listOfCurrency = { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Energy, 0), new LocalCurrency(TypeOfCurrency.Smiley, 0) } });
         XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = level, currentStepTuto = 100, heros = new List<HeroSave>() } });
         OfflineCamping.Start();
         Camp c = new Camp();
@@ -655,9 +658,6 @@ public class FeatureTests
             data?.Invoke(c);
         });
         Assert.True(Engine.RunUntil(() => c.CM != null && c.CM.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
-        // The energy cap a camping with its mini-game buildings has.
-        c.CM.MaxEnergy = 30;
-        c.CM.SetEnergy.RefreshLabel();
         return c;
     }
 }
