@@ -24,6 +24,8 @@ public class CityBuilderManagerTests
         Assert.False(cm.loadingMapInProgress);
         Assert.Equal(6, cm.Plots.Count);
         Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "relic_reception");
+        // Its energy cap is what its three mini-game buildings yield.
+        Assert.Equal(30, cm.MaxEnergy);
 
         // A debit beyond what the player has is refused; one within it is taken.
         int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value;

@@ -34,7 +34,7 @@ public class ClientTests
     {
         PlayerPrefs.SetInt("CLUF", 0);
         string path = Application.persistentDataPath;
-        XMLManager.SaveXml(path, "Currencies", new Currencies { listOfCurrency = { new Currencies.LocalCurrency(Currencies.TypeOfCurrency.Soft, 1234) } });
+        XMLManager.SaveXml(path, "Currencies", new Currencies { listOfCurrency = { new Currencies.LocalCurrency(Currencies.TypeOfCurrency.Soft, 1234), new Currencies.LocalCurrency(Currencies.TypeOfCurrency.Energy, 0) } });
         XMLManager.SaveXml(path, "CityBuilderInventory", new CityBuilderInventory { InventoryItem = new List<CityBuilderInventory.Item> { new CityBuilderInventory.Item { Name = "house_1", Lvl = 1, Quantity = 3 } } });
         XMLManager.SaveXml(path, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = 3, currentStepTuto = 100, heros = new List<HeroSave>() } });
         Scenes.Offline = true;

@@ -17,7 +17,8 @@ using static XMLStructure.Currencies;
 public class MiniGameTests
 {
     // The camping that `host client offline` opens, for a player at that level past the camping's and the golf's
-    // tutorials, with that much energy and no currency; its energy cap comes from its mini-game buildings.
+    // tutorials, with that much energy and no currency, its mini-game buildings' energy collected a moment ago (their
+    // cycles run from now); its energy cap comes from those buildings.
     static CityBuilderManager Camping(int energy, int level = 6)
     {
         Engine.Quit();
@@ -35,6 +36,10 @@ public class MiniGameTests
         XMLManager.SaveXml(Application.persistentDataPath, "RunnerProfile", new RunnerProfile());
         XMLManager.SaveXml(Application.persistentDataPath, "MiniGolfProfile", new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
             MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended });
+        XMLStructure.CityBuilderBuildingInGrid.PlotBuilding plot = XMLManager.OpenXml<XMLStructure.CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/BaseMap/PlotBuilding0");
+        foreach (var b in plot.ListBuilding.Where(b => b.ID != "relic_reception"))
+            b.Cycle.Date = System.DateTime.UtcNow;
+        XMLManager.SaveXml(Application.persistentDataPath, "PlotBuilding0", plot);
         OfflineCamping.Start();
         return InCamping();
     }

@@ -239,7 +239,7 @@ public class ServerTests : IDisposable
         Connect(NewId());
         string house = "{\"ID\":\"house_1\",\"Position\":{\"x\":0,\"y\":0,\"z\":0},\"PlotID\":0,\"EvolutionLvl\":1,\"CurrentDisaster\":-1,\"Cycle\":{\"type\":0}}";
         Assert.Equal("0", Ask(Q.Construct, "7001@1@1@0@0@0@0@0@" + house));
-        Assert.Single(Profile().buildings.ListPlotBuilding[0].ListBuilding);
+        Assert.DoesNotContain(Profile().buildings.ListPlotBuilding[0].ListBuilding, b => b.ID == "house_1");
         Assert.Equal("1", Ask(Q.Construct, "7001@1@1@0@0@3@0@3@" + house.Replace("\"z\":0", "\"z\":3")));
         Assert.Equal("0", Ask(Q.Construct, "7001@1@1@0@0@3@0@3@" + house.Replace("\"z\":0", "\"z\":3")));
         Assert.Equal(7001, Profile().map.globalGrid[0].grid[3]);
