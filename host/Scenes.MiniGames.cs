@@ -191,10 +191,11 @@ public static partial class Scenes
         Plain(rdm, rdm.transform);
         pm.RDM = rdm;
         Btn(menu.transform, "DailyButton", "daily", rdm.LoadDQ);
-        RunnerLockEnergy daily = Add<RunnerLockEnergy>(rdm.QuestScreen.transform, "Play");
+        // Its play button's lock pays the day's track (world and level set by LoadDQ) and loads it, or refuses.
+        Button play = presses["play"] = Add<Button>(rdm.QuestScreen.transform, "Play");
+        RunnerLockEnergy daily = play.gameObject.AddComponent<RunnerLockEnergy>();
         daily.Loader = loader;
-        // The lock pays the day's track (world and level set by LoadDQ) and loads it, or refuses.
-        Btn(daily.transform, "Button", "play", () => daily.Click(pm.world * 9 + pm.level));
+        play.onClick.AddListener(() => daily.Click(pm.world * 9 + pm.level));
 
         Plain(pm, pm.transform);
         Activate(scene);

@@ -265,7 +265,7 @@ public class MiniGameTests
         GameObject menu = GameObject.Find("Menu");
         Press(menu, "DailyButton");
         Assert.True(rdm.QuestScreen.activeSelf);
-        Press(rdm.QuestScreen, "Play/Button");
+        Press(rdm.QuestScreen, "Play");
         Assert.Equal(6, Amount(TypeOfCurrency.Energy));
         Press(pm.tutoStartScreen, "Go");
         pm.transform.position = new Vector3(pm.endPosition + 1, 2.5f, 0);
@@ -281,7 +281,7 @@ public class MiniGameTests
         Load("Runner");
         (pm, pc, loader) = Runner();
         Press(GameObject.Find("Menu"), "DailyButton");
-        Press(pm.RDM.QuestScreen, "Play/Button");
+        Press(pm.RDM.QuestScreen, "Play");
         Press(pm.tutoStartScreen, "Go");
         Callback(pc, "OnTriggerEnter", Trigger(Level(pm, "pique_0"), "pique"));
         Frames(2);
@@ -296,7 +296,7 @@ public class MiniGameTests
         Load("Runner");
         (pm, pc, loader) = Runner();
         Press(GameObject.Find("Menu"), "DailyButton");
-        Press(pm.RDM.QuestScreen, "Play/Button");
+        Press(pm.RDM.QuestScreen, "Play");
         Assert.Equal(3, Amount(TypeOfCurrency.Energy));
         Assert.Equal(0, loader.scenes.transform.childCount);
     }
