@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static XMLStructure;
@@ -361,9 +360,9 @@ public class MiniGameTests
     }
 
     // One throw by the player whose turn it is, as the touch handler passes it on: the throw
-    // button, the aim held ahead of the ball, the release; then the ball lands where physics puts
-    // it, or goes out over the edge when landing is null.
-    // The computer chooses its shot and throws by itself.
+    // button, the aim held ahead of the ball, the release (the computer chooses its shot and throws
+    // by itself); then the ball lands where physics puts it, or goes out over the edge when landing
+    // is null.
     static void Throw(PetanqueManager pm, Vector3? landing)
     {
         bool computer = pm.Players[pm.CurrentPlayerID] is PetanqueIAManager ia && ia.isIA;
