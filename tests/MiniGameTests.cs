@@ -1,56 +1,76 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static XMLStructure;
 using static XMLStructure.Currencies;
 
 /// <summary>
-/// The mini games, offline, entered from the camping as MiniGameManager loads their scenes. Physics
-/// is a stand-in, so the tests play its part: they move the runner and the balls and call the
-/// collision and trigger callbacks the engine would, with the collider a prefab would carry.
+/// The mini games, offline, entered from the program's camping through their buildings. Physics is a
+/// stand-in, so the tests play its part: they move the runner and the balls and call the collision
+/// and trigger callbacks the engine would, with the collider a prefab would carry.
 /// </summary>
 public class MiniGameTests
 {
-    // What the camping leaves to a mini game: its singletons, the saved profiles and currencies.
-    static void Camping(int energy)
+    // The camping that `host client offline` opens, for a player at that level past the camping's and the golf's
+    // tutorials, with that much energy and no currency, its mini-game buildings' energy collected a moment ago (their
+    // cycles run from now); its energy cap comes from those buildings.
+    static CityBuilderManager Camping(int energy, int level = 6)
     {
         Engine.Quit();
-        Time.timeScale = 1;
-        ProfileManager.offline = true;
-        ProfileManager.currentPowerUpProfile = new PowerUpProfile();
+        foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
+            File.Delete(save);
+        ProfileManager.currentPowerUpProfile = null;
         RunnerProfileManager.currentRunnerProfile = null;
-        new GameObject("Localization", typeof(Localization));
-        new GameObject("AdjustManager", typeof(AdjustManager));
-        new GameObject("CityBuilderDailyQuest", typeof(CityBuilderDailyQuest));
-        GameObject gpgs = new GameObject("GPGS");
-        GameObject center = new GameObject("GPGSCenter");
-        center.SetActive(false);
-        center.transform.SetParent(gpgs.transform);
-        center.AddComponent<GPGSCenter>();
-        center.SetActive(true);
-        CityBuilderProfileManager.playerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = 6 } };
-        CityBuilderProfileManager.runnerProfile = new RunnerProfile();
-        PetanqueProfileManager.currentPetanqueProfile = null;
         MiniGolfProfileManager.currentMiniGolfProfile = null;
-        CityBuilderProfileManager.miniGolfProfile = new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
-            MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended };
-        Currencies c = new Currencies { maxEnergy = 30 };
+        Currencies c = new Currencies();
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Soft, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Hard, 0));
         c.listOfCurrency.Add(new LocalCurrency(TypeOfCurrency.Energy, energy));
         XMLManager.SaveXml(Application.persistentDataPath, "Currencies", c);
-        ProfileManager.currentCurrencies = c;
-        Scenes.Register("client");
+        XMLManager.SaveXml(Application.persistentDataPath, "CityBuilderSavePlayer", new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player { levelCamping = level, currentStepTuto = 100, heros = new List<HeroSave>() } });
+        XMLManager.SaveXml(Application.persistentDataPath, "RunnerProfile", new RunnerProfile());
+        XMLManager.SaveXml(Application.persistentDataPath, "MiniGolfProfile", new MiniGolfProfile { MiniGolfRecord = new List<MiniGolfProfile.TrackRecord>(),
+            MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended });
+        XMLStructure.CityBuilderBuildingInGrid.PlotBuilding plot = XMLManager.OpenXml<XMLStructure.CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/BaseMap/PlotBuilding0");
+        foreach (var b in plot.ListBuilding.Where(b => b.ID != "relic_reception"))
+            b.Cycle.Date = System.DateTime.UtcNow;
+        XMLManager.SaveXml(Application.persistentDataPath, "PlotBuilding0", plot);
+        OfflineCamping.Start();
+        return InCamping();
     }
 
+    static CityBuilderManager InCamping()
+    {
+        CityBuilderManager cm = null;
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        return cm;
+    }
+
+    // The mini game's scene, entered through its building's menu in the camping; from another mini game, its menu's
+    // way back to the camping first.
     static void Load(string scene)
     {
-        SceneManager.LoadScene(scene);
+        if (!GameObject.Find("CityManager"))
+            Press(Find<MiniGameLoader>("Loader").ObjectToHide[0], "Back");
+        CityBuilderManager cm = InCamping();
+        MiniGameManager building = cm.Plots[0].Buildings.OfType<MiniGameManager>().Single(b => b.BuildingSettings.Name == scene.Replace(" ", "").ToLower());
+        building.ClickUp();
+        Assert.Equal(ContextualAction.TypeOfAction.PlayMiniGame, cm.Context.ListOfContext[1]);
+        cm.Context.OnClick(1);
         Engine.Frame();
         Engine.Frame();
+    }
+
+    // The way back from an end screen: the camping again, as its save now holds it.
+    static CityBuilderManager Home(GameObject screen, string path)
+    {
+        Press(screen, path);
+        return InCamping();
     }
 
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id).Value;
@@ -140,6 +160,12 @@ public class MiniGameTests
         Assert.Equal(3, record.BestScore);
         Assert.Equal(new[] { true, true, true, true, false, false }, record.Rewards.ConvertAll(r => r.validate));
         Assert.True(Track(1, 2).interactable);
+
+        // Back in the camping, with the reward, the energy spent and the cap of its mini-game buildings.
+        CityBuilderManager cm = Home(loader.screenEnd, "Home");
+        Assert.Equal(20, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(6, Amount(TypeOfCurrency.Energy));
+        Assert.Equal(30, cm.MaxEnergy);
     }
 
     [Fact]
@@ -229,7 +255,7 @@ public class MiniGameTests
     }
 
     [Fact]
-    public void RunnerDailyQuestPaysAtTheFinishAndFailsOnDeath()
+    public void RunnerDailyQuestPaysAtTheFinishFailsOnDeathAndIsRefusedShortOfEnergy()
     {
         Camping(energy: 10);
         Load("Runner");
@@ -238,7 +264,7 @@ public class MiniGameTests
         GameObject menu = GameObject.Find("Menu");
         Press(menu, "DailyButton");
         Assert.True(rdm.QuestScreen.activeSelf);
-        Press(rdm.QuestScreen, "Play/Button");
+        Press(rdm.QuestScreen, "Play");
         Assert.Equal(6, Amount(TypeOfCurrency.Energy));
         Press(pm.tutoStartScreen, "Go");
         pm.transform.position = new Vector3(pm.endPosition + 1, 2.5f, 0);
@@ -254,7 +280,7 @@ public class MiniGameTests
         Load("Runner");
         (pm, pc, loader) = Runner();
         Press(GameObject.Find("Menu"), "DailyButton");
-        Press(pm.RDM.QuestScreen, "Play/Button");
+        Press(pm.RDM.QuestScreen, "Play");
         Press(pm.tutoStartScreen, "Go");
         Callback(pc, "OnTriggerEnter", Trigger(Level(pm, "pique_0"), "pique"));
         Frames(2);
@@ -263,6 +289,15 @@ public class MiniGameTests
         RunnerProfile.DailyStatus status = RunnerProfileManager.currentRunnerProfile.RunnerDailyStatus;
         Assert.Equal(1, status.lastDay);
         Assert.False(status.status);
+
+        // Short of the quest's energy, its play is refused.
+        Camping(energy: 3);
+        Load("Runner");
+        (pm, pc, loader) = Runner();
+        Press(GameObject.Find("Menu"), "DailyButton");
+        Press(pm.RDM.QuestScreen, "Play");
+        Assert.Equal(3, Amount(TypeOfCurrency.Energy));
+        Assert.Equal(0, loader.scenes.transform.childCount);
     }
 
     [Fact]
@@ -312,6 +347,7 @@ public class MiniGameTests
             Items = new PetanqueProfile.lItem { pItem = new List<PetanqueProfile.PetanqueItem>() } };
         foreach (string item in new[] { "Ball_02", "Ball_11", "Theme_01", "Ball_05" })
             PetanqueProfileManager.currentPetanqueProfile.Items.pItem.Add(new PetanqueProfile.PetanqueItem { Id = item, Purchased = item != "Ball_05" });
+        XMLManager.SaveXml(Application.persistentDataPath, "PetanqueProfile", PetanqueProfileManager.currentPetanqueProfile);
     }
 
     static PetanqueManager Match(string opponent)
@@ -324,23 +360,28 @@ public class MiniGameTests
     }
 
     // One throw by the player whose turn it is, as the touch handler passes it on: the throw
-    // button, the aim held ahead of the ball, the release; then the ball lands where physics puts
-    // it, or goes out over the edge when landing is null.
+    // button, the aim held ahead of the ball, the release (the computer chooses its shot and throws
+    // by itself); then the ball lands where physics puts it, or goes out over the edge when landing
+    // is null.
     static void Throw(PetanqueManager pm, Vector3? landing)
     {
+        bool computer = pm.Players[pm.CurrentPlayerID] is PetanqueIAManager ia && ia.isIA;
         Assert.True(Engine.RunUntil(() =>
         {
             if (pm.Interlude.gameObject.activeSelf)
                 pm.Interlude.gameObject.SendMessage("End");
-            return pm.CurrentGamePhase == PetanqueManager.GamePhase.BallSelection;
-        }, 3));
-        Press(pm.transform.parent.gameObject, "UI/Throw");
+            return pm.CurrentGamePhase == (computer ? PetanqueManager.GamePhase.OnMovePhase : PetanqueManager.GamePhase.BallSelection);
+        }, 5));
         PetanqueBallPhysic ball = pm.Players[pm.CurrentPlayerID].GetCurrentBall();
-        RaycastHit aim = Hit(pm.transform.parent.Find("Floor"), ball.transform.position + new Vector3(0, 0, 3));
-        pm.HoldWithBall(aim);
-        Engine.RunUntil(() => false, 0.03f);
-        pm.HoldWithBall(aim);
-        pm.ClickUp(aim);
+        if (!computer)
+        {
+            Press(pm.transform.parent.gameObject, "UI/Throw");
+            RaycastHit aim = Hit(pm.transform.parent.Find("Floor"), ball.transform.position + new Vector3(0, 0, 3));
+            pm.HoldWithBall(aim);
+            Engine.RunUntil(() => false, 0.03f);
+            pm.HoldWithBall(aim);
+            pm.ClickUp(aim);
+        }
         Assert.Equal(PetanqueManager.GamePhase.OnMovePhase, pm.CurrentGamePhase);
         ball.transform.position = landing ?? new Vector3(9, 0.5f, 20);
         if (landing == null)
@@ -387,38 +428,29 @@ public class MiniGameTests
     }
 
     [Fact]
-    public void PetanqueComputerCostsItsEnergyChoosesItsShotAndAWinPaysItsReward()
+    public void PetanqueMatchAgainstTheComputerCostsItsEnergyAndItsWinnerIsPaidBackInTheCamping()
     {
         Camping(energy: 10);
         PetanqueManager pm = Petanque("IA_1");
         Assert.Equal(9, Amount(TypeOfCurrency.Energy));
         PetanqueIAManager ia = (PetanqueIAManager)pm.Players[1];
-        List<Petanque.ShotTweak> shots = PetanqueProfileManager.GetShotTweak();
+        Time.timeScale = 10;
 
-        // The jack not yet thrown, the computer throws it; then, both sides near the jack and the
-        // computer ahead, it lobs. (ManageWait's calls: past the jack the computer's first ball
-        // needs a ray to hit the jack, and the stand-in's rays hit nothing.)
-        ia.InitTurn(pm.MaxPower, pm.PowerPerUnitOfSquareDistance, pm.PrecisionCircle);
-        ia.CalcContext(pm.Players[0].Balls);
-        ia.CalcShot(-1, -1, pm.Players[0].Balls, shots);
-        Assert.Equal(PetanqueIAManager.IACONTEXT.Jack, ia.CurrentContext);
-        Assert.Equal(3, ia.GetAngleID());
-        pm.Jack.transform.position = new Vector3(0, 0.5f, 20);
-        pm.Jack.tag = pm.Players[0].Balls[0].tag = ia.Balls[0].tag = "InGame";
-        pm.Players[0].Balls[0].transform.position = new Vector3(0, 0.5f, 17);
-        ia.Balls[0].transform.position = new Vector3(0, 0.5f, 18);
-        ia.CurrentBallID = 1;
-        ia.CalcContext(pm.Players[0].Balls);
-        ia.CalcShot(1, 0, pm.Players[0].Balls, shots);
-        Assert.Equal(PetanqueIAManager.IACONTEXT.SameCriticArea, ia.CurrentContext);
-        Assert.Equal(1, ia.GetAngleID());
+        // The computer throws the jack when it starts, then aims at it along its ray (a roll when the
+        // ray meets the jack first); the player's balls are closer each round.
+        Round(pm, new float?[] { 1, 2, 3 }, new float?[] { 4, 5, 6 });
+        Assert.Equal("Score : 3 - 0", pm.ScoreText.text);
+        Assert.Equal(0, ia.GetAngleID());
+        Round(pm, new float?[] { 1, 2, 3 }, new float?[] { 4, 5, 6 });
+        Assert.True(pm.EndScreen.activeSelf);
+        Assert.True(pm.Players[0].Win);
 
-        // Only a win against the computer pays its reward: camping level 6, 6 * 6 / 2.
-        pm.ShowResult(false);
-        Assert.Equal(0, Amount(TypeOfCurrency.Soft));
-        pm.ShowResult(true);
+        // The win against the computer pays its reward: camping level 6, 6 * 6 / 2.
         Assert.Equal(18, Amount(TypeOfCurrency.Soft));
         Assert.Equal("18", ia.RewardContestMode.transform.Find("value").GetComponent<Text>().text);
+        Home(pm.EndScreen, "bot_holder/Home");
+        Assert.Equal(18, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(9, Amount(TypeOfCurrency.Energy));
     }
 
     [Fact]
@@ -481,14 +513,17 @@ public class MiniGameTests
     }
 
     // A shot as the touch handler passes it on: the tap on the ball's ring, the drag held behind the
-    // ball, the release; the ball then stops where physics leaves it, or drops into the hole.
-    static void Shot(MiniGolfManager gm, Vector3? stop)
+    // ball, the release; the ball then stops where physics leaves it, or drops into the hole, past
+    // the targets given.
+    static void Shot(MiniGolfManager gm, Vector3? stop, params GameObject[] targets)
     {
         Assert.True(Engine.RunUntil(() => gm.CurrentGamePhase == MiniGolfManager.GamePhase.BallSelection, 2));
         gm.mGBS.BallSelection.transform.Find("Button").GetComponent<Button>().onClick.Invoke();
         RaycastHit drag = Hit(gm.loader.Track.transform, gm.Ball.transform.position - new Vector3(0, 0, 3));
         gm.HoldWithBall(drag);
         Assert.True(gm.ClickUp(drag));
+        foreach (GameObject target in targets)
+            Callback(target.GetComponent<TargetBehaviour>(), "OnTriggerEnter", gm.Ball.GetComponent<Collider>());
         if (stop == null)
             Callback(gm.loader.transform.Find("End").GetComponent<MiniGolfDetectEnd>(), "OnTriggerEnter", gm.Ball.GetComponent<Collider>());
         else
@@ -537,6 +572,45 @@ public class MiniGameTests
         Press(gm.WinCanvas, "buttons/Next/Button");
         Assert.Equal(1, Amount(TypeOfCurrency.Energy));
         Assert.Equal("track_02", gm.loader.Track.name);
+
+        Home(gm.WinCanvas, "buttons/Home");
+        Assert.Equal(210, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(1, Amount(TypeOfCurrency.Energy));
+    }
+
+    [Fact]
+    public void MiniGolfDailyQuestPaysItsTargetsHitOnTheWayToTheHoleAndIsRefusedShortOfEnergy()
+    {
+        // The daily quests run from camping level 8.
+        Camping(energy: 10, level: 8);
+        Load("Mini Golf");
+        MiniGolfDailyManager daily = Find<MiniGolfDailyManager>("MiniGolfDailyManager");
+        Press(GameObject.Find("Menu"), "DailyButton");
+        Button play = daily.QuestScreen.transform.Find("Play").GetComponent<Button>();
+        Assert.True(play.interactable);
+        play.onClick.Invoke();
+        Assert.Equal(7, Amount(TypeOfCurrency.Energy));
+        MiniGolfManager gm = daily.mGM;
+        gm.loader.AnimWhenLoad.Play("end");
+        Assert.True(Engine.RunUntil(() => gm.CurrentGamePhase == MiniGolfManager.GamePhase.BallSelection, 3));
+        Assert.Equal("Cibles : 1", daily.ObjShortIG.text);
+
+        // One shot through the day's target into the hole: camping level 8, 8 * 8.
+        Shot(gm, null, gm.loader.targets.ToArray());
+        Frames(2);
+        Assert.True(daily.WinDQ.activeSelf);
+        Assert.Equal(64, Amount(TypeOfCurrency.Soft));
+        Assert.True(MiniGolfProfileManager.currentMiniGolfProfile.MiniGolfDailyStatus.status);
+
+        Camping(energy: 2, level: 8);
+        Load("Mini Golf");
+        daily = Find<MiniGolfDailyManager>("MiniGolfDailyManager");
+        Press(GameObject.Find("Menu"), "DailyButton");
+        play = daily.QuestScreen.transform.Find("Play").GetComponent<Button>();
+        Assert.False(play.interactable);
+        play.onClick.Invoke();
+        Assert.Equal(2, Amount(TypeOfCurrency.Energy));
+        Assert.False(daily.mGM.loader.Core.activeSelf);
     }
 
     [Fact]
