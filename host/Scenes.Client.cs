@@ -152,6 +152,10 @@ public static partial class Scenes
             Child(cb.button.transform, "Action").AddComponent<Text>();
             cb.price.AddComponent<Text>();
             context.CallBacks.Add(cb);
+            // Each button tells the menu its place: the centre, then right and left of it, then further out.
+            int idx = new[] { 0, 1, -1, 2, -2 }[i];
+            cb.button.onClick.AddListener(() => context.OnClick(idx));
+            presses["action" + i] = cb.button;
         }
         // Each shop, the live one and the architect's, builds its pools, then hides itself.
         GameObject shopPanel = Off(scene, "Shop", null);
@@ -183,6 +187,22 @@ public static partial class Scenes
         Plain(buildings, buildings.transform);
         Ui(buildings.Preview.transform, "0/mesh");
         buildings.PreviewGround.gameObject.AddComponent<Image>();
+        // Shown with the preview, its confirm: the plot under the preview takes the building bought or
+        // taken from the inventory, or the one picked up in the architect's mode from its plot. Shown
+        // while one is picked up, its store button sends it back to the inventory.
+        Button valid = Ui(buildings.CanvasImage.transform, "Valid", typeof(Button)).GetComponent<Button>();
+        valid.onClick.AddListener(() =>
+        {
+            PlotManager to = buildings.Preview.transform.parent.GetComponent<PlotManager>(), from = cbm.Plots.Find(p => p.CurrentBuildingToMove != null);
+            if (from != null)
+                to.MoveBuild(from);
+            else
+                to.Build();
+        });
+        presses["valid"] = valid;
+        Button store = Ui(buildings.StockObject.transform, "btn", typeof(Button)).GetComponent<Button>();
+        store.onClick.AddListener(() => cbm.Plots.Find(p => p.CurrentBuildingToMove != null)?.StockObject());
+        presses["store"] = store;
 
         profile.tutoManager = tuto;
         profile.CBMI = missionInterface;
@@ -394,7 +414,11 @@ public static partial class Scenes
         foreach (XMLStructure.CityBuilderBuildingsSettings.Settings settings in BuildingsSettings())
             Dress(settings.Name, go =>
             {
-                Mesh(go);
+                // A deco's or a road's model is a plain mesh; the others' show their levels by blend shape.
+                if (settings.CurrentType == XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Deco || settings.CurrentType == XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Path)
+                    new GameObject("mesh", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(go.transform);
+                else
+                    Mesh(go);
                 Building b = buildingTypes[settings.CurrentType](go);
                 b.CBTimer = go.AddComponent<CityBuilderTimer>();
                 b.HolderGUI = new GameObject("HolderGUI", typeof(RectTransform), typeof(Canvas)).GetComponent<RectTransform>();

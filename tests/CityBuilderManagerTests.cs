@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using static XMLStructure.Currencies;
 
@@ -57,10 +58,44 @@ public class CityBuilderManagerTests
         cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "sanitary").Buy();
         Assert.Equal(CityBuilderManager.GamePhase.Build, cm.CurrentGamePhase);
 
-        // The placement's confirm button.
-        cm.Plots[0].Build();
+        Press(cm.Plots[0].BManager.CanvasImage, "Valid");
         Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "sanitary");
         Assert.True(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft) < soft);
+    }
+
+    static void Press(GameObject holder, string button) => holder.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+
+    [Fact]
+    public void ADecoAndARoadArePlacedMovedInTheArchitectAndStoredBack()
+    {
+        CityBuilderManager cm = OfflineCamping.Loaded();
+        BuildingManager bm = cm.Plots[0].BManager;
+        cm.CreditCurrencyCB(TypeOfCurrency.Soft, 1000);
+        foreach (string id in new[] { "deco_1", "road_1" })
+        {
+            cm.OpenShop();
+            cm.ClassicShop.SetCategory(id == "road_1" ? "cat_roads" : "cat_decos");
+            cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == id).Buy();
+            Press(bm.CanvasImage, "Valid");
+            Building b = cm.Plots[0].Buildings.Single(x => x.BuildingSettings.Name == id);
+            cm.CancelPlacement();
+            int stored = CityBuilderProfileManager.GetQuantityItem(id);
+
+            // Picked up in the architect's mode, dragged three cells away and put down there.
+            cm.OpenArchitectMode();
+            Vector3 to = b.transform.position + new Vector3(-3, 0, 3);
+            GameObject focus;
+            cm.ClickUp(HitAt(b.transform.position + new Vector3(-0.5f, 0, 0.5f)), out focus);
+            cm.Move(HitAt(to + new Vector3(-0.5f, 0, 0.5f)));
+            Press(bm.CanvasImage, "Valid");
+            Assert.Equal(to, b.transform.position);
+
+            cm.ClickUp(HitAt(to + new Vector3(-0.5f, 0, 0.5f)), out focus);
+            Press(bm.StockObject, "btn");
+            Assert.True(b == null);
+            Assert.Equal(stored + 1, CityBuilderProfileManager.GetQuantityItem(id));
+            cm.ExitShop();
+        }
     }
 
     [Fact]
