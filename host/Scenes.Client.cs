@@ -143,6 +143,8 @@ public static partial class Scenes
         context.sLD = Child(context.transform, "ShopLoadData").AddComponent<ShopLoadData>();
         Ui(context.transform, "holder/title/btn_help/on");
         Ui(context.transform, "holder/title/btn_help/off");
+        // The timer's fill, under the holder that the menu shows and hides with it.
+        context.cooldownImg = Ui(context.transform, "holder/cooldown/fill", typeof(Image)).GetComponent<Image>();
         Plain(context, context.transform);
         for (int i = 0; i < 5; i++)
         {
@@ -188,7 +190,8 @@ public static partial class Scenes
         Ui(buildings.Preview.transform, "0/mesh");
         buildings.PreviewGround.gameObject.AddComponent<Image>();
         // Shown with the preview, its confirm: the plot under the preview takes the building bought or
-        // taken from the inventory, or the one picked up in the architect's mode from its plot. Shown
+        // taken from the inventory, or the one picked up in the architect's mode from its plot; its
+        // cancel: that plot drops the placement and the camping leaves it. Shown
         // while one is picked up, its store button sends it back to the inventory.
         Button valid = Ui(buildings.CanvasImage.transform, "Valid", typeof(Button)).GetComponent<Button>();
         valid.onClick.AddListener(() =>
@@ -200,6 +203,10 @@ public static partial class Scenes
                 to.Build();
         });
         presses["valid"] = valid;
+        Button cancel = Ui(buildings.CanvasImage.transform, "Cancel", typeof(Button)).GetComponent<Button>();
+        cancel.onClick.AddListener(() => buildings.Preview.transform.parent.GetComponent<PlotManager>().Cancel());
+        cancel.onClick.AddListener(cbm.CancelPlacement);
+        presses["cancel"] = cancel;
         Button store = Ui(buildings.StockObject.transform, "btn", typeof(Button)).GetComponent<Button>();
         store.onClick.AddListener(() => cbm.Plots.Find(p => p.CurrentBuildingToMove != null)?.StockObject());
         presses["store"] = store;
@@ -427,6 +434,8 @@ public static partial class Scenes
                 b.GainGUICurrency1Text = Ui(go.transform, "GainGUI/Text", typeof(Text)).GetComponent<Text>();
                 b.GainGUICurrency1Parent.AddComponent<Animator>();
                 Plain(b, go.transform);
+                // The staff bubble shows a blank thumb until a hero works there.
+                b.StaffGUIImage.sprite = new Sprite { name = "staff" };
                 new GameObject("Image", typeof(Image)).transform.SetParent(b.GroundGUI);
             });
         foreach (KeyValuePair<string, Action<GameObject>> asset in assets)

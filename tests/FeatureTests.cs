@@ -169,6 +169,80 @@ public class FeatureTests
         Assert.Equal("15", c.CM.Gambling.textPrice.text);
     }
 
+    // ---- buildings, heroes -------------------------------------------------------------------
+
+    /// <summary>
+    /// A building bought in the shop, dragged onto that cell and confirmed; the placement is then left.
+    /// </summary>
+    static Building Place(Camp c, string category, string id, Vector3 at)
+    {
+        c.Tile(category, id).Buy();
+        c.CM.Move(Hit(at));
+        c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
+        c.BM.CanvasImage.transform.Find("Cancel").GetComponent<Button>().onClick.Invoke();
+        return c.CM.Plots[0].Buildings.Last(b => b.BuildingSettings.Name == id);
+    }
+
+    static RaycastHit Hit(Vector3 point)
+    {
+        object hit = new RaycastHit();
+        typeof(RaycastHit).GetProperty("point").SetValue(hit, point);
+        return (RaycastHit)hit;
+    }
+
+    /// <summary>
+    /// A tap on the map, then on the context menu's button of that slot when one is given.
+    /// </summary>
+    static void Tap(Camp c, Vector3 at, int slot = -1)
+    {
+        c.CM.ClickUp(Hit(at), out GameObject focus);
+        if (slot >= 0)
+            c.CM.Context.CallBacks[slot].button.onClick.Invoke();
+    }
+
+    [Fact]
+    public void AHeroBuildsABuildingWhoseCycleIsThenCollected()
+    {
+        Camp c = City();
+        Building b = Place(c, "cat_buildings", "sanitary", new Vector3(-6.5f, 0, 6.5f));
+        // Its far corner, off the hero who stands at the building's door.
+        Vector3 on = b.transform.position + new Vector3(-1.5f, 0, 1.5f);
+        Assert.True(b.MustBeBuilded);
+        // The timers' own speed-up, so that minutes pass in seconds.
+        CityBuilderManager.TGodMode = true;
+        CityBuilderManager.MTimer = 0.002f;
+
+        Tap(c, on, 0);
+        Assert.True(Engine.RunUntil(() => b.EvolutionMustBeValidated, 20));
+        Tap(c, on);
+        Assert.False(b.MustBeBuilded);
+        Assert.True(b.CycleInProgress);
+        Assert.True(Engine.RunUntil(() => b.CycleCanBeCollected && b.BuildingData.Cycle.gain[0].Amount > 0, 10));
+        int gain = b.BuildingData.Cycle.gain[0].Amount;
+        Tap(c, on);
+        Assert.Equal(300 + gain, Amount(TypeOfCurrency.Soft));
+    }
+
+    [Fact]
+    public void AConstructionIsSpedUpForHardCurrencyButNotWhenShort()
+    {
+        Camp c = City();
+        Building b = Place(c, "cat_buildings", "sanitary", new Vector3(-6.5f, 0, 6.5f));
+        Vector3 on = b.transform.position + new Vector3(-1.5f, 0, 1.5f);
+        Tap(c, on, 0);
+        Assert.True(Engine.RunUntil(() => b.UpgradeInProgress, 20));
+
+        SetAmount(TypeOfCurrency.Hard, 0);
+        Tap(c, on, 0);
+        Assert.False(c.CM.Context.gameObject.activeSelf);
+        Assert.True(b.UpgradeInProgress);
+
+        SetAmount(TypeOfCurrency.Hard, 20);
+        Tap(c, on, 0);
+        Assert.True(Engine.RunUntil(() => b.EvolutionMustBeValidated, 7));
+        Assert.Equal(19, Amount(TypeOfCurrency.Hard));
+    }
+
     // ---- social ---------------------------------------------------------------------------
 
     /// <summary>

@@ -28,6 +28,8 @@ public sealed class FreshProcess : BeforeAfterTestAttribute
             File.Delete(save);
         PlayerPrefs.DeleteAll();
         Time.timeScale = 1;
+        CityBuilderManager.TGodMode = false;
+        CityBuilderManager.MTimer = 1;
         ProfileManager.offline = true;
         Scenes.Offline = false;
         typeof(NetManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
