@@ -319,6 +319,33 @@ public static partial class Scenes
         At(At(profile.dailyQuestPopup.transform, 1, 2, 0).AddComponent<Button>().transform, 1).AddComponent<Text>();
         heroes.CBIH = Off(scene, "InterfaceHeros", null).AddComponent<CityBuilderInterfaceHeros>();
         heroes.CBIH.herosManager = heroes;
+        // The task list: its sections and their dividers beside the list's reference point, in the
+        // scrolled content; each task's row, whose button starts the task.
+        Transform taskScroll = Ui(heroes.CBIH.transform, "HUDListInterface/Scroll", typeof(ScrollRect)).transform;
+        heroes.CBIH.HUDListInterface = taskScroll.parent.gameObject;
+        heroes.CBIH.positionRef = Ui(taskScroll, "Content/List/positionRef").transform;
+        foreach (string section in new[] { "primary", "division0", "secondary", "division1", "tertiary", "division2", "disabled" })
+            Ui(taskScroll, "Content/" + section);
+        heroes.CBIH.TaskInterface = Prefab("TaskInterface", TaskRow);
+        // The hero menu: the hint of the hero's effect (its icon and text), and the stats' gauge on their sixth row.
+        heroes.CBIH.MenuHero = Child(heroes.CBIH.transform, "MenuHero");
+        Ui(heroes.CBIH.MenuHero.transform, "HeroPreview/Hint/bg/effect", typeof(Image));
+        Ui(heroes.CBIH.MenuHero.transform, "HeroPreview/Hint/bg/effect/text", typeof(Text));
+        heroes.CBIH.statHero = Child(heroes.CBIH.transform, "statHero");
+        Ui(At(heroes.CBIH.statHero.transform, 5).transform, "gauge", typeof(Image));
+        // Its dressing room: the worn hat, chest and tool, and the inventory's accessories and sets,
+        // each a button that puts it on.
+        Accessory(heroes.CBIH.equippedHat = Child(heroes.CBIH.transform, "equippedHat"), h => h.ClickButtonHead);
+        Accessory(heroes.CBIH.equippedChest = Child(heroes.CBIH.transform, "equippedChest"), h => h.ClickButtonChest);
+        Accessory(heroes.CBIH.equippedTool = Child(heroes.CBIH.transform, "equippedTool"), h => h.ClickButtonTool);
+        heroes.CBIH.HeadInterface = Prefab("HeadInterface", go => Accessory(go, h => h.ClickButtonHead));
+        heroes.CBIH.ChestInterface = Prefab("ChestInterface", go => Accessory(go, h => h.ClickButtonChest));
+        heroes.CBIH.ToolInterface = Prefab("ToolInterface", go => Accessory(go, h => h.ClickButtonTool));
+        heroes.CBIH.SetInterface = Prefab("SetInterface", go => Accessory(go, null));
+        // The hints of the set and of the hat, chest and tool (third child of the panel's fourth to seventh), each a text with its icon.
+        heroes.CBIH.dressingPanel = Child(heroes.CBIH.transform, "dressingPanel");
+        for (int i = 3; i < 7; i++)
+            Ui(At(heroes.CBIH.dressingPanel.transform, i, 2).transform, "text/icon", typeof(Image)).transform.parent.gameObject.AddComponent<Text>();
         // The quest list and its fold buttons, which the plots and the tutorial open and close.
         tuto.Mission = cbm.QuestObject = Off(scene, "Quest", null);
         Off(scene, "quest_list", tuto.Mission.transform);
@@ -332,6 +359,8 @@ public static partial class Scenes
         foreach (XMLStructure.HerosModel.HeroModel model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero)
         {
             heroes.Models.Add(Prefab(model.model, HeroModel));
+            // The same model, loaded by the hero menu for its preview.
+            Resources.Register("City Builder/Prefabs/Characters/Models/" + model.model, heroes.Models.Last());
             heroes.Textures.Add(new Texture2D { name = model.texture.ToLower() });
         }
 
@@ -467,15 +496,59 @@ public static partial class Scenes
     static void Hero(GameObject go)
     {
         go.AddComponent<UnitV2>();
-        go.AddComponent<CityBuilderTaskInGame>();
+        CityBuilderTaskInGame task = go.AddComponent<CityBuilderTaskInGame>();
+        // The gain's bubble, whose animation plays when a task's reward is collected.
+        task.CurrencyGUI = Child(go.transform, "CurrencyGUI");
+        task.CurrencyText = Ui(task.CurrencyGUI.transform, "bubble/Text", typeof(Text)).GetComponent<Text>();
+        task.CurrencyText.transform.parent.gameObject.AddComponent<Animator>();
         go.AddComponent<CityBuilderHero>().timer = go.AddComponent<CityBuilderTimer>();
     }
 
+    /// <summary>
+    /// A hero's body: its skinned mesh "Skin_ref:Mesh", and the bones that its accessories hang on.
+    /// </summary>
     static void HeroModel(GameObject go)
     {
         go.AddComponent<SkinnedMeshRenderer>();
+        Child(go.transform, "Skin_ref:Mesh").AddComponent<SkinnedMeshRenderer>();
         go.AddComponent<Animator>();
         go.AddComponent<CityBuilderRefHead>();
+    }
+
+    /// <summary>
+    /// A row of the heroes' task list: the task's name and icon, its time and reward (each with its
+    /// bonus), its background and the quest bubble.
+    /// </summary>
+    static void TaskRow(GameObject go)
+    {
+        GameObject task = Child(go.transform, "task(Clone)");
+        CityBuilderButtonTask start = task.AddComponent<CityBuilderButtonTask>();
+        task.AddComponent<Button>().onClick.AddListener(start.StartQuest);
+        foreach (string field in new[] { "Task", "Timer", "Reward" })
+        {
+            Ui(task.transform, field, typeof(Text));
+            Ui(task.transform, field + "/icon/image", typeof(Image));
+            Ui(task.transform, field + "/Bonus/Text", typeof(Text)).transform.parent.gameObject.SetActive(false);
+        }
+        Ui(task.transform, "bg", typeof(Image));
+        Child(go.transform, "Quest_bubble").SetActive(false);
+    }
+
+    /// <summary>
+    /// An accessory's button in the dressing room: its thumb and label, its selection mark, and
+    /// (fifth child) the thumb of the hero who wears it.
+    /// </summary>
+    static void Accessory(GameObject go, Func<CityBuilderButtonHead, UnityEngine.Events.UnityAction> click)
+    {
+        CityBuilderButtonHead head = go.AddComponent<CityBuilderButtonHead>();
+        Button button = Ui(go.transform, "btn", typeof(Image), typeof(Button)).GetComponent<Button>();
+        if (click != null)
+            button.onClick.AddListener(click(head));
+        Ui(button.transform, "icon");
+        Ui(button.transform, "Text", typeof(Text));
+        Child(go.transform, "selected").SetActive(false);
+        At(go.transform, 4).SetActive(false);
+        At(go.transform, 4, 0).AddComponent<Image>();
     }
 
     static void DisconnectedCanvas(GameObject go)

@@ -200,27 +200,76 @@ public class FeatureTests
             c.CM.Context.CallBacks[slot].button.onClick.Invoke();
     }
 
-    [Fact]
-    public void AHeroBuildsABuildingWhoseCycleIsThenCollected()
+    /// <summary>
+    /// A sanitary block placed, built by the first hero and opened, the timers running at the
+    /// speed of their own god mode, so that minutes pass in seconds; tapped on its far corner, off
+    /// the hero who stands at its door.
+    /// </summary>
+    static Building Built(Camp c, out Vector3 on)
     {
-        Camp c = City();
         Building b = Place(c, "cat_buildings", "sanitary", new Vector3(-6.5f, 0, 6.5f));
-        // Its far corner, off the hero who stands at the building's door.
-        Vector3 on = b.transform.position + new Vector3(-1.5f, 0, 1.5f);
+        on = b.transform.position + new Vector3(-1.5f, 0, 1.5f);
         Assert.True(b.MustBeBuilded);
-        // The timers' own speed-up, so that minutes pass in seconds.
         CityBuilderManager.TGodMode = true;
         CityBuilderManager.MTimer = 0.002f;
-
         Tap(c, on, 0);
         Assert.True(Engine.RunUntil(() => b.EvolutionMustBeValidated, 20));
         Tap(c, on);
         Assert.False(b.MustBeBuilded);
+        return b;
+    }
+
+    [Fact]
+    public void AHeroBuildsABuildingWhoseCycleIsThenCollected()
+    {
+        Camp c = City();
+        Building b = Built(c, out Vector3 on);
         Assert.True(b.CycleInProgress);
         Assert.True(Engine.RunUntil(() => b.CycleCanBeCollected && b.BuildingData.Cycle.gain[0].Amount > 0, 10));
         int gain = b.BuildingData.Cycle.gain[0].Amount;
         Tap(c, on);
         Assert.Equal(300 + gain, Amount(TypeOfCurrency.Soft));
+    }
+
+    [Fact]
+    public void AHeroWalksToItsTaskFromTheTaskListAndIsPaid()
+    {
+        Camp c = City();
+        Building b = Built(c, out Vector3 on);
+        CityBuilderHero hero = c.CM.BuilderHerosManager.Heros[0];
+        // The block moved away from the hero who built it, in the architect's mode.
+        c.CM.OpenArchitectMode();
+        Tap(c, on);
+        c.CM.Move(Hit(new Vector3(-12.5f, 0, 12.5f)));
+        c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
+        c.CM.ExitShop();
+        int soft = Amount(TypeOfCurrency.Soft);
+
+        // The hero's menu, its task list, the block's cleaning; the hero walks there, works, and
+        // is paid when tapped.
+        Tap(c, hero.transform.position, 2);
+        Transform tasks = c.CM.BuilderHerosManager.CBIH.positionRef.parent.parent.Find("secondary");
+        Enumerable.Range(0, tasks.childCount).Select(i => tasks.GetChild(i).GetChild(0)).Single(t => t.GetComponent<CityBuilderButtonTask>().myTask.ID == "task_14")
+            .GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => hero.myHeroSave.Collect, 20));
+        Assert.True(Vector3.Distance(hero.transform.position, b.transform.position) < 1);
+        Tap(c, hero.transform.position);
+        // The task's 50, raised by the hero's bonuses.
+        Assert.True(Amount(TypeOfCurrency.Soft) >= soft + 50);
+        Assert.False(hero.myHeroSave.Collect);
+    }
+
+    [Fact]
+    public void AnAccessoryBoughtIsPutOnAFreeHeroInItsDressingRoom()
+    {
+        Camp c = City();
+        CityBuilderHero hero = c.CM.BuilderHerosManager.Heros[0];
+        c.Tile("cat_accessories", "hat_1").Buy();
+        Assert.Equal(400, Amount(TypeOfCurrency.Soft));
+        Assert.Equal("hat_1", hero.myHeroSave.headSet);
+        Assert.Equal("hat_1(Clone)", hero.body.GetComponent<CityBuilderRefHead>().myHead.transform.GetChild(0).name);
+        Assert.True(c.CM.BuilderHerosManager.CBIH.MenuHero.activeSelf);
+        Assert.Equal("heroBodyPreview", c.CM.BuilderHerosManager.CBIH.mesh3DPos.parent.Find("heroBodyPreview").name);
     }
 
     [Fact]

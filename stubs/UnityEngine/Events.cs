@@ -9,8 +9,16 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal readonly List<UnityAction> listeners = new List<UnityAction>();
+        internal List<UnityAction> listeners = new List<UnityAction>();
         public void RemoveAllListeners() => listeners.Clear();
+
+        // The event of an instantiated copy: its own list, a call to a method of an object of the copied tree calling the copy's.
+        internal UnityEventBase Copy(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEventBase)MemberwiseClone();
+            copy.listeners = listeners.ConvertAll(l => l.Target is Object o && map.TryGetValue(o, out var mapped) ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), mapped, l.Method) : l);
+            return copy;
+        }
     }
 
     [Serializable]

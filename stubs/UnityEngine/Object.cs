@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Object: names, Unity's "fake null" for destroyed objects, Instantiate (serialized lists and objects copied), Destroy, DontDestroyOnLoad.
+// Stands in for UnityEngine.Object: names, Unity's "fake null" for destroyed objects, Instantiate (serialized lists, objects and events copied), Destroy, DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -70,6 +70,7 @@ namespace UnityEngine
                     for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
                         foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                             if (f.GetValue(c) is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(c, mapped);
+                            else if (f.GetValue(c) is Events.UnityEventBase e) f.SetValue(c, e.Copy(map));
                             else if (Serialized(f)) f.SetValue(c, CopyValue(f.GetValue(c), map, 0));
             if (root.activeInHierarchy) Engine.Activate(root, true);
             return map[original];

@@ -30,14 +30,20 @@ namespace UnityEngine
             return null;
         }
 
+        // The prefabs that the host dressed for a path, as Unity's build holds them under Resources.
+        static readonly System.Collections.Generic.Dictionary<string, Object> prefabs = new System.Collections.Generic.Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        public static void Register(string path, Object asset) => prefabs[path] = asset;
+
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path) => Load(path, typeof(Object));
 
-        // A TextAsset from the file at that path (letter case ignored), null when there is none; any other type a blank
+        // A prefab the host registered at that path; a TextAsset from the file at that path (letter case ignored), null when there is none; any other type a blank
         // object named after the path (an untyped load that finds no text file is taken for a prefab).
         public static Object Load(string path, Type systemTypeInstance)
         {
             string name = Path.GetFileName(path);
+            if (prefabs.TryGetValue(path, out Object prefab) && prefab && systemTypeInstance.IsInstanceOfType(prefab)) return prefab;
             if (systemTypeInstance == typeof(TextAsset) || systemTypeInstance == typeof(Object))
             {
                 string file = FindFile(path);
