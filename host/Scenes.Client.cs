@@ -154,7 +154,9 @@ public static partial class Scenes
             Child(cb.button.transform, "Action").AddComponent<Text>();
             cb.price.AddComponent<Text>();
             context.CallBacks.Add(cb);
-            // Each button tells the menu its place: the centre, then right and left of it, then further out.
+            // Each button tells the menu its place: the centre, then right and left of it, then further
+            // out; hidden until the menu is filled for the object tapped.
+            cb.button.gameObject.SetActive(false);
             int idx = new[] { 0, 1, -1, 2, -2 }[i];
             cb.button.onClick.AddListener(() => context.OnClick(idx));
             presses["action" + i] = cb.button;
@@ -189,6 +191,10 @@ public static partial class Scenes
         Plain(buildings, buildings.transform);
         Ui(buildings.Preview.transform, "0/mesh");
         buildings.PreviewGround.gameObject.AddComponent<Image>();
+        // Hidden until a placement shows them.
+        buildings.Preview3D.SetActive(false);
+        buildings.CanvasImage.SetActive(false);
+        buildings.StockObject.SetActive(false);
         // Shown with the preview, its confirm: the plot under the preview takes the building bought or
         // taken from the inventory, or the one picked up in the architect's mode from its plot; its
         // cancel: that plot drops the placement and the camping leaves it. Shown
