@@ -197,8 +197,8 @@ public static partial class Scenes
         buildings.StockObject.SetActive(false);
         // Shown with the preview, its confirm: the plot under the preview takes the building bought or
         // taken from the inventory, or the one picked up in the architect's mode from its plot; its
-        // cancel: that plot drops the placement and the camping leaves it. Shown
-        // while one is picked up, its store button sends it back to the inventory.
+        // cancel: that plot drops the placement and the camping leaves it. Shown while one is picked
+        // up, its store button sends it back to the inventory.
         Button valid = Ui(buildings.CanvasImage.transform, "Valid", typeof(Button)).GetComponent<Button>();
         valid.onClick.AddListener(() =>
         {

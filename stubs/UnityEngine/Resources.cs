@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources, TextAsset and ResourceRequest: text assets are files under Assets/Resources, other assets blank placeholders.
+// Stands in for UnityEngine.Resources, TextAsset and ResourceRequest: text assets are files under Assets/Resources, prefabs those the host registered, other assets blank placeholders.
 using System;
 using System.IO;
 using System.Linq;
