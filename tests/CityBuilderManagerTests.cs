@@ -11,7 +11,7 @@ using static XMLStructure.Currencies;
 /// </summary>
 public class CityBuilderManagerTests
 {
-    static RaycastHit HitAt(Vector3 point)
+    internal static RaycastHit HitAt(Vector3 point)
     {
         object hit = new RaycastHit();
         typeof(RaycastHit).GetProperty("point").SetValue(hit, point);
@@ -78,7 +78,7 @@ public class CityBuilderManagerTests
             cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == id).Buy();
             Press(bm.CanvasImage, "Valid");
             Building b = cm.Plots[0].Buildings.Single(x => x.BuildingSettings.Name == id);
-            cm.CancelPlacement();
+            Press(bm.CanvasImage, "Cancel");
             int stored = CityBuilderProfileManager.GetQuantityItem(id);
 
             // Picked up in the architect's mode, dragged three cells away and put down there.

@@ -183,12 +183,7 @@ public class FeatureTests
         return c.CM.Plots[0].Buildings.Last(b => b.BuildingSettings.Name == id);
     }
 
-    static RaycastHit Hit(Vector3 point)
-    {
-        object hit = new RaycastHit();
-        typeof(RaycastHit).GetProperty("point").SetValue(hit, point);
-        return (RaycastHit)hit;
-    }
+    static RaycastHit Hit(Vector3 point) => CityBuilderManagerTests.HitAt(point);
 
     /// <summary>
     /// A tap on the map, then on the context menu's button of that slot when one is given.
