@@ -201,8 +201,8 @@ public static partial class Scenes
         Plain(context.sLD, context.sLD.transform);
         Ui(context.transform, "holder/title/btn_help/on");
         Ui(context.transform, "holder/title/btn_help/off");
-        // The cycle's countdown, under its own holder that UpdateFillOut shows and hides.
-        context.cooldownImg = Ui(context.transform, "holder/cooldown/cooldownImg", typeof(Image)).GetComponent<Image>();
+        // The timer's fill, under the holder that the menu shows and hides with it.
+        context.cooldownImg = Ui(context.transform, "holder/cooldown/fill", typeof(Image)).GetComponent<Image>();
         Plain(context, context.transform);
         for (int i = 0; i < 5; i++)
         {
@@ -212,6 +212,12 @@ public static partial class Scenes
             Child(cb.button.transform, "Action").AddComponent<Text>();
             cb.price.AddComponent<Text>();
             context.CallBacks.Add(cb);
+            // Each button tells the menu its place: the centre, then right and left of it, then further
+            // out; hidden until the menu is filled for the object tapped.
+            cb.button.gameObject.SetActive(false);
+            int idx = new[] { 0, 1, -1, 2, -2 }[i];
+            cb.button.onClick.AddListener(() => context.OnClick(idx));
+            presses["action" + i] = cb.button;
         }
         // Each shop, the live one and the architect's, builds its pools, then hides itself.
         GameObject shopPanel = Off(scene, "Shop", null);
@@ -245,6 +251,31 @@ public static partial class Scenes
         Plain(buildings, buildings.transform);
         Ui(buildings.Preview.transform, "0/mesh");
         buildings.PreviewGround.gameObject.AddComponent<Image>();
+        // Hidden until a placement shows them.
+        buildings.Preview3D.SetActive(false);
+        buildings.CanvasImage.SetActive(false);
+        buildings.StockObject.SetActive(false);
+        // Shown with the preview, its confirm: the plot under the preview takes the building bought or
+        // taken from the inventory, or the one picked up in the architect's mode from its plot; its
+        // cancel: that plot drops the placement and the camping leaves it. Shown while one is picked
+        // up, its store button sends it back to the inventory.
+        Button valid = Ui(buildings.CanvasImage.transform, "Valid", typeof(Button)).GetComponent<Button>();
+        valid.onClick.AddListener(() =>
+        {
+            PlotManager to = buildings.Preview.transform.parent.GetComponent<PlotManager>(), from = cbm.Plots.Find(p => p.CurrentBuildingToMove != null);
+            if (from != null)
+                to.MoveBuild(from);
+            else
+                to.Build();
+        });
+        presses["valid"] = valid;
+        Button cancel = Ui(buildings.CanvasImage.transform, "Cancel", typeof(Button)).GetComponent<Button>();
+        cancel.onClick.AddListener(() => buildings.Preview.transform.parent?.GetComponent<PlotManager>()?.Cancel());
+        cancel.onClick.AddListener(cbm.CancelPlacement);
+        presses["cancel"] = cancel;
+        Button store = Ui(buildings.StockObject.transform, "btn", typeof(Button)).GetComponent<Button>();
+        store.onClick.AddListener(() => cbm.Plots.Find(p => p.CurrentBuildingToMove != null)?.StockObject());
+        presses["store"] = store;
 
         profile.tutoManager = tuto;
         profile.CBMI = missionInterface;
@@ -396,6 +427,33 @@ public static partial class Scenes
         staff.onClick.AddListener(heroes.CBIH.ClickHero);
         staff.onClick.AddListener(staffTuto.NextStepTuto);
         presses["staff"] = staff;
+        // The task list: its sections and their dividers beside the list's reference point, in the
+        // scrolled content; each task's row, whose button starts the task.
+        Transform taskScroll = Ui(heroes.CBIH.transform, "HUDListInterface/Scroll", typeof(ScrollRect)).transform;
+        heroes.CBIH.HUDListInterface = taskScroll.parent.gameObject;
+        heroes.CBIH.positionRef = Ui(taskScroll, "Content/List/positionRef").transform;
+        foreach (string section in new[] { "primary", "division0", "secondary", "division1", "tertiary", "division2", "disabled" })
+            Ui(taskScroll, "Content/" + section);
+        heroes.CBIH.TaskInterface = Prefab("TaskInterface", TaskRow);
+        // The hero menu: the hint of the hero's effect (its icon and text), and the stats' gauge on their sixth row.
+        heroes.CBIH.MenuHero = Child(heroes.CBIH.transform, "MenuHero");
+        Ui(heroes.CBIH.MenuHero.transform, "HeroPreview/Hint/bg/effect", typeof(Image));
+        Ui(heroes.CBIH.MenuHero.transform, "HeroPreview/Hint/bg/effect/text", typeof(Text));
+        heroes.CBIH.statHero = Child(heroes.CBIH.transform, "statHero");
+        Ui(At(heroes.CBIH.statHero.transform, 5).transform, "gauge", typeof(Image));
+        // Its dressing room: the worn hat, chest and tool, and the inventory's accessories and sets,
+        // each a button that puts it on.
+        Accessory(heroes.CBIH.equippedHat = Child(heroes.CBIH.transform, "equippedHat"), h => h.ClickButtonHead);
+        Accessory(heroes.CBIH.equippedChest = Child(heroes.CBIH.transform, "equippedChest"), h => h.ClickButtonChest);
+        Accessory(heroes.CBIH.equippedTool = Child(heroes.CBIH.transform, "equippedTool"), h => h.ClickButtonTool);
+        heroes.CBIH.HeadInterface = Prefab("HeadInterface", go => Accessory(go, h => h.ClickButtonHead));
+        heroes.CBIH.ChestInterface = Prefab("ChestInterface", go => Accessory(go, h => h.ClickButtonChest));
+        heroes.CBIH.ToolInterface = Prefab("ToolInterface", go => Accessory(go, h => h.ClickButtonTool));
+        heroes.CBIH.SetInterface = Prefab("SetInterface", go => Accessory(go, null));
+        // The hints of the set and of the hat, chest and tool (third child of the panel's fourth to seventh), each a text with its icon.
+        heroes.CBIH.dressingPanel = Child(heroes.CBIH.transform, "dressingPanel");
+        for (int i = 3; i < 7; i++)
+            Ui(At(heroes.CBIH.dressingPanel.transform, i, 2).transform, "text/icon", typeof(Image)).transform.parent.gameObject.AddComponent<Text>();
         // The quest list and its fold buttons, which the plots and the tutorial open and close.
         tuto.Mission = cbm.QuestObject = Off(scene, "Quest", null);
         Off(scene, "quest_list", tuto.Mission.transform);
@@ -408,7 +466,8 @@ public static partial class Scenes
         heroes.heroPrefab = Prefab("Hero", Hero);
         foreach (XMLStructure.HerosModel.HeroModel model in XMLManager.OpenXml<XMLStructure.HerosModel>("City Builder/XML/Heros").listHero)
         {
-            heroes.Models.Add(Prefab(model.model, HeroModel));
+            // The model the hero menu also loads by path for its preview, dressed by Peons.
+            heroes.Models.Add(Resources.Load<GameObject>("City Builder/Prefabs/Characters/Models/" + model.model));
             heroes.Textures.Add(new Texture2D { name = model.texture.ToLower() });
         }
 
@@ -550,7 +609,11 @@ public static partial class Scenes
         foreach (XMLStructure.CityBuilderBuildingsSettings.Settings settings in BuildingsSettings())
             Dress(settings.Name, go =>
             {
-                Mesh(go);
+                // A deco's or a road's model is a plain mesh; the others' show their levels by blend shape.
+                if (settings.CurrentType == XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Deco || settings.CurrentType == XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Path)
+                    new GameObject("mesh", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(go.transform);
+                else
+                    Mesh(go);
                 Building b = buildingTypes[settings.CurrentType](go);
                 // A mini-game building's prefab carries its game, the one the building is named after.
                 if (b is MiniGameManager game)
@@ -613,13 +676,21 @@ public static partial class Scenes
     static void Hero(GameObject go)
     {
         go.AddComponent<UnitV2>();
-        go.AddComponent<CityBuilderTaskInGame>();
+        CityBuilderTaskInGame task = go.AddComponent<CityBuilderTaskInGame>();
+        // The gain's bubble, whose animation plays when a task's reward is collected.
+        task.CurrencyGUI = Child(go.transform, "CurrencyGUI");
+        task.CurrencyText = Ui(task.CurrencyGUI.transform, "bubble/Text", typeof(Text)).GetComponent<Text>();
+        task.CurrencyText.transform.parent.gameObject.AddComponent<Animator>();
         go.AddComponent<CityBuilderHero>().timer = go.AddComponent<CityBuilderTimer>();
     }
 
+    /// <summary>
+    /// A hero's body: its skinned mesh "Skin_ref:Mesh", and the bones that its accessories hang on.
+    /// </summary>
     static void HeroModel(GameObject go)
     {
         go.AddComponent<SkinnedMeshRenderer>();
+        Child(go.transform, "Skin_ref:Mesh").AddComponent<SkinnedMeshRenderer>();
         go.AddComponent<Animator>();
         go.AddComponent<CityBuilderRefHead>();
     }
@@ -642,6 +713,42 @@ public static partial class Scenes
             peon.heads_m.Add(Resources.Load<GameObject>(path + "HeadSets/head_1"));
             peon.textures_m.Add(new Texture2D { name = "male_1" });
         });
+    }
+
+    /// <summary>
+    /// A row of the heroes' task list: the task's name and icon, its time and reward (each with its
+    /// bonus), its background and the quest bubble.
+    /// </summary>
+    static void TaskRow(GameObject go)
+    {
+        GameObject task = Child(go.transform, "task(Clone)");
+        CityBuilderButtonTask start = task.AddComponent<CityBuilderButtonTask>();
+        task.AddComponent<Button>().onClick.AddListener(start.StartQuest);
+        foreach (string field in new[] { "Task", "Timer", "Reward" })
+        {
+            Ui(task.transform, field, typeof(Text));
+            Ui(task.transform, field + "/icon/image", typeof(Image));
+            Ui(task.transform, field + "/Bonus/Text", typeof(Text)).transform.parent.gameObject.SetActive(false);
+        }
+        Ui(task.transform, "bg", typeof(Image));
+        Child(go.transform, "Quest_bubble").SetActive(false);
+    }
+
+    /// <summary>
+    /// An accessory's button in the dressing room: its thumb and label, its selection mark, and
+    /// (fifth child) the thumb of the hero who wears it.
+    /// </summary>
+    static void Accessory(GameObject go, Func<CityBuilderButtonHead, UnityEngine.Events.UnityAction> click)
+    {
+        CityBuilderButtonHead head = go.AddComponent<CityBuilderButtonHead>();
+        Button button = Ui(go.transform, "btn", typeof(Image), typeof(Button)).GetComponent<Button>();
+        if (click != null)
+            button.onClick.AddListener(click(head));
+        Ui(button.transform, "icon");
+        Ui(button.transform, "Text", typeof(Text));
+        Child(go.transform, "selected").SetActive(false);
+        At(go.transform, 4).SetActive(false);
+        At(go.transform, 4, 0).AddComponent<Image>();
     }
 
     static void DisconnectedCanvas(GameObject go)

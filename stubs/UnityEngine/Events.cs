@@ -9,17 +9,14 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal readonly List<UnityAction> listeners = new List<UnityAction>();
+        internal List<UnityAction> listeners = new List<UnityAction>();
         public void RemoveAllListeners() => listeners.Clear();
 
-        // The event of an instantiated copy: a listener on an object of the original's tree calls that
-        // object's copy, as Unity's persistent calls (wired in the inspector) do.
-        internal UnityEventBase CopyFor(IDictionary<Object, Object> map)
+        // The event of an instantiated copy: its own list, a call to a method of an object of the copied tree calling the copy's.
+        internal UnityEventBase Copy(Dictionary<Object, Object> map)
         {
-            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
-            foreach (var call in listeners)
-                copy.listeners.Add(call.Target is Object o && map.TryGetValue(o, out var mapped)
-                    ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), mapped, call.Method) : call);
+            var copy = (UnityEventBase)MemberwiseClone();
+            copy.listeners = listeners.ConvertAll(l => l.Target is Object o && map.TryGetValue(o, out var mapped) ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), mapped, l.Method) : l);
             return copy;
         }
     }
