@@ -79,6 +79,17 @@ public static partial class Scenes
         pm.AManager = rpm.SoundManagerPlayer;
         pc.FXCoins = Prefab("FXCoins", go => { });
         pc.FXHit = Prefab("FXHit", go => { });
+        // The level's pieces that LoadRunner loads by path, as PlayerCollision meets them: each its tag and
+        // its trigger; the heart also its RunnerHeart, which follows the player's "target heart", and the
+        // part under its "parts" that breaks at a hit.
+        Dress(Resources.Load<GameObject>("Runner/Prefabs/coin"), go => Piece(go, "coin"));
+        Dress(Resources.Load<GameObject>("Runner/Prefabs/Spikes"), go => Piece(go, "pique"));
+        Dress(Resources.Load<GameObject>("Runner/Prefabs/heart"), go =>
+        {
+            Piece(go, "life");
+            go.AddComponent<RunnerHeart>().nameTarget = "target heart";
+            Child(Child(go.transform, "parts").transform, "part").AddComponent<Animator>();
+        });
 
         RunnerTutorialManagerV2 tuto = Add<RunnerTutorialManagerV2>(inGame.transform, "Tutorial");
         tuto.PM = pm;
@@ -297,6 +308,16 @@ public static partial class Scenes
         // The match.
         Transform ui = Child(game.transform, "UI").transform;
         Child(game.transform, "Floor").AddComponent<BoxCollider>();
+        // The terrain's edges, left, right and beyond the floor: a ball that meets one is out.
+        PhysicMaterial edgeMaterial = new PhysicMaterial { name = "edge" };
+        foreach (var (edge, at, size) in new[] { ("edge_left", new Vector3(-8, 0, 15), new Vector3(1, 1, 40)),
+            ("edge_right", new Vector3(8, 0, 15), new Vector3(1, 1, 40)), ("edge_back", new Vector3(0, 0, 35), new Vector3(17, 1, 1)) })
+        {
+            BoxCollider collider = Add<BoxCollider>(game.transform, edge);
+            collider.transform.position = at;
+            collider.transform.localScale = size;
+            collider.material = edgeMaterial;
+        }
         pm.Players = new PetanquePlayerBehaviour[] { p1, p2 };
         pm.PH = Add<PetanqueHandler>(game.transform, "Handler");
         pm.PH.PM = pm;
@@ -627,6 +648,15 @@ public static partial class Scenes
         LoadScene load = Off(scene, "LoadScene", null).AddComponent<LoadScene>();
         Btn(menu, "Back", "camping", () => load.Load("fakeMenu"));
         Btn(end, "Home", "home", () => load.Load("fakeMenu"));
+    }
+
+    /// <summary>
+    /// A runner level's piece: its tag, read by PlayerCollision, and its trigger.
+    /// </summary>
+    static void Piece(GameObject go, string tag)
+    {
+        go.tag = tag;
+        go.AddComponent<BoxCollider>();
     }
 
     /// <summary>

@@ -83,13 +83,6 @@ public class MiniGameTests
         b.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(b, new[] { arg });
     }
 
-    // A loaded prefab's instance with the trigger collider its prefab has.
-    static Collider Trigger(GameObject go, string tag)
-    {
-        go.tag = tag;
-        return go.GetComponent<Collider>() ?? go.AddComponent<BoxCollider>();
-    }
-
     static void Frames(int n)
     {
         for (int i = 0; i < n; i++)
@@ -120,6 +113,9 @@ public class MiniGameTests
         return null;
     }
 
+    // The trigger of a level's piece, as its prefab carries it.
+    static Collider Trigger(PlayerManager pm, string name) => Level(pm, name).GetComponent<Collider>();
+
     // The run from its start screen to the finish line, picking up the first coins of the level.
     static void Run(PlayerManager pm, PlayerCollision pc, int coins)
     {
@@ -132,14 +128,15 @@ public class MiniGameTests
         for (int i = 0; i < coins; i++)
         {
             pm.transform.position = new Vector3(all[i].position.x, 2.5f, 0);
-            Callback(pc, "OnTriggerEnter", Trigger(all[i].gameObject, "coin"));
+            Callback(pc, "OnTriggerEnter", all[i].GetComponent<Collider>());
         }
         pm.transform.position = new Vector3(pm.endPosition + 1, 2.5f, 0);
         Frames(2);
         pm.GetComponent<RunnerManager>().animator.gameObject.SendMessage("End");
-        pm.loader.screenEnd.GetComponent<runnerWinScreen>().speed = 100;
         Frames(2);
+        Time.timeScale = 10;
         Engine.RunUntil(() => false, 0.5f);
+        Time.timeScale = 1;
     }
 
     [Fact]
@@ -210,12 +207,9 @@ public class MiniGameTests
         Press(pm.tutoStartScreen, "Go");
 
         GameObject heart = Level(pm, "life_0");
-        heart.AddComponent<RunnerHeart>().nameTarget = "target heart";
-        new GameObject("parts").transform.SetParent(heart.transform);
-        new GameObject("part", typeof(Animator)).transform.SetParent(heart.transform.GetChild(0));
-        Callback(pc, "OnTriggerEnter", Trigger(heart, "life"));
+        Callback(pc, "OnTriggerEnter", heart.GetComponent<Collider>());
         Assert.Equal(1, pm.life);
-        Collider spike = Trigger(Level(pm, "pique_0"), "pique");
+        Collider spike = Trigger(pm, "pique_0");
         Callback(pc, "OnTriggerEnter", spike);
         Assert.Equal(0, pm.life);
         Assert.True(pc.invulnerable);
@@ -249,7 +243,7 @@ public class MiniGameTests
         Frames(3);
         Assert.True(Vector3.Distance(Level(pm, "coin_0").transform.position, pm.transform.position) < Vector3.Distance(coin, pm.transform.position));
 
-        Callback(pc, "OnTriggerEnter", Trigger(Level(pm, "pique_0"), "pique"));
+        Callback(pc, "OnTriggerEnter", Trigger(pm, "pique_0"));
         Assert.Equal(2, pm.life);
         Assert.False(pm.dieMenu.activeSelf);
     }
@@ -282,7 +276,7 @@ public class MiniGameTests
         Press(GameObject.Find("Menu"), "DailyButton");
         Press(pm.RDM.QuestScreen, "Play");
         Press(pm.tutoStartScreen, "Go");
-        Callback(pc, "OnTriggerEnter", Trigger(Level(pm, "pique_0"), "pique"));
+        Callback(pc, "OnTriggerEnter", Trigger(pm, "pique_0"));
         Frames(2);
         Assert.False(pm.RDM.WinDQ.activeSelf);
         Assert.Equal(0, Amount(TypeOfCurrency.Soft));
@@ -385,11 +379,7 @@ public class MiniGameTests
         Assert.Equal(PetanqueManager.GamePhase.OnMovePhase, pm.CurrentGamePhase);
         ball.transform.position = landing ?? new Vector3(9, 0.5f, 20);
         if (landing == null)
-        {
-            GameObject edge = new GameObject("edge", typeof(BoxCollider));
-            edge.GetComponent<Collider>().material = new PhysicMaterial { name = "edge" };
-            Callback(ball, "OnCollisionEnter", Hits(edge.GetComponent<Collider>()));
-        }
+            Callback(ball, "OnCollisionEnter", Hits(pm.transform.parent.Find("edge_right").GetComponent<Collider>()));
         Assert.True(Engine.RunUntil(() => pm.CurrentGamePhase != PetanqueManager.GamePhase.OnMovePhase, 3));
     }
 

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Object: names, Unity's "fake null" for destroyed objects, Instantiate (serialized lists, objects and events copied), Destroy, DontDestroyOnLoad.
+// Stands in for UnityEngine.Object: names, Unity's "fake null" for destroyed objects, Instantiate (serialized lists, objects and events copied; each copy its own instance id), Destroy, DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Object
     {
         static int lastId;
-        readonly int id = Interlocked.Increment(ref lastId);
+        int id = Interlocked.Increment(ref lastId);
         string objectName;
         internal bool destroyed;
 
@@ -59,6 +59,7 @@ namespace UnityEngine
             if (go is null)
             {
                 var copy = (Object)original.MemberwiseClone();
+                copy.id = Interlocked.Increment(ref lastId);
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -112,6 +113,7 @@ namespace UnityEngine
             foreach (var c in go.components)
             {
                 var cc = (Component)c.MemberwiseClone();
+                cc.id = Interlocked.Increment(ref lastId);
                 if (cc is Transform t)
                 {
                     t.children = new List<Transform>();
