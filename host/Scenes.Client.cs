@@ -240,10 +240,11 @@ public static partial class Scenes
         archi.FilterHolder = Ui(archiPanel.transform, "FilterHolder", typeof(RectTransform)).GetComponent<RectTransform>();
         archi.ItemHolder = Ui(archiPanel.transform, "ItemHolder", typeof(RectTransform), typeof(ContentSizeFitter)).GetComponent<RectTransform>();
         archiPanel.AddComponent<ScrollRect>();
-        // Closed until shown: the hard currency's confirmation (its title and icon), the missing currency's popup.
+        // Closed until shown: the hard currency's confirmation (its title and icon, its yes button), the missing currency's popup.
         shop.hcConfirmPopup = Child(shopPanel.transform, "hcConfirmPopup");
         shop.hcConfirmPopup.SetActive(false);
         Plain(shop.hcConfirmPopup.AddComponent<SetTextAndIcon>(), shop.hcConfirmPopup.transform);
+        Ui(shop.hcConfirmPopup.transform, "btnYes", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => shop.FinishTransaction(true));
         profile.buyMoreCurrencyPopup = Child(profile.transform, "buyMoreCurrencyPopup");
         profile.buyMoreCurrencyPopup.SetActive(false);
         BuildingManager buildings = Off(scene, "BuildManager", null).AddComponent<BuildingManager>();
@@ -318,7 +319,7 @@ public static partial class Scenes
             energyPopup.SetActive(true);
             ads.Init_MG_Popup();
         });
-        // The daily calendar's five rows of five days, and the store's listener for the shop's packs.
+        // The daily calendar's five rows of five days (each day's collect button), and the store's listener for the shop's packs.
         Plain(calendar, calendar.transform);
         typeof(CityBuilderCalendar).GetField("Row", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calendar,
             Enumerable.Range(0, 5).Select(i => Child(calendar.transform, "Row" + i).AddComponent<Image>()).ToArray());
@@ -326,6 +327,7 @@ public static partial class Scenes
         {
             CalendarDay day = Child(calendar.transform, "Day" + i).AddComponent<CalendarDay>();
             Plain(day, day.transform);
+            day.CollectBtn.onClick.AddListener(day.Collect);
             day.HintText = Child(day.transform, "Hint").AddComponent<SetLabel>();
             calendar.lCalendarDay.Add(day);
         }
@@ -338,6 +340,8 @@ public static partial class Scenes
         wheel.GetComponent<Animator>().Play("GachaScreen");
         GamblingManager gambling = cbm.Gambling = dial.gamblingManager = wheel.AddComponent<GamblingManager>();
         Plain(gambling, wheel.transform);
+        // Its lever launches the wheel.
+        gambling.lever.onClick.AddListener(gambling.LaunchGambling);
         gambling.rewardOnWheel = Child(wheel.transform, "RewardOnWheel").AddComponent<GamblingRewards>();
         gambling.gambleRewards = Enumerable.Range(0, 10).Select(i => Child(gambling.winnerPanel.transform, "Reward" + i).AddComponent<GamblingRewards>()).ToList();
         foreach (GamblingRewards r in gambling.gambleRewards.Append(gambling.rewardOnWheel))
@@ -582,6 +586,8 @@ public static partial class Scenes
                 }
                 Plain(item, go.transform);
                 Child(item.banner.transform, "Text").AddComponent<Text>();
+                // Its button buys the item.
+                item.itemButton.onClick.AddListener(item.Buy);
             } },
         { "Scaffold", go => Mesh(go) },
         // The architect's category buttons, with their header's label, and its inventory's items.

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,6 +15,16 @@ public class CityBuilderManagerTests
         object hit = new RaycastHit();
         typeof(RaycastHit).GetProperty("point").SetValue(hit, point);
         return (RaycastHit)hit;
+    }
+
+    /// <summary>
+    /// The shop's tile showing that item, once its category is opened as the category button does.
+    /// </summary>
+    internal static ShopItemV2 Tile(CityBuilderManager cm, string category, string id)
+    {
+        cm.OpenShop();
+        cm.ClassicShop.SetCategory(category);
+        return cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == id);
     }
 
     [Fact]
@@ -50,21 +59,6 @@ public class CityBuilderManagerTests
         Assert.Null(focus);
     }
 
-    [Fact]
-    public void ABuildingBoughtInTheShopIsPlacedAndPaid()
-    {
-        CityBuilderManager cm = OfflineCamping.Loaded();
-        int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value;
-        cm.OpenShop();
-        cm.ClassicShop.SetCategory("cat_buildings");
-        cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "sanitary").Buy();
-        Assert.Equal(CityBuilderManager.GamePhase.Build, cm.CurrentGamePhase);
-
-        Press(cm.Plots[0].BManager.CanvasImage, "Valid");
-        Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "sanitary");
-        Assert.True(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft) < soft);
-    }
-
     static void Press(GameObject holder, string button) => holder.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
     [Fact]
@@ -75,9 +69,7 @@ public class CityBuilderManagerTests
         cm.CreditCurrencyCB(TypeOfCurrency.Soft, 1000);
         foreach (string id in new[] { "deco_1", "road_1" })
         {
-            cm.OpenShop();
-            cm.ClassicShop.SetCategory(id == "road_1" ? "cat_roads" : "cat_decos");
-            cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == id).Buy();
+            Tile(cm, id == "road_1" ? "cat_roads" : "cat_decos", id).itemButton.onClick.Invoke();
             Press(bm.CanvasImage, "Valid");
             Building b = cm.Plots[0].Buildings.Single(x => x.BuildingSettings.Name == id);
             Press(bm.CanvasImage, "Cancel");
@@ -98,22 +90,6 @@ public class CityBuilderManagerTests
             Assert.Equal(stored + 1, CityBuilderProfileManager.GetQuantityItem(id));
             cm.ExitShop();
         }
-    }
-
-    [Fact]
-    public void TheGamblingWheelOpensAndASpinPaidInHardCurrencyCreditsItsPrize()
-    {
-        CityBuilderManager cm = OfflineCamping.Loaded();
-        CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone = true;
-        CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
-        cm.CreditCurrencyCB(TypeOfCurrency.Hard, 100);
-        int hard = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value;
-        cm.OpenAnimGamble();
-        Assert.True(cm.Gambling.gameObject.activeInHierarchy);
-        int price = int.Parse(cm.Gambling.textPrice.text);
-
-        cm.Gambling.LaunchGambling();
-        Assert.InRange(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value, hard - price, hard - price + 5);
     }
 
     [Fact]
@@ -140,8 +116,8 @@ public class CityBuilderManagerTests
                 // The shop's tent, then the placement's confirm button.
                 cm.OpenShop();
                 cm.ClassicShop.SetCategory("cat_houses");
-                cm.ClassicShop.Items.First(x => x.name == target).GetComponent<ShopItemV2>().Buy();
-                cm.Plots[0].Build();
+                cm.ClassicShop.Items.First(x => x.name == target).GetComponent<ShopItemV2>().itemButton.onClick.Invoke();
+                Press(cm.Plots[0].BManager.CanvasImage, "Valid");
             }
             Engine.Frame();
             Assert.Equal(step + 1, tuto.currentStep);
@@ -168,21 +144,5 @@ public class CityBuilderManagerTests
         Assert.False(cm.TutoManager.startTuto);
         Assert.Equal(CityBuilderProfileManager.CityTuto.stepTuto.Count, CityBuilderProfileManager.PlayerSave.player.currentStepTuto);
         Assert.True(cm.TutoManager.Menu.activeSelf);
-    }
-
-    [Fact]
-    public void TheNextDaysCalendarOpensAndItsRewardIsCollectedOnce()
-    {
-        CityBuilderManager cm = OfflineCamping.Loaded();
-        // A player past the tutorial, back the next day.
-        CityBuilderProfileManager.PlayerSave.player.currentStepTuto = 100;
-        CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow.AddDays(-1);
-        cm.CheckDailyCombo();
-        Assert.True(cm.CBC.gameObject.activeSelf);
-        CalendarDay today = cm.CBC.lCalendarDay.Single(d => d.CollectBtn.interactable);
-        int soft = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft).Value, hard = ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard).Value;
-        today.Collect();
-        Assert.True(ProfileManager.GetCurrencyAmount(TypeOfCurrency.Soft) + ProfileManager.GetCurrencyAmount(TypeOfCurrency.Hard) > soft + hard);
-        Assert.False(today.CollectBtn.interactable);
     }
 }

@@ -16,25 +16,30 @@ using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 
 /// <summary>
 /// The camping's shop, gambling, social, daily rewards and achievements, level-ups and upgrades,
-/// driven through their handlers as the UI calls them, in the camping that `host client offline` opens.
+/// driven through the buttons a tap presses (where the scene has none, the handlers the UI calls),
+/// in the camping that `host client offline` opens.
 /// </summary>
 public class FeatureTests
 {
     // ---- shop -----------------------------------------------------------------------------
 
     [Fact]
-    public void ShopOpensACategoryAndABuildingBoughtGoesToPlacement()
+    public void ShopOpensACategoryAndABuildingBoughtIsPlacedAndPaid()
     {
         Camp c = City();
         // A real-money price, in hundredths, shows as the game's runtime showed it.
         Assert.Equal("0.99", c.Tile("cat_packs", "pack_hc_xxs_50").price.Text.text);
-        c.Tile("cat_buildings", "sanitary").Buy();
+        c.Buy("cat_buildings", "sanitary");
 
         Assert.Equal("sanitary", c.BM.BuildingToBuild);
         Assert.Equal(200, c.BM.Currency.Amount);
         Assert.Equal(500, Amount(TypeOfCurrency.Soft));
         Assert.Equal(CityBuilderManager.GamePhase.Build, c.CM.CurrentGamePhase);
         Assert.False(c.Shop.gameObject.activeSelf);
+
+        c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
+        Assert.Contains(c.CM.Plots[0].Buildings, b => b.BuildingSettings.Name == "sanitary");
+        Assert.Equal(300, Amount(TypeOfCurrency.Soft));
     }
 
     [Fact]
@@ -42,7 +47,7 @@ public class FeatureTests
     {
         Camp c = City();
 
-        c.Tile("cat_plots", "plot_2").Buy();
+        c.Buy("cat_plots", "plot_2");
         Assert.Equal(200, Amount(TypeOfCurrency.Soft));
         Assert.Equal(1, CityBuilderProfileManager.GetQuantityItem("plot_2"));
         Assert.True(c.CM.Plots[1].IsPossessed);
@@ -50,40 +55,23 @@ public class FeatureTests
 
         // No hero free to put it on (the camping's first hero is out on a task): it goes to the inventory.
         c.CM.BuilderHerosManager.Heros.ForEach(h => h.myHeroSave.busy = true);
-        c.Tile("cat_accessories", "hat_1").Buy();
+        c.Buy("cat_accessories", "hat_1");
         Assert.Equal(100, Amount(TypeOfCurrency.Soft));
         Assert.Equal(1, CityBuilderProfileManager.GetQuantityItem("hat_1"));
 
-        c.Tile("cat_packs", "pack_sc_1000").Buy();
+        c.Buy("cat_packs", "pack_sc_1000");
         Assert.True(c.Shop.hcConfirmPopup.activeSelf);
         Assert.Equal(20, Amount(TypeOfCurrency.Hard));
-        c.Shop.FinishTransaction(true);
+        c.Confirm();
         Assert.Equal(10, Amount(TypeOfCurrency.Hard));
         Assert.Equal(1100, Amount(TypeOfCurrency.Soft));
 
         SetAmount(TypeOfCurrency.Hard, 60);
-        c.Tile("cat_characters", "hero_2").Buy();
-        c.Shop.FinishTransaction(true);
+        c.Buy("cat_characters", "hero_2");
+        c.Confirm();
         Assert.Equal(10, Amount(TypeOfCurrency.Hard));
         Assert.Equal(1, CityBuilderProfileManager.GetQuantityItem("hero_2"));
         Assert.Contains(c.CM.BuilderHerosManager.Heros, h => h.Name == "hero_2");
-    }
-
-    [Fact]
-    public void ArchitectShowsTheInventoryAndAnItemTakenGoesToPlacement()
-    {
-        Camp c = City();
-        CityBuilderProfileManager.AddInventoryItem("house_1", 1);
-
-        c.CM.OpenArchitectMode();
-        c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
-        ShopItem tile = c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf);
-        Assert.Equal("x" + CityBuilderProfileManager.GetQuantityItem("house_1", 1), tile.Price.text);
-        tile.Build();
-
-        Assert.Equal("house_1", c.BM.BuildingToBuild);
-        Assert.Equal(CityBuilderManager.GamePhase.Architect, c.CM.CurrentGamePhase);
-        Assert.True(c.BM.Preview3D.activeSelf);
     }
 
     [Fact]
@@ -106,8 +94,8 @@ public class FeatureTests
         Assert.Equal("14", hardSale.price.Text.text);
         Assert.Contains(c.Shop.Items, x => x.activeSelf && x.GetComponent<ShopItemV2>().CurrentItem.Id == "deco_1" && x.GetComponent<ShopItemV2>().CurrentItem.Banner == "daily_roll_top_exclu");
 
-        hardSale.Buy();
-        c.Shop.FinishTransaction(true);
+        hardSale.itemButton.onClick.Invoke();
+        c.Confirm();
         Assert.Equal("swimming_pool", c.BM.BuildingToBuild);
         Assert.Equal(14, c.BM.Currency.Amount);
     }
@@ -131,49 +119,60 @@ public class FeatureTests
     }
 
     [Fact]
-    public void AHouseIsUpgradedToItsSecondLevelAndSpedUp()
+    public void AHouseTakenFromTheInventoryIsUpgradedAndSpedUpForHardCurrencyButNotWhenShort()
     {
         Camp c = City();
         // The first frame's emergency check is over before the house stands (it may strike it).
         Engine.Frame();
+        // The new game's house, taken from the architect's inventory.
         c.CM.OpenArchitectMode();
         c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
-        c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf).Build();
-        c.CM.Plots[0].Build();
+        ShopItem tile = c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf);
+        Assert.Equal("x" + CityBuilderProfileManager.GetQuantityItem("house_1", 1), tile.Price.text);
+        tile.Build();
+        Assert.Equal("house_1", c.BM.BuildingToBuild);
+        Assert.Equal(CityBuilderManager.GamePhase.Architect, c.CM.CurrentGamePhase);
+        Assert.True(c.BM.Preview3D.activeSelf);
+        c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
         c.CM.ExitShop();
         Building house = c.CM.Plots[0].Buildings.Last();
         Assert.Equal(1, house.BuildingData.EvolutionLvl);
 
-        house.OpenContext();
-        Press(c, ContextualAction.TypeOfAction.Upgrade);
+        Tap(c, On(house));
+        Action(c, ContextualAction.TypeOfAction.Upgrade);
         // A house needs no hero: its upgrade starts at once, paid in soft currency.
-        Press(c, ContextualAction.TypeOfAction.Upgrade);
+        Action(c, ContextualAction.TypeOfAction.Upgrade);
         Assert.Equal(300, Amount(TypeOfCurrency.Soft));
-        house.OpenContext();
-        Press(c, ContextualAction.TypeOfAction.SpeedUp);
+
+        // Short of hard currency, the speed-up closes the menu and the construction goes on.
+        SetAmount(TypeOfCurrency.Hard, 0);
+        Tap(c, On(house));
+        Action(c, ContextualAction.TypeOfAction.SpeedUp);
+        Assert.False(c.CM.Context.gameObject.activeSelf);
+        Assert.True(house.UpgradeInProgress);
         // The speed-up is paid once its cancel window runs out; the construction ends and is validated.
-        Assert.True(Engine.RunUntil(() => Amount(TypeOfCurrency.Hard) == 19, 10));
-        house.OpenContext();
+        SetAmount(TypeOfCurrency.Hard, 20);
+        Tap(c, On(house));
+        Action(c, ContextualAction.TypeOfAction.SpeedUp);
+        Assert.True(Engine.RunUntil(() => house.EvolutionMustBeValidated, 7));
+        Assert.Equal(19, Amount(TypeOfCurrency.Hard));
+        Tap(c, On(house));
         Assert.Equal(2, house.BuildingData.EvolutionLvl);
     }
-
-    /// <summary>
-    /// The building menu's button holding that action (its slot's button index, as the menu's buttons send it).
-    /// </summary>
-    static void Press(Camp c, ContextualAction.TypeOfAction action) =>
-        c.CM.Context.OnClick(new[] { 0, 1, -1, 2, -2 }[c.CM.Context.ListOfContext.IndexOf(action)]);
 
     // ---- real money, ads ------------------------------------------------------------------
 
     [Fact]
-    public void RealMoneyPackIsCreditedWhenTheStorePays()
+    public void RealMoneyPackIsCreditedOnlyWhenTheStorePays()
     {
         Camp c = City();
+        c.IAP.InitializePurchasing();
+        c.Buy("cat_packs", "pack_hc_s_250");
+        Assert.Equal(20, Amount(TypeOfCurrency.Hard));
+
         UnityEngine.Purchasing.UnityPurchasing.StoreAnswersPaidForTests = true;
         c.IAP.InitializePurchasing();
-
-        c.Tile("cat_packs", "pack_hc_s_250").Buy();
-
+        c.Buy("cat_packs", "pack_hc_s_250");
         Assert.Equal(20 + HCPackTools.GetUpdatedPackQty(250), Amount(TypeOfCurrency.Hard));
     }
 
@@ -204,6 +203,16 @@ public class FeatureTests
 
     // ---- gambling -------------------------------------------------------------------------
 
+    /// <summary>
+    /// The wheel, opened from the relic's menu.
+    /// </summary>
+    static void Wheel(Camp c)
+    {
+        Tap(c, On(c.CM.relic_reception));
+        Action(c, ContextualAction.TypeOfAction.PlayGambling);
+        Assert.True(c.CM.Gambling.gameObject.activeInHierarchy);
+    }
+
     [Fact]
     public void GamblingWheelSpinPaidInHardCurrencyCreditsItsPrize()
     {
@@ -211,15 +220,16 @@ public class FeatureTests
         CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone = true;
         CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
         SetAmount(TypeOfCurrency.Hard, 100);
-        c.CM.OpenAnimGamble();
+        Wheel(c);
         Assert.Equal("20", c.CM.Gambling.textPrice.text);
 
-        c.CM.Gambling.LaunchGambling();
+        c.CM.Gambling.lever.onClick.Invoke();
 
         // 20 paid; a prize in hard currency is 5 at most.
         Assert.InRange(Amount(TypeOfCurrency.Hard), 80, 85);
         Assert.True(Amount(TypeOfCurrency.Soft) > 500 || Amount(TypeOfCurrency.Smiley) > 0 || Amount(TypeOfCurrency.Hard) > 80
             || CityBuilderProfileManager.CurrentInventory.InventoryItem.Exists(x => x.FromGambling));
+        Assert.Equal(2, CityBuilderProfileManager.playerSave.player.gambleProgress.degressiveStep);
         Assert.Equal("15", c.CM.Gambling.textPrice.text);
     }
 
@@ -227,13 +237,13 @@ public class FeatureTests
     public void ANewPlayersFirstWheelIsItsTutorialSpunWithTheFreeTicketItGives()
     {
         Camp c = City();
-        c.CM.OpenAnimGamble();
+        Wheel(c);
         // The screen reaches its state: the tutorial's one step, the lever, is shown and done.
         Engine.Frame();
         Assert.True(CityBuilderProfileManager.playerSave.player.gambleProgress.tutoDone);
         Assert.Equal("0", c.CM.Gambling.textPrice.text);
 
-        c.CM.Gambling.LaunchGambling();
+        c.CM.Gambling.lever.onClick.Invoke();
         Assert.Equal(0, Amount(TypeOfCurrency.FreeTicket));
         Assert.InRange(Amount(TypeOfCurrency.Hard), 20, 25);
         Assert.Equal("20", c.CM.Gambling.textPrice.text);
@@ -252,7 +262,7 @@ public class FeatureTests
         c.CM.LaunchEmergency();
         Assert.True(house.BuildingData.Emergency);
 
-        Assert.True(house.ClickUp());
+        Assert.True(Tap(c, On(house)));
         Assert.Equal(CityBuilderManager.GamePhase.MicroGame, c.CM.CurrentGamePhase);
         c.CM.dial.btnOk.GetComponent<Button>().onClick.Invoke();
         // Each enemy tapped as it comes.
@@ -270,50 +280,30 @@ public class FeatureTests
 
     // ---- leisure ----------------------------------------------------------------------------
 
-    /// <summary>
-    /// A tap on that building (the press, then the release), as the camera's handler passes it on.
-    /// </summary>
-    static void Tap(Camp c, Building b)
-    {
-        object hit = new RaycastHit();
-        typeof(RaycastHit).GetProperty("point").SetValue(hit, b.transform.position + new Vector3(-0.5f, 0, 0.5f));
-        c.CM.ClickOn((RaycastHit)hit);
-        c.CM.ClickUp((RaycastHit)hit, out GameObject focus);
-    }
-
-    /// <summary>
-    /// The building's menu button of that action, as the menu numbers them from its centre.
-    /// </summary>
-    static void Action(Camp c, ContextualAction.TypeOfAction action) =>
-        c.CM.Context.OnClick(new[] { 0, 1, -1, 2, -2 }[c.CM.Context.ListOfContext.IndexOf(action)]);
-
     [Fact]
     public void APlaygroundsActivityIsRunByTheHeroAndPaysItsSmileys()
     {
         Camp c = City(level: 3, map: "CheckPoint1");
         // The hero's walks and the speed-ups' cancel times pass faster.
         Time.timeScale = 5;
-        PlotManager plot = c.CM.Plots[0];
-        c.Tile("cat_buildings", "playground").Buy();
-        plot.Move(new Vector3(-6.5f, 0, 6.5f));
-        plot.Build();
-        Building playground = plot.Buildings.Single(b => b.BuildingSettings.Name == "playground");
+        Building playground = Place(c, "cat_buildings", "playground", new Vector3(-6.5f, 0, 6.5f));
+        Vector3 on = On(playground);
         // Built by the hero, sped up for hard currency (once its cancel time is over), then inaugurated.
-        Tap(c, playground);
+        Tap(c, on);
         Action(c, ContextualAction.TypeOfAction.Hero);
         Assert.True(Engine.RunUntil(() => playground.UpgradeInProgress, 10));
-        Tap(c, playground);
+        Tap(c, on);
         Action(c, ContextualAction.TypeOfAction.SpeedUp);
         Assert.True(Engine.RunUntil(() => playground.EvolutionMustBeValidated, 10));
-        Tap(c, playground);
+        Tap(c, on);
 
         Action(c, ContextualAction.TypeOfAction.Start);
         Action(c, ContextualAction.TypeOfAction.Hero);
         Assert.True(Engine.RunUntil(() => playground.CycleInProgress, 10));
-        Tap(c, playground);
+        Tap(c, on);
         Action(c, ContextualAction.TypeOfAction.SpeedUp);
         Assert.True(Engine.RunUntil(() => playground.CycleCanBeCollected, 10));
-        Tap(c, playground);
+        Tap(c, on);
         Assert.Equal(10, Amount(TypeOfCurrency.Smiley));
         Assert.Equal(18, Amount(TypeOfCurrency.Hard));
     }
@@ -325,7 +315,7 @@ public class FeatureTests
     /// </summary>
     static Building Place(Camp c, string category, string id, Vector3 at)
     {
-        c.Tile(category, id).Buy();
+        c.Buy(category, id);
         c.CM.Move(Hit(at));
         c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
         c.BM.CanvasImage.transform.Find("Cancel").GetComponent<Button>().onClick.Invoke();
@@ -335,13 +325,28 @@ public class FeatureTests
     static RaycastHit Hit(Vector3 point) => CityBuilderManagerTests.HitAt(point);
 
     /// <summary>
-    /// A tap on the map, then on the context menu's button of that slot when one is given.
+    /// A tap on the map (the press, then the release), as the camera's handler passes it on; true
+    /// when the release was taken.
     /// </summary>
-    static void Tap(Camp c, Vector3 at, int slot = -1)
+    static bool Tap(Camp c, Vector3 at)
     {
-        c.CM.ClickUp(Hit(at), out GameObject focus);
-        if (slot >= 0)
-            c.CM.Context.CallBacks[slot].button.onClick.Invoke();
+        c.CM.ClickOn(Hit(at));
+        return c.CM.ClickUp(Hit(at), out GameObject focus);
+    }
+
+    /// <summary>
+    /// A point of that building's footprint, by its corner.
+    /// </summary>
+    static Vector3 On(Building b) => b.transform.position + new Vector3(-0.5f, 0, 0.5f);
+
+    /// <summary>
+    /// The shown menu's button of that action (its buttons hold the menu's actions in their order).
+    /// </summary>
+    static void Action(Camp c, ContextualAction.TypeOfAction action)
+    {
+        Button button = c.CM.Context.CallBacks[c.CM.Context.ListOfContext.IndexOf(action)].button;
+        Assert.True(button.gameObject.activeInHierarchy && button.interactable);
+        button.onClick.Invoke();
     }
 
     /// <summary>
@@ -356,7 +361,8 @@ public class FeatureTests
         Assert.True(b.MustBeBuilded);
         CityBuilderManager.TGodMode = true;
         CityBuilderManager.MTimer = 0.002f;
-        Tap(c, on, 0);
+        Tap(c, on);
+        Action(c, ContextualAction.TypeOfAction.Hero);
         Assert.True(Engine.RunUntil(() => b.EvolutionMustBeValidated, 20));
         Tap(c, on);
         Assert.False(b.MustBeBuilded);
@@ -391,7 +397,8 @@ public class FeatureTests
 
         // The hero's menu, its task list, the block's cleaning; the hero walks there, works, and
         // is paid when tapped.
-        Tap(c, hero.transform.position, 2);
+        Tap(c, hero.transform.position);
+        Action(c, ContextualAction.TypeOfAction.Tasks);
         Transform tasks = c.CM.BuilderHerosManager.CBIH.positionRef.parent.parent.Find("secondary");
         Enumerable.Range(0, tasks.childCount).Select(i => tasks.GetChild(i).GetChild(0)).Single(t => t.GetComponent<CityBuilderButtonTask>().myTask.ID == "task_14")
             .GetComponent<Button>().onClick.Invoke();
@@ -408,32 +415,12 @@ public class FeatureTests
     {
         Camp c = City();
         CityBuilderHero hero = c.CM.BuilderHerosManager.Heros[0];
-        c.Tile("cat_accessories", "hat_1").Buy();
+        c.Buy("cat_accessories", "hat_1");
         Assert.Equal(400, Amount(TypeOfCurrency.Soft));
         Assert.Equal("hat_1", hero.myHeroSave.headSet);
         Assert.Equal("hat_1(Clone)", hero.body.GetComponent<CityBuilderRefHead>().myHead.transform.GetChild(0).name);
         Assert.True(c.CM.BuilderHerosManager.CBIH.MenuHero.activeSelf);
         Assert.Equal("heroBodyPreview", c.CM.BuilderHerosManager.CBIH.mesh3DPos.parent.Find("heroBodyPreview").name);
-    }
-
-    [Fact]
-    public void AConstructionIsSpedUpForHardCurrencyButNotWhenShort()
-    {
-        Camp c = City();
-        Building b = Place(c, "cat_buildings", "sanitary", new Vector3(-6.5f, 0, 6.5f));
-        Vector3 on = b.transform.position + new Vector3(-1.5f, 0, 1.5f);
-        Tap(c, on, 0);
-        Assert.True(Engine.RunUntil(() => b.UpgradeInProgress, 20));
-
-        SetAmount(TypeOfCurrency.Hard, 0);
-        Tap(c, on, 0);
-        Assert.False(c.CM.Context.gameObject.activeSelf);
-        Assert.True(b.UpgradeInProgress);
-
-        SetAmount(TypeOfCurrency.Hard, 20);
-        Tap(c, on, 0);
-        Assert.True(Engine.RunUntil(() => b.EvolutionMustBeValidated, 7));
-        Assert.Equal(19, Amount(TypeOfCurrency.Hard));
     }
 
     // ---- social ---------------------------------------------------------------------------
@@ -453,7 +440,7 @@ public class FeatureTests
     static XMLStructure.Social.SocialPlayer SocialPlayer(int id) => FriendsProfileManager.SocialProfile.players.Find(x => x.playerId == id);
 
     [Fact]
-    public void VisitingTheRivalAndANeighbourLoadsTheirCampingAndAGiftIsCollected()
+    public void VisitingTheRivalAndANeighbourLoadsTheirCampingAndEachGiftIsCollectedOnce()
     {
         Camp c = City();
         FriendsProfileManager.socialProfile = null;
@@ -471,15 +458,26 @@ public class FeatureTests
         Application.logMessageReceived -= record;
         Assert.Empty(thrown);
         Assert.Equal(3, fm.Gift.Count);
-        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
+        GiftBehaviour gift = fm.Gift[0].GetComponent<GiftBehaviour>();
+        gift.OnMouseUpAsButton();
+        gift.OnMouseUpAsButton();
         Assert.Equal(5, FriendsProfileManager.SocialProfile.socialXP);
         Assert.Equal(1, SocialPlayer(-1).giftCollected);
         Assert.Equal("1/3", fm.GiftText.text);
+        foreach (GameObject g in fm.Gift.ToList())
+            g.GetComponent<GiftBehaviour>().OnMouseUpAsButton();
+        Assert.Equal(3, SocialPlayer(-1).giftCollected);
+        Assert.Equal(15, FriendsProfileManager.SocialProfile.socialXP);
 
         fm.FHM.Neighbour1.Load();
         Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "house_1");
         Assert.Equal(3, fm.Gift.Count);
+        // Back at the rival's, whose gifts are all collected.
+        fm.FHM.RivalUI.Load();
+        Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
+        Assert.Equal("3/3", fm.GiftText.text);
+        Assert.All(fm.Gift, g => Assert.True(g == null));
     }
 
     [Fact]
@@ -589,7 +587,7 @@ public class FeatureTests
             return true;
         };
         Assert.True(Engine.RunUntil(() => pumped() && c.CM.dial.actionAfterDial == CityBuilderDial.AfterDial.functionCall, 10));
-        c.CM.dial.funcAfterDial();
+        c.CM.dial.btnOk.GetComponent<Button>().onClick.Invoke();
         Assert.True(import.Pinata.activeSelf);
         import.Pinata.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(new[] { 1000, 40, 9, 7 }, new[] { TypeOfCurrency.Soft, TypeOfCurrency.Hard, TypeOfCurrency.Energy, TypeOfCurrency.Smiley }.Select(Amount));
@@ -610,9 +608,10 @@ public class FeatureTests
         c.CM.CheckDailyCombo();
 
         Assert.True(c.CM.CBC.gameObject.activeSelf);
+        Assert.Single(c.CM.CBC.lCalendarDay, d => d.CollectBtn.interactable);
         Assert.True(c.CM.CBC.lCalendarDay[0].CollectBtn.interactable);
         Assert.False(c.CM.CBC.lCalendarDay[1].CollectBtn.interactable);
-        c.CM.CBC.lCalendarDay[0].Collect();
+        c.CM.CBC.lCalendarDay[0].CollectBtn.onClick.Invoke();
         Assert.Equal(550, Amount(TypeOfCurrency.Soft));
         Assert.True(Combo.status);
         Assert.False(c.CM.CBC.lCalendarDay[0].CollectBtn.interactable);
@@ -629,7 +628,7 @@ public class FeatureTests
         server.Answer(TypeOfRequest.DailyCombo, "0@0@1@" + rewards + "@1");
         Assert.True(server.Until(() => c.CM.CBC.Day == 1));
         Assert.True(c.CM.CBC.lCalendarDay[1].CollectBtn.interactable);
-        c.CM.CBC.lCalendarDay[1].Collect();
+        c.CM.CBC.lCalendarDay[1].CollectBtn.onClick.Invoke();
 
         Assert.Equal(560, Amount(TypeOfCurrency.Soft));
         Assert.True(server.Wait(TypeOfRequest.CreditCurrency, "0@60"));
@@ -653,13 +652,13 @@ public class FeatureTests
         CityBuilderButtonQuest daily = quests.listButtonQuest[0].GetComponent<CityBuilderButtonQuest>();
         daily.transform.Find("button").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("mission_daily_start", quests.dialogue.texte.text);
-        quests.dialogue.NextAction();
+        quests.dialogue.btnOk.GetComponent<Button>().onClick.Invoke();
         for (int i = 0; i < quest.GetDailyCityMission().goals[0].count; i++)
             c.CM.GetComponent<CityBuilderMissionManager>().FinshTask("task_04");
         Assert.True(quest.IsDailyCityMissionDone());
         daily.transform.Find("button").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("mission_daily_end", quests.dialogue.texte.text);
-        quests.dialogue.NextAction();
+        quests.dialogue.collectBtn.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(500 + 8 * 8, Amount(TypeOfCurrency.Soft));
         Assert.Contains("mission_daily_1", CityBuilderProfileManager.PlayerSave.player.MissionComplete);
         quest.UpdateDailyQuestProgress(CityBuilderDailyQuest.DailyQuestType.PetanqueTask, true);
@@ -774,31 +773,20 @@ public class FeatureTests
     {
         Camp c = City();
         SetAmount(TypeOfCurrency.Soft, 100);
-        c.Tile("cat_buildings", "sanitary").Buy();
+        c.Buy("cat_buildings", "sanitary");
         Assert.Equal(string.Empty, c.BM.BuildingToBuild);
         Assert.Equal(CityBuilderManager.GamePhase.Shop, c.CM.CurrentGamePhase);
         Assert.True(c.CBPM.buyMoreCurrencyPopup.activeSelf);
 
         c.CBPM.buyMoreCurrencyPopup.SetActive(false);
         SetAmount(TypeOfCurrency.Hard, 10);
-        c.Tile("cat_buildings", "swimming_pool").Buy();
+        c.Buy("cat_buildings", "swimming_pool");
         Assert.False(c.Shop.hcConfirmPopup.activeSelf);
         Assert.True(c.CBPM.buyMoreCurrencyPopup.activeSelf);
 
         Assert.False(c.CM.DebitCurrencyCB(TypeOfCurrency.Hard, 11));
         Assert.Equal(10, Amount(TypeOfCurrency.Hard));
         Assert.Equal("warning_no_currency", c.CBPM.WarningText.text);
-    }
-
-    [Fact]
-    public void RealMoneyPackIsNotCreditedWhileTheStoreAnswersUnpaid()
-    {
-        Camp c = City();
-        c.IAP.InitializePurchasing();
-
-        c.Tile("cat_packs", "pack_hc_s_250").Buy();
-
-        Assert.Equal(20, Amount(TypeOfCurrency.Hard));
     }
 
     [Fact]
@@ -809,47 +797,16 @@ public class FeatureTests
         CityBuilderProfileManager.playerSave.player.gambleProgress.alreadyPlayed = true;
         SetAmount(TypeOfCurrency.Hard, 100);
         SetAmount(TypeOfCurrency.FreeTicket, 1);
-        c.CM.OpenAnimGamble();
+        Wheel(c);
         Assert.Equal("0", c.CM.Gambling.textPrice.text);
 
-        c.CM.Gambling.LaunchGambling();
+        c.CM.Gambling.lever.onClick.Invoke();
         Assert.Equal(0, Amount(TypeOfCurrency.FreeTicket));
         Assert.InRange(Amount(TypeOfCurrency.Hard), 100, 105);
+        // The ticket leaves the step as it was: the next spin costs the first step's price.
         Assert.Equal(1, CityBuilderProfileManager.playerSave.player.gambleProgress.degressiveStep);
         Assert.Equal(CityBuilderBuildingInGrid.PlotBuilding.BuildingData.CycleType.UsualCycle, c.CM.relic_reception.BuildingData.Cycle.type);
         Assert.Equal("20", c.CM.Gambling.textPrice.text);
-
-        int before = Amount(TypeOfCurrency.Hard);
-        c.CM.Gambling.LaunchGambling();
-        Assert.InRange(Amount(TypeOfCurrency.Hard), before - 20, before - 15);
-        Assert.Equal(2, CityBuilderProfileManager.playerSave.player.gambleProgress.degressiveStep);
-    }
-
-    [Fact]
-    public void AGiftIsCollectedOnceAndAVisitedCampingHasNoneLeft()
-    {
-        Camp c = City();
-        FriendsProfileManager.socialProfile = null;
-        FriendsManager fm = Friends(c);
-        fm.FHM.RivalUI.Load();
-        Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
-
-        GiftBehaviour gift = fm.Gift[0].GetComponent<GiftBehaviour>();
-        gift.OnMouseUpAsButton();
-        gift.OnMouseUpAsButton();
-        Assert.Equal(1, SocialPlayer(-1).giftCollected);
-        Assert.Equal(5, FriendsProfileManager.SocialProfile.socialXP);
-        foreach (GameObject g in fm.Gift.ToList())
-            g.GetComponent<GiftBehaviour>().OnMouseUpAsButton();
-        Assert.Equal(3, SocialPlayer(-1).giftCollected);
-        Assert.Equal(15, FriendsProfileManager.SocialProfile.socialXP);
-
-        fm.FHM.Neighbour1.Load();
-        Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
-        fm.FHM.RivalUI.Load();
-        Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
-        Assert.Equal("3/3", fm.GiftText.text);
-        Assert.All(fm.Gift, g => Assert.True(g == null));
     }
 
     [Fact]
@@ -986,13 +943,6 @@ public class FeatureTests
         return c;
     }
 
-    static GameObject Child(string name, Transform parent)
-    {
-        GameObject g = new GameObject(name);
-        g.transform.SetParent(parent, false);
-        return g;
-    }
-
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
 
     static void SetAmount(TypeOfCurrency id, int amount)
@@ -1014,15 +964,22 @@ public class FeatureTests
         public DailyRoll Roll => Shop.dailyRoll;
         public PreloadAssets Preload => PreloadAssets.Instance;
 
+        public ShopItemV2 Tile(string category, string id) => CityBuilderManagerTests.Tile(CM, category, id);
+
         /// <summary>
-        /// The shop's tile showing that item, once its category is opened as the category button does.
+        /// That item's tile pressed (a tap presses only an enabled one).
         /// </summary>
-        public ShopItemV2 Tile(string category, string id)
+        public void Buy(string category, string id)
         {
-            CM.OpenShop();
-            Shop.SetCategory(category);
-            return Shop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == id);
+            Button tile = Tile(category, id).itemButton;
+            Assert.True(tile.interactable);
+            tile.onClick.Invoke();
         }
+
+        /// <summary>
+        /// The hard currency's confirmation answered yes.
+        /// </summary>
+        public void Confirm() => Shop.hcConfirmPopup.transform.Find("btnYes").GetComponent<Button>().onClick.Invoke();
     }
 
     /// <summary>

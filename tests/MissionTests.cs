@@ -46,7 +46,14 @@ public class MissionTests
         return quests;
     }
 
-    static void Press(GameObject button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    /// <summary>
+    /// That button pressed, as shown.
+    /// </summary>
+    static void Press(GameObject button)
+    {
+        Assert.True(button.activeInHierarchy);
+        button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    }
 
     static int Amount(Currencies.TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
 
@@ -70,7 +77,7 @@ public class MissionTests
             Assert.True(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Single(m => m.ID == quest.mission.ID).Finish);
             Press(quest.transform.Find("button").gameObject);
             Assert.Equal(quest.mission.ID + "_end", quests.dialogue.texte.text);
-            quests.dialogue.NextAction();
+            Press(quests.dialogue.collectBtn);
             Assert.Contains(quest.mission.ID, CityBuilderProfileManager.PlayerSave.player.MissionComplete);
         }
 
@@ -86,9 +93,7 @@ public class MissionTests
 
         // The third, the area bought in the shop.
         CityBuilderButtonQuest third = Given("mission_1_3");
-        cm.OpenShop();
-        cm.ClassicShop.SetCategory("cat_plots");
-        cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == "plot_2").Buy();
+        CityBuilderManagerTests.Tile(cm, "cat_plots", "plot_2").itemButton.onClick.Invoke();
         soft = Soft();
         Collect(third);
         Assert.Equal(soft + 200, Soft());
