@@ -431,6 +431,20 @@ public static partial class Scenes
         staff.onClick.AddListener(heroes.CBIH.ClickHero);
         staff.onClick.AddListener(staffTuto.NextStepTuto);
         presses["staff"] = staff;
+        // The HUD's shop button, and the menu's architect and friends buttons (the friends' camping
+        // is left to as the reception's social action does), under the elements the tutorial
+        // reveals; the shop's back button (to its categories, then out) and the architect's close.
+        tuto.Shop = Off(scene, "HUDShop", null);
+        Btn(tuto.Shop.transform, "btn_shop", "shop", cbm.OpenShop);
+        tuto.Menu = Off(scene, "Menu", null);
+        Btn(tuto.Menu.transform, "btn_architect", "architect", cbm.OpenArchitectMode);
+        Btn(tuto.Menu.transform, "btn_friends", "friends", () =>
+        {
+            cbm.wS.ShowScreen("friends");
+            cbm.LoadSocialHub();
+        });
+        Btn(shopPanel.transform, "btn_back", "back", shop.Back);
+        Btn(archiPanel.transform, "btn_close", "closearchitect", cbm.ExitShop);
         // The task list: its sections and their dividers beside the list's reference point, in the
         // scrolled content; each task's row, whose button starts the task.
         Transform taskScroll = Ui(heroes.CBIH.transform, "HUDListInterface/Scroll", typeof(ScrollRect)).transform;
@@ -571,7 +585,8 @@ public static partial class Scenes
     /// </summary>
     static readonly Dictionary<string, Action<GameObject>> assets = new Dictionary<string, Action<GameObject>>
     {
-        { "CategoryV2", go => go.AddComponent<ShopCategoryButton>() },
+        // The shop's category button: a tap opens its category.
+        { "CategoryV2", go => go.AddComponent<Button>().onClick.AddListener(go.AddComponent<ShopCategoryButton>().Select) },
         { "ItemV3", go =>
             {
                 go.AddComponent<Animator>();
@@ -593,11 +608,18 @@ public static partial class Scenes
         // The architect's category buttons, with their header's label, and its inventory's items.
         { "Category_arch", go =>
             {
-                go.AddComponent<ShopButton>();
+                ShopButton category = go.AddComponent<ShopButton>();
+                go.AddComponent<Button>().onClick.AddListener(() => category.Select());
                 Ui(go.transform, "Header", typeof(Image));
                 Ui(go.transform, "Header/Text", typeof(Text));
             } },
-        { "item_arch", go => go.AddComponent<ShopItem>() },
+        // An item of the inventory: a tap takes it to placement.
+        { "item_arch", go =>
+            {
+                ShopItem item = go.AddComponent<ShopItem>();
+                Plain(item, go.transform);
+                item.ItemButton.onClick.AddListener(item.Build);
+            } },
     };
 
     static List<string> AssetNames()

@@ -18,12 +18,16 @@ public class CityBuilderManagerTests
     }
 
     /// <summary>
-    /// The shop's tile showing that item, once its category is opened as the category button does.
+    /// The shop's tile showing that item: the shop left by its back button if open, opened by the
+    /// HUD's button, then the category's button (the one titled with its label) pressed.
     /// </summary>
     internal static ShopItemV2 Tile(CityBuilderManager cm, string category, string id)
     {
-        cm.OpenShop();
-        cm.ClassicShop.SetCategory(category);
+        while (cm.ClassicShop.gameObject.activeSelf)
+            Press(cm.ClassicShop.gameObject, "btn_back");
+        Press(cm.TutoManager.Shop, "btn_shop");
+        cm.ClassicShop.contentHolder.GetComponentsInChildren<ShopCategoryButton>()
+            .First(b => b.gameObject.activeSelf && b.categoryTitle.text == Localization.Instance.GetLabel(category)).GetComponent<Button>().onClick.Invoke();
         return cm.ClassicShop.Items.Select(x => x.GetComponent<ShopItemV2>()).First(x => x.gameObject.activeSelf && x.CurrentItem.Id == id);
     }
 
@@ -59,7 +63,7 @@ public class CityBuilderManagerTests
         Assert.Null(focus);
     }
 
-    static void Press(GameObject holder, string button) => holder.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+    internal static void Press(GameObject holder, string button) => holder.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
     [Fact]
     public void ADecoAndARoadArePlacedMovedInTheArchitectAndStoredBack()
@@ -76,7 +80,7 @@ public class CityBuilderManagerTests
             int stored = CityBuilderProfileManager.GetQuantityItem(id);
 
             // Picked up in the architect's mode, dragged three cells away and put down there.
-            cm.OpenArchitectMode();
+            Press(cm.TutoManager.Menu, "btn_architect");
             Vector3 to = b.transform.position + new Vector3(-3, 0, 3);
             GameObject focus;
             cm.ClickUp(HitAt(b.transform.position + new Vector3(-0.5f, 0, 0.5f)), out focus);
@@ -88,7 +92,7 @@ public class CityBuilderManagerTests
             Press(bm.StockObject, "btn");
             Assert.True(b == null);
             Assert.Equal(stored + 1, CityBuilderProfileManager.GetQuantityItem(id));
-            cm.ExitShop();
+            Press(cm.Archi.gameObject, "btn_close");
         }
     }
 
@@ -114,13 +118,12 @@ public class CityBuilderManagerTests
             else
             {
                 // The shop's tent, then the placement's confirm button.
-                cm.OpenShop();
-                cm.ClassicShop.SetCategory("cat_houses");
+                Tile(cm, "cat_houses", "house_1");
                 cm.ClassicShop.Items.First(x => x.name == target).GetComponent<ShopItemV2>().itemButton.onClick.Invoke();
                 Press(cm.Plots[0].BManager.CanvasImage, "Valid");
             }
             Engine.Frame();
-            Assert.Equal(step + 1, tuto.currentStep);
+            Assert.True(step + 1 == tuto.currentStep, "step " + step + " (" + target + ") left at " + tuto.currentStep);
         }
         Assert.True(CityBuilderProfileManager.CityTuto.stepTuto.Count >= 70);
 

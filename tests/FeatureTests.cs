@@ -125,16 +125,16 @@ public class FeatureTests
         // The first frame's emergency check is over before the house stands (it may strike it).
         Engine.Frame();
         // The new game's house, taken from the architect's inventory.
-        c.CM.OpenArchitectMode();
-        c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<ShopButton>().Select();
+        Press(c.CM.TutoManager.Menu, "btn_architect");
+        c.CM.Archi.Categories.First(x => x.name == "cat_houses").GetComponent<Button>().onClick.Invoke();
         ShopItem tile = c.CM.Archi.Items.Select(x => x.GetComponent<ShopItem>()).Single(x => x.gameObject.activeSelf);
         Assert.Equal("x" + CityBuilderProfileManager.GetQuantityItem("house_1", 1), tile.Price.text);
-        tile.Build();
+        tile.ItemButton.onClick.Invoke();
         Assert.Equal("house_1", c.BM.BuildingToBuild);
         Assert.Equal(CityBuilderManager.GamePhase.Architect, c.CM.CurrentGamePhase);
         Assert.True(c.BM.Preview3D.activeSelf);
         c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
-        c.CM.ExitShop();
+        Press(c.CM.Archi.gameObject, "btn_close");
         Building house = c.CM.Plots[0].Buildings.Last();
         Assert.Equal(1, house.BuildingData.EvolutionLvl);
 
@@ -324,6 +324,8 @@ public class FeatureTests
 
     static RaycastHit Hit(Vector3 point) => CityBuilderManagerTests.HitAt(point);
 
+    static void Press(GameObject holder, string button) => CityBuilderManagerTests.Press(holder, button);
+
     /// <summary>
     /// A tap on the map (the press, then the release), as the camera's handler passes it on; true
     /// when the release was taken.
@@ -388,11 +390,11 @@ public class FeatureTests
         Building b = Built(c, out Vector3 on);
         CityBuilderHero hero = c.CM.BuilderHerosManager.Heros[0];
         // The block moved away from the hero who built it, in the architect's mode.
-        c.CM.OpenArchitectMode();
+        Press(c.CM.TutoManager.Menu, "btn_architect");
         Tap(c, on);
         c.CM.Move(Hit(new Vector3(-12.5f, 0, 12.5f)));
         c.BM.CanvasImage.transform.Find("Valid").GetComponent<Button>().onClick.Invoke();
-        c.CM.ExitShop();
+        Press(c.CM.Archi.gameObject, "btn_close");
         int soft = Amount(TypeOfCurrency.Soft);
 
         // The hero's menu, its task list, the block's cleaning; the hero walks there, works, and
@@ -430,7 +432,7 @@ public class FeatureTests
     /// </summary>
     static FriendsManager Friends(Camp c)
     {
-        c.CM.LoadSocialHub();
+        Press(c.CM.TutoManager.Menu, "btn_friends");
         Engine.Frame();
         FriendsManager fm = GameObject.Find("CityManager").GetComponent<FriendsManager>();
         Engine.Frame();

@@ -1,6 +1,8 @@
 // Stands in for UnityEngine.Events: UnityEvent calls its listeners on Invoke.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
@@ -12,12 +14,32 @@ namespace UnityEngine.Events
         internal List<UnityAction> listeners = new List<UnityAction>();
         public void RemoveAllListeners() => listeners.Clear();
 
-        // The event of an instantiated copy: its own list, a call to a method of an object of the copied tree calling the copy's.
+        // The event of an instantiated copy: its own list, a call to a method of an object of the copied tree calling the copy's,
+        // also a call with its argument (a lambda over such an object), as a persistent call's target and argument are copied.
         internal UnityEventBase Copy(Dictionary<Object, Object> map)
         {
             var copy = (UnityEventBase)MemberwiseClone();
-            copy.listeners = listeners.ConvertAll(l => l.Target is Object o && map.TryGetValue(o, out var mapped) ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), mapped, l.Method) : l);
+            copy.listeners = listeners.ConvertAll(l =>
+            {
+                object target = Remap(l.Target, map);
+                return ReferenceEquals(target, l.Target) ? l : (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, l.Method);
+            });
             return copy;
+        }
+
+        static object Remap(object target, Dictionary<Object, Object> map)
+        {
+            if (target is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
+            if (target == null || !target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) return target;
+            object closure = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+            bool remapped = false;
+            foreach (var f in target.GetType().GetFields())
+                if (f.GetValue(target) is Object v && map.TryGetValue(v, out var m))
+                {
+                    f.SetValue(closure, m);
+                    remapped = true;
+                }
+            return remapped ? closure : target;
         }
     }
 
