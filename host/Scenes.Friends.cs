@@ -52,6 +52,7 @@ public static partial class Scenes
         CityBuilderTutoManager tuto = Off(scene, "TutoManager", null).AddComponent<CityBuilderTutoManager>();
         FriendsHubManager hub = Off(scene, "Hub", null).AddComponent<FriendsHubManager>();
         hub.RivalUI = FriendTile(Off(scene, "Rival", hub.transform));
+        presses["rival"] = hub.RivalUI.FriendsButton;
         hub.Neighbour1 = FriendTile(Off(scene, "Neighbour1", hub.transform));
         hub.Neighbour2 = FriendTile(Off(scene, "Neighbour2", hub.transform));
         hub.GalleryParent = Off(scene, "Gallery", hub.transform).AddComponent<RectTransform>();
@@ -61,10 +62,17 @@ public static partial class Scenes
         collectAll.SetActive(false);
         hub.CollectSoftButton = Off(scene, "CollectSoft", collectAll.transform).AddComponent<Button>();
         hub.CollectHardButton = Off(scene, "CollectHard", collectAll.transform).AddComponent<Button>();
+        hub.CollectSoftButton.onClick.AddListener(fm.CollectAllSoft);
+        hub.CollectHardButton.onClick.AddListener(fm.CollectAllHard);
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
         ContextualAction context = Off(scene, "Context", null).AddComponent<ContextualAction>();
         FriendsBuildingManager buildings = Off(scene, "BuildingManager", null).AddComponent<FriendsBuildingManager>();
         FacebookSignUI sign = Off(scene, "FacebookSign", null).AddComponent<FacebookSignUI>();
+        // The sign-in panel's button; the visited camping's next and home buttons.
+        sign.SignIn = Child(sign.transform, "SignIn");
+        Btn(sign.SignIn.transform, "btn_sign", "sign", sign.Sign);
+        Btn(root.transform, "btn_next", "nextfriend", fm.LoadNext);
+        Btn(root.transform, "btn_home", "home", fm.BackToCity);
 
         profile.tutoManager = tuto;
         profile.FHManager = fm.FHM = hub;
@@ -126,6 +134,8 @@ public static partial class Scenes
         tile.FriendsTimer = Ui(go.transform, "Timer/Text", typeof(Text)).GetComponent<Text>();
         tile.FriendsCBTimer = go.AddComponent<CityBuilderTimer>();
         Plain(tile, go.transform);
+        // A tap on the tile visits the camping.
+        tile.FriendsButton.onClick.AddListener(tile.Load);
         return tile;
     }
 }

@@ -452,7 +452,7 @@ public class FeatureTests
         Application.LogCallback record = (m, st, t) => { if (t == LogType.Exception) thrown.Add(m); };
         Application.logMessageReceived += record;
 
-        fm.FHM.RivalUI.Load();
+        fm.FHM.RivalUI.FriendsButton.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "relic_reception");
         // Its townspeople walk out of its buildings, one every half second.
@@ -471,15 +471,19 @@ public class FeatureTests
         Assert.Equal(3, SocialPlayer(-1).giftCollected);
         Assert.Equal(15, FriendsProfileManager.SocialProfile.socialXP);
 
-        fm.FHM.Neighbour1.Load();
+        fm.FHM.Neighbour1.FriendsButton.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
         Assert.Contains(fm.Plots[0].Buildings, b => b.name == "house_1");
         Assert.Equal(3, fm.Gift.Count);
         // Back at the rival's, whose gifts are all collected.
-        fm.FHM.RivalUI.Load();
+        fm.FHM.RivalUI.FriendsButton.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, 5));
         Assert.Equal("3/3", fm.GiftText.text);
         Assert.All(fm.Gift, g => Assert.True(g == null));
+
+        // Home, to the camping.
+        Press(GameObject.Find("CityBuilder"), "btn_home");
+        Assert.True(Engine.RunUntil(() => GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>() is CityBuilderManager m && !(m is FriendsManager) && m.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
     }
 
     [Fact]
@@ -497,10 +501,10 @@ public class FeatureTests
         } };
         server.Answer(TypeOfRequest.Social, NetManager.SerializeJSON(social));
         Assert.True(server.Until(() => fm.FHM.friends.Count == 1));
-        fm.SignIn.Sign();
+        Press(fm.SignIn.SignIn, "btn_sign");
         Assert.False(fm.SignIn.signTry);
 
-        fm.FHM.friends[0].Load();
+        fm.FHM.friends[0].FriendsButton.onClick.Invoke();
         Assert.True(server.Wait(TypeOfRequest.GetFriendMap, "fb7"));
         Assert.True(server.Wait(TypeOfRequest.GetFriendBuildingInGrid, "fb7"));
         Assert.True(server.Wait(TypeOfRequest.GetFriendHero, "fb7"));
@@ -518,7 +522,7 @@ public class FeatureTests
         Assert.Equal(1, SocialPlayer(7).giftCollected);
 
         // A neighbour is in the server's profile only once a gift of theirs is collected.
-        fm.FHM.Neighbour1.Load();
+        fm.FHM.Neighbour1.FriendsButton.onClick.Invoke();
         Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
         Assert.Equal("0/3", fm.GiftText.text);
         fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
