@@ -304,6 +304,9 @@ public static partial class Scenes
         cbm.wS = Off(scene, "WaitScreen", null).AddComponent<WaitScreen>();
         cbm.wS.Screens = new[] { "Runner", "Mini Golf", "Petanque", "friends" }.Select(name => { GameObject go = Child(cbm.wS.transform, name); go.SetActive(false); return go; }).ToList();
         cbm.wS.Hint = Ui(cbm.wS.transform, "Tip/Hint", typeof(Text)).GetComponent<Text>();
+        // Its hints' labels: loading_tip_1 to loading_tip_3, one drawn below MaxTips.
+        cbm.wS.BaseLabel = "loading_tip";
+        cbm.wS.MaxTips = 4;
         // The energy popup, closed until the energy bar's button opens it: its ad button and the
         // button that buys the energy missing below 30 with hard currency, at the price its text shows.
         GameObject energyPopup = new GameObject("EnergyPopup");
@@ -476,7 +479,12 @@ public static partial class Scenes
         PopupManager popups = Off(scene, "Popups", null).AddComponent<PopupManager>();
         GameObject rewardInfo = Child(popups.transform, "RewardInfo"), rateUs = Child(popups.transform, "RateUs");
         rewardInfo.AddComponent<SimplePopup>().playerPrefKey = "POPUP_REWARD";
-        rewardInfo.AddComponent<RewardInfoPopup>().popUpDial = dial;
+        RewardInfoPopup info = rewardInfo.AddComponent<RewardInfoPopup>();
+        info.popUpDial = dial;
+        // What its dialogue shows: the text's label, the icon and the character's portrait.
+        info.popUpText = "popup_reward_info";
+        info.popUpIcon = "Icons/gift";
+        info.popUpCharacter = "hero_1_happy";
         PopupRateUs rate = rateUs.AddComponent<PopupRateUs>();
         popups.popupList = new List<GameObject> { rewardInfo, rateUs };
         foreach (KeyValuePair<string, UnityEngine.Events.UnityAction> answer in new Dictionary<string, UnityEngine.Events.UnityAction>
@@ -511,6 +519,12 @@ public static partial class Scenes
             // the dialogue's end credits the reward when tapped.
             ImportRewardManager import = Off(scene, "ImportReward", null).AddComponent<ImportRewardManager>();
             import.popUpDial = dial;
+            // What its dialogue shows on success (before the piñata) and on failure.
+            import.successText = "import_reward_success";
+            import.successIcon = import.failIcon = "Icons/gift";
+            import.successCharacter = "hero_1_happy";
+            import.failText = "import_reward_fail";
+            import.failCharacter = "hero_1_neutral";
             (presses["import"] = import.importButton = Child(cbm.Options.transform, "Import").AddComponent<Button>()).onClick.AddListener(import.ImportPlayerReward);
             GameObject importClient = Child(import.transform, "ImportRewardClient");
             importClient.SetActive(false);

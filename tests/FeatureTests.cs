@@ -733,6 +733,8 @@ public class FeatureTests
         c = City(level: 8);
         popups = GameObject.Find("Popups").transform;
         Assert.True(Engine.RunUntil(() => popups.Find("RewardInfo").gameObject.activeSelf, 1));
+        // Its dialogue shows its text once it starts.
+        Assert.True(Engine.RunUntil(() => c.CM.dial.texte.text.StartsWith("Bravo !"), 1));
         Assert.True(c.CM.dial.dialGo.activeSelf);
         Assert.False(popups.Find("RateUs").gameObject.activeSelf);
 

@@ -62,6 +62,8 @@ public class MiniGameTests
         building.ClickUp();
         Assert.Equal(ContextualAction.TypeOfAction.PlayMiniGame, cm.Context.ListOfContext[1]);
         cm.Context.OnClick(1);
+        // Its wait screen shows a tip while the scene loads.
+        Assert.StartsWith("Astuce :", cm.wS.Hint.text);
         Engine.Frame();
         Engine.Frame();
     }
