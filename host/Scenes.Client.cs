@@ -343,8 +343,16 @@ public static partial class Scenes
         wheel.GetComponent<Animator>().Play("GachaScreen");
         GamblingManager gambling = cbm.Gambling = dial.gamblingManager = wheel.AddComponent<GamblingManager>();
         Plain(gambling, wheel.transform);
-        // Its lever launches the wheel.
+        // Its lever launches the wheel; its bets choose one draw or ten, a switch's warning (closed
+        // until shown) confirms or cancels it; its quit button leaves the wheel.
         gambling.lever.onClick.AddListener(gambling.LaunchGambling);
+        presses["lever"] = gambling.lever;
+        (presses["one"] = gambling.leftBet).onClick.AddListener(() => gambling.ShowGachaPopUp(1));
+        (presses["ten"] = gambling.rightBet).onClick.AddListener(() => gambling.ShowGachaPopUp(10));
+        Btn(gambling.popupGacha.transform, "btn_confirm", "confirmbet", gambling.ConfirmSwitch);
+        Btn(gambling.popupGacha.transform, "btn_cancel", "cancelbet", gambling.CancelSwitch);
+        gambling.popupGacha.SetActive(false);
+        Btn(wheel.transform, "btn_quit", "quitwheel", gambling.QuitGambling);
         gambling.rewardOnWheel = Child(wheel.transform, "RewardOnWheel").AddComponent<GamblingRewards>();
         gambling.gambleRewards = Enumerable.Range(0, 10).Select(i => Child(gambling.winnerPanel.transform, "Reward" + i).AddComponent<GamblingRewards>()).ToList();
         foreach (GamblingRewards r in gambling.gambleRewards.Append(gambling.rewardOnWheel))

@@ -231,6 +231,9 @@ public class FeatureTests
             || CityBuilderProfileManager.CurrentInventory.InventoryItem.Exists(x => x.FromGambling));
         Assert.Equal(2, CityBuilderProfileManager.playerSave.player.gambleProgress.degressiveStep);
         Assert.Equal("15", c.CM.Gambling.textPrice.text);
+
+        Press(c.CM.Gambling.gameObject, "btn_quit");
+        Assert.False(c.CM.Gambling.gameObject.activeSelf);
     }
 
     [Fact]
