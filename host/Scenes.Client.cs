@@ -180,7 +180,8 @@ public static partial class Scenes
         levelUp.picMedal = Ui(levelUp.transform, "medal", typeof(Image)).GetComponent<Image>();
         levelUp.picElement1 = Ui(levelUp.transform, "unlock1/frame/pic", typeof(Image)).GetComponent<Image>();
         levelUp.picElement2 = Ui(levelUp.transform, "unlock2/frame/pic", typeof(Image)).GetComponent<Image>();
-        Ui(levelUp.transform, "btn_ok", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => dial.SetActive(true));
+        // Its button goes on to the level's dialogue, whose lines follow, or closes it.
+        (presses["levelok"] = Ui(levelUp.transform, "btn_ok", typeof(Button)).GetComponent<Button>()).onClick.AddListener(dial.NextAction);
         levelUp.dial = dial;
         dial.levelupGo = levelUp.gameObject;
         profile.popupLevelUp = levelUp;
@@ -572,6 +573,8 @@ public static partial class Scenes
         foreach (GameObject go in scene)
             foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
                 Plain(b, b.transform);
+        // The object a dialogue acts on once read is set at run time: none in the scene.
+        dial.objAfterDial = null;
         Activate(scene);
     }
 

@@ -118,6 +118,8 @@ public static partial class Scenes
         foreach (GameObject go in scene)
             foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
                 Plain(b, b.transform);
+        // The object a dialogue acts on once read is set at run time: none in the scene.
+        dial.objAfterDial = null;
         Activate(scene);
     }
 

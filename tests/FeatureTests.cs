@@ -114,8 +114,13 @@ public class FeatureTests
         Assert.Equal(new[] { "playground", "niveau 1", "house_1", "niveau 2" }, new[] { popup.titleElement1.text, popup.levelElement1.text, popup.titleElement2.text, popup.levelElement2.text });
         popup.GetComponentsInChildren<Button>().Single().onClick.Invoke();
         Assert.True(c.CM.dial.dialGo.activeSelf);
+        Assert.False(popup.gameObject.activeSelf);
         Assert.Equal("dial_level_2", c.CM.dial.texte.text);
-        Assert.Same(popup.gameObject, c.CM.dial.levelupGo);
+        Button next = c.CM.dial.dialGo.GetComponent<Button>();
+        next.onClick.Invoke();
+        Assert.Equal("dial_level_2_2", c.CM.dial.texte.text);
+        next.onClick.Invoke();
+        Assert.False(c.CM.dial.dialGo.activeSelf);
     }
 
     [Fact]
