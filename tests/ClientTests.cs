@@ -91,6 +91,13 @@ public class ClientTests
         Assert.True(client.CBM.CBC.gameObject.activeSelf);
         Assert.True(client.CBM.CBC.lCalendarDay[3].CollectBtn.interactable);
         Assert.True(client.CBM.CBC.lCalendarDay[2].AlreadyCollectImg.activeSelf);
+        // Collected: its reward (day 4's 80 soft) is credited here and on the server, which is told it is collected.
+        profile = ((IDictionary)typeof(Server).GetField("networkMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Values.Cast<Server.PlayerProfile>().Single();
+        int soft = profile.currencies.listOfCurrency.Find(c => c.Id == Currencies.TypeOfCurrency.Soft).Amount;
+        client.CBM.CBC.lCalendarDay[3].CollectBtn.onClick.Invoke();
+        Assert.Equal(soft + 80, ProfileManager.GetCurrencyAmount(Currencies.TypeOfCurrency.Soft));
+        Pump(() => profile.dailyCombo.status, server, master);
+        Assert.Equal(soft + 80, profile.currencies.listOfCurrency.Find(c => c.Id == Currencies.TypeOfCurrency.Soft).Amount);
     }
 
     // The servers first, none of them NetManager's instance, which the client is in its program.

@@ -532,21 +532,6 @@ public class FeatureTests
 
     // ---- reward import --------------------------------------------------------------------
 
-    // The game server holding the profile its load task would give as soon as the player connects,
-    // and telling the player so.
-    sealed class ServerWithProfile : Server
-    {
-        public PlayerProfile Profile;
-        public int Host => m_GenericHostId;
-        protected override void Update() { }
-        protected override void ManageReception(NetworkLowAPI.Request r, int connectionId)
-        {
-            if (r.Id == TypeOfRequest.Connection) AddPlayer(connectionId, Profile);
-            base.ManageReception(r, connectionId);
-            if (r.Id == TypeOfRequest.Connection) Send(connectionId, NetworkLowAPI.CampingMsgType.FromServer, TypeOfRequest.ProfilIsReady, string.Empty);
-        }
-    }
-
     static List<string> Sql(string sql)
     {
         List<string> rows = new List<string>();
@@ -563,35 +548,57 @@ public class FeatureTests
         return rows;
     }
 
-    [Fact]
-    public void ImportedRewardArrivesFromTheGameServerIsCreditedOnceAndResetThere()
+    /// <summary>
+    /// The game server, on the database, where the import's client connects (port 7080), and its
+    /// master: programs of their own, so the camping stays offline and neither is its NetManager.
+    /// Then the options' import button, which wakes the client; the returned pump hands the
+    /// transport's next event to its side (the camping's own connection to the master, made at its
+    /// start, is none of theirs).
+    /// </summary>
+    static Func<bool> Import(out ImportRewardManager import)
     {
-        // The player's balance left on the game server by an earlier version, as its load task reads it.
-        Sql("DELETE FROM Player WHERE Hardware_Id = @device; INSERT INTO Player (Hardware_Id) VALUES (@device); " +
-            "INSERT INTO PlayerCurrency (Player_Id, Currency_Id, Value) SELECT LAST_INSERT_ID(), Id, CASE Name WHEN 'Soft' THEN 500 WHEN 'Hard' THEN 20 WHEN 'Smiley' THEN 7 ELSE 9 END FROM Currency");
-        Camp c = City();
-        ServerWithProfile server = Off("Server").AddComponent<ServerWithProfile>();
-        server.gameObject.SetActive(true);
-        server.Profile = new Server.PlayerProfile { pID = SystemInfo.deviceUniqueIdentifier, currencies = new Currencies { maxEnergy = 100, listOfCurrency =
-            { new LocalCurrency(TypeOfCurrency.Soft, 500), new LocalCurrency(TypeOfCurrency.Hard, 20), new LocalCurrency(TypeOfCurrency.Smiley, 7), new LocalCurrency(TypeOfCurrency.Energy, 9) } },
-            PlayerSave = new CityBuilderPlayerSave { player = new CityBuilderPlayerSave.Player() }, logs = new Server.Logs { _Logs = new List<Server.Logs.Log>() } };
-        server.StartServer();
-
-        // The options' import button wakes the client; the server's events are handed to each side by hand.
-        ImportRewardManager import = GameObject.Find("ImportReward").GetComponent<ImportRewardManager>();
+        Pumped.Server server = new GameObject("Server", typeof(Pumped.Server)).GetComponent<Pumped.Server>();
+        Pumped.Master master = new GameObject("MasterServer", typeof(Pumped.Master)).GetComponent<Pumped.Master>();
+        ProfileManager.offline = true;
+        typeof(NetManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        master.StartServer();
+        server.StartClient();
+        import = GameObject.Find("ImportReward").GetComponent<ImportRewardManager>();
         import.importButton.onClick.Invoke();
         Assert.False(import.importButton.interactable);
         ImportRewardClient client = import.importClient;
         client.enabled = false;
-        Func<bool> pumped = () =>
+        int clientHost = (int)typeof(NetworkLowAPI).GetField("m_GenericHostId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+        return () =>
         {
             byte[] buffer = new byte[1 << 16];
             NetworkEventType e = NetworkTransport.Receive(out int host, out int connection, out int channel, buffer, buffer.Length, out _, out _);
-            if (e != NetworkEventType.Nothing)
-                (host == server.Host ? (NetworkLowAPI)server : client).Receive(connection, channel, host, buffer,
+            NetworkLowAPI to = host == clientHost ? client : server.Owns(host) ? server : master.Owns(host) ? master : null;
+            if (e != NetworkEventType.Nothing && to)
+                to.Receive(connection, channel, host, buffer,
                     e == NetworkEventType.ConnectEvent ? MsgType.Connect : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1);
             return true;
         };
+    }
+
+    [Fact]
+    public void ImportedRewardArrivesFromTheGameServerIsCreditedOnceAndResetThere()
+    {
+        // A player the game server doesn't know gets a new profile there, with nothing to import.
+        Sql("DELETE FROM Player WHERE Hardware_Id = @device");
+        Camp c = City();
+        Func<bool> pumped = Import(out ImportRewardManager import);
+        Assert.True(Engine.RunUntil(() => pumped() && !import.importClient, 10));
+        Assert.True(c.CM.dial.dialGo.activeSelf);
+        Assert.Equal(CityBuilderDial.AfterDial.close, c.CM.dial.actionAfterDial);
+        Assert.Equal(500, Amount(TypeOfCurrency.Soft));
+
+        // Back in another session, with the balance left on the game server by an earlier version.
+        Sql("UPDATE PlayerCurrency JOIN Player ON Player.Id = Player_Id JOIN Currency ON Currency.Id = Currency_Id " +
+            "SET Value = CASE Currency.Name WHEN 'Soft' THEN 500 WHEN 'Hard' THEN 20 WHEN 'Smiley' THEN 7 ELSE 9 END WHERE Hardware_Id = @device");
+        c = City();
+        pumped = Import(out import);
+        ImportRewardClient client = import.importClient;
         Assert.True(Engine.RunUntil(() => pumped() && c.CM.dial.actionAfterDial == CityBuilderDial.AfterDial.functionCall, 10));
         c.CM.dial.btnOk.GetComponent<Button>().onClick.Invoke();
         Assert.True(import.Pinata.activeSelf);
@@ -621,24 +628,6 @@ public class FeatureTests
         Assert.Equal(550, Amount(TypeOfCurrency.Soft));
         Assert.True(Combo.status);
         Assert.False(c.CM.CBC.lCalendarDay[0].CollectBtn.interactable);
-    }
-
-    [Fact]
-    public void CalendarShowsTheServersDailyComboAndCollectingTellsTheServer()
-    {
-        Camp c = City(level: 2);
-        ServerEnd server = ServerEnd.Connect(c);
-        server.Client.GetData();
-        string rewards = string.Join("@", CityBuilderProfileManager.DailyRewards[0].Reward.rewards.Select(r => NetManager.SerializeJSON(r.reward)));
-
-        server.Answer(TypeOfRequest.DailyCombo, "0@0@1@" + rewards + "@1");
-        Assert.True(server.Until(() => c.CM.CBC.Day == 1));
-        Assert.True(c.CM.CBC.lCalendarDay[1].CollectBtn.interactable);
-        c.CM.CBC.lCalendarDay[1].CollectBtn.onClick.Invoke();
-
-        Assert.Equal(560, Amount(TypeOfCurrency.Soft));
-        Assert.True(server.Wait(TypeOfRequest.CreditCurrency, "0@60"));
-        Assert.True(server.Wait(TypeOfRequest.DailyCombo, "1"));
     }
 
     [Fact]

@@ -85,6 +85,19 @@ static class Pumped
             base.Update();
             _isStarted = true;
         }
+
+        // Its listening host is the first of its own process, where the generic host it answers on
+        // (never set) is the same one.
+        public override void StartServer()
+        {
+            base.StartServer();
+            m_GenericHostId = m_MasterServerHostId;
+        }
+
+        public bool Owns(int host)
+        {
+            return host == m_MasterServerHostId;
+        }
     }
 
     public static int FreePort()
