@@ -57,7 +57,7 @@ public class ClientTests
     }
 
     [Fact]
-    public void PlayPressedAnswersTheLoadingQueueAndLoadsTheServersCampingAndItsCalendarTheNextDay()
+    public void PlayPressedAnswersTheLoadingQueueAndLoadsTheServersCampingThenItsCalendarAndAFriendsCampingTheNextDay()
     {
         // A new player: this device's profile from an earlier run is dropped.
         DatabaseManager.DeleteRequest(DatabaseManager.DataBase.GameBase, "Player", "Hardware_Id = '" + SystemInfo.deviceUniqueIdentifier + "'");
@@ -83,6 +83,15 @@ public class ClientTests
         NetworkTransport.Disconnect((int)HostId.GetValue(client), (int)Connection.GetValue(client), out byte error);
         Pump(() => exported, server, master);
         Application.logMessageReceived -= onLog;
+        // A friend who plays too: a player with a Facebook id, a camping like this one's, level 12 with 2 stars and their
+        // hero, whom this one has in their visits.
+        string friend = FeatureTests.Sql("DELETE FROM Player WHERE Facebook_Id = 'fb_friend'; INSERT INTO Player (Facebook_Id) VALUES ('fb_friend'); " +
+            "INSERT INTO PlayerMap (Player_Id, Matrix, PlotBuilding_1, PlotBuilding_2, PlotBuilding_3, PlotBuilding_4, PlotBuilding_5, PlotBuilding_6) " +
+            "SELECT f.Id, Matrix, PlotBuilding_1, PlotBuilding_2, PlotBuilding_3, PlotBuilding_4, PlotBuilding_5, PlotBuilding_6 FROM PlayerMap, Player p, Player f WHERE Player_Id = p.Id AND p.Hardware_Id = @device AND f.Facebook_Id = 'fb_friend'; " +
+            "INSERT INTO PlayerXP (Player_Id, Lvl) SELECT Id, 12 FROM Player WHERE Facebook_Id = 'fb_friend'; INSERT INTO PlayerStar (Player_Id, Number_Star) SELECT Id, 2 FROM Player WHERE Facebook_Id = 'fb_friend'; " +
+            "INSERT INTO PlayerHero (Player_Id, Hero_Id, Date, Head_Set) SELECT Id, 1, NOW(), 'hat_1' FROM Player WHERE Facebook_Id = 'fb_friend'; " +
+            "INSERT INTO PlayerVisit (Player_Id, Visit_Id, Gift_Collected, Last_Visit) SELECT p.Id, f.Id, 0, '1753-01-01' FROM Player p, Player f WHERE p.Hardware_Id = @device AND f.Facebook_Id = 'fb_friend'; " +
+            "SELECT Id FROM Player WHERE Facebook_Id = 'fb_friend'").Single();
         DatabaseManager.UpdateRequest(DatabaseManager.DataBase.GameBase, "PlayerTimer", new[] { new DatabaseManager.UpdateCol("Disconnection_Date", server.EncapsulateForDB(DateTime.Today.AddDays(-1).ToString("s"))) }, "Player_Id = (SELECT Id FROM Player WHERE Hardware_Id = " + server.EncapsulateForDB(SystemInfo.deviceUniqueIdentifier) + ")");
         new FreshProcess().After(null);
         server = Servers(out master);
@@ -98,6 +107,34 @@ public class ClientTests
         Assert.Equal(soft + 80, ProfileManager.GetCurrencyAmount(Currencies.TypeOfCurrency.Soft));
         Pump(() => profile.dailyCombo.status, server, master);
         Assert.Equal(soft + 80, profile.currencies.listOfCurrency.Find(c => c.Id == Currencies.TypeOfCurrency.Soft).Amount);
+
+        // The friends' camping, from the menu's friends button: the friend is in the server's social profile; the
+        // Facebook sign-in fails.
+        List<string> logged = new List<string>();
+        onLog = (text, stack, type) => { lock (logged) logged.Add(text); };
+        Application.logMessageReceived += onLog;
+        FriendsProfileManager.socialProfile = null;
+        CityBuilderManagerTests.Press(client.CBM.TutoManager.Menu, "btn_friends");
+        FriendsManager fm = null;
+        Pump(() => (fm = GameObject.Find("CityManager")?.GetComponent<FriendsManager>()) != null && fm.FHM != null && fm.FHM.friends.Count == 1, server, master);
+        CityBuilderManagerTests.Press(fm.SignIn.SignIn, "btn_sign");
+        Assert.False(fm.SignIn.signTry);
+        // The friend's tile: the server is asked for their camping, buildings and hero, and the camping loads.
+        fm.FHM.friends[0].FriendsButton.onClick.Invoke();
+        Pump(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, server, master);
+        Application.logMessageReceived -= onLog;
+        foreach (string asked in new[] { "GetFriendMap", "GetFriendBuildingInGrid", "GetFriendHero" })
+            Assert.Contains(logged, l => l.Contains("Manage " + asked + "... with Data :\nfb_friend"));
+        Assert.Equal(profile.buildings.ListPlotBuilding.Select(p => p.ListBuilding.Count), fm.Plots.Select(p => p.Buildings.Count));
+        // A gift collected there is counted on the server.
+        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
+        Pump(() => profile.social.players.Exists(p => p.playerId == int.Parse(friend) && p.giftCollected == 1), server, master);
+        // A neighbour is in the server's profile only once a gift of theirs is collected.
+        fm.FHM.Neighbour1.FriendsButton.onClick.Invoke();
+        Pump(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social, server, master);
+        Assert.Equal("0/3", fm.GiftText.text);
+        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
+        Pump(() => profile.social.players.Exists(p => p.playerId == -2 && p.giftCollected == 1), server, master);
     }
 
     // The servers first, none of them NetManager's instance, which the client is in its program.

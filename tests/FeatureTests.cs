@@ -12,7 +12,6 @@ using Xunit;
 using static XMLStructure;
 using static XMLStructure.Currencies;
 using Item = XMLStructure.ShopItems.CityBuilderShop.Item;
-using TypeOfRequest = NetworkLowAPI.Request.TypeOfRequest;
 
 /// <summary>
 /// The camping's shop, gambling, social, daily rewards and achievements, level-ups and upgrades,
@@ -486,53 +485,9 @@ public class FeatureTests
         Assert.True(Engine.RunUntil(() => GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>() is CityBuilderManager m && !(m is FriendsManager) && m.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
     }
 
-    [Fact]
-    public void VisitingAFriendOnlineAsksTheServerForTheirCampingAndLoadsIt()
-    {
-        Camp c = City();
-        ServerEnd server = ServerEnd.Connect(c);
-        FriendsProfileManager.socialProfile = null;
-        FriendsManager fm = Friends(c);
-        Assert.True(server.Wait(TypeOfRequest.Social));
-        XMLStructure.Social social = new XMLStructure.Social { socialLvl = 1, socialInvitation = new List<string>(), players = new List<XMLStructure.Social.SocialPlayer>
-        {
-            new XMLStructure.Social.SocialPlayer { playerId = -1, facebookId = string.Empty, friendLvl = 50, nbStars = 5 },
-            new XMLStructure.Social.SocialPlayer { playerId = 7, facebookId = "fb7", friendLvl = 12, nbStars = 2 },
-        } };
-        server.Answer(TypeOfRequest.Social, NetManager.SerializeJSON(social));
-        Assert.True(server.Until(() => fm.FHM.friends.Count == 1));
-        Press(fm.SignIn.SignIn, "btn_sign");
-        Assert.False(fm.SignIn.signTry);
-
-        fm.FHM.friends[0].FriendsButton.onClick.Invoke();
-        Assert.True(server.Wait(TypeOfRequest.GetFriendMap, "fb7"));
-        Assert.True(server.Wait(TypeOfRequest.GetFriendBuildingInGrid, "fb7"));
-        Assert.True(server.Wait(TypeOfRequest.GetFriendHero, "fb7"));
-        CityBuilderGrid grid = XMLManager.OpenXml<CityBuilderGrid>("City Builder/XML/Social/RivalMap/fakeGrid");
-        server.Answer(TypeOfRequest.GetFriendMap, NetManager.SerializeJSON(grid));
-        for (int i = 0; i < grid.globalGrid.Count; i++)
-            server.Answer(TypeOfRequest.GetFriendBuildingInGrid, i + "@" + NetManager.SerializeJSON(
-                XMLManager.OpenXml<CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/Social/RivalMap/PlotBuilding" + i)));
-        server.Answer(TypeOfRequest.GetFriendHero, "1@hat_1");
-        Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
-        Assert.Contains(fm.Plots[0].Buildings, b => b.name == "house_1");
-
-        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
-        Assert.True(server.Wait(TypeOfRequest.SocialCollect, "7@1"));
-        Assert.Equal(1, SocialPlayer(7).giftCollected);
-
-        // A neighbour is in the server's profile only once a gift of theirs is collected.
-        fm.FHM.Neighbour1.FriendsButton.onClick.Invoke();
-        Assert.True(server.Until(() => fm.CurrentGamePhase == CityBuilderManager.GamePhase.Social));
-        Assert.Equal("0/3", fm.GiftText.text);
-        fm.Gift[0].GetComponent<GiftBehaviour>().OnMouseUpAsButton();
-        Assert.True(server.Wait(TypeOfRequest.SocialCollect, "-2@1"));
-        Assert.Equal(1, SocialPlayer(-2).giftCollected);
-    }
-
     // ---- reward import --------------------------------------------------------------------
 
-    static List<string> Sql(string sql)
+    internal static List<string> Sql(string sql)
     {
         List<string> rows = new List<string>();
         using MySqlConnection connection = new MySqlConnection(new MySqlConnectionStringBuilder
@@ -836,108 +791,6 @@ public class FeatureTests
 
     // ---- the camping ------------------------------------------------------------------------
 
-    /// <summary>
-    /// The game server's end of the client's connection, played here: it listens where
-    /// PreloadAssets sends the client, keeps the requests the client sends and answers them. The
-    /// transport has one event queue for the process, so the client's own events are handed to it
-    /// here, its Update being off.
-    /// </summary>
-    class ServerEnd
-    {
-        public readonly List<NetworkLowAPI.Request> Requests = new List<NetworkLowAPI.Request>();
-        public Client Client;
-        int host, connection = -1;
-
-        /// <summary>
-        /// The city goes online: the client joins the scene and connects to this end.
-        /// </summary>
-        public static ServerEnd Connect(Camp c)
-        {
-            ServerEnd end = new ServerEnd();
-            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            c.Preload.SPort = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            c.Preload.SIP = "127.0.0.1";
-            ConnectionConfig config = new ConnectionConfig();
-            config.AddChannel(QosType.ReliableSequenced);
-            config.AddChannel(QosType.ReliableFragmented);
-            end.host = NetworkTransport.AddHost(new HostTopology(config, 10), c.Preload.SPort);
-            ProfileManager.offline = false;
-            GameObject g = Off("Client");
-            end.Client = g.AddComponent<Client>();
-            end.Client.enabled = false;
-            Add<FacebookManager>(Off("FacebookManager")).gameObject.SetActive(true);
-            g.SetActive(true);
-            Assert.True(end.Wait(TypeOfRequest.Version));
-            return end;
-        }
-
-        public void Pump()
-        {
-            byte[] buffer = new byte[1 << 16];
-            NetworkEventType e;
-            while ((e = NetworkTransport.Receive(out int hostId, out int connectionId, out int channelId, buffer, buffer.Length, out int size, out byte error)) != NetworkEventType.Nothing)
-            {
-                byte[] data = buffer.Take(size).ToArray();
-                if (hostId != host)
-                    Client.Receive(connectionId, channelId, hostId, size == 0 ? new byte[4] : data, e == NetworkEventType.ConnectEvent ? MsgType.Connect
-                        : e == NetworkEventType.DisconnectEvent ? MsgType.Disconnect : (short)-1);
-                else if (e == NetworkEventType.ConnectEvent)
-                    connection = connectionId;
-                else if (e == NetworkEventType.DataEvent)
-                {
-                    NetworkReader reader = new NetworkReader(data);
-                    reader.ReadInt16();
-                    reader.ReadInt16();
-                    NetworkLowAPI.Request r = new NetworkLowAPI.Request();
-                    r.Deserialize(reader);
-                    Requests.Add(r);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Runs frames until the client has sent that request (with that data, when given).
-        /// </summary>
-        public bool Wait(TypeOfRequest id, string data = null) =>
-            Engine.RunUntil(() => { Pump(); return Requests.Exists(r => r.Id == id && (data == null || r.Data == data)); }, 5);
-
-        public bool Until(Func<bool> done) => Engine.RunUntil(() => { Pump(); return done(); }, 5);
-
-        public void Answer(TypeOfRequest id, string data)
-        {
-            NetworkWriter writer = new NetworkWriter();
-            writer.StartMessage(NetworkLowAPI.CampingMsgType.FromServer);
-            new NetworkLowAPI.Request(id, data).Serialize(writer);
-            writer.FinishMessage();
-            byte[] b = writer.ToArray();
-            NetworkTransport.Send(host, connection, b.Length > 1024 ? 1 : 0, b, b.Length, out byte error);
-        }
-    }
-
-    /// <summary>
-    /// A new GameObject of the scene; a root stays inactive until the scene is joined, so that
-    /// inspector references are set before Awake/OnEnable, as in a loaded scene.
-    /// </summary>
-    static GameObject Off(string name, Transform parent = null)
-    {
-        var g = new GameObject(name);
-        if (parent != null) g.transform.SetParent(parent, false);
-        g.SetActive(parent != null);
-        return g;
-    }
-
-    /// <summary>
-    /// Adds T with its inspector's fields filled as the program's scenes fill them.
-    /// </summary>
-    static T Add<T>(GameObject g) where T : Component
-    {
-        T c = g.AddComponent<T>();
-        Scenes.Plain(c, g.transform);
-        return c;
-    }
-
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id) ?? -1;
 
     static void SetAmount(TypeOfCurrency id, int amount)
@@ -957,7 +810,6 @@ public class FeatureTests
         public BuildingManager BM => Shop.BM;
         public IAPManager IAP => Shop.InAppPurchasesManager;
         public DailyRoll Roll => Shop.dailyRoll;
-        public PreloadAssets Preload => PreloadAssets.Instance;
 
         public ShopItemV2 Tile(string category, string id) => CityBuilderManagerTests.Tile(CM, category, id);
 
