@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using Xunit;
 using static XMLStructure;
 using static XMLStructure.Currencies;
-using Item = XMLStructure.ShopItems.CityBuilderShop.Item;
 
 /// <summary>
 /// The camping's shop, gambling, social, daily rewards and achievements, level-ups and upgrades,
@@ -76,12 +75,12 @@ public class FeatureTests
     [Fact]
     public void DailyRollDealsTodaysMonthlySaleAndDiscountedFlashSales()
     {
+        // Today in the calendar of monthly sales (the shipped one dates only Christmas's), on a
+        // weekday's deal, whatever today is.
         Camp c = City(data: camp =>
         {
             camp.Roll.monthlyXml.itemsList.item = new List<MonthlySales.ItemsList.Item> { new MonthlySales.ItemsList.Item { id = "deco_1", date = DateTime.Today } };
             camp.Roll.currentDeal = DailyRoll.CurrentDeal.DailyDeal;
-            foreach (string id in new[] { "road_1", "house_1", "deco_1", "swimming_pool" })
-                ShopItem(id).Categories.Add(new Item.Category { Id = "cat_news", filter = "subcat_all" });
         });
         // Yesterday's flash sales are over.
         CityBuilderProfileManager.timers.flashSales.FinishSales = DateTime.Today.AddDays(-1);
@@ -809,8 +808,6 @@ public class FeatureTests
         if (c == null) ProfileManager.currentCurrencies.listOfCurrency.Add(new LocalCurrency(id, amount));
         else c.Amount = amount;
     }
-
-    static Item ShopItem(string id) => ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items.Find(x => x.Id == id);
 
     class Camp
     {
