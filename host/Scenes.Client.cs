@@ -385,27 +385,8 @@ public static partial class Scenes
 
         GameObject map = Off(scene, "Map", null);
         for (int i = 1; i <= 6; i++)
-        {
-            GameObject go = Off(scene, "Plot" + i, map.transform);
-            // Side by side along -x; a plot's scale is its size in cells, which PlotManager.GetPositionInGrid reads.
-            go.transform.position = new Vector3(-CityBuilderProfileManager.GridSize * (i - 1), 0, 0);
-            go.transform.localScale = new Vector3(CityBuilderProfileManager.GridSize, 1, CityBuilderProfileManager.GridSize);
-            PlotManager plot = go.AddComponent<PlotManager>();
-            plot.CBPManager = go.AddComponent<CityBuilderPeonManager>();
-            Off(scene, "Build", go.transform);
-            Off(scene, "fog", go.transform);
-            Off(scene, "Character", go.transform);
-            GameObject astar = Off(scene, "A*", go.transform);
-            plot.MyGrid = astar.AddComponent<Grid>();
-            Pathfinding pathfinding = astar.AddComponent<Pathfinding>();
-            pathfinding.grid = plot.MyGrid;
-            plot.myPathRequest = plot.CBPManager.AStar = astar.AddComponent<PathRequestManager>();
-            plot.myPathRequest.myPlot = plot;
-            plot.myPathRequest.pathfinding = pathfinding;
-            plot.BManager = buildings;
-            plot.CBManager = cbm;
-            cbm.Plots.Add(plot);
-        }
+            // A plot's scale is its size in cells, which PlotManager.GetPositionInGrid reads.
+            Plot<PlotManager>(scene, map.transform, i, buildings, cbm).transform.localScale = new Vector3(CityBuilderProfileManager.GridSize, 1, CityBuilderProfileManager.GridSize);
         // The A* links between neighbouring plots: a cell each side of their border, mid-way along
         // it; a link's exit is the neighbour's link's enter.
         for (int i = 0; i < 5; i++)
@@ -576,6 +557,33 @@ public static partial class Scenes
         // The object a dialogue acts on once read is set at run time: none in the scene.
         dial.objAfterDial = null;
         Activate(scene);
+    }
+
+    /// <summary>
+    /// The i-th plot of a camping's map, side by side along -x: its plot manager and townspeople,
+    /// its "Build", "fog" and "Character" (where the townspeople walk) children and its "A*"
+    /// pathfinding.
+    /// </summary>
+    static T Plot<T>(List<GameObject> scene, Transform map, int i, BuildingManager buildings, CityBuilderManager cm) where T : PlotManager
+    {
+        GameObject go = Off(scene, "Plot" + i, map);
+        go.transform.position = new Vector3(-CityBuilderProfileManager.GridSize * (i - 1), 0, 0);
+        T plot = go.AddComponent<T>();
+        plot.CBPManager = go.AddComponent<CityBuilderPeonManager>();
+        Off(scene, "Build", go.transform);
+        Off(scene, "fog", go.transform);
+        Off(scene, "Character", go.transform);
+        GameObject astar = Off(scene, "A*", go.transform);
+        plot.MyGrid = astar.AddComponent<Grid>();
+        Pathfinding pathfinding = astar.AddComponent<Pathfinding>();
+        pathfinding.grid = plot.MyGrid;
+        plot.myPathRequest = plot.CBPManager.AStar = astar.AddComponent<PathRequestManager>();
+        plot.myPathRequest.myPlot = plot;
+        plot.myPathRequest.pathfinding = pathfinding;
+        plot.BManager = buildings;
+        plot.CBManager = cm;
+        cm.Plots.Add(plot);
+        return plot;
     }
 
     /// <summary>

@@ -93,27 +93,7 @@ public static partial class Scenes
 
         GameObject map = Off(scene, "Map", null);
         for (int i = 1; i <= 6; i++)
-        {
-            GameObject go = Off(scene, "Plot" + i, map.transform);
-            go.tag = "Plot";
-            go.transform.position = new Vector3(-CityBuilderProfileManager.GridSize * (i - 1), 0, 0);
-            FriendsPlotManager plot = go.AddComponent<FriendsPlotManager>();
-            plot.CBPManager = go.AddComponent<CityBuilderPeonManager>();
-            Off(scene, "Build", go.transform);
-            Off(scene, "fog", go.transform);
-            // The townspeople walk under "Character", on the plot's A*.
-            Off(scene, "Character", go.transform);
-            GameObject astar = Off(scene, "A*", go.transform);
-            plot.MyGrid = astar.AddComponent<Grid>();
-            Pathfinding pathfinding = astar.AddComponent<Pathfinding>();
-            pathfinding.grid = plot.MyGrid;
-            plot.myPathRequest = plot.CBPManager.AStar = astar.AddComponent<PathRequestManager>();
-            plot.myPathRequest.myPlot = plot;
-            plot.myPathRequest.pathfinding = pathfinding;
-            plot.BManager = buildings;
-            plot.CBManager = fm;
-            fm.Plots.Add(plot);
-        }
+            Plot<FriendsPlotManager>(scene, map.transform, i, buildings, fm).gameObject.tag = "Plot";
 
         foreach (GameObject go in scene)
             foreach (MonoBehaviour b in go.transform.GetComponents<MonoBehaviour>())
