@@ -26,13 +26,20 @@ public static partial class Scenes
     static ConsoleInput Typing()
     {
         ConsoleInput input = new ConsoleInput();
-        input.OnInputText += line =>
-        {
-            Button b;
-            if (presses.TryGetValue(line, out b) && b && b.gameObject.activeInHierarchy && b.interactable)
-                b.onClick.Invoke();
-        };
+        input.OnInputText += line => Press(line);
         return input;
+    }
+
+    /// <summary>
+    /// A typed word: its button pressed while it is shown and enabled. False when none was pressed.
+    /// </summary>
+    public static bool Press(string word)
+    {
+        Button b;
+        if (!presses.TryGetValue(word, out b) || !b || !b.gameObject.activeInHierarchy || !b.interactable)
+            return false;
+        b.onClick.Invoke();
+        return true;
     }
 
     static void RegisterClient()
@@ -136,8 +143,12 @@ public static partial class Scenes
         Emergency emergency = Off(scene, "Emergency", null).AddComponent<Emergency>();
         emergency.Timers = emergency.gameObject.AddComponent<CityBuilderTimer>();
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
-        // The panel, and the texts whose holders the dialogue shows and hides.
+        // The panel, closed until there is something to say, with its mask, and the texts and icon
+        // whose holders the dialogue shows and hides.
         dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
+        dial.dialGo.SetActive(false);
+        dial.Mask = Child(dial.transform, "Mask");
+        dial.Mask.SetActive(false);
         // The panel is the dialogue's button: a press goes on to what follows the line.
         dial.dialGo.GetComponent<Button>().onClick.AddListener(dial.NextAction);
         presses["next"] = dial.dialGo.GetComponent<Button>();
@@ -146,6 +157,7 @@ public static partial class Scenes
         Plain(dial.missionEtoile, dial.missionEtoile.transform);
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
+        dial.icon = Ui(dial.transform, "iconHolder/icon", typeof(Image)).GetComponent<Image>();
         // Its OK and collect buttons (NextAction); a mission's go-to button and skip button (its label,
         // then its closed hard-currency confirmation); the gambling tutorial's quest panel.
         dial.btnOk = Ui(dial.dialGo.transform, "btnOk", typeof(Button));
@@ -174,8 +186,10 @@ public static partial class Scenes
         missionInterface.starsInterface.stars = Enumerable.Range(0, 5).Select(i => Ui(missionInterface.starsInterface.transform, "star" + i, typeof(Image))).ToList();
         // The level-up popup, its level and medal, its two unlocks (each picture in its frame, in
         // the holder it shows or hides), and its button, which opens the level's dialogue; the
-        // dialogue closes the popup with itself.
-        CityBuilderPopupLvlUp levelUp = Off(scene, "PopupLvlUp", null).AddComponent<CityBuilderPopupLvlUp>();
+        // dialogue closes the popup with itself. Closed until a level is reached.
+        GameObject levelUpGo = Child(root.transform, "PopupLvlUp");
+        levelUpGo.SetActive(false);
+        CityBuilderPopupLvlUp levelUp = levelUpGo.AddComponent<CityBuilderPopupLvlUp>();
         levelUp.UILevel = Ui(levelUp.transform, "level", typeof(Text)).GetComponent<Text>();
         levelUp.picMedal = Ui(levelUp.transform, "medal", typeof(Image)).GetComponent<Image>();
         levelUp.picElement1 = Ui(levelUp.transform, "unlock1/frame/pic", typeof(Image)).GetComponent<Image>();
@@ -183,6 +197,7 @@ public static partial class Scenes
         // Its button goes on to the level's dialogue, whose lines follow, or closes it.
         (presses["levelok"] = Ui(levelUp.transform, "btn_ok", typeof(Button)).GetComponent<Button>()).onClick.AddListener(dial.NextAction);
         levelUp.dial = dial;
+        Plain(levelUp, levelUp.transform);
         dial.levelupGo = levelUp.gameObject;
         profile.popupLevelUp = levelUp;
         CityBuilderCalendar calendar = Off(scene, "Calendar", null).AddComponent<CityBuilderCalendar>();
@@ -298,6 +313,9 @@ public static partial class Scenes
         cbm.SetEnergy.CBM = cbm;
         cbm.SetEnergy.typeCurrency = XMLStructure.Currencies.TypeOfCurrency.Energy;
         cbm.SetXp = Off(scene, "XP", null).AddComponent<SetExpLabel>();
+        // Each bar under the holder that the hero menu hides and shows.
+        cbm.SetEnergy.Scroll = Ui(cbm.SetEnergy.transform, "bar/Scroll", typeof(Scrollbar)).GetComponent<Scrollbar>();
+        cbm.SetXp.myScrollbar = Ui(cbm.SetXp.transform, "bar/Scroll", typeof(Scrollbar)).GetComponent<Scrollbar>();
         // The population's counter: its text three levels below the HUD element that the tutorial reveals.
         tuto.Pop = Off(scene, "Pop", null);
         cbm.PopText = Ui(tuto.Pop.transform, "holder/counter/Text", typeof(Text)).GetComponent<Text>();
@@ -330,6 +348,8 @@ public static partial class Scenes
         for (int i = 0; i < 25; i++)
         {
             CalendarDay day = Child(calendar.transform, "Day" + i).AddComponent<CalendarDay>();
+            // Its gain's animation, under the holder that a paid collect shows.
+            day.AnimationGainImage = Ui(day.transform, "Gain/Image", typeof(Image)).GetComponent<Image>();
             Plain(day, day.transform);
             day.CollectBtn.onClick.AddListener(day.Collect);
             day.HintText = Child(day.transform, "Hint").AddComponent<SetLabel>();
@@ -428,7 +448,8 @@ public static partial class Scenes
         // is left to as the reception's social action does), under the elements the tutorial
         // reveals; the shop's back button (to its categories, then out) and the architect's close.
         tuto.Shop = Off(scene, "HUDShop", null);
-        Btn(tuto.Shop.transform, "btn_shop", "shop", cbm.OpenShop);
+        // The shop button is the HUD's shop: its holder is hidden while a shop or the architect is open.
+        cbm.Shop = Btn(tuto.Shop.transform, "btn_shop", "shop", cbm.OpenShop).gameObject;
         tuto.Menu = Off(scene, "Menu", null);
         Btn(tuto.Menu.transform, "btn_architect", "architect", cbm.OpenArchitectMode);
         Btn(tuto.Menu.transform, "btn_friends", "friends", () =>
@@ -516,6 +537,7 @@ public static partial class Scenes
             options.onClick.AddListener(volume.InitToggle);
         }
         options.onClick.AddListener(cbm.OpenOptions);
+        Btn(cbm.Options.transform, "btn_close", "closeoptions", () => cbm.Options.SetActive(false));
         // The bug report, its button on the loading screen, shown when the loading is stuck.
         EmailManager email = Off(scene, "EmailManager", null).AddComponent<EmailManager>();
         email.bugReportButtonOnLoad = Child(loading.transform, "BugReport");
@@ -650,6 +672,12 @@ public static partial class Scenes
         { "item_arch", go =>
             {
                 ShopItem item = go.AddComponent<ShopItem>();
+                // Its level and quantity, each under the holder that the item shows or hides; its
+                // gains' texts two levels below each gain's panel, three below the gains' holder.
+                item.Title = Ui(go.transform, "TitleHolder/Title", typeof(Text)).GetComponent<Text>();
+                item.Price = Ui(go.transform, "PriceHolder/Price", typeof(Text)).GetComponent<Text>();
+                item.MoneyGain = new ShopItem.UIData { Text = Ui(go.transform, "Gains/Money/content/Text", typeof(Text)).GetComponent<Text>() };
+                item.XPGain = new ShopItem.UIData { Text = Ui(go.transform, "Gains/XP/content/Text", typeof(Text)).GetComponent<Text>() };
                 Plain(item, go.transform);
                 item.ItemButton.onClick.AddListener(item.Build);
             } },

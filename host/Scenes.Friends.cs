@@ -84,12 +84,16 @@ public static partial class Scenes
         fm.SignIn = sign;
         sign.FHM = hub;
         fm.xPUI = Off(scene, "SocialXP", null).AddComponent<FriendsXPUI>();
+        fm.xPUI.myScrollbar = Ui(fm.xPUI.transform, "bar/Scroll", typeof(Scrollbar)).GetComponent<Scrollbar>();
         fm.CurrentCameraHolder = Off(scene, "Main Camera", null).AddComponent<CityBuilderCamera>();
         fm.Handler = fm.CurrentCameraHolder.gameObject.AddComponent<CityBuilderHandler>();
         fm.CurrentCameraHolder.refHandler = fm.Handler;
         fm.Handler.CameraHolder = fm.CurrentCameraHolder;
         fm.Handler.refCityBuilderManager = fm;
+        // The dialogue's panel, closed until there is something to say, and its icon's holder.
         dial.dialGo = Ui(dial.transform, "Dial", typeof(RectTransform), typeof(Button));
+        dial.dialGo.SetActive(false);
+        dial.icon = Ui(dial.transform, "iconHolder/icon", typeof(Image)).GetComponent<Image>();
 
         GameObject map = Off(scene, "Map", null);
         for (int i = 1; i <= 6; i++)

@@ -99,35 +99,44 @@ public class CityBuilderManagerTests
     [Fact]
     public void ANewPlayerPlaysTheTutorialToItsEndAndKeepsTheCampingOnReload()
     {
-        CityBuilderManager cm = OfflineCamping.Loaded();
+        // A new player: the licence accepted by its button, the logo's time waited out.
+        Scenes.Register("client");
+        Scenes.Offline = true;
+        SceneManager.LoadScene("start");
+        Engine.Frame();
+        Assert.True(Scenes.Press("accept"));
+        CityBuilderManager cm = null;
+        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
+            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
         CityBuilderTutoManager tuto = cm.TutoManager;
         Assert.True(Engine.RunUntil(() => tuto.start, 5));
-        Button next = cm.dial.dialGo.GetComponent<Button>();
         while (tuto.startTuto)
         {
-            // The click that the shown step waits for, made as the player makes it.
+            // The press or tap that the shown step waits for, made as the player makes it.
             int step = tuto.currentStep;
             string target = CityBuilderProfileManager.CityTuto.stepTuto[step - 1].targetClick;
             GameObject focus;
-            if (target == "Dial")
-                next.onClick.Invoke();
-            else if (target == "hero_1")
+            if (target == "hero_1")
                 cm.ClickUp(HitAt(cm.BuilderHerosManager.Heros[0].transform.position), out focus);
-            else if (target == "Staff")
-                tuto.Staff.GetComponentInChildren<Button>().onClick.Invoke();
-            else
+            else if (target == "Item_4")
             {
                 // The shop's tent, then the placement's confirm button.
-                Tile(cm, "cat_houses", "house_1");
-                cm.ClassicShop.Items.First(x => x.name == target).GetComponent<ShopItemV2>().itemButton.onClick.Invoke();
-                Press(cm.Plots[0].BManager.CanvasImage, "Valid");
+                Assert.True(Scenes.Press("shop"));
+                Tap(cm.ClassicShop.contentHolder.GetComponentsInChildren<ShopCategoryButton>().First(b => b.gameObject.activeSelf && b.categoryTitle.text == Localization.Instance.GetLabel("cat_houses")).GetComponent<Button>());
+                Tap(cm.ClassicShop.Items.First(x => x.name == target).GetComponent<ShopItemV2>().itemButton);
+                Assert.True(Scenes.Press("valid"));
             }
-            Engine.Frame();
+            else
+                Assert.True(Scenes.Press(target == "Dial" ? "next" : target), "step " + step + " (" + target + ") has no shown button");
+            // The player's pace: a tenth of a second to the next press.
+            Engine.RunUntil(() => false, 0.1f);
             Assert.True(step + 1 == tuto.currentStep, "step " + step + " (" + target + ") left at " + tuto.currentStep);
         }
         Assert.True(CityBuilderProfileManager.CityTuto.stepTuto.Count >= 70);
+        Engine.Frame();
+        Assert.True(tuto.Menu.activeInHierarchy && tuto.Shop.activeInHierarchy && tuto.Staff.activeInHierarchy);
 
-        // The next start keeps the tent and shows the calendar.
+        // The next start keeps the tent, shows the calendar and neither the dialogue nor the level-up popup.
         Engine.Quit();
         OfflineCamping.Start();
         Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
@@ -135,6 +144,17 @@ public class CityBuilderManagerTests
         Assert.False(cm.TutoManager.startTuto);
         Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "house_1");
         Assert.True(cm.CBC.gameObject.activeSelf);
+        Assert.False(cm.dial.dialGo.activeInHierarchy);
+        Assert.False(cm.dial.levelupGo.activeInHierarchy);
+    }
+
+    /// <summary>
+    /// A tap on a button of the screen: only a shown and enabled one takes it.
+    /// </summary>
+    internal static void Tap(Button button)
+    {
+        Assert.True(button.gameObject.activeInHierarchy && button.interactable, button.name + " is not shown");
+        button.onClick.Invoke();
     }
 
     [Fact]

@@ -663,7 +663,7 @@ public class FeatureTests
 
         // The sound's toggle, as the options button shows it, follows the kept preference.
         PlayerPrefs.SetInt("SFX", 0);
-        GameObject.Find("OptionsButton").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Scenes.Press("options"));
         CityVolumeManager volume = c.CM.Options.transform.Find("SFX").GetComponent<CityVolumeManager>();
         Toggle toggle = volume.GetComponent<Toggle>();
         Assert.True(c.CM.Options.activeSelf);
@@ -674,6 +674,9 @@ public class FeatureTests
         volume.ChangePlayerPrefsPublic();
         Assert.False(CityBuilderManager.AudioInput.ASource.mute);
         Assert.Equal(1, PlayerPrefs.GetInt("SFX"));
+        // The options' close button hides them.
+        Assert.True(Scenes.Press("closeoptions"));
+        Assert.False(c.CM.Options.activeSelf);
     }
 
     [Fact]
