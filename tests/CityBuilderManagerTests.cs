@@ -63,12 +63,16 @@ public class CityBuilderManagerTests
         Assert.Null(focus);
     }
 
-    internal static void Press(GameObject holder, string button) => holder.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+    internal static void Press(GameObject holder, string button) => Tap(holder.transform.Find(button).GetComponent<Button>());
 
     [Fact]
     public void ADecoAndARoadArePlacedMovedInTheArchitectAndStoredBack()
     {
+        // A new player who skips the tutorial.
         CityBuilderManager cm = OfflineCamping.Loaded();
+        Assert.True(Engine.RunUntil(() => cm.TutoManager.start, 5));
+        Assert.True(Scenes.Press("skiptuto"));
+        Engine.Frame();
         BuildingManager bm = cm.Plots[0].BManager;
         cm.CreditCurrencyCB(TypeOfCurrency.Soft, 1000);
         foreach (string id in new[] { "deco_1", "road_1" })
@@ -133,8 +137,10 @@ public class CityBuilderManagerTests
             Assert.True(step + 1 == tuto.currentStep, "step " + step + " (" + target + ") left at " + tuto.currentStep);
         }
         Assert.True(CityBuilderProfileManager.CityTuto.stepTuto.Count >= 70);
+        // Its last line read, the camping with its HUD.
+        Assert.True(Scenes.Press("next"));
         Engine.Frame();
-        Assert.True(tuto.Menu.activeInHierarchy && tuto.Shop.activeInHierarchy && tuto.Staff.activeInHierarchy);
+        Assert.True(tuto.Menu.activeInHierarchy && tuto.Shop.activeInHierarchy && tuto.Staff.activeInHierarchy && !cm.dial.dialGo.activeInHierarchy);
 
         // The next start keeps the tent, shows the calendar and neither the dialogue nor the level-up popup.
         Engine.Quit();
@@ -162,7 +168,7 @@ public class CityBuilderManagerTests
     {
         CityBuilderManager cm = OfflineCamping.Loaded();
         Assert.True(Engine.RunUntil(() => cm.TutoManager.start, 5));
-        cm.TutoManager.transform.Find("btn_skip").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Scenes.Press("skiptuto"));
         Engine.Frame();
         Assert.False(cm.TutoManager.startTuto);
         Assert.Equal(CityBuilderProfileManager.CityTuto.stepTuto.Count, CityBuilderProfileManager.PlayerSave.player.currentStepTuto);

@@ -454,6 +454,10 @@ public class FeatureTests
         FriendsProfileManager.socialProfile = null;
         FriendsManager fm = Friends(c);
         Assert.Equal("Francky", fm.FHM.RivalUI.FriendsName.text);
+        // The first visit's dialogue about the rival, closed by its OK button.
+        Assert.Equal("dial_tuto_rival", fm.dial.texte.text);
+        Assert.True(Scenes.Press("ok"));
+        Assert.False(fm.dial.dialGo.activeInHierarchy);
         List<string> thrown = new List<string>();
         Application.LogCallback record = (m, st, t) => { if (t == LogType.Exception) thrown.Add(m); };
         Application.logMessageReceived += record;
