@@ -41,6 +41,10 @@ public static partial class Scenes
         Plain(rpm, rpm.transform);
         EnergyBar energy = Add<EnergyBar>(menu.transform, "Energy");
         energy.minigame = true;
+        // The bar and its value under the holder that Hide and Show switch.
+        Transform bar = Child(energy.transform, "Bar").transform;
+        energy.Scroll = Add<Scrollbar>(bar, "Scroll");
+        energy.Value = Add<Text>(bar, "Value");
         Plain(energy, energy.transform);
 
         LoadRunner loader = Off(scene, "Loader", null).AddComponent<LoadRunner>();
@@ -195,10 +199,9 @@ public static partial class Scenes
         rdm.ObjShortIG = Add<Text>(shortObjective.transform, "Text");
         rdm.QuestScreen = Child(menu.transform, "QuestScreen");
         rdm.QuestDoneScreen = Child(menu.transform, "QuestDoneScreen");
-        rdm.WinDQ = Child(inGame.transform, "WinDQ");
+        WinDQ(scene, rdm, null);
         rdm.QuestScreen.SetActive(false);
         rdm.QuestDoneScreen.SetActive(false);
-        rdm.WinDQ.SetActive(false);
         Plain(rdm, rdm.transform);
         pm.RDM = rdm;
         Btn(menu.transform, "DailyButton", "daily", rdm.LoadDQ);
@@ -246,10 +249,12 @@ public static partial class Scenes
         loader.AudioName = "ingame";
 
         // The opponents: each computer's button shows its cost and gain; the choice opens the balls.
+        // Each button sits under a holder of the opponent's name, by which the day's target is found,
+        // and its seventh child marks that target.
         for (int id = 0; id < 5; id++)
         {
             int ia = id;
-            GameObject opponent = Child(menu.transform, id < 4 ? "IA_" + id : "Versus");
+            GameObject opponent = Child(Child(menu.transform, id < 4 ? "IA_" + id : "Versus").transform, "Button");
             RunnerLockEnergy lockEnergy = opponent.AddComponent<RunnerLockEnergy>();
             lockEnergy.petanque = true;
             lockEnergy.costEnergy = id == 3 ? 4 : id < 3 ? id : 0;
@@ -261,7 +266,7 @@ public static partial class Scenes
                     p2.SetIA(ia);
                 balls.SetActive(true);
             });
-            presses[opponent.name] = b;
+            presses[opponent.transform.parent.name] = b;
             if (id > 0 && id < 4)
             {
                 GameObject gain = Child(opponent.transform, "gain");
@@ -270,6 +275,8 @@ public static partial class Scenes
                 ppm.IAGain.Add(gain);
                 ppm.ButtonToDisableUntilTuto.Add(b);
             }
+            At(opponent.transform, 5);
+            Child(opponent.transform, "Target").SetActive(false);
         }
 
         // The balls: one pack per ball of the shop, bought through its label's popup.
@@ -564,9 +571,12 @@ public static partial class Scenes
         MiniGolfDailyManager daily = Off(scene, "MiniGolfDailyManager", null).AddComponent<MiniGolfDailyManager>();
         daily.mGM = gm;
         daily.QuestScreen = Child(menu.transform, "QuestScreen");
+        daily.QuestDoneScreen = Child(menu.transform, "QuestDoneScreen");
+        daily.QuestDoneScreen.SetActive(false);
+        WinDQ(scene, daily, core.transform);
         // Its play button: the lock shows the day's energy cost (its second child), is refreshed
-        // when the quest is shown, and pays the quest's track (set by LoadDQ) and loads it, to be
-        // checked from then on.
+        // when the quest is shown (its OnEnable), and pays the quest's track (set by LoadDQ) and
+        // loads it, to be checked from then on.
         GameObject play = Child(daily.QuestScreen.transform, "Play");
         Button playButton = play.AddComponent<Button>();
         RunnerLockEnergy playLock = play.AddComponent<RunnerLockEnergy>();
@@ -578,7 +588,6 @@ public static partial class Scenes
         presses["golfplay"] = playButton;
         daily.ObjShortIG = Add<Text>(Child(inGame.transform, "ShortObjective").transform, "Text");
         daily.questButton = Btn(menu.transform, "DailyButton", "golfdaily", daily.LoadDQ);
-        daily.questButton.onClick.AddListener(playLock.UpdateBtn);
         Plain(daily, daily.transform);
         gm.mGDM = loader.mGDM = daily;
         Plain(gm, gm.transform);
@@ -617,6 +626,9 @@ public static partial class Scenes
         Btn(shop.transform, "Buy", "buymagnet", shop.Click);
         Plain(loader, loader.transform);
         Activate(scene);
+        // The quest screen, open while the daily manager wakes and finds its lock there, waits
+        // closed for the daily button.
+        daily.QuestScreen.SetActive(false);
     }
 
     /// <summary>
@@ -648,6 +660,20 @@ public static partial class Scenes
         LoadScene load = Off(scene, "LoadScene", null).AddComponent<LoadScene>();
         Btn(menu, "Back", "camping", () => load.Load("fakeMenu"));
         Btn(end, "Home", "home", () => load.Load("fakeMenu"));
+    }
+
+    /// <summary>
+    /// A won daily quest's screen, closed: the quest's text and reward, and its own way back to the
+    /// camping.
+    /// </summary>
+    static void WinDQ(List<GameObject> scene, DailyManager daily, Transform parent)
+    {
+        daily.WinDQ = Child(parent, "WinDQ");
+        daily.ObjWinDQ = Add<Text>(daily.WinDQ.transform, "Objective");
+        daily.ValWinDQ = Add<Text>(daily.WinDQ.transform, "Reward");
+        LoadScene load = Off(scene, "LoadScene", null).AddComponent<LoadScene>();
+        Btn(daily.WinDQ.transform, "Home", "dailyhome", () => load.Load("fakeMenu"));
+        daily.WinDQ.SetActive(false);
     }
 
     /// <summary>

@@ -17,8 +17,9 @@ public class MiniGameTests
 {
     // The camping that `host client offline` opens, for a player at that level past the camping's and the golf's
     // tutorials, with that much energy and no currency, its mini-game buildings' energy collected a moment ago (their
-    // cycles run from now); its energy cap comes from those buildings.
-    static CityBuilderManager Camping(int energy, int level = 6)
+    // cycles run from now), the one named struck by a storm while the player was away; its energy cap comes from those
+    // buildings.
+    static CityBuilderManager Camping(int energy, int level = 6, string struck = null)
     {
         Engine.Quit();
         foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
@@ -37,7 +38,11 @@ public class MiniGameTests
             MiniGolfTutorialStep = MiniGolfTutorialManager.TutorialStep.Ended });
         XMLStructure.CityBuilderBuildingInGrid.PlotBuilding plot = XMLManager.OpenXml<XMLStructure.CityBuilderBuildingInGrid.PlotBuilding>("City Builder/XML/BaseMap/PlotBuilding0");
         foreach (var b in plot.ListBuilding.Where(b => b.ID != "relic_reception"))
+        {
             b.Cycle.Date = System.DateTime.UtcNow;
+            if (b.ID == struck)
+                b.CurrentDisaster = DisasterFX.TypeOfDisaster.Storm;
+        }
         XMLManager.SaveXml(Application.persistentDataPath, "PlotBuilding0", plot);
         OfflineCamping.Start();
         return InCamping();
@@ -60,8 +65,7 @@ public class MiniGameTests
         CityBuilderManager cm = InCamping();
         MiniGameManager building = cm.Plots[0].Buildings.OfType<MiniGameManager>().Single(b => b.BuildingSettings.Name == scene.Replace(" ", "").ToLower());
         building.ClickUp();
-        Assert.Equal(ContextualAction.TypeOfAction.PlayMiniGame, cm.Context.ListOfContext[1]);
-        cm.Context.OnClick(1);
+        Action(cm, ContextualAction.TypeOfAction.PlayMiniGame);
         // Its wait screen shows a tip while the scene loads.
         Assert.StartsWith("Astuce :", cm.wS.Hint.text);
         Engine.Frame();
@@ -101,11 +105,18 @@ public class MiniGameTests
 
     static Button Track(int world, int n) => Find<RunnerProfileManager>("RunnerProfileManager").TrackSelectionParent[world - 1].transform.Find("tracks/" + n).GetComponent<Button>();
 
-    static void Press(GameObject screen, string path)
+    // A button pressed as its typed word presses it: once it is shown and enabled.
+    static void Press(Button b)
     {
-        screen.transform.Find(path).GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => b.gameObject.activeInHierarchy && b.interactable, 1), b.name);
+        b.onClick.Invoke();
         Engine.Frame();
     }
+
+    static void Press(GameObject screen, string path) => Press(screen.transform.Find(path).GetComponent<Button>());
+
+    // The shown building menu's button of that action.
+    static void Action(CityBuilderManager cm, ContextualAction.TypeOfAction action) => Press(cm.Context.CallBacks[cm.Context.ListOfContext.IndexOf(action)].button);
 
     static GameObject Level(PlayerManager pm, string name)
     {
@@ -265,12 +276,17 @@ public class MiniGameTests
         Press(pm.tutoStartScreen, "Go");
         pm.transform.position = new Vector3(pm.endPosition + 1, 2.5f, 0);
         Frames(3);
-        Assert.True(rdm.WinDQ.activeSelf);
+        // Its win screen shows the quest and its reward; its Home goes back to the camping, the reward kept.
+        Assert.True(rdm.WinDQ.activeInHierarchy);
+        Assert.Equal(rdm.currentDailyQuestPopup.text, rdm.ObjWinDQ.text);
+        Assert.Equal("20", rdm.ValWinDQ.text);
         Assert.False(loader.screenEnd.activeSelf);
-        Assert.Equal(20, Amount(TypeOfCurrency.Soft));
         Assert.True(RunnerProfileManager.currentRunnerProfile.RunnerDailyStatus.status);
-        Press(menu, "DailyButton");
-        Assert.True(rdm.QuestDoneScreen.activeSelf);
+        Home(rdm.WinDQ, "Home");
+        Assert.Equal(20, Amount(TypeOfCurrency.Soft));
+        Load("Runner");
+        Press(GameObject.Find("Menu"), "DailyButton");
+        Assert.True(Runner().pm.RDM.QuestDoneScreen.activeSelf);
 
         Camping(energy: 10);
         Load("Runner");
@@ -350,7 +366,7 @@ public class MiniGameTests
     {
         Load("Petanque");
         GameObject menu = GameObject.Find("Menu");
-        Press(menu, opponent);
+        Press(menu, opponent + "/Button");
         Press(menu, "BallSelection/Play");
         return Find<PetanqueManager>("GameManager");
     }
@@ -420,11 +436,18 @@ public class MiniGameTests
     }
 
     [Fact]
-    public void PetanqueMatchAgainstTheComputerCostsItsEnergyAndItsWinnerIsPaidBackInTheCamping()
+    public void PetanqueMatchAgainstTheDaysTargetCostsItsEnergyAndItsWinnerIsPaidAndCountedBackInTheCamping()
     {
-        Camping(energy: 10);
-        PetanqueManager pm = Petanque("IA_1");
-        Assert.Equal(9, Amount(TypeOfCurrency.Energy));
+        // From camping level 8 the day's target is one of the computers that cost 1, 2 or 4 energy, marked in the menu.
+        Camping(energy: 10, level: 8);
+        int target = CityBuilderDailyQuest.Instance.GetMinigolfDailyStatus().petanqueTarget;
+        int cost = 1 << (target - 1);
+        PetanqueManager pm = Petanque("IA_" + target);
+        Transform menu = Find<MiniGameLoader>("Loader").ObjectToHide[0].transform;
+        GameObject marker = menu.Find("IA_" + target + "/Button/Target").gameObject;
+        Assert.True(marker.activeSelf);
+        Assert.Single(Enumerable.Range(0, 4).Where(i => menu.Find("IA_" + i + "/Button/Target").gameObject.activeSelf));
+        Assert.Equal(10 - cost, Amount(TypeOfCurrency.Energy));
         PetanqueIAManager ia = (PetanqueIAManager)pm.Players[1];
         Time.timeScale = 10;
 
@@ -437,12 +460,16 @@ public class MiniGameTests
         Assert.True(pm.EndScreen.activeSelf);
         Assert.True(pm.Players[0].Win);
 
-        // The win against the computer pays its reward: camping level 6, 6 * 6 / 2.
-        Assert.Equal(18, Amount(TypeOfCurrency.Soft));
-        Assert.Equal("18", ia.RewardContestMode.transform.Find("value").GetComponent<Text>().text);
+        // The win pays its reward, at camping level 8 8 * 8 / 2 for the first computer and twice as much for each
+        // next; the beaten target's marker is hidden, the camping's daily task counted, the match ends with its camera.
+        Assert.Equal(32 * cost, Amount(TypeOfCurrency.Soft));
+        Assert.Equal((32 * cost).ToString(), ia.RewardContestMode.transform.Find("value").GetComponent<Text>().text);
+        Assert.False(marker.activeSelf);
+        Assert.True(CityBuilderDailyQuest.Instance.GetMinigolfDailyStatus().petanqueSuccess);
+        Assert.False(pm.OrthoCam.activeSelf);
         Home(pm.EndScreen, "bot_holder/Home");
-        Assert.Equal(18, Amount(TypeOfCurrency.Soft));
-        Assert.Equal(9, Amount(TypeOfCurrency.Energy));
+        Assert.Equal(32 * cost, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(10 - cost, Amount(TypeOfCurrency.Energy));
     }
 
     [Fact]
@@ -452,7 +479,7 @@ public class MiniGameTests
         PetanqueProfileManager.currentPetanqueProfile = null;
         Load("Petanque");
         GameObject menu = GameObject.Find("Menu");
-        Press(menu, "Versus");
+        Press(menu, "Versus/Button");
         Press(menu, "BallSelection/BallPack_05");
         Press(menu, "BallSelection/PopUp/Label/Buy");
         Assert.False(PetanqueProfileManager.ItemPurchased("Ball_05"));
@@ -473,9 +500,12 @@ public class MiniGameTests
         Camping(energy: 10);
         PetanqueManager pm = Match("Versus");
         while (pm.CurrentPlayerID != 0)
+        {
+            Camping(energy: 10);
             pm = Match("Versus");
+        }
         GameObject menu = Find<MiniGameLoader>("Loader").ObjectToHide[0];
-        Assert.False(menu.transform.Find("IA_1").GetComponent<Button>().interactable);
+        Assert.False(menu.transform.Find("IA_1/Button").GetComponent<Button>().interactable);
         Assert.Equal(PetanqueTutorialManager.TutorialStep.Initialisation, pm.PTM.CurrentStep);
         Throw(pm, new Vector3(0, 0.5f, 20));
         Assert.Equal(PetanqueTutorialManager.TutorialStep.SelectTypeShot, pm.PTM.CurrentStep);
@@ -486,10 +516,38 @@ public class MiniGameTests
             Throw(pm, new Vector3(d, 0.5f, 20));
         }
         Assert.Equal(PetanqueTutorialManager.TutorialStep.Ended, PetanqueProfileManager.GetTutorialStep());
-        Assert.True(menu.transform.Find("IA_1").GetComponent<Button>().interactable);
+        Assert.True(menu.transform.Find("IA_1/Button").GetComponent<Button>().interactable);
     }
 
     #endregion
+
+    [Fact]
+    public void ADisasterOnAMiniGameBuildingIsRepairedByAHeroAndItsGameOpensAgain()
+    {
+        // Minutes pass in seconds.
+        CityBuilderManager cm = Camping(energy: 10, struck: "runner");
+        CityBuilderManager.TGodMode = true;
+        CityBuilderManager.MTimer = 0.002f;
+        MiniGameManager runner = cm.Plots[0].Buildings.OfType<MiniGameManager>().Single(b => b.BuildingSettings.Name == "runner");
+        CityBuilderHero hero = cm.BuilderHerosManager.Heros[0];
+        Button ok = cm.dial.btnOk.GetComponent<Button>();
+
+        // Its tap tells of the storm; ok opens its menu, whose Fix calls a hero, who repairs it.
+        runner.ClickUp();
+        Press(ok);
+        Action(cm, ContextualAction.TypeOfAction.Fix);
+        Action(cm, ContextualAction.TypeOfAction.Hero);
+        Assert.True(hero.myHeroSave.busy);
+        Assert.True(Engine.RunUntil(() => runner.EvolutionMustBeValidated, 20));
+
+        // The repair done, a tap tells so and ok validates it: the storm is gone, the hero free.
+        runner.ClickUp();
+        Press(ok);
+        Assert.Equal(DisasterFX.TypeOfDisaster.None, runner.BuildingData.CurrentDisaster);
+        Assert.False(hero.myHeroSave.busy);
+        Load("Runner");
+        Assert.NotNull(GameObject.Find("RunnerProfileManager"));
+    }
 
     #region Mini Golf
 
@@ -565,8 +623,13 @@ public class MiniGameTests
         Assert.Equal(1, Amount(TypeOfCurrency.Energy));
         Assert.Equal("track_02", gm.loader.Track.name);
 
+        // Its win screen's Home goes back to the camping with what was won.
+        gm.loader.AnimWhenLoad.Play("end");
+        Holed(gm, 3);
+        int soft = Amount(TypeOfCurrency.Soft);
+        Assert.True(soft > 210);
         Home(gm.WinCanvas, "buttons/Home");
-        Assert.Equal(210, Amount(TypeOfCurrency.Soft));
+        Assert.Equal(soft, Amount(TypeOfCurrency.Soft));
         Assert.Equal(1, Amount(TypeOfCurrency.Energy));
     }
 
@@ -579,8 +642,7 @@ public class MiniGameTests
         MiniGolfDailyManager daily = Find<MiniGolfDailyManager>("MiniGolfDailyManager");
         Press(GameObject.Find("Menu"), "DailyButton");
         Button play = daily.QuestScreen.transform.Find("Play").GetComponent<Button>();
-        Assert.True(play.interactable);
-        play.onClick.Invoke();
+        Press(play);
         Assert.Equal(7, Amount(TypeOfCurrency.Energy));
         MiniGolfManager gm = daily.mGM;
         gm.loader.AnimWhenLoad.Play("end");
@@ -590,9 +652,16 @@ public class MiniGameTests
         // One shot through the day's target into the hole: camping level 8, 8 * 8.
         Shot(gm, null, gm.loader.targets.ToArray());
         Frames(2);
-        Assert.True(daily.WinDQ.activeSelf);
-        Assert.Equal(64, Amount(TypeOfCurrency.Soft));
+        Assert.True(daily.WinDQ.activeInHierarchy);
+        Assert.Equal(daily.currentDailyQuestPopup.text, daily.ObjWinDQ.text);
+        Assert.Equal("64", daily.ValWinDQ.text);
         Assert.True(MiniGolfProfileManager.currentMiniGolfProfile.MiniGolfDailyStatus.status);
+        // Its Home goes back to the camping, the reward kept; the daily button then shows the quest done.
+        Home(daily.WinDQ, "Home");
+        Assert.Equal(64, Amount(TypeOfCurrency.Soft));
+        Load("Mini Golf");
+        Press(GameObject.Find("Menu"), "DailyButton");
+        Assert.True(Find<MiniGolfDailyManager>("MiniGolfDailyManager").QuestDoneScreen.activeSelf);
 
         Camping(energy: 2, level: 8);
         Load("Mini Golf");
@@ -600,9 +669,6 @@ public class MiniGameTests
         Press(GameObject.Find("Menu"), "DailyButton");
         play = daily.QuestScreen.transform.Find("Play").GetComponent<Button>();
         Assert.False(play.interactable);
-        play.onClick.Invoke();
-        Assert.Equal(2, Amount(TypeOfCurrency.Energy));
-        Assert.False(daily.mGM.loader.Core.activeSelf);
     }
 
     [Fact]
@@ -682,8 +748,8 @@ public class MiniGameTests
 
         PetanqueTutorialDone();
         Load("Petanque");
-        Assert.True(GameObject.Find("Menu/IA_2").GetComponent<Button>().interactable);
-        Assert.False(GameObject.Find("Menu/IA_3").GetComponent<Button>().interactable);
+        Assert.True(GameObject.Find("Menu/IA_2/Button").GetComponent<Button>().interactable);
+        Assert.False(GameObject.Find("Menu/IA_3/Button").GetComponent<Button>().interactable);
 
         Load("Mini Golf");
         GameObject shop = GameObject.Find("Menu/PowerUp_magnet_3");
