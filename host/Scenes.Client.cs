@@ -143,24 +143,18 @@ public static partial class Scenes
         Emergency emergency = Off(scene, "Emergency", null).AddComponent<Emergency>();
         emergency.Timers = emergency.gameObject.AddComponent<CityBuilderTimer>();
         CityBuilderDial dial = Off(scene, "Dial", null).AddComponent<CityBuilderDial>();
-        // The panel, closed until there is something to say, with its mask, and the texts and icon
-        // whose holders the dialogue shows and hides.
-        dial.dialGo = Ui(dial.transform, "dialGo", typeof(RectTransform), typeof(Button));
-        dial.dialGo.SetActive(false);
+        // The panel, its OK button and star popup, its mask (closed), and the texts whose holders the
+        // dialogue shows and hides.
+        Dialogue(dial, "dialGo");
         dial.Mask = Child(dial.transform, "Mask");
         dial.Mask.SetActive(false);
         // The panel is the dialogue's button: a press goes on to what follows the line.
         dial.dialGo.GetComponent<Button>().onClick.AddListener(dial.NextAction);
         presses["next"] = dial.dialGo.GetComponent<Button>();
-        // The star missions' popup, which a dialogue's end closes.
-        dial.missionEtoile = Child(dial.transform, "missionEtoile").AddComponent<CityBuilderStarPopup>();
-        Plain(dial.missionEtoile, dial.missionEtoile.transform);
         dial.priceReward = Ui(dial.transform, "reward/price/text", typeof(Text)).GetComponent<Text>();
         dial.objectifCounter = Ui(dial.transform, "counter/text", typeof(Text)).GetComponent<Text>();
-        dial.icon = Ui(dial.transform, "iconHolder/icon", typeof(Image)).GetComponent<Image>();
-        // Its OK and collect buttons (NextAction); a mission's go-to button and skip button (its label,
-        // then its closed hard-currency confirmation); the gambling tutorial's quest panel.
-        dial.btnOk = Ui(dial.dialGo.transform, "btnOk", typeof(Button));
+        // Its collect button (NextAction); a mission's go-to button and skip button (its label, then
+        // its closed hard-currency confirmation); the gambling tutorial's quest panel.
         dial.collectBtn = Ui(dial.dialGo.transform, "collectBtn", typeof(Button));
         dial.goToButton = Ui(dial.dialGo.transform, "goToButton", typeof(Button));
         dial.skipMissionButton = Ui(dial.dialGo.transform, "skipMissionButton", typeof(Button));
@@ -170,17 +164,14 @@ public static partial class Scenes
         Plain(dial.skipMissionConfirmPopup.AddComponent<SetTextAndIcon>(), dial.skipMissionConfirmPopup.transform);
         Button confirmSkip = Ui(dial.skipMissionConfirmPopup.transform, "btnYes", typeof(Button)).GetComponent<Button>();
         dial.questGo = Ui(dial.transform, "questGo", typeof(Button));
-        foreach (GameObject b in new[] { dial.btnOk, dial.collectBtn })
-            b.GetComponent<Button>().onClick.AddListener(dial.NextAction);
+        dial.collectBtn.GetComponent<Button>().onClick.AddListener(dial.NextAction);
         dial.skipMissionButton.GetComponent<Button>().onClick.AddListener(dial.ConfirmSkipMission);
         confirmSkip.onClick.AddListener(dial.skipMission);
         confirmSkip.onClick.AddListener(() => dial.skipMissionConfirmPopup.SetActive(false));
-        presses["ok"] = dial.btnOk.GetComponent<Button>();
         presses["collect"] = dial.collectBtn.GetComponent<Button>();
         presses["skip"] = dial.skipMissionButton.GetComponent<Button>();
         presses["confirm"] = confirmSkip;
-        // The star popup's goals panel, closed until shown, is the quest list's star popup too; the HUD's stars.
-        dial.missionEtoile.questPopup.SetActive(false);
+        // The star popup is the quest list's star popup too; the HUD's stars.
         missionInterface.popupStar = dial.missionEtoile.gameObject;
         missionInterface.starsInterface = Off(scene, "Stars", null).AddComponent<CityBuilderStarsInterface>();
         missionInterface.starsInterface.stars = Enumerable.Range(0, 5).Select(i => Ui(missionInterface.starsInterface.transform, "star" + i, typeof(Image))).ToList();
@@ -579,6 +570,22 @@ public static partial class Scenes
         // The object a dialogue acts on once read is set at run time: none in the scene.
         dial.objAfterDial = null;
         Activate(scene);
+    }
+
+    /// <summary>
+    /// The dialogue of a camping's scene: its panel (that name, closed until there is something to
+    /// say), its icon under the holder it hides, its OK button (NextAction) and the star missions'
+    /// popup, whose goals panel is closed until shown and which a dialogue's end closes.
+    /// </summary>
+    static void Dialogue(CityBuilderDial dial, string panel)
+    {
+        dial.dialGo = Ui(dial.transform, panel, typeof(RectTransform), typeof(Button));
+        dial.dialGo.SetActive(false);
+        dial.icon = Ui(dial.transform, "iconHolder/icon", typeof(Image)).GetComponent<Image>();
+        dial.btnOk = Btn(dial.dialGo.transform, "btnOk", "ok", dial.NextAction).gameObject;
+        dial.missionEtoile = Child(dial.transform, "missionEtoile").AddComponent<CityBuilderStarPopup>();
+        Plain(dial.missionEtoile, dial.missionEtoile.transform);
+        dial.missionEtoile.questPopup.SetActive(false);
     }
 
     /// <summary>

@@ -90,15 +90,7 @@ public static partial class Scenes
         fm.CurrentCameraHolder.refHandler = fm.Handler;
         fm.Handler.CameraHolder = fm.CurrentCameraHolder;
         fm.Handler.refCityBuilderManager = fm;
-        // The dialogue's panel, closed until there is something to say, and its icon's holder.
-        dial.dialGo = Ui(dial.transform, "Dial", typeof(RectTransform), typeof(Button));
-        dial.dialGo.SetActive(false);
-        dial.icon = Ui(dial.transform, "iconHolder/icon", typeof(Image)).GetComponent<Image>();
-        // Its OK button closes it, with the star popup (closed) that a dialogue's end closes too.
-        dial.btnOk = Btn(dial.dialGo.transform, "btnOk", "ok", dial.NextAction).gameObject;
-        dial.missionEtoile = Child(dial.transform, "missionEtoile").AddComponent<CityBuilderStarPopup>();
-        Plain(dial.missionEtoile, dial.missionEtoile.transform);
-        dial.missionEtoile.questPopup.SetActive(false);
+        Dialogue(dial, "Dial");
 
         GameObject map = Off(scene, "Map", null);
         for (int i = 1; i <= 6; i++)
