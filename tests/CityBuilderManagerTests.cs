@@ -109,9 +109,7 @@ public class CityBuilderManagerTests
         SceneManager.LoadScene("start");
         Engine.Frame();
         Assert.True(Scenes.Press("accept"));
-        CityBuilderManager cm = null;
-        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
-            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        CityBuilderManager cm = OfflineCamping.InCamping();
         CityBuilderTutoManager tuto = cm.TutoManager;
         Assert.True(Engine.RunUntil(() => tuto.start, 5));
         while (tuto.startTuto)
@@ -145,7 +143,7 @@ public class CityBuilderManagerTests
         // The next start keeps the tent, shows the calendar and neither the dialogue nor the level-up popup.
         Engine.Quit();
         OfflineCamping.Start();
-        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
+        cm = OfflineCamping.InCamping();
         Engine.Frame();
         Assert.False(cm.TutoManager.startTuto);
         Assert.Contains(cm.Plots[0].Buildings, b => b.BuildingSettings.Name == "house_1");

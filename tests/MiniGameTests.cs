@@ -45,15 +45,7 @@ public class MiniGameTests
         }
         XMLManager.SaveXml(Application.persistentDataPath, "PlotBuilding0", plot);
         OfflineCamping.Start();
-        return InCamping();
-    }
-
-    static CityBuilderManager InCamping()
-    {
-        CityBuilderManager cm = null;
-        Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
-            && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
-        return cm;
+        return OfflineCamping.InCamping();
     }
 
     // The mini game's scene, entered through its building's menu in the camping; from another mini game, its menu's
@@ -62,7 +54,7 @@ public class MiniGameTests
     {
         if (!GameObject.Find("CityManager"))
             Press(Find<MiniGameLoader>("Loader").ObjectToHide[0], "Back");
-        CityBuilderManager cm = InCamping();
+        CityBuilderManager cm = OfflineCamping.InCamping();
         MiniGameManager building = cm.Plots[0].Buildings.OfType<MiniGameManager>().Single(b => b.BuildingSettings.Name == scene.Replace(" ", "").ToLower());
         building.ClickUp();
         Action(cm, ContextualAction.TypeOfAction.PlayMiniGame);
@@ -76,7 +68,7 @@ public class MiniGameTests
     static CityBuilderManager Home(GameObject screen, string path)
     {
         Press(screen, path);
-        return InCamping();
+        return OfflineCamping.InCamping();
     }
 
     static int Amount(TypeOfCurrency id) => ProfileManager.GetCurrencyAmount(id).Value;

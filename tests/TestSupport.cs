@@ -135,6 +135,14 @@ static class OfflineCamping
         foreach (string save in Directory.GetFiles(Application.persistentDataPath, "*.xml"))
             File.Delete(save);
         Start();
+        return InCamping();
+    }
+
+    /// <summary>
+    /// The camping of the scene being loaded, once its map is loaded and played.
+    /// </summary>
+    public static CityBuilderManager InCamping()
+    {
         CityBuilderManager cm = null;
         Assert.True(Engine.RunUntil(() => (cm = GameObject.Find("CityManager")?.GetComponent<CityBuilderManager>()) != null
             && cm.CurrentGamePhase == CityBuilderManager.GamePhase.Play, 30));
