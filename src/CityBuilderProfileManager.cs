@@ -349,6 +349,12 @@ public class CityBuilderProfileManager : ProfileManager
             CreateBuildingData(true);
             timers = XMLManager.OpenSaveFile<PlayerTimer>(sLC);
             playerSave = XMLManager.OpenSaveFile<CityBuilderPlayerSave>(sPS);
+            // As online, the population is counted again by the loading steps that follow.
+            if (playerSave != null)
+            {
+                playerSave.player.freePopulation = 0;
+                playerSave.player.maxPopulation = 0;
+            }
             PetanqueProfileManager.currentPetanqueProfile = XMLManager.OpenSaveFile<XMLStructure.PetanqueProfile>("PetanqueProfile");
             miniGolfProfile = XMLManager.OpenSaveFile<MiniGolfProfile>(sPMG);
             runnerProfile = XMLManager.OpenSaveFile<RunnerProfile>(sPR);

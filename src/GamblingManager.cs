@@ -798,20 +798,20 @@ public class GamblingManager : MonoBehaviour
         {
             // A ten-draw anchors the result row at the left edge so it can extend rightward. A
             // single draw centers it.
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().pivot = new Vector2(0, 0.5f);
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().anchorMin = new Vector2(0, 0.5f);
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().anchorMax = new Vector2(0, 0.5f);
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().position = new Vector3(
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().pivot = new Vector2(0, 0.5f);
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().anchorMin = new Vector2(0, 0.5f);
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().anchorMax = new Vector2(0, 0.5f);
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().position = new Vector3(
                 0,
-                winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().position.y,
-                winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().position.z
+                winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().position.y,
+                winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().position.z
                 );
         }
         else
         {
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().pivot = new Vector2(0.5f, 0.5f);
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().anchorMin = new Vector2(.5f, .5f);
-            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>().anchorMax = new Vector2(.5f, .5f);
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().pivot = new Vector2(0.5f, 0.5f);
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().anchorMin = new Vector2(.5f, .5f);
+            winnerPanel.transform.GetComponentInChildren<HorizontalLayoutGroup>(true).GetComponent<RectTransform>().anchorMax = new Vector2(.5f, .5f);
         }
 
         while (_rewards.Count > 0)

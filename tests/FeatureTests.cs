@@ -163,6 +163,21 @@ public class FeatureTests
         Assert.Equal(2, house.BuildingData.EvolutionLvl);
     }
 
+    [Fact]
+    public void AStartAgainKeepsTheCampingsPopulation()
+    {
+        // The checkpoint's camping, with its built house.
+        City(map: "CheckPoint1");
+        (int, int) Population() => (CityBuilderProfileManager.playerSave.player.freePopulation, CityBuilderProfileManager.playerSave.player.maxPopulation);
+        (int, int) population = Population();
+        Assert.NotEqual(0, population.Item2);
+
+        Engine.Quit();
+        OfflineCamping.Start();
+        OfflineCamping.InCamping();
+        Assert.Equal(population, Population());
+    }
+
     // ---- real money, ads ------------------------------------------------------------------
 
     [Fact]
@@ -234,6 +249,10 @@ public class FeatureTests
             || CityBuilderProfileManager.CurrentInventory.InventoryItem.Exists(x => x.FromGambling));
         Assert.Equal(2, CityBuilderProfileManager.playerSave.player.gambleProgress.degressiveStep);
         Assert.Equal("15", c.CM.Gambling.textPrice.text);
+        // The spin hides the hard currency until its result has been shown on the wheel and in the winner panel.
+        Assert.False(c.CBPM.tutoManager.HC.activeSelf);
+        Assert.True(Engine.RunUntil(() => c.CM.Gambling.winnerPanel.activeSelf, 10));
+        Assert.True(c.CBPM.tutoManager.HC.activeSelf);
 
         Press(c.CM.Gambling.gameObject, "btn_quit");
         Assert.False(c.CM.Gambling.gameObject.activeSelf);
