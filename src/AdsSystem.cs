@@ -46,8 +46,8 @@ public class AdsSystem : MonoBehaviour
         MG_HC.text = (30 - ProfileManager.GetCurrencyAmount(XMLStructure.Currencies.TypeOfCurrency.Energy)
             .Value).ToString();
 
-        // Disabled when the player cannot afford the price or already has 30 energy (price 0).
-        if (ProfileManager.GetCurrencyAmount(XMLStructure.Currencies.TypeOfCurrency.Hard).Value < Int32.Parse(MG_HC.text) || Int32.Parse(MG_HC.text) == 0)
+        // Disabled when the player cannot afford the price or already has 30 or more energy (price 0 or below).
+        if (ProfileManager.GetCurrencyAmount(XMLStructure.Currencies.TypeOfCurrency.Hard).Value < Int32.Parse(MG_HC.text) || Int32.Parse(MG_HC.text) <= 0)
         {
             MG_HC.transform.parent.GetComponent<Button>().interactable = false;
         }
