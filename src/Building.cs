@@ -1348,7 +1348,7 @@ public class Building : MonoBehaviour
                 RestoreCoolDown(timespan);
                 break;
             // A Collect save stores the finished state as "Type@extra"; an empty value is treated
-            // as a finished usual cycle, and "UsualCycle@null" becomes empty text.
+            // as a finished usual cycle, and "UsualCycle@null" becomes "UsualCycle".
             case XMLStructure.CityBuilderBuildingInGrid.PlotBuilding.BuildingData.CycleType.Collect:
                 if(string.IsNullOrEmpty(_BuildingData.Cycle.data))
                 {
@@ -1356,9 +1356,9 @@ public class Building : MonoBehaviour
                 }
                 else if(string.Equals(_BuildingData.Cycle.data, "UsualCycle@null"))
                 {
-                    _BuildingData.Cycle.data = string.Empty;
+                    _BuildingData.Cycle.data = "UsualCycle";
                 }
-                // Split on "" gives one empty element, which EnumParse then has to handle.
+                // The first element of the split is the type that EnumParse reads.
                 RestoreCollect(_BuildingData.Cycle.data.Split('@'));
                 break;
             case XMLStructure.CityBuilderBuildingInGrid.PlotBuilding.BuildingData.CycleType.None:
