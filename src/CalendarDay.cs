@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using UnityEngine.UI;
 using static XMLStructure.Currencies;
 
@@ -197,6 +198,17 @@ public class CalendarDay : MonoBehaviour {
     public void CollectWithCurrency() {
         // Collecting a missed day costs 2 hard currency.
         LocalCurrency cur = new LocalCurrency(TypeOfCurrency.Hard, 2);
+
+        // A missed random gift day has no gift yet: it is drawn from its row's set, as
+        // CityBuilderManager.CheckDailyCombo does.
+        if (_reward.id == DailyCombo.DayReward.TypeOfReward.RandomGift && _gift == null) {
+            List<DailyCombo.RandomGift> gifts = _CBC.Rewards[day / 5].Gifts;
+            float draw = UnityEngine.Random.Range(0f, 1f);
+            int i = 0;
+            while (i < gifts.Count - 1 && draw >= gifts[i].gift.percent)
+                draw -= gifts[i++].gift.percent;
+            _gift = gifts[i].gift;
+        }
 
         // Nothing happens if the player cannot afford it.
         if (CityBuilderProfileManager.CanBuy(cur, true)) {
