@@ -27,6 +27,17 @@ public class ChangeAlphaObject : MonoBehaviour
 			AlphaLerp = false;
 	}
 
+	void Awake()
+	{
+		// Each object fades its own copy so texture and alpha are not shared.
+		newMat = Instantiate(newMat);
+	}
+
+	void OnDestroy()
+	{
+		Destroy(newMat);
+	}
+
 	void OnEnable()
 	{
 		currentRender = GetComponent<Renderer>();
