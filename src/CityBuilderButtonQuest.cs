@@ -100,12 +100,12 @@ public class CityBuilderButtonQuest : MonoBehaviour {
             {
                 if (goalCount > 1)
                 {
-                    // If no space follows the name, IndexOf returns -1 and Insert throws.
-                    int indexOfaddS = strpopup.IndexOf(" ", startIndex);
+                    // The "s" goes at the end of the first word of the name, or at the end of the text.
+                    int indexOfaddS = EndOfWord(strpopup, startIndex);
                     strpopup = strpopup.Insert(indexOfaddS, "s");
                     if (useAndOrSpace)
                     {
-                        int secondIndexOfaddS = strpopup.IndexOf(" ", indexOfaddS + 2);
+                        int secondIndexOfaddS = EndOfWord(strpopup, indexOfaddS + 2);
                         strpopup = strpopup.Insert(secondIndexOfaddS, "s");
                     }
                 }
@@ -121,6 +121,16 @@ public class CityBuilderButtonQuest : MonoBehaviour {
         }
 
         return strpopup;
+    }
+
+    private static int EndOfWord(string text, int start)
+    {
+        int i = start;
+        while (i < text.Length && (char.IsLetterOrDigit(text[i]) || text[i] == '-' || text[i] == '\''))
+        {
+            i++;
+        }
+        return i;
     }
 
     /// <summary>
@@ -169,10 +179,12 @@ public class CityBuilderButtonQuest : MonoBehaviour {
                 myDialogue.SetText(PopupText(Localization.Instance.GetLabel(mission.scenarioEnd)), string.Empty, string.Empty);
                 myDialogue.SetDialogueCharacter(mission.CharacterDialogueEnd);
                 myDialogue.SetIcon(mission.iconMission);
-                // Assumes at least one reward; with an empty reward list this throws, unlike the
-                // guarded payout above.
-                myDialogue.SetCollect(Localization.Instance.GetLabel("label_reward") + mission.reward[0].Amount.ToString());
-                myDialogue.SetRewardIcon(mission.reward[0].Id);
+                // Reward details are shown only when the mission has a reward, like the payout above.
+                if (mission.reward.Count > 0)
+                {
+                    myDialogue.SetCollect(Localization.Instance.GetLabel("label_reward") + mission.reward[0].Amount.ToString());
+                    myDialogue.SetRewardIcon(mission.reward[0].Id);
+                }
                 myDialogue.actionAfterDial = CityBuilderDial.AfterDial.quest;
                 myDialogue.ActiveCollect(false);
                 myDialogue.ActiveMask(true);
@@ -265,8 +277,11 @@ public class CityBuilderButtonQuest : MonoBehaviour {
             myDialogue.SetText(PopupText(Localization.Instance.GetLabel(mission.scenarioEnd)), string.Empty, string.Empty);
             myDialogue.SetDialogueCharacter(mission.CharacterDialogueEnd);
             myDialogue.SetIcon(mission.iconMission);
-            myDialogue.SetCollect(Localization.Instance.GetLabel("label_reward") + mission.reward[0].Amount.ToString());
-            myDialogue.SetRewardIcon(mission.reward[0].Id);
+            if (mission.reward.Count > 0)
+            {
+                myDialogue.SetCollect(Localization.Instance.GetLabel("label_reward") + mission.reward[0].Amount.ToString());
+                myDialogue.SetRewardIcon(mission.reward[0].Id);
+            }
 
             myDialogue.actionAfterDial = CityBuilderDial.AfterDial.quest;
 
