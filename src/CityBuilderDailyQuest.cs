@@ -519,7 +519,7 @@ public class CityBuilderDailyQuest : MonoBehaviour {
 			if(dailyCityMission.goals[0].categorieBulding== XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Business)
 			{
 				// Business collection goal is 40% of the level, truncated: level 12 gives 4.
-				dailyCityMission.goals [0].count = (int)(playerLvl * 0.4);
+				dailyCityMission.goals [0].count = Math.Max(1, (int)(playerLvl * 0.4));
 			}
 			else if(dailyCityMission.goals[0].categorieBulding== XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Essential)
 			{
@@ -531,12 +531,12 @@ public class CityBuilderDailyQuest : MonoBehaviour {
 			if(dailyCityMission.goals[0].categorieBulding== XMLStructure.CityBuilderBuildingsSettings.Settings.TypeOfBuilding.Business)
 			{
 				// Level 10 gives 20.
-				dailyCityMission.goals [0].count = (int)(playerLvl * playerLvl * 0.2);
+				dailyCityMission.goals [0].count = Math.Max(1, (int)(playerLvl * playerLvl * 0.2));
 			}
 			break;
 		case XMLStructure.UNLOCKEDWIN.fillPopInHouse:
 			// Level 10 gives 40.
-			dailyCityMission.goals [0].count = (int)(playerLvl * playerLvl * 0.4);
+			dailyCityMission.goals [0].count = Math.Max(1, (int)(playerLvl * playerLvl * 0.4));
 			break;
 		case XMLStructure.UNLOCKEDWIN.CompleteTask:
 			// Find returns null when no task has this ElementID, and the property access then
