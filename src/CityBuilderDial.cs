@@ -739,9 +739,9 @@ public class CityBuilderDial : MonoBehaviour
                     // Find building
                     foreach (PlotManager plot in CBM.Plots)
                     {
-                        // Unlike the other searches, this one reads BuildingSettings and
-                        // BuildingData without checking them for null.
-                        buildingToUpgrade = plot.Buildings.Find(x => x.BuildingSettings.Name == buildingName && x.BuildingData.EvolutionLvl == currentBuildingLvl);
+                        // Like the other searches, this one skips buildings whose BuildingSettings
+                        // or BuildingData is null.
+                        buildingToUpgrade = plot.Buildings.Find(x => x.BuildingSettings != null && x.BuildingData != null && x.BuildingSettings.Name == buildingName && x.BuildingData.EvolutionLvl == currentBuildingLvl);
                         if (buildingToUpgrade != null)
                         {
                             tempButton.onClick.AddListener(() => CBM.CurrentCameraHolder.Focus(buildingToUpgrade.gameObject));
