@@ -375,6 +375,7 @@ public class CityBuilderHero : MonoBehaviour
 
         myHeroSave.StartTimerActivity = currentTask.TimeActionSecond;
         SetScrollDuration(currentTask.TimeActionSecond);
+        scrollTime = 0f;
         timer.LaunchTimer(myHeroSave.StartTimerActivity);
 
         myHeroSave.onRoad = false;
@@ -1619,9 +1620,8 @@ public class CityBuilderHero : MonoBehaviour
         }
         else
         {
-            // The preview suffix is the last character of a hero name, read from the focused
-            // hero's name length.
-            heroSpriteToPreview = "City Builder/Thumb/Heros/hero_" + _CBIH.listHero[0].Name.Substring(_CBIH.listHero[_CBIH.currentFocusHero].Name.Length - 1) + "_neutral";
+            // The preview suffix is the last character of the first hero's name.
+            heroSpriteToPreview = "City Builder/Thumb/Heros/hero_" + _CBIH.listHero[0].Name.Substring(_CBIH.listHero[0].Name.Length - 1) + "_neutral";
         }
 
         _CBIH.HUDIcon.sprite = Resources.Load<Sprite>(heroSpriteToPreview);
