@@ -56,6 +56,7 @@ public class CityBuilderMicroUnit : MonoBehaviour {
 				microGame.DestroyUnit (gameObject);
 				myAnimator.Play ("attack");
 				attack = true;
+				dead = true;
 				Invoke ("destroyMe", 0.4f);
 			}
 			yield return new WaitForSeconds (fixedUpdateRate);
