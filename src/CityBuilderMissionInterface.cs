@@ -69,10 +69,10 @@ public class CityBuilderMissionInterface : MonoBehaviour {
                         {
                             if (CityBuilderProfileManager.PlayerSave.player.MissionsStock.Find(x => x.ID.Contains("daily")) != null)
                             {
-                                // The daily entry is kept at index 0, so an outdated daily is
-                                // removed by position before today's daily is inserted there.
+                                // An outdated daily entry is removed wherever it sits before
+                                // today's daily is inserted at index 0.
                                 if (string.Equals(CityBuilderDailyQuest.Instance.GetDailyCityMission().ID, CityBuilderProfileManager.PlayerSave.player.MissionsStock.Find(x => x.ID.Contains("daily")).ID) == false)
-                                    CityBuilderProfileManager.PlayerSave.player.MissionsStock.RemoveAt(0);
+                                    CityBuilderProfileManager.PlayerSave.player.MissionsStock.Remove(CityBuilderProfileManager.PlayerSave.player.MissionsStock.Find(x => x.ID.Contains("daily")));
                             }
                             CityBuilderProfileManager.PlayerSave.player.MissionsStock.Insert(0, msd);
                         }
