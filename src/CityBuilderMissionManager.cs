@@ -132,7 +132,7 @@ public class CityBuilderMissionManager : MonoBehaviour
         }
         // Completion compares the progress count with the first goal only. Single-goal missions
         // use goals[0].
-        if (myMissionSave.countValide >= myMission.goals[0].count)
+        if (myMissionSave.countValide >= myMission.goals[0].count && !myMissionSave.Finish)
         {
 
             // Finishing a daily mission also advances the daily quest counter of type CampingTask.
@@ -619,7 +619,7 @@ public class CityBuilderMissionManager : MonoBehaviour
         {
             for (int i = 0; i < myMission.goals[0].count; i++)
             {
-                BuyItemInMissionActive.Remove(BuyItemInMissionActive.Find(x => x == myMission.goals[0].ElementID));
+                BuyItemInMissionActive.Remove(BuyItemInMissionActive.Find(x => x == (myMission.goals[0].ElementID != string.Empty ? myMission.goals[0].ElementID : myMission.goals[0].categorieBulding.ToString())));
             }
         }
         else if (myMission.goals[0].WinCondition == UNLOCKEDWIN.CompleteTask)
@@ -672,7 +672,7 @@ public class CityBuilderMissionManager : MonoBehaviour
         {
             for (int i = 0; i < myMission.goals[0].count; i++)
             {
-                StartBuildingInMissionActive.Remove(StartBuildingInMissionActive.Find(x => x == myMission.goals[0].ElementID));
+                StartBuildingInMissionActive.Remove(StartBuildingInMissionActive.Find(x => x == myMission.goals[0].categorieBulding.ToString()));
             }
         }
         else if (myMission.goals[0].WinCondition == UNLOCKEDWIN.ownItem)
@@ -701,9 +701,9 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.buyItem)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.buyItem)
             {
-                if (myMission.goals[0].ElementID == ID)
+                if (myMission.goals[0].ElementID == ID && myMissionSave.active && !myMissionSave.Finish)
                 {
                     myMissionSave.countValide += 1;
                     CheckEndMission(myMissionSave.ID);
@@ -724,7 +724,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.CompleteTask)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.CompleteTask)
             {
                 if (myMission.goals[0].ElementID == ID)
                 {
@@ -769,7 +769,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             else
             {
                 XMLStructure.CityBuilderMission.Settings myMission = CityBuilderProfileManager.Mission.MissionSettings.Find(x => x.ID == myMissionSave.ID);
-                if (myMission.goals[0].WinCondition == UNLOCKEDWIN.collectBuilding)
+                if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.collectBuilding)
                 {
                     if (myMission.goals[0].categorieBulding.ToString() == ID)
                     {
@@ -809,7 +809,7 @@ public class CityBuilderMissionManager : MonoBehaviour
                 {
                     myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
                 }
-                if (myMission.goals[0].WinCondition == UNLOCKEDWIN.solveDisaster)
+                if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.solveDisaster)
                 {
                     myMissionSave.countValide += 1;
                     CheckEndMission(myMissionSave.ID);
@@ -830,7 +830,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.fillPopInHouse)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.fillPopInHouse)
             {
 
                 // The population amount is added to every fillPopInHouse mission in the save.
@@ -855,7 +855,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.usePopInBuilding)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.usePopInBuilding)
             {
                 myMissionSave.countValide += nbPop;
                 CheckEndMission(myMissionSave.ID);
@@ -880,7 +880,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.startBuilding)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.startBuilding)
             {
                 if (myMission.goals[0].categorieBulding.ToString() == ID)
                 {
@@ -903,7 +903,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.destroyObstacles)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.destroyObstacles)
             {
                 if (myMission.goals[0].ElementID == ID)
                 {
@@ -928,7 +928,7 @@ public class CityBuilderMissionManager : MonoBehaviour
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
 
             }
-            if (myMission.goals[0].WinCondition == UNLOCKEDWIN.ownCharacter)
+            if (myMission != null && myMission.goals[0].WinCondition == UNLOCKEDWIN.ownCharacter && myMission.goals[0].ElementID == ID)
             {
                 if (CharacterOwn.Find(x => x.name == ID) != null)
                 {
@@ -1045,7 +1045,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals.Count > 1)
+            if (myMission != null && myMission.goals.Count > 1)
             {
                 CheckEndMissionStar(myMissionSave.ID);
                 
@@ -1066,7 +1066,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals.Count > 1)
+            if (myMission != null && myMission.goals.Count > 1)
             {
                 CheckEndMissionStar(myMissionSave.ID);
                
@@ -1088,7 +1088,7 @@ public class CityBuilderMissionManager : MonoBehaviour
             {
                 myMission = CityBuilderDailyQuest.Instance.GetDailyCityMission();
             }
-            if (myMission.goals.Count > 1)
+            if (myMission != null && myMission.goals.Count > 1)
             {
                 CheckEndMissionStar(myMissionSave.ID);
                 
