@@ -100,8 +100,9 @@ public class CityBuilderPeonManager : MonoBehaviour {
 
 	public void CreateTmpPeon(Vector3 pos){
 		
-		// Entries are appended without clearing, so each call adds the plot's buildings again. The
+		// The list is cleared and refilled on each call. The
 		// list object is shared by every peon in the plot.
+		buildingInMyPlot.Clear ();
 		foreach (Building building in manager.Plots[myPlot].Buildings) {
 			// Types numbered 4000 and up that are finished count as walkable destinations here.
 			if ( (int) building.BuildingSettings.CurrentType >= 4000 && ! building.MustBeBuilded) {
