@@ -46,6 +46,7 @@ public class CityBuilderPopupLvlUp : MonoBehaviour
 
 
             if (s1 [0] != string.Empty) {
+				picElement1.transform.parent.parent.gameObject.SetActive (true);
 				if (s1 [s1.Length - 2] != "MiniGame" && s1 [s1.Length - 2] != "Plot" && s1[s1.Length - 2] != "Relic"){
 					string[] ss1 = s1 [s1.Length - 1].Split ('_');
 					if (ss1 [0] == string.Empty) {
@@ -101,6 +102,7 @@ public class CityBuilderPopupLvlUp : MonoBehaviour
 					levelElement2.text = "niveau " + ss2 [ss2.Length - 1];
 				}
 				else{
+					picElement2.transform.parent.parent.gameObject.SetActive (true);
 					if(s2 [s2.Length - 2] == "MiniGame" || s2 [s2.Length - 2] == "Relic"){
 						string clearObj2 = s2 [s2.Length - 1].Remove (s2 [s2.Length - 1].Length - 2);
 						titleElement2.text = Localization.Instance.GetLabel (clearObj2);
@@ -111,7 +113,7 @@ public class CityBuilderPopupLvlUp : MonoBehaviour
 					}
 
 					Sprite image2 = new Sprite();
-					image2 = Resources.Load<Sprite>("City Builder/Thumb/" + objUnloxkEl.obj2);
+					image2 = Resources.Load<Sprite>("City Builder/Thumb/" + objUnloxkEl.obj2.Replace("Plot/","Icons/"));
 					picElement2.sprite = image2;
 				}
 
