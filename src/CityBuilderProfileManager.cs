@@ -841,8 +841,8 @@ public class CityBuilderProfileManager : ProfileManager
     {
         for (int i = 0; i < globalBuildingInGrid.ListPlotBuilding.Count; i++)
         {
-            // Empty or null plots are not written, so their old files stay on disk.
-            if (globalBuildingInGrid.ListPlotBuilding[i] == null || globalBuildingInGrid.ListPlotBuilding[i].ListBuilding.Count == 0)
+            // Null plots are not written, so their old files stay on disk.
+            if (globalBuildingInGrid.ListPlotBuilding[i] == null)
                 continue;
 
             // The file name is "PlotBuilding" + index, the same name CreateBuildingData opens
@@ -1932,12 +1932,9 @@ public class CityBuilderProfileManager : ProfileManager
                 building = XMLManager.OpenSaveFile<CityBuilderBuildingInGrid.PlotBuilding>(sBIG + i);
             }
 
-            if (building == null)
-            {
-                // Marks a plot that had no saved file. isNewPlot has six slots, so a grid with
-                // more plots would overflow it.
-                isNewPlot[i] = true;
-            }
+            // Marks a plot that had no saved file. isNewPlot has six slots, so a grid with
+            // more plots would overflow it.
+            isNewPlot[i] = building == null;
 
             if (!fromLocalSave || building == null)
             {
