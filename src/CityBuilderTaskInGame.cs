@@ -415,7 +415,7 @@ public class CityBuilderTaskInGame : MonoBehaviour {
 			// Removes buildings already claimed by busy heroes so two heroes are not sent to the
 			// same one.
 			foreach (CityBuilderHero h in myHero.cityManager.BuilderHerosManager.Heros) {
-				if (h.myHeroSave.busy) {
+				if (h.myHeroSave.busy && h.CurrentBuilding != null) {
 					int index = allB.FindIndex(x => x.BuildingData.Position == h.CurrentBuilding.BuildingData.Position);
 					if (index != -1) {
 						allB.RemoveAt(index);
@@ -460,6 +460,9 @@ public class CityBuilderTaskInGame : MonoBehaviour {
 					}
 				}
 			}
+			// Unbuilt, emergency and disaster buildings are left out while another one remains.
+			if (allB.Exists(x => !x.MustBeBuilded && !x.BuildingData.Emergency && x.BuildingData.CurrentDisaster == XMLStructure.DisasterFX.TypeOfDisaster.None))
+				allB.RemoveAll(x => x.MustBeBuilded || x.BuildingData.Emergency || x.BuildingData.CurrentDisaster != XMLStructure.DisasterFX.TypeOfDisaster.None);
 
 			allBuldingCount = allB.Count;
 			List<Building> temp = allB.FindAll(x => 
