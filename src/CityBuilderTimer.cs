@@ -27,6 +27,12 @@ public class CityBuilderTimer : MonoBehaviour
         // In god mode the duration is scaled by MTimer. For example, t = 600 with MTimer 0.1 gives
         // 60 seconds. The cast truncates the result.
         int lTime = (int)(t * (CityBuilderManager.TGodMode ? CityBuilderManager.MTimer : 1f));
+        if (_Timer != null)
+        {
+            _Timer.Stop();
+            _Timer.Elapsed -= _Timer_Elapsed;
+            _Timer.Dispose();
+        }
         _Timer = new Timer();
         _Timer.Interval = 1000;
         _Timer.Elapsed += new ElapsedEventHandler(_Timer_Elapsed);
@@ -39,6 +45,12 @@ public class CityBuilderTimer : MonoBehaviour
 
     public void LaunchTimer(TimeSpan tS)
     {
+        if (_Timer != null)
+        {
+            _Timer.Stop();
+            _Timer.Elapsed -= _Timer_Elapsed;
+            _Timer.Dispose();
+        }
         _Timer = new Timer(1000);
         _Timer.Elapsed += new ElapsedEventHandler(_Timer_Elapsed);
         _Timer.Start();
