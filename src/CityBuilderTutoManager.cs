@@ -49,9 +49,9 @@ public class CityBuilderTutoManager : MonoBehaviour
             {
                 if (startTuto)
                 {
-                    // The saved value is the count of steps already advanced, so the next one is
-                    // one past it.
-                    currentStep = CityBuilderProfileManager.playerSave.player.currentStepTuto + 1;
+                    // The saved value is the count of steps already advanced, which is the index
+                    // of the next one.
+                    currentStep = CityBuilderProfileManager.playerSave.player.currentStepTuto;
                     if (currentStep < CityBuilderProfileManager.CityTuto.stepTuto.Count)
                     {
                         start = true;
@@ -61,7 +61,7 @@ public class CityBuilderTutoManager : MonoBehaviour
                         } 
                         // Fresh start: step index returns to the saved value so the first step's
                         // own target click is matched and played, with the whole HUD hidden.
-                        if (currentStep == 1)
+                        if (currentStep == 0)
                         {
                             currentStep = CityBuilderProfileManager.playerSave.player.currentStepTuto;
                             NextStep(CityBuilderProfileManager.CityTuto.stepTuto[currentStep].targetClick);
