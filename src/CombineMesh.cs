@@ -60,10 +60,10 @@ public class CombineMesh : MonoBehaviour
             }
         }
 
-        // Children come first and the node itself last; this object's own filter is included as
-        // well.
+        // Children come first and the node itself last; this object's own filter is left out, as
+        // it holds the combined result.
         MeshFilter current = GetMeshFilter(t);
-        if(current != null)
+        if(current != null && t != transform)
                 m.Add(current);
         return m;
         
