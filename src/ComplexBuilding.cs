@@ -140,6 +140,7 @@ public class ComplexBuilding : Building
         public override void RestoreCycle()
         {
 
+            if (cBA != null)
             if (MustBeBuilded)
                 cBA.Lvl = 0;
             else
@@ -151,7 +152,8 @@ public class ComplexBuilding : Building
         protected override void RestoreUsualCycle(TimeSpan t)
         {
             base.RestoreUsualCycle(t);
-            cBA.Play();
+            if (cBA != null)
+                cBA.Play();
         }
 
         
@@ -192,7 +194,8 @@ public class ComplexBuilding : Building
         protected override void ValidUpgradeCallBack(int id)
         {
             // CODE SPECIFIQUE A CES BATIMENTS (CHANGEMENT DE FORMES)
-            cBA.Lvl = (int)BuildingSettings.CurrentBuildingSetting.CurrentStep + 1;
+            if (cBA != null)
+                cBA.Lvl = (int)BuildingSettings.CurrentBuildingSetting.CurrentStep + 1;
             // The final shape weights are forced so a morph cut short by validation ends exactly
             // on the new level.
             if (currentShapeIndex != -1)
