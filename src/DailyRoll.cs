@@ -43,9 +43,9 @@ public class DailyRoll : MonoBehaviour
 		this.monthlyXml = XMLManager.OpenXml<XMLStructure.MonthlySales>(path);
 		if (this.monthlyXml != null)
 		{
-			// Two or more entries for today make it a monthly deal, since MonthlyDeal reads three
+			// Three or more entries for today make it a monthly deal, since MonthlyDeal reads three
 			// entries from that list.
-			if (this.monthlyXml.itemsList.item.FindAll((XMLStructure.MonthlySales.ItemsList.Item x) => x.date.Month == System.DateTime.Today.Month && x.date.Day == System.DateTime.Today.Day).Count > 1)
+			if (this.monthlyXml.itemsList.item.FindAll((XMLStructure.MonthlySales.ItemsList.Item x) => x.date.Month == System.DateTime.Today.Month && x.date.Day == System.DateTime.Today.Day).Count > 2)
 			{
 				this.currentDeal = DailyRoll.CurrentDeal.MonthlyDeal;
 			}
@@ -54,7 +54,7 @@ public class DailyRoll : MonoBehaviour
 				this.currentDeal = DailyRoll.CurrentDeal.WeekEndDeal;
 				// Day - 1 is 0 on the first of a month, so no entry matches there and the last-day
 				// label is not set.
-				if (this.monthlyXml.itemsList.item.FindAll((XMLStructure.MonthlySales.ItemsList.Item x) => x.date.Month == System.DateTime.Today.Month && x.date.Day == System.DateTime.Today.Day - 1).Count > 1)
+				if (this.monthlyXml.itemsList.item.FindAll((XMLStructure.MonthlySales.ItemsList.Item x) => x.date.Month == System.DateTime.Today.Month && x.date.Day == System.DateTime.Today.Day - 1).Count > 2)
 				{
 					this.isLastDay = true;
 				}
@@ -159,8 +159,8 @@ public class DailyRoll : MonoBehaviour
 			list = this.monthlyXml.itemsList.item.FindAll((XMLStructure.MonthlySales.ItemsList.Item x) => x.date.Month == System.DateTime.Today.Month && x.date.Day == System.DateTime.Today.Day);
 			for (int i = 0; i < this.nbVignette; i++)
 			{
-				// Needs at least three entries for today; Awake only checks for more than one, so
-				// two entries go out of range.
+				// Needs at least three entries for today; Awake checks for more than two before
+				// choosing this deal.
 				this.GenerateExclusiveSales(i, list[i]);
 			}
 		}
