@@ -68,7 +68,7 @@ public class DiscountCounter : MonoBehaviour
 			// Recomputes from the clock on enable because the coroutine is stopped while disabled
 			// and the count would fall behind.
 			this.ResetCounter(this.isFlashSales);
-			if (this.clockRoutine == null)
+			if (this.clockRoutine == null && !this.hasEnded)
 			{
 				this.clockRoutine = base.StartCoroutine(this.ClockRoutine());
 			}
