@@ -101,9 +101,10 @@ public class EnemyInfo : MonoBehaviour {
 
 	void Explosion ()
 	{ 
-		FXExplosion.SetActive (true);
+		GameObject fx = Instantiate (FXExplosion);
+		fx.SetActive (true);
 		// Z is offset by -10 so the effect draws in front of the drone.
-		FXExplosion.transform.position = transform.GetChild (0).GetChild (0).position + new Vector3 (0.4F, -0.4f, -10);
+		fx.transform.position = transform.GetChild (0).GetChild (0).position + new Vector3 (0.4F, -0.4f, -10);
 	}
 
 	void destroyme()
