@@ -230,6 +230,12 @@ public class EssentialManager : ComplexBuilding
                 {
                     timeForOne *= CityBuilderManager.MTimer;
                 }
+                if (BuildingData.Cycle.gain.Count == 0)
+                {
+                    LocalCurrency gain = new LocalCurrency();
+                    gain.Id = BuildingSettings.CurrentBuildingSetting.CycleGain[0].Id;
+                    BuildingData.Cycle.gain.Add(gain);
+                }
                 BuildingData.Cycle.gain[0].Amount = (int)(t.TotalSeconds / timeForOne) - amountCollected;
 
                 scrollDuration = timeForOne;
