@@ -254,6 +254,10 @@ public class FacebookManager : MonoBehaviour
     public void AddIntoRemoveToggleData(string fId, string text)
     {
         Friend friend = new Friend(fId, text);
+        if (removeToggleData == null)
+        {
+            removeToggleData = new List<Friend>();
+        }
         removeToggleData.Add(friend);
         removeDataChanged = true;
     }
