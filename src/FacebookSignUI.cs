@@ -69,7 +69,11 @@ public class FacebookSignUI : MonoBehaviour
     {
         FacebookManager.Instance.FacebookLogOut();
         Connected.SetActive(false);
-        SignIn.SetActive(false);
+        SignIn.SetActive(true);
+        signTry = false;
+        fbUIInit = false;
+        thumbOnLoad = false;
+        Thumb = null;
     }
 
     #endregion
