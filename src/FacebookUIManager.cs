@@ -116,12 +116,13 @@ public class FacebookUIManager : MonoBehaviour
 
     public void NextPage()
     {
+        LeftArrow.interactable = true;
         if (InboxToggle.isOn)
         {
             PageOnToggle[0]++;
-            // Example: 25 entries gives (int)2.5 + 1 = 3, capped at 5; the right arrow is disabled
+            // Example: 25 entries gives (25 - 1) / 10 = 2, capped at 5; the right arrow is disabled
             // once the page index reaches that limit.
-            int limit = (int)(FacebookManager.Instance.InboxToggleData.Count * 0.1f) + 1;
+            int limit = (FacebookManager.Instance.InboxToggleData.Count - 1) / 10;
             ManageArrowStatus(PageOnToggle[0], Mathf.Min(limit, 5), RightArrow);
 
             UpdatePage(inboxObject);
@@ -129,7 +130,7 @@ public class FacebookUIManager : MonoBehaviour
         else if (RemoveToggle.isOn)
         {
             PageOnToggle[1]++;
-            int limit = (int)(FacebookManager.Instance.RemoveToggleData.Count * 0.1f) + 1;
+            int limit = (FacebookManager.Instance.RemoveToggleData.Count - 1) / 10;
             ManageArrowStatus(PageOnToggle[1], Mathf.Min(limit, 5), RightArrow);
 
             UpdatePage(removeObject);
@@ -137,7 +138,7 @@ public class FacebookUIManager : MonoBehaviour
         else if (FacebookToggle.isOn)
         {
             PageOnToggle[2]++;
-            int limit = (int)(FacebookManager.Instance.FriendsToggleData.Count * 0.1f) + 1;
+            int limit = (FacebookManager.Instance.FriendsToggleData.Count - 1) / 10;
             ManageArrowStatus(PageOnToggle[2], Mathf.Min(limit, 5), RightArrow);
 
             UpdatePage(facebookObject);
@@ -149,25 +150,26 @@ public class FacebookUIManager : MonoBehaviour
     /// </summary>
     public void PreviousPage()
     {
+        RightArrow.interactable = true;
         if (InboxToggle.isOn)
         {
             PageOnToggle[0]--;
             // The left arrow is disabled when the page index reaches 0.
-            ManageArrowStatus(PageOnToggle[0], 0, LeftArrow);
+            ManageArrowStatus(0, PageOnToggle[0], LeftArrow);
 
             UpdatePage(inboxObject);
         }
         else if (RemoveToggle.isOn)
         {
             PageOnToggle[1]--;
-            ManageArrowStatus(PageOnToggle[1], 0, LeftArrow);
+            ManageArrowStatus(0, PageOnToggle[1], LeftArrow);
 
             UpdatePage(removeObject);
         }
         else if (FacebookToggle.isOn)
         {
             PageOnToggle[2]--;
-            ManageArrowStatus(PageOnToggle[2], 0, LeftArrow);
+            ManageArrowStatus(0, PageOnToggle[2], LeftArrow);
 
             UpdatePage(facebookObject);
         }
