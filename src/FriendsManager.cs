@@ -443,6 +443,9 @@ public class FriendsManager : CityBuilderManager
                 }
             }
             
+            if (ValidCase != null)
+                ValidCase.Clear();
+
             // Keeps the index of the matching player as currentFriendId; for negative ids it is
             // then replaced by the id itself.
             string fID = string.Empty;
@@ -507,17 +510,17 @@ public class FriendsManager : CityBuilderManager
             FHM.CollectHardButton.interactable = false;
             foreach (XMLStructure.Social.SocialPlayer sP in FriendsProfileManager.SocialProfile.players)
             {
-                // nbGift is a running total across all players, so once any player has gifts left,
-                // every later player in the loop passes the check and is reset and sent this
-                // cumulative count.
-                nbGift += (NbGift - sP.giftCollected);
-                if (nbGift > 0)
+                // nbGift is a running total across all players; each player with gifts left is
+                // reset and sent only its own remaining count.
+                int nbPlayerGift = NbGift - sP.giftCollected;
+                nbGift += nbPlayerGift;
+                if (nbPlayerGift > 0)
                 {
                     sP.LastVisit = DateTime.UtcNow;
                     sP.giftCollected = NbGift;
                     if (!ProfileManager.offline)
                         NetManager.Instance.SendRequestOfType(NetworkLowAPI.Request.TypeOfRequest.SocialCollect,
-                            string.Format("{0}@{1}", sP.playerId, nbGift));
+                            string.Format("{0}@{1}", sP.playerId, nbPlayerGift));
                     
                 }
                 FHM.UpdateFriends(sP.playerId);
@@ -546,14 +549,15 @@ public class FriendsManager : CityBuilderManager
             FHM.CollectHardButton.interactable = false;
             foreach (XMLStructure.Social.SocialPlayer sP in FriendsProfileManager.SocialProfile.players)
             {
-                nbGift += (NbGift - sP.giftCollected);
-                if (nbGift > 0)
+                int nbPlayerGift = NbGift - sP.giftCollected;
+                nbGift += nbPlayerGift;
+                if (nbPlayerGift > 0)
                 {
                     sP.LastVisit = DateTime.UtcNow;
                     sP.giftCollected = NbGift;
                     if (!ProfileManager.offline)
                         NetManager.Instance.SendRequestOfType(NetworkLowAPI.Request.TypeOfRequest.SocialCollect,
-                            string.Format("{0}@{1}", sP.playerId, nbGift));
+                            string.Format("{0}@{1}", sP.playerId, nbPlayerGift));
                 }
                     
                 FHM.UpdateFriends(sP.playerId);
@@ -646,10 +650,10 @@ public class FriendsManager : CityBuilderManager
             // gifts are placed.
             for (int i = currentNbGift; i < NbGift; i++)
             {
-                // The plot index is drawn from 0 up to the number of keys, so this treats
-                // ValidCase's keys as the contiguous plot indices 0..n-1. RemoveAt below shrinks
-                // the chosen plot's list, so the same cell is never handed out twice in one call.
-                int plotId = UnityEngine.Random.Range(0, ValidCase.Keys.Count);
+                // The plot index is drawn among ValidCase's keys whose list still holds a cell.
+                // RemoveAt below shrinks the chosen plot's list, so the same cell is never handed
+                // out twice in one call.
+                int plotId = RandomValidPlot();
                 int rand = UnityEngine.Random.Range(0, ValidCase[plotId].Count);
                 int caseId = ValidCase[plotId][rand];
                 ValidCase[plotId].RemoveAt(rand);
@@ -678,7 +682,7 @@ public class FriendsManager : CityBuilderManager
 
             for (int i = currentNbGift; i < NbGift; i++)
             {
-                int plotId = UnityEngine.Random.Range(0, ValidCase.Keys.Count);
+                int plotId = RandomValidPlot();
                 int rand = UnityEngine.Random.Range(0, ValidCase[plotId].Count);
                 int caseId = ValidCase[plotId][rand];
                 ValidCase[plotId].RemoveAt(rand);
@@ -693,6 +697,17 @@ public class FriendsManager : CityBuilderManager
                 Gift.Add(go);
             }
         }
+    }
+
+    private int RandomValidPlot()
+    {
+        List<int> plots = new List<int>();
+        foreach (int p in ValidCase.Keys)
+        {
+            if (ValidCase[p].Count > 0)
+                plots.Add(p);
+        }
+        return plots[UnityEngine.Random.Range(0, plots.Count)];
     }
 
     void PlayBuildingAnimsInSocial()
