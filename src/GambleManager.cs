@@ -14,6 +14,7 @@ public class GambleManager : ComplexBuilding {
     int nbSecondLastReward;
     int amountToCollect;
     int amountCollected;
+    bool gainShown;
 	
 	public GambleManager(){
 		
@@ -254,8 +255,9 @@ public class GambleManager : ComplexBuilding {
       }
     }
 
-    if(_CycleCanBeCollected)
+    if(_CycleCanBeCollected && !gainShown)
     {
+      gainShown = true;
       scrollTime = 0;
 
           // Each collect always shows a gain of exactly one ticket, whatever the cycle settings
@@ -266,6 +268,10 @@ public class GambleManager : ComplexBuilding {
       CityBuilderManager.AudioSFX.Play("end_cycle_building");
 
       SetGain(BuildingData.Cycle.gain[0].Amount.ToString(), ProfileManager.GetCoinSprite((int)BuildingData.Cycle.gain[0].Id));
+    }
+    else if (!_CycleCanBeCollected)
+    {
+      gainShown = false;
     }
 
   }
