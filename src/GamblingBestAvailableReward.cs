@@ -47,6 +47,10 @@ public class GamblingBestAvailableReward : MonoBehaviour {
 				// Falls back to decoration items when nothing matches the category.
 				items = refGamblingManager.availableItems.FindAll (x => x.Categories.Find (y => y.Id.Contains("cat_decos")) != null);
 			}
+			if (items.Count == 0) {
+				timer = 0;
+				return;
+			}
 			// Random.Range with ints excludes the maximum, so i stays within 0 to Count - 1.
 			int i = UnityEngine.Random.Range (0, items.Count);
 			itemrating = items [i].Gambling.rating;
