@@ -108,10 +108,10 @@ public class GamblingManager : MonoBehaviour
                         // frame.
                         currentTutoStep = CityBuilderProfileManager.playerSave.player.gambleProgress.currentTutoStep + 1;
 
-                        // When currentTutoStep equals Count this passes, and tutoSteps[Count] is
-                        // then out of range. The branch only holds for indices strictly below
+                        // When currentTutoStep equals Count this fails, so tutoSteps is never
+                        // indexed at Count. The branch only holds for indices strictly below
                         // Count.
-                        if (currentTutoStep <= gamblingSettings.steps.tutoSteps.Count)
+                        if (currentTutoStep < gamblingSettings.steps.tutoSteps.Count)
                         {
                             activateTuto = false;
                             NextStep(gamblingSettings.steps.tutoSteps[currentTutoStep].stepTarget);
@@ -740,7 +740,7 @@ public class GamblingManager : MonoBehaviour
 
 
         // If no item in the category has the rolled rating, the pick falls back to decorations of
-        // that same rating. The result is null when that pool is empty too.
+        // that same rating. When that pool is empty too, a soft currency reward is given instead.
         if (availableItemsInCategory.Count == 0)
         {
             availableItemsInCategory = availableItems.FindAll(tmpItem =>
@@ -778,7 +778,7 @@ public class GamblingManager : MonoBehaviour
             return vResult;
         }
 
-        return null;
+        return GenerateCurrencyReward(TypeOfCurrency.Soft);
     }
 
     void SaveDataInXml()
