@@ -52,6 +52,10 @@ public class GamblingRewards : MonoBehaviour
 			gameObject.SetActive(true);
 			itemImage.gameObject.SetActive(true);
 			rating = pItemWon.Gambling.rating;
+			if(fxs.Length>0)
+				fxs[rating-1].SetActive(true);
+			if (medal != null)
+				medal.sprite = medalModels[rating - 1];
 			showingStars = true;
 			// Fires ShowStars every starDelay seconds until rating stars are lit; rating must not
 			// exceed starsImage.Length.
