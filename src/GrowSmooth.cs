@@ -45,13 +45,13 @@ public class GrowSmooth : BasicAnim
 		
 		ChangeScale();
 		
-		// Without Loop, t never advances, so every step takes the else branch.
-		if(Loop && t < smoothTime)
+		// t advances until smoothTime; only with Loop does it then restart the leg.
+		if(t < smoothTime)
 		{
 			t += Time.fixedDeltaTime;
 		}
 		
-		else
+		else if(Loop)
 		{
 			t = 0;
 			if(Reverse)
