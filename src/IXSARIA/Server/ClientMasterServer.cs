@@ -59,6 +59,11 @@ namespace IXSARIA.Server
 
 		private void OnError(NetworkMessage obj)
 		{
+			if (DisconnectedScreen.Instance == null)
+			{
+				GameObject a = Instantiate(DisconnectedCanvasPrefab) as GameObject;
+				a.transform.SetParent(transform);
+			}
 			DisconnectedScreen.Instance.Disconnect();
 			DisconnectedScreen.Instance.DisconnectTxt.GetComponent<UnityEngine.UI.Text>().text = Localization.Instance.GetLabel("loading_notconnected");
 			ErrorConnection(NetworkError.WrongConnection);
