@@ -20,6 +20,7 @@ namespace IXSARIA.Server
         List<int> ToDelete;
         double _UncertaintyValue = 0.1;
         List<string> ClientCannotLoad = new List<string>();
+        readonly object _PlayersLock = new object();
         #endregion
 
         #region Public Methods     
@@ -182,16 +183,19 @@ namespace IXSARIA.Server
         }
         public void AddPlayer(int connId = 0)
         {
-            if (null == _Players)
+            lock (_PlayersLock)
             {
-                _Players = new Dictionary<int, InstanceData>();
-            }
-            else if (_Players.ContainsKey(connId) == true)
-            {
-                return;
-            }
+                if (null == _Players)
+                {
+                    _Players = new Dictionary<int, InstanceData>();
+                }
+                else if (_Players.ContainsKey(connId) == true)
+                {
+                    return;
+                }
 
-            _Players.Add(connId, null);
+                _Players.Add(connId, null);
+            }
             ThreadPool.QueueUserWorkItem(TryAddPlayer, connId);
         }
 
@@ -327,7 +331,9 @@ namespace IXSARIA.Server
 
             if (iD == null)
             {
-                this.AddPlayer((int)state);
+                // No game server registered yet: wait before trying again instead of spinning.
+                Thread.Sleep(500);
+                ThreadPool.QueueUserWorkItem(TryAddPlayer, state);
             }
             else if (!ret)
             {
@@ -338,7 +344,10 @@ namespace IXSARIA.Server
             else
             {
                 int index = (int)state;
-                _Players[index] = iD;
+                lock (_PlayersLock)
+                {
+                    _Players[index] = iD;
+                }
             }
         }
 
@@ -388,19 +397,22 @@ namespace IXSARIA.Server
                 ToDelete = new List<int>();
             else if (ToDelete.Count > 0)
                 ToDelete.Clear();
-            foreach (var item in _Players)
+            lock (_PlayersLock)
             {
-                if (item.Value != null)
+                foreach (var item in _Players)
                 {
-                    Send(item.Key, CampingMsgType.FromMasterServer, Request.TypeOfRequest.ServerData,
-                        item.Value.IP + "@" + item.Value.Port, false);
-                    ToDelete.Add(item.Key);
+                    if (item.Value != null)
+                    {
+                        Send(item.Key, CampingMsgType.FromMasterServer, Request.TypeOfRequest.ServerData,
+                            item.Value.IP + "@" + item.Value.Port, false);
+                        ToDelete.Add(item.Key);
+                    }
                 }
-            }
 
-            foreach (int key in ToDelete)
-            {
-                _Players.Remove(key);
+                foreach (int key in ToDelete)
+                {
+                    _Players.Remove(key);
+                }
             }
         }
         #endregion
