@@ -226,7 +226,7 @@ public class LoadMiniGolf : MiniGameLoader
 			targetGO.transform.parent = parent;
 			targetGO.transform.localPosition = new Vector3(tar.PosX, tar.PosY, tar.PosZ);
 			// Turn the target billboard
-			targetGO.transform.LookAt(Camera.main.transform.position - targetGO.transform.position);		
+			targetGO.transform.LookAt(Camera.main.transform.position);		
 			targetGO.transform.Rotate(Vector3.right, 90f);
 			return targetGO;
 		}
@@ -417,6 +417,7 @@ public class LoadMiniGolf : MiniGameLoader
 		}
 		else
 		{
+			BestScore.gameObject.SetActive(true);
 			Vector3 tmp = BestScore.rectTransform.localPosition;
 			// Shifts the marker one row width per shot above minShot; with minShot 2 and best 4 it
 			// moves two widths left.
