@@ -18,7 +18,7 @@ public class MiniGameManager : ComplexBuilding
     private int nbSecondLastReward;
 
     /// <summary>
-    /// Only reset here, and it gates the Collect action in GatherContext.
+    /// Only reset here.
     /// </summary>
     private int amountToCollect;
     /// <summary>
@@ -491,7 +491,7 @@ public class MiniGameManager : ComplexBuilding
 
     protected override void GatherContext()
     {
-        _Context.SetAction(ContextualAction.TypeOfAction.Collect, CollectCallBack, amountToCollect > 0);
+        _Context.SetAction(ContextualAction.TypeOfAction.Collect, CollectCallBack, BuildingData.Cycle.gain[0].Amount > 0);
         _Context.SetAction(ContextualAction.TypeOfAction.PlayMiniGame, PlayMiniGameCallBack);
         SetSpeedUpContext();
         _Context.gameObject.SetActive(true);
