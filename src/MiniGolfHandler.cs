@@ -71,7 +71,7 @@ public class MiniGolfHandler : Handler {
 
 			if (refMiniGolfManager.CanPanX) {
 				dist = CameraHolder.lerpDestination.x - CameraHolder.transform.position.x;
-				moveAmt = dist * Vector3.right;
+				moveAmt.x = dist;
 				moveAmt.x *= CameraHolder.Speed;
 
 				if (moveAmt.x > 4) {
