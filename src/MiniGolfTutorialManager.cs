@@ -27,6 +27,7 @@ public class MiniGolfTutorialManager : TutorialManager
     };
     
     private TutorialStep currentStep = TutorialStep.None;
+    private int delayGeneration = 0;
 
     public TutorialStep CurrentStep
     {
@@ -197,9 +198,10 @@ public class MiniGolfTutorialManager : TutorialManager
 
     public void StopDelayCoroutine()
     {
-        // Stops only coroutines started by name; Delay is started by its IEnumerator, so this call
-        // does not stop it.
+        // Delay is started by its IEnumerator, so the name call does not stop it; the generation
+        // counter makes any pending Delay end without changing the step.
         StopCoroutine("Delay");
+        delayGeneration++;
     }
 
     public void Reset()
@@ -271,7 +273,10 @@ public class MiniGolfTutorialManager : TutorialManager
     /// </summary>
     IEnumerator Delay(float t, TutorialStep tS)
     {
+        int generation = delayGeneration;
         yield return new WaitForSeconds(t);
+        if (generation != delayGeneration)
+            yield break;
         CurrentStep = tS;
         yield break;
     }
