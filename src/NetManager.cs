@@ -102,7 +102,7 @@ public class NetManager : NetworkLowAPI
             {
                 Text destroyText = lText[0];
                 lText.RemoveAt(0);
-                Destroy(destroyText, 0.0f);
+                Destroy(destroyText.gameObject, 0.0f);
             }
             Text txt = Instantiate(TextPrefab);
             (txt as UnityEngine.Object).name = "log";
