@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 public class ObjExporter
 {
@@ -17,19 +18,19 @@ public class ObjExporter
         sb.Append("g ").Append(mf.name).Append("\n");
         foreach (Vector3 v in m.vertices)
         {
-            // string.Format uses the current culture, so a comma decimal separator would produce
-            // invalid OBJ numbers.
-            sb.Append(string.Format("v {0} {1} {2}\n", v.x, v.y, v.z));
+            // Invariant culture is used, since a comma decimal separator from the current culture
+            // would produce invalid OBJ numbers.
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}\n", v.x, v.y, v.z));
         }
         sb.Append("\n");
         foreach (Vector3 v in m.normals)
         {
-            sb.Append(string.Format("vn {0} {1} {2}\n", v.x, v.y, v.z));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}\n", v.x, v.y, v.z));
         }
         sb.Append("\n");
         foreach (Vector3 v in m.uv)
         {
-            sb.Append(string.Format("vt {0} {1}\n", v.x, v.y));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}\n", v.x, v.y));
         }
         for (int j = 0; j < m.subMeshCount; j++)
         {
