@@ -18,11 +18,13 @@ public class PinataManager : MonoBehaviour
 	
 	public void Hit()
 	{
-		// Decrements the public field itself, so the starting value is gone after opening. Further
-		// taps keep firing the opened actions.
-		totalHitPoints -= 1;
+		// Counts taps in currentHitPoints, so totalHitPoints keeps its starting value. Taps after
+		// opening do nothing.
+		if(currentHitPoints >= System.Math.Max (totalHitPoints, 1))
+			return;
+		currentHitPoints += 1;
 		
-		if(totalHitPoints <= 0)
+		if(currentHitPoints >= totalHitPoints)
 		{
 			openedPinataActions.Invoke ();
 			StartCoroutine (ExecuteLateActionsWithDelay (lateActionsDelay));
