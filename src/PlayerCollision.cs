@@ -156,7 +156,7 @@ public class PlayerCollision : MonoBehaviour
 
                 // During a daily quest with a course set, isWin is set but Win is not called from
                 // here.
-                if (playerManager.RDM.currentDailyQuest == null || playerManager.RDM.currentDailyQuest.Course == null)
+                if (playerManager.RDM == null || playerManager.RDM.currentDailyQuest == null || playerManager.RDM.currentDailyQuest.Course == null)
                 {
                     Win();
                 }
@@ -387,13 +387,13 @@ public class PlayerCollision : MonoBehaviour
                             //.. Soit le dash est Actif
                             if (playerController.DashActive() && playerManager.boxingGlove)
                             {
-                                if (collider.GetComponent<EnemyInfo>().jeton > 0)
+                                if (RunnerProfileManager.soundManagerFx != null && collider.GetComponent<EnemyInfo>().jeton > 0)
                                 {
-                                    // The dash-kill sounds here do not check soundManagerFx first,
-                                    // unlike the other sound calls.
+                                    // The dash-kill sounds here play only when soundManagerFx
+                                    // exists, like the other sound calls.
                                     RunnerProfileManager.soundManagerFx.Play("runner_kill_enemy_coin");
                                 }
-                                else
+                                else if (RunnerProfileManager.soundManagerFx != null)
                                 {
                                     RunnerProfileManager.soundManagerFx.Play("runner_kill_enemy");
                                 }
