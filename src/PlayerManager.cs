@@ -59,12 +59,12 @@ public class PlayerManager : MonoBehaviour
 		void Update ()
 		{
 				// While the lost-heart sound plays, effects are halved from the volume saved in
-				// TakeDamage, then set to twice that saved value.
+				// TakeDamage, then set back to that saved value.
 				if (RunnerProfileManager.soundManagerPlayer != null && RunnerProfileManager.soundManagerPlayer.ASource.clip != null && RunnerProfileManager.soundManagerPlayer.ASource.clip.name.Contains ("lost_heart")) {
 						if (RunnerProfileManager.soundManagerPlayer.ASource.isPlaying) {
 								RunnerProfileManager.soundManagerFx.ASource.volume = worldSFXVolume * 0.5f;
 						} else {
-								RunnerProfileManager.soundManagerFx.ASource.volume = worldSFXVolume * 2;
+								RunnerProfileManager.soundManagerFx.ASource.volume = worldSFXVolume;
 						}
 				}
 				if (HUDCoins != null) {
