@@ -88,10 +88,12 @@ public class PlotManager : MonoBehaviour {
     #endregion
 
     private void FixedUpdate() {
+#if UNITY_EDITOR
         if (Input.GetKeyUp(KeyCode.A)) {
             CreateObstacleWithPos();
             CreateObstacleWithRandom();
         }
+#endif
     }
 
     private void OnEnable() {
@@ -113,9 +115,11 @@ public class PlotManager : MonoBehaviour {
         {
             for (int j = 0 ; j < P.randomElement[i].count; j++)
             {
-                // Retries random spots until one fits. This never ends if no free spot exists. The
+                // Retries random spots until one fits, giving up after one try per grid cell. The
                 // range spans x in (-17, 0] and y in [0, 17).
-                while (BuildElement(P.randomElement[i].name, new Vector2(UnityEngine.Random.Range(0, -17), UnityEngine.Random.Range(0, 17))) == false) { }
+                int attempts = 0;
+                while (BuildElement(P.randomElement[i].name, new Vector2(UnityEngine.Random.Range(0, -17), UnityEngine.Random.Range(0, 17))) == false
+                    && ++attempts < CityBuilderProfileManager.GridSize * CityBuilderProfileManager.GridSize) { }
             }
         }
 
@@ -1299,6 +1303,8 @@ public class PlotManager : MonoBehaviour {
         if (BManager.IsFlip) {
             val *= -1;
             b.BuildingData.IsFlipped = true;
+        } else if (b.BuildingData != null) {
+            b.BuildingData.IsFlipped = false;
         }
 
         for (int i = 0; i < (BManager.IsFlip ? _b.ScaleZ : _b.ScaleX); i++) {
