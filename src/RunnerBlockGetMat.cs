@@ -7,14 +7,19 @@ using UnityEngine;
 public class RunnerBlockGetMat : MonoBehaviour
 {
 	RunnerMatForBlock RMFB;
+	Renderer rend;
 	public void OnWillRenderObject(){
-		// Reads Renderer.material, which creates a per-object material copy.
-		if(RMFB!=null && !GetComponent<Renderer>().material.name.Contains("ground")){
-			GetComponent<Renderer>().material = RMFB.GetMyMat(transform.parent.localScale.x);
+		// Reads Renderer.sharedMaterial, so no per-object material copy is created.
+		if(RMFB!=null && rend!=null && !rend.sharedMaterial.name.Contains("ground")){
+			Material m = RMFB.GetMyMat(transform.parent.localScale.x);
+			if(rend.sharedMaterial != m){
+				rend.sharedMaterial = m;
+			}
 		}
 	}
 
 	void OnEnable(){
+		rend = GetComponent<Renderer>();
 		GameObject obj = GameObject.Find("Runner");
 		if(obj!=null){
 			RMFB = obj.GetComponent<RunnerMatForBlock>();
