@@ -16,7 +16,10 @@ public class RunnerNextTrack : MonoBehaviour
     {
         if (PM.level == 8)
         {
-            AnimToPlay[PM.world + 1].gameObject.SetActive(false);
+            if ((PM.world + 1) < AnimToPlay.Count)
+            {
+                AnimToPlay[PM.world + 1].gameObject.SetActive(false);
+            }
         }
     }
     
