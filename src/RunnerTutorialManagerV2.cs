@@ -73,7 +73,8 @@ public class RunnerTutorialManagerV2 : MonoBehaviour {
         }
 
         //desactive lors de plane 
-        if (input == myLevelTuto.stepsTuto[currentStep + 1].exitCondition && myLevelTuto.stepsTuto[currentStep + 1].displayed == true)
+        if (currentStep + 1 < myLevelTuto.stepsTuto.Count
+            && input == myLevelTuto.stepsTuto[currentStep + 1].exitCondition && myLevelTuto.stepsTuto[currentStep + 1].displayed == true)
         {
             if (input == RunnerTutoData.ExitCondition.jump || input == RunnerTutoData.ExitCondition.uppercut)
             {
