@@ -14,14 +14,15 @@ public class SavingIconManager : MonoBehaviour {
 	static SavingIconManager errorInstance; //error message
 
 	/// <summary>
-	/// One instance of each kind, normal and error. A duplicate destroys the older object, but the
-	/// static field still points to it and the newer one is not registered.
+	/// One instance of each kind, normal and error. A duplicate destroys the older object and the
+	/// newer one is registered.
 	/// </summary>
 	void Awake() {
 		if(isError) {
 			if(errorInstance != null) {
 				Debug.LogError("Warning!  Multiple instance of saving icon ! Taking the most recent one.");
 				DestroyObject(errorInstance.gameObject);
+				errorInstance = this;
 			}else {
 				errorInstance = this;
 			}
@@ -29,6 +30,7 @@ public class SavingIconManager : MonoBehaviour {
 			if(instance != null) {
 				Debug.LogError("Warning!  Multiple instance of saving icon ! Taking the most recent one.");
 				DestroyObject(instance.gameObject);
+				instance = this;
 			} else {
 				instance = this;
 			}
@@ -36,10 +38,12 @@ public class SavingIconManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Clears only the normal instance, even when the error instance is destroyed.
+	/// Clears the normal instance only when this object is the registered one.
 	/// </summary>
 	void OnDestroy() {
-		instance = null;
+		if(instance == this) {
+			instance = null;
+		}
 	}
 
 	public static void DisplayIsSaving(bool show)  {
