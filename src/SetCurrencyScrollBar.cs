@@ -50,7 +50,7 @@ public class SetCurrencyScrollBar : MonoBehaviour
 			}
 			else
 			{
-				this.Scroll.size = (float)currencyAmount.Value / (float)num;
+				this.Scroll.size = (float)currencyAmount.GetValueOrDefault() / (float)num;
 			}
 			if (this.Scroll.size == 1f)
 			{
