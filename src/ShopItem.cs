@@ -174,7 +174,6 @@ public class ShopItem : MonoBehaviour
                         Debug.LogError("Item not equippable?");
                     }
 
-                    _sM.CBM.BuilderHerosManager.Heros[_sM.CBM.BuilderHerosManager.CBIH.currentFocusHero].ChangeHead(Item.Id);
                     _sM.CBM.BuilderHerosManager.CBIH.ClickMenuHero(_sM.CBM.BuilderHerosManager.Heros[_sM.CBM.BuilderHerosManager.CBIH.currentFocusHero].Name);
                     _sM.CBM.BuilderHerosManager.CBIH.ShowDressing(true);
                     _sM.CBM.CurrentCameraHolder.Focus(_sM.CBM.BuilderHerosManager.Heros[_sM.CBM.BuilderHerosManager.CBIH.currentFocusHero].gameObject);
