@@ -144,6 +144,11 @@ public class ShopItemV2 : MonoBehaviour
             AccessoryEffectList[i].Parent.SetActive(false);
         }
 
+        for (int i = 0; i < cycleGainList.Count; i++)
+        {
+            cycleGainList[i].Parent.SetActive(false);
+        }
+
         AccessorySetText.gameObject.SetActive(false);
     }
 
@@ -444,6 +449,7 @@ public class ShopItemV2 : MonoBehaviour
         if (cooldown > 0)
         {
             coolDown.bonusText.text = "" + StringFormatingTools.FormatTimeToText(cooldown);
+            coolDown.Parent.SetActive(true);
         }
         else
         {
