@@ -1267,6 +1267,10 @@ public class ShopManagerV2 : MonoBehaviour
                     i++;
                 }
             }
+            if (catName == "subcat_all")
+            {
+                i = items.Count;
+            }
             if (maximum < i)
             {
                 maximum = i;
