@@ -109,6 +109,11 @@ public class SuperCoin : MonoBehaviour
 				{
 					// Destroyed coins are dropped from the list while it is being looped over.
 					coins.RemoveAt (idxCoin);
+					for (int idxPos = idxCoin; idxPos < poscoin.Length - 1; ++idxPos)
+					{
+						poscoin[idxPos] = poscoin[idxPos + 1];
+					}
+					--idxCoin;
 				}
 			}
 			time += Time.deltaTime;
