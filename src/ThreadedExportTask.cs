@@ -77,13 +77,22 @@ public class ThreadedExportTask : IThreadedTask
 
 		// Runs every database step on this pool thread; a failed lookup inside logs and returns,
 		// so the event below is still set.
-		ExportProfile();
+		try
+		{
+			ExportProfile();
 
-		_Server.AddColorTextInLog(String.Format("thread {0} end saving...", iThreadIndex), UnityEngine.LogType.Exception);
-
-		// Must stay last so a waiter is released only after every export step has run. An
-		// exception thrown by ExportProfile skips this call and leaves the waiter blocked.
-		_DoneEvent.Set();
+			_Server.AddColorTextInLog(String.Format("thread {0} end saving...", iThreadIndex), UnityEngine.LogType.Exception);
+		}
+		catch (Exception e)
+		{
+			_Server.AddColorTextInLog(String.Format("thread {0} export failed: {1}", iThreadIndex, e), UnityEngine.LogType.Error);
+		}
+		finally
+		{
+			// Runs last so a waiter is released only after every export step has run. An
+			// exception thrown by ExportProfile still releases the waiter.
+			_DoneEvent.Set();
+		}
     }
     #endregion
 
