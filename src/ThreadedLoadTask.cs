@@ -57,11 +57,21 @@ public class ThreadedLoadTask : IThreadedTask
 	public void ThreadPoolWork(object threadContext)
 	{
 		int nb = 0;
+		try
+		{
 		_Server.AddColorTextInLog(string.Format("thread {0} start loading...", nb), LogType.Exception);
 		playerData = LoadPlayerData(_ConnId, _PlayerID);
 		_Server.AddPlayer(_ConnId, playerData);
 		_Server.AddColorTextInLog(string.Format("thread {0} end loading...", nb), LogType.Exception);
+		}
+		catch (Exception e)
+		{
+		_Server.AddColorTextInLog(string.Format("thread {0} loading failed: {1}", nb, e), LogType.Error);
+		}
+		finally
+		{
 		_DoneEvent.Set();
+		}
 	}
 	
 	
