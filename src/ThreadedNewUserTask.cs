@@ -77,10 +77,20 @@ public class ThreadedNewUserTask : IThreadedTask
         // The index is always 0 here; threadContext is not read.
         int threadIndex = 0;
         _Server.AddColorTextInLog(string.Format("thread {0} generate new profile...", threadIndex), LogType.Exception);
-        CreateNewProfile();
-        _Server.AddColorTextInLog(string.Format("thread {0} end of generation...", threadIndex), LogType.Exception);
-        _Server.AddPlayer(_ConnId, _PlayerData);
-        _DoneEvent.Set();
+        try
+        {
+            CreateNewProfile();
+            _Server.AddColorTextInLog(string.Format("thread {0} end of generation...", threadIndex), LogType.Exception);
+            _Server.AddPlayer(_ConnId, _PlayerData);
+        }
+        catch (Exception e)
+        {
+            _Server.AddColorTextInLog(string.Format("thread {0} profile generation failed: {1}", threadIndex, e), LogType.Error);
+        }
+        finally
+        {
+            _DoneEvent.Set();
+        }
     }
 
     /// <summary>
