@@ -54,8 +54,8 @@ public class Unit : MonoBehaviour
         {
             if (!_calculDistance)
             {
-                path = myParent.pathTotal;
-                _myPartelAStars.RequestPath(_fakeHero, tPos, OnPathFoundAndGo);
+                var routeSoFar = myParent.pathTotal;
+                _myPartelAStars.RequestPath(_fakeHero, tPos, (newPath, pathSuccessful) => { path = routeSoFar; OnPathFoundAndGo(newPath, pathSuccessful); });
             }
             else
             {
@@ -68,7 +68,7 @@ public class Unit : MonoBehaviour
             for (int i = 0; i < _fakePlotManager.linkAstars.Count; i++)
             {
                 // One branch per link of this plot, skipping the plot the branch came from.
-                if (myParent != null && _fakePlotManager != myParent.parent)
+                if (myParent != null && _fakePlotManager.linkAstars[i].plot != myParent.parent)
                 {
                     DataMultiPartel data = new DataMultiPartel();
                     if (myParent.deap == 0)
