@@ -283,6 +283,7 @@ public class UnitV2 : MonoBehaviour {
 		_target = target;
 		pathEnd = false;
 		finish = false;
+		StopCoroutine ("FollowPath");
 		path = new Vector3 [0];
 		pathTotal.Clear ();
 		aStarStartPos = new Vector3 (this.transform.position.x,0,this.transform.position.z);
