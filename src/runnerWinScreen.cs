@@ -62,7 +62,7 @@ public class runnerWinScreen : MonoBehaviour
             {
                 // When idxCurrentGauge is 0, this reads index -1, so iMax must be above 0 for this
                 // branch to run.
-                valueFill = (float)(nbCoins - mrewards[idxCurrentGauge - 1].minCoin) / (mrewards[idxCurrentGauge].minCoin - mrewards[idxCurrentGauge - 1].minCoin);
+                valueFill = Mathf.Min(1, (float)(nbCoins - mrewards[idxCurrentGauge - 1].minCoin) / (mrewards[idxCurrentGauge].minCoin - mrewards[idxCurrentGauge - 1].minCoin));
             }
 
             if (currentGauge2[idxCurrentGauge].fillAmount < valueFill)
@@ -227,7 +227,8 @@ public class runnerWinScreen : MonoBehaviour
         }
 
         // Finds the first tier whose threshold is at least nbCoins; if every tier is below it,
-        // iMax stays 0.
+        // iMax is the last tier.
+        iMax = mrewards.Count - 1;
         for (int i = mrewards.Count - 1; i >= 0; i--)
         {
             if (mrewards[i].minCoin < nbCoins)
