@@ -37,12 +37,12 @@ public class RotationSmooth : BasicAnim
 		transform.localEulerAngles =  Vector3.SmoothDamp(transform.localEulerAngles, dest, ref currentVelocity, smoothTime);
 		
 		// Uses <=, so a leg lasts one fixed step longer than in GrowSmooth.
-		if(Loop && t <= smoothTime)
+		if(t <= smoothTime)
 		{
 			t += Time.fixedDeltaTime;
 		}
 		
-		else
+		else if(Loop)
 		{
 			t = 0;
 			if(Reverse)
