@@ -132,6 +132,16 @@ public class MasterServerTests
     }
 
     [Fact]
+    public void AClientThatCameBeforeAnyServerIsSentToTheFirstThatRegisters()
+    {
+        int client = Client();
+        Pump(() => Received(client, TypeOfRequest.Connection).Count == 1);
+        GameServer(7081, 10000);
+        Pump(() => Received(client, TypeOfRequest.ServerData).Count == 1);
+        Assert.Equal("127.0.0.1@7081", Received(client, TypeOfRequest.ServerData)[0]);
+    }
+
+    [Fact]
     public void PlayerLoadsOnlyOnceItsLastExportIsDoneAndLeavingLowersTheLoad()
     {
         int server = GameServer(7081, 10000);
