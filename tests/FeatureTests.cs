@@ -217,6 +217,11 @@ public class FeatureTests
         Assert.Equal(30, Amount(TypeOfCurrency.Energy));
         Assert.Equal(0, Amount(TypeOfCurrency.Hard));
         Assert.False(ads.gameObject.activeSelf);
+
+        // Above 30 energy the price falls below zero, and nothing can be bought.
+        SetAmount(TypeOfCurrency.Energy, 35);
+        open.onClick.Invoke();
+        Assert.False(buy.interactable);
     }
 
     // ---- gambling -------------------------------------------------------------------------
@@ -818,6 +823,13 @@ public class FeatureTests
         Assert.Equal(580, Amount(TypeOfCurrency.Soft));
         Assert.Equal(3, Combo.consecutiveDays);
         Assert.True(Combo.status);
+
+        // The fifth day, a random gift, is bought back too: its gift is drawn then.
+        CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow.AddDays(-3);
+        c.CM.CheckDailyCombo();
+        Assert.True(c.CM.CBC.lCalendarDay[4].MissObject.activeSelf);
+        c.CM.CBC.lCalendarDay[4].CollectWithCurrency();
+        Assert.Equal(4, Combo.consecutiveDays);
 
         CityBuilderProfileManager.timers.DisconnectionDate = DateTime.UtcNow;
         c.CM.CheckDailyCombo();
