@@ -174,10 +174,10 @@ return result;
   /// </summary>
   public bool PlayerAndTargetInSamePlot(Vector3 _fakeBuildPos, Vector3 target)
   {
-    float _posx = _fakeBuildPos.x / 20;
-    float _posz = _fakeBuildPos.z / 20;
-    float _targetx = target.x / 20;
-    float _targetz = target.z / 20;
+    float _posx = _fakeBuildPos.x / CityBuilderProfileManager.GridSize;
+    float _posz = _fakeBuildPos.z / CityBuilderProfileManager.GridSize;
+    float _targetx = target.x / CityBuilderProfileManager.GridSize;
+    float _targetz = target.z / CityBuilderProfileManager.GridSize;
     bool X = false;
     bool Z = false;
     if ((_posx >= 0 && _targetx >= 0) || (_posx < 0 && _targetx < 0))

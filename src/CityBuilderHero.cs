@@ -437,9 +437,7 @@ public class CityBuilderHero : MonoBehaviour
 
         while (i < CityBuilderProfileManager.GridSize)
         {
-            // The upper bound is written as 20 while the index uses GridSize. The two have to
-            // agree, or the lookup can read past a row.
-            if ((int) myPos.x + i < 20)
+            if ((int) myPos.x + i < CityBuilderProfileManager.GridSize)
             {
                 if ((myPlot.LocalGrid.grid[((int) myPos.x + i)*CityBuilderProfileManager.GridSize + ((int) myPos.y)] >=
                      2000 &&
@@ -460,7 +458,7 @@ public class CityBuilderHero : MonoBehaviour
                 }
             }
 
-            if ((int) myPos.y + i < 20)
+            if ((int) myPos.y + i < CityBuilderProfileManager.GridSize)
             {
                 if ((myPlot.LocalGrid.grid[((int) myPos.x)*CityBuilderProfileManager.GridSize + ((int) myPos.y + i)] >=
                      2000 &&

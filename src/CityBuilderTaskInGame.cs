@@ -78,11 +78,11 @@ public class CityBuilderTaskInGame : MonoBehaviour {
 	/// while -5 and 5 do not.
 	/// </summary>
 	public bool PlayerAndTargetInSamePlot(Vector3 fakeHero, GameObject target) {
-		float x = fakeHero.x / 20;
-		float z = fakeHero.z / 20;
+		float x = fakeHero.x / CityBuilderProfileManager.GridSize;
+		float z = fakeHero.z / CityBuilderProfileManager.GridSize;
 
-		float tx = target.transform.position.x / 20;
-		float tz = target.transform.position.z / 20;
+		float tx = target.transform.position.x / CityBuilderProfileManager.GridSize;
+		float tz = target.transform.position.z / CityBuilderProfileManager.GridSize;
 		bool sameX = false;
 		bool sameZ = false;
 

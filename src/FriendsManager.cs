@@ -661,8 +661,8 @@ public class FriendsManager : CityBuilderManager
                 GameObject go = Instantiate(PreloadAssets.Instance.GetAssets("gift")) as GameObject;
                 // Gift cells are indexed row-major in rows of 20, so caseId 47 gives posX 2 and
                 // posY 7: two units back along x and seven along z from the plot's origin.
-                int posX = (int)((float)caseId / 20f);
-                int posY = caseId % 20;
+                int posX = (int)((float)caseId / CityBuilderProfileManager.GridSize);
+                int posY = caseId % CityBuilderProfileManager.GridSize;
                 go.name = "gift";
                 go.transform.position = new Vector3(Plots[plotId].transform.position.x - posX, 0, Plots[plotId].transform.position.z + posY);
                 go.transform.parent = Plots[plotId].transform.FindChild("Build");
@@ -688,8 +688,8 @@ public class FriendsManager : CityBuilderManager
                 ValidCase[plotId].RemoveAt(rand);
 
                 GameObject go = Instantiate(PreloadAssets.Instance.GetAssets("gift")) as GameObject;
-                int posX = (int)((float)caseId / 20f);
-                int posY = caseId % 20;
+                int posX = (int)((float)caseId / CityBuilderProfileManager.GridSize);
+                int posY = caseId % CityBuilderProfileManager.GridSize;
                 go.name = "gift";
                 go.transform.position = new Vector3(Plots[plotId].transform.position.x - posX, 0, Plots[plotId].transform.position.z + posY);
                 go.transform.parent = Plots[plotId].transform.FindChild("Build");

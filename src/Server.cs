@@ -647,14 +647,14 @@ public partial class Server : NetManager
         {
             for (int j = 0; j < (negativeWidth ? width : height); ++j)
             {
-                if (networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * 20 + (Mathf.Abs(posZ) + j)] == 0)
+                if (networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * CityBuilderProfileManager.GridSize + (Mathf.Abs(posZ) + j)] == 0)
                 {
                     AddColorTextInLog(connId, string.Format("DestroyBuilding : {0} try to destroy {1} at a bad position [{2}, {3}] which equals to {4}",
                                                     networkMap[connId].pID, typeBuilding, posX, posZ,
-                                                    networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * 20 + (Mathf.Abs(posZ) + j)]), LogType.Error);
+                                                    networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * CityBuilderProfileManager.GridSize + (Mathf.Abs(posZ) + j)]), LogType.Error);
                     continue;
                 }
-                networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * 20 + (Mathf.Abs(posZ) + j)] = 0;
+                networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * CityBuilderProfileManager.GridSize + (Mathf.Abs(posZ) + j)] = 0;
                 ++isSafe;
             }
         }
@@ -685,13 +685,13 @@ public partial class Server : NetManager
         {
             for (int j = 0; j < (negativeWidth ? width : height); ++j)
             {
-                if (networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * 20 + (Mathf.Abs(posZ) + j)] != 0)
+                if (networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * CityBuilderProfileManager.GridSize + (Mathf.Abs(posZ) + j)] != 0)
                 {
                     AddColorTextInLog(connId, string.Format("StartConstruct : {0} try to build {1} at a bad position [{2}, {3}]",
                                                 networkMap[connId].pID, typeBuilding, posX, posZ), LogType.Error);
                     return "0";
                 }
-                networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * 20 + (Mathf.Abs(posZ) + j)] = Convert.ToInt16(typeBuilding);
+                networkMap[connId].map.globalGrid[currentPlot].grid[(Mathf.Abs(posX) + i) * CityBuilderProfileManager.GridSize + (Mathf.Abs(posZ) + j)] = Convert.ToInt16(typeBuilding);
             }
         }
 

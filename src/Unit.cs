@@ -176,14 +176,14 @@ public class Unit : MonoBehaviour
         float zheroPlot = 0;
 
         
-        xheroPlot = (float)fakeHero.x / 20;
-        zheroPlot = (float)fakeHero.z / 20;
+        xheroPlot = fakeHero.x / CityBuilderProfileManager.GridSize;
+        zheroPlot = fakeHero.z / CityBuilderProfileManager.GridSize;
 
         float xtargetPlot = 0;
         float ztargetPlot = 0;
 
-        xtargetPlot = (float)target.x / 20;
-        ztargetPlot = (float)target.z / 20;
+        xtargetPlot = target.x / CityBuilderProfileManager.GridSize;
+        ztargetPlot = target.z / CityBuilderProfileManager.GridSize;
 
         bool xBool = false;
         bool zBool = false;
@@ -328,14 +328,14 @@ public class Unit : MonoBehaviour
         float zheroPlot = 0;
 
         
-        xheroPlot = (float)fakeHero.x / 20;
-        zheroPlot = (float)fakeHero.z / 20;
+        xheroPlot = fakeHero.x / CityBuilderProfileManager.GridSize;
+        zheroPlot = fakeHero.z / CityBuilderProfileManager.GridSize;
 
         float xtargetPlot = 0;
         float ztargetPlot = 0;
 
-        xtargetPlot = (float)target.transform.position.x / 20;
-        ztargetPlot = (float)target.transform.position.z / 20;
+        xtargetPlot = target.transform.position.x / CityBuilderProfileManager.GridSize;
+        ztargetPlot = target.transform.position.z / CityBuilderProfileManager.GridSize;
         bool xBool = false;
         bool zBool = false;
         if ((xheroPlot >= 0 && xtargetPlot >= 0) || (xheroPlot < 0 && xtargetPlot < 0))

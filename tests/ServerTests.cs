@@ -189,7 +189,7 @@ public class ServerTests : IDisposable
         string house = "{\"ID\":\"house_1\",\"Position\":{\"x\":5,\"y\":0,\"z\":5},\"PlotID\":0,\"EvolutionLvl\":1,\"CurrentDisaster\":-1,\"Cycle\":{\"type\":0}}";
         Assert.Equal("1", Ask(Q.Construct, "7001@2@2@0@5@5@5@5@" + house));
         Assert.Equal(300, NetManager.DeserializeJSON<XMLStructure.Currencies>(Ask(Q.Currency)).listOfCurrency.Find(c => c.Id == XMLStructure.Currencies.TypeOfCurrency.Soft).Amount);
-        Assert.Equal(7001, NetManager.DeserializeJSON<XMLStructure.CityBuilderGrid>(Ask(Q.Camping)).globalGrid[0].grid[5 * 20 + 5]);
+        Assert.Equal(7001, NetManager.DeserializeJSON<XMLStructure.CityBuilderGrid>(Ask(Q.Camping)).globalGrid[0].grid[5 * CityBuilderProfileManager.GridSize + 5]);
         Leave();
         Assert.Equal("300", Column("Value", "PlayerCurrency", id));
         Assert.Equal("12", Column("City", "PlayerTutorial", id));
@@ -197,7 +197,7 @@ public class ServerTests : IDisposable
         Assert.Equal("hat_2", Column("Head_Set", "PlayerHero", id));
         Assert.Equal("7", DatabaseManager.SelectRequest(DatabaseManager.DataBase.GameBase, "Quantity", "Player p JOIN PlayerPowerUp t ON t.Player_Id = p.Id JOIN PowerUp u ON u.Id = t.PowerUp_Id", false, "u.Name = 'magnet' AND p.Hardware_Id = '" + id + "'")[0]);
         Assert.Contains("\"Name\":\"house_1\",\"Quantity\":2", Column("Inventory", "PlayerInventory", id));
-        Assert.Equal(7001, NetManager.DeserializeJSON<XMLStructure.CityBuilderGrid>(Column("Matrix", "PlayerMap", id)).globalGrid[0].grid[5 * 20 + 5]);
+        Assert.Equal(7001, NetManager.DeserializeJSON<XMLStructure.CityBuilderGrid>(Column("Matrix", "PlayerMap", id)).globalGrid[0].grid[5 * CityBuilderProfileManager.GridSize + 5]);
         Assert.Contains("house_1", Column("PlotBuilding_1", "PlayerMap", id));
     }
 
