@@ -1293,7 +1293,7 @@ public class Building : MonoBehaviour
             // as already elapsed.
             if (PreloadAssets.Instance.SkipTime)
             {
-				TimeSpan timeOffline = new TimeSpan(0, 0, (int)PreloadAssets.Instance.TimeElapsedSinceLastTime);
+				TimeSpan timeOffline = new TimeSpan(0, 0, PreloadAssets.Instance.TimeElapsedSinceLastTime);
                 if (_BuildingData.Cycle.type != XMLStructure.CityBuilderBuildingInGrid.PlotBuilding.BuildingData.CycleType.None)
                 {
                     _BuildingData.Cycle.Date -= timeOffline;
@@ -1384,7 +1384,7 @@ public class Building : MonoBehaviour
         {
             if (PreloadAssets.Instance.SkipTime)
             {
-                TimeSpan timeOffline = new TimeSpan(0, 0, (int)PreloadAssets.Instance.TimeElapsedSinceLastTime);
+                TimeSpan timeOffline = new TimeSpan(0, 0, PreloadAssets.Instance.TimeElapsedSinceLastTime);
                 if (_BuildingData.Cycle.type != XMLStructure.CityBuilderBuildingInGrid.PlotBuilding.BuildingData.CycleType.None)
                 {
                     _BuildingData.Cycle.Date -= timeOffline;
@@ -2483,7 +2483,7 @@ public class Building : MonoBehaviour
                 currentRefreshRate = refreshRate;
                 continue;
             }
-            else if((object)_PlotManager.CBManager is FriendsManager)
+            else if(_PlotManager.CBManager is FriendsManager)
             {
                 yield return new WaitForSeconds(currentRefreshRate);
                 currentRefreshRate = refreshRate;
@@ -2528,7 +2528,7 @@ public class Building : MonoBehaviour
         {
             return;
         }
-        else if ((object)_PlotManager.CBManager is FriendsManager)
+        else if (_PlotManager.CBManager is FriendsManager)
         {
             return;
         }

@@ -396,7 +396,7 @@ public class GambleManager : ComplexBuilding {
         BuildingData.Cycle.gain[0].Amount = (int)(t.TotalSeconds / timeByStep) - amountCollected;
         scrollDuration = timeByStep;
         // The gauge resumes partway through the current step.
-        scrollTime = (float)((int)t.TotalSeconds % timeByStep);
+        scrollTime = (int)t.TotalSeconds % timeByStep;
 
         nbSecondLastReward = (BuildingData.Cycle.gain[0].Amount + amountCollected) * (int)timeByStep; 
        

@@ -716,7 +716,7 @@ public class LoadRunner : MiniGameLoader {
 		world = index / 9;
 		mworld = index / 9;
 		mLevel = index % 9;
-		levelParent.transform.parent = scenes.transform as Transform;
+		levelParent.transform.parent = scenes.transform;
 		pm.rewardsLevel = levelToLoad.Rewards;
 		pm.world = mworld;
 		pm.level = mLevel;
@@ -740,7 +740,7 @@ public class LoadRunner : MiniGameLoader {
 				levelToLoad.ListOfSection[i];
 			sections[i] = new GameObject(currentSection.Id);
 			sections[i].transform.position = new Vector3(currentSection.PosX, (float)0, (float)0); 
-			sections[i].transform.parent = levelParent.transform as Transform;
+			sections[i].transform.parent = levelParent.transform;
             // With a target-type daily quest, targets are spawned in at most Value sections,
             // counting only sections that have targets. Value must parse as an int.
             if (pm.RDM.currentDailyQuest != null

@@ -599,7 +599,7 @@ public class MiniGolfManager : GameManager
                 Vector3 vel = loader.NewBestScore.rectTransform.localPosition;
                 // The best-score marker slides left by one row width per shot over minShot.
                 // Example: minShot 3, 5 shots, row width 80 gives x = -160.
-                vel.x = -((int)nbShot - (int)loader.currentReward.minShot) * loader.NewBestScore.rectTransform.rect.width;
+                vel.x = -((int)nbShot - loader.currentReward.minShot) * loader.NewBestScore.rectTransform.rect.width;
                 loader.NewBestScore.rectTransform.localPosition = vel;
 
                 // A saved best of 0 means the track has no record yet, so any win counts as a new
@@ -610,7 +610,7 @@ public class MiniGolfManager : GameManager
                 }
                 // When the row for this shot count is already validated in the saved record, the
                 // reward was paid before, so the gold shown is 0 and nothing is credited.
-                if (loader.rew == null || !loader.rew[(int)nbShot - (int)loader.currentReward.minShot].validate)
+                if (loader.rew == null || !loader.rew[(int)nbShot - loader.currentReward.minShot].validate)
                 {
                     // GetBestShot returns the index of the first validated row, or 10 when there
                     // is none, so with no record every count under 10 plays the highscore sound.

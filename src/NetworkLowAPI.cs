@@ -413,7 +413,7 @@ public class NetworkLowAPI : MonoBehaviour
         }
         else if ((NetworkError)error == NetworkError.Timeout && _isServer)
         {
-            Receive(connectionId, Channel, recHostId, recBuffer, (short)MsgType.Error);
+            Receive(connectionId, Channel, recHostId, recBuffer, MsgType.Error);
             return;
         }
         switch (recNetworkEvent)

@@ -23,7 +23,7 @@ public class XMLManager
 			try
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-				result = (T)((object)xmlSerializer.Deserialize(stringReader));
+				result = (T)xmlSerializer.Deserialize(stringReader);
 				stringReader.Close();
 			}
 			finally
@@ -48,7 +48,7 @@ public class XMLManager
 					try
 					{
 						XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(T));
-						result = (T)((object)xmlSerializer2.Deserialize(streamReader));
+						result = (T)xmlSerializer2.Deserialize(streamReader);
 					}
 					catch (Exception arg2)
 					{
@@ -144,7 +144,7 @@ public class XMLManager
 			using (CryptoStream cryptoStream = new CryptoStream(fileStream, XMLManager.GetDecryptKey(), CryptoStreamMode.Read))
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-				result = (T)((object)xmlSerializer.Deserialize(cryptoStream));
+				result = (T)xmlSerializer.Deserialize(cryptoStream);
 			}
 		}
 		return result;
