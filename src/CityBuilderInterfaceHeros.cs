@@ -324,9 +324,9 @@ public class CityBuilderInterfaceHeros : MonoBehaviour
             var reward = new Sprite();
             reward = ProfileManager.GetCoinSprite((int) myTask[i].reward[0].Id);
 
-            // Soft currency (id 0) and any other currency use colorSC; only Smiley rewards get
+            // Soft currency and any other currency use colorSC; only Smiley rewards get
             // colorSmiley.
-            if ((int) myTask[i].reward[0].Id == 0)
+            if (myTask[i].reward[0].Id == XMLStructure.Currencies.TypeOfCurrency.Soft)
                 task.transform.GetChild(0).FindChild("bg").GetComponent<Image>().color = colorSC;
             else if (myTask[i].reward[0].Id == XMLStructure.Currencies.TypeOfCurrency.Smiley)
                 task.transform.GetChild(0).FindChild("bg").GetComponent<Image>().color = colorSmiley;
@@ -399,7 +399,7 @@ public class CityBuilderInterfaceHeros : MonoBehaviour
             var reward = new Sprite();
             reward = ProfileManager.GetCoinSprite((int) myTask[i].reward[0].Id);
 
-            if ((int) myTask[i].reward[0].Id == 0)
+            if (myTask[i].reward[0].Id == XMLStructure.Currencies.TypeOfCurrency.Soft)
                 task.transform.GetChild(0).FindChild("bg").GetComponent<Image>().color = colorSC;
             else if (myTask[i].reward[0].Id == XMLStructure.Currencies.TypeOfCurrency.Smiley)
                 task.transform.GetChild(0).FindChild("bg").GetComponent<Image>().color = colorSmiley;

@@ -444,7 +444,7 @@ public class PetanqueManager : GameManager
     {
         if (PTM.IsTutorial)
         {
-            if (PTM.CurrentStep == 0)
+            if (PTM.CurrentStep == PetanqueTutorialManager.TutorialStep.Initialisation)
             {
                 PTM.InitDone();
             }

@@ -121,9 +121,9 @@ public class ShopLoadData : MonoBehaviour {
 
                 vTransGain[i].FindChild("Image").GetComponent<Image>().sprite = ProfileManager.GetCoinSprite ((int) settings.BuildingsEvolutionSettings[lvl].CycleGain[i].Id);
 
-                // Gains with id 0 are shown as a range up to three times the amount, e.g. 50 reads
+                // Soft currency gains are shown as a range up to three times the amount, e.g. 50 reads
                 // "50~150".
-                if ((int) settings.BuildingsEvolutionSettings[lvl].CycleGain[i].Id == 0) {
+                if (settings.BuildingsEvolutionSettings[lvl].CycleGain[i].Id == XMLStructure.Currencies.TypeOfCurrency.Soft) {
                     vAmt = vAmt + "~" + (3 * settings.BuildingsEvolutionSettings[lvl].CycleGain[i].Amount);
                 }
                 vTransGain[i].GetComponent<Text>().text = vAmt;
