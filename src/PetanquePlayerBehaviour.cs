@@ -204,9 +204,9 @@ public class PetanquePlayerBehaviour : MonoBehaviour {
 
 	private void RandomInCircle(){
 		// Half the circle's x scale is used as its radius.
-		float precisionCircleRangeSqr = precisionCircle.transform.localScale.x * 0.5f;
+		float precisionCircleRadius = precisionCircle.transform.localScale.x * 0.5f;
 
-		Vector2 randPos = Random.insideUnitCircle * (precisionCircleRangeSqr);
+		Vector2 randPos = Random.insideUnitCircle * (precisionCircleRadius);
 		Vector3 tempPos = precisionCircle.transform.position;
 		tempPos.x += randPos.x;
 		tempPos.z += randPos.y;
@@ -220,11 +220,11 @@ public class PetanquePlayerBehaviour : MonoBehaviour {
 	private void CalcForce(RaycastHit obj){
 		Vector2 p1 = new Vector2 (obj.point.x, obj.point.z);
 		Vector2 p2 = new Vector2 (Balls[CurrentBallID].transform.position.x, Balls[CurrentBallID].transform.position.z);
-		// Despite the names, this is a plain distance, not a squared one.
-		float squaredDistance = Vector2.Distance (p1, p2);
+		// Despite powerPerUnitOfSquareDistance's name, this is a plain distance, not a squared one.
+		float distance = Vector2.Distance (p1, p2);
 
 		// Power grows linearly with drag distance from PowerMin and is capped at maxPower.
-		float tempForce = currentPetanqueShotTweak.PowerMin + squaredDistance * powerPerUnitOfSquareDistance * currentPetanqueShotTweak.OffsetPowerScalePerUnit;
+		float tempForce = currentPetanqueShotTweak.PowerMin + distance * powerPerUnitOfSquareDistance * currentPetanqueShotTweak.OffsetPowerScalePerUnit;
 		currentPower = tempForce > maxPower ? maxPower : tempForce;
 		Vector3 tempRot = obj.point - Balls [CurrentBallID].transform.position;
 		tempRot.y = 0;

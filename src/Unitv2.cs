@@ -64,10 +64,10 @@ public class UnitV2 : MonoBehaviour {
 	public PlotManager MyNextPlot(Vector3 exit){
 		PlotManager temp =null;
 		for (int i=0;i<originalPlot.CBManager.Plots.Count;i++){
-			PlotManager.LinkAstars temptemp = originalPlot.CBManager.Plots[i].linkAstars.Find(x=>x.enter.transform.position == exit);
-			if (temptemp!=null){
+			PlotManager.LinkAstars link = originalPlot.CBManager.Plots[i].linkAstars.Find(x=>x.enter.transform.position == exit);
+			if (link!=null){
 				
-				return temptemp.plot;
+				return link.plot;
 			}
 		}
 		return temp;
@@ -75,9 +75,9 @@ public class UnitV2 : MonoBehaviour {
 	public Vector3 MyNextFakeHero(Vector3 exit){
 		Vector3 res = Vector3.one*-1;
 		for (int i=0;i<originalPlot.CBManager.Plots.Count;i++){
-			PlotManager.LinkAstars temptemp = originalPlot.CBManager.Plots[i].linkAstars.Find(x=>x.exit.transform.position == exit);
-			if (temptemp!=null){
-				res = temptemp.enter.transform.position;
+			PlotManager.LinkAstars link = originalPlot.CBManager.Plots[i].linkAstars.Find(x=>x.exit.transform.position == exit);
+			if (link!=null){
+				res = link.enter.transform.position;
 				return res;
 			}
 		}
@@ -180,16 +180,16 @@ public class UnitV2 : MonoBehaviour {
 	}
 	void OnNextPlotFound(Vector3[] _path,bool success){
 		if (success) {
-			PlotManager temptemptmp = MyNextPlot(_path[_path.Length-1]);
+			PlotManager nextPlot = MyNextPlot(_path[_path.Length-1]);
 			Vector3[] temp = new Vector3 [path.Length + _path.Length +1 ];
 			path.CopyTo (temp, 0);
 			_path.CopyTo (temp, path.Length);
-			PathStock temptemp = new PathStock();
-			temptemp.path = _path;
+			PathStock segment = new PathStock();
+			segment.path = _path;
 			// The first segment is always kept; later ones only when they hold more than one
 			// point, since one-point segments add nothing to CleanPath.
 			if (pathTotal.Count == 0|| (pathTotal.Count > 0 && _path.Length > 1)) {
-				pathTotal.Add (temptemp);
+				pathTotal.Add (segment);
 			}
 
 			path = temp;
@@ -197,7 +197,7 @@ public class UnitV2 : MonoBehaviour {
 			// character of its name), y is 99 and z copies the previous waypoint. FollowPath
 			// treats any waypoint with y >= 10 as a plot switch. Names whose number has more than
 			// one digit yield only the last digit.
-			path [temp.Length - 1] = new Vector3 ((float)int.Parse(temptemptmp.name.Substring(temptemptmp.name.Length-1)),99,path [temp.Length - 2].z);
+			path [temp.Length - 1] = new Vector3 ((float)int.Parse(nextPlot.name.Substring(nextPlot.name.Length-1)),99,path [temp.Length - 2].z);
 			AStarData ancien = new AStarData ();
 			ancien.EndPos = currentBuildingAStar.EndPos;
 			ancien.StartPos = currentBuildingAStar.StartPos;
@@ -207,12 +207,12 @@ public class UnitV2 : MonoBehaviour {
 			// end, on the neighbouring plot.
 			currentBuildingAStar.StartPos = MyNextFakeHero (_path [_path.Length - 1]);
 			currentBuildingAStar.parentAStar = ancien;
-			currentBuildingAStar.PlotID = (int)temptemptmp.CurrentID;
+			currentBuildingAStar.PlotID = (int)nextPlot.CurrentID;
 			entryFailed.Add (currentBuildingAStar.StartPos);
 			// Once on the target's plot, ask for the final leg to the building; otherwise keep
 			// looking for the next exit.
 			if((int)_target.PlotID == currentBuildingAStar.PlotID){
-				temptemptmp.myPathRequest.RequestPath(currentBuildingAStar.StartPos , _target.Position, OnPathFoundBuilding);
+				nextPlot.myPathRequest.RequestPath(currentBuildingAStar.StartPos , _target.Position, OnPathFoundBuilding);
 			}else{
 				LaunchAStarExit();
 			}
@@ -228,11 +228,11 @@ public class UnitV2 : MonoBehaviour {
 	List<Vector3> EntryAvailableGoodDirection(PlotManager pM){
 		List<Vector3> res = new List<Vector3> ();
 		Vector3 TargetPlot = pM.CBManager.Plots.Find (y => y.CurrentID == _target.PlotID).transform.position;
-		PlotManager.LinkAstars tempPlotLinkAstarTemp = pM.linkAstars.Find (x=>x.direction == pM.GetPlotFromDirection (TargetPlot, pM.linkAstars));
-		if (tempPlotLinkAstarTemp == null) {
+		PlotManager.LinkAstars link = pM.linkAstars.Find (x=>x.direction == pM.GetPlotFromDirection (TargetPlot, pM.linkAstars));
+		if (link == null) {
 			return null;
 		}
-		res.Add (tempPlotLinkAstarTemp.enter.transform.position);
+		res.Add (link.enter.transform.position);
 		return res;
 	}
 	List<Vector3> EntryAvailable(PlotManager pM){
