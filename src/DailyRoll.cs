@@ -247,8 +247,8 @@ public class DailyRoll : MonoBehaviour
 
 	private XMLStructure.ShopItems.CityBuilderShop.Item GetRandomItem(XMLStructure.Currencies.TypeOfCurrency currencyType)
 	{
-		List<XMLStructure.ShopItems.CityBuilderShop.Item> list = new List<XMLStructure.ShopItems.CityBuilderShop.Item>();
-		List<XMLStructure.ShopItems.CityBuilderShop.Item> list2 = new List<XMLStructure.ShopItems.CityBuilderShop.Item>();
+		List<XMLStructure.ShopItems.CityBuilderShop.Item> affordable = new List<XMLStructure.ShopItems.CityBuilderShop.Item>();
+		List<XMLStructure.ShopItems.CityBuilderShop.Item> candidates = new List<XMLStructure.ShopItems.CityBuilderShop.Item>();
 		List<XMLStructure.ShopItems.CityBuilderShop.Item> items = ProfileManager.CurrentShopStatic.CityBuilderShopItem.Items;
 		for (int i = 0; i < items.Count; i++)
 		{
@@ -298,13 +298,13 @@ public class DailyRoll : MonoBehaviour
 			}
 			if (item != null)
 			{
-				list2.Add(item);
+				candidates.Add(item);
 			}
 		}
 		// MinimumHcCost is the cost floor for both currencies. An empty list makes Range return 0
 		// and the index throw.
-		list = list2.FindAll((XMLStructure.ShopItems.CityBuilderShop.Item x) => x.Currency.Id == currencyType && x.Currency.Amount > (double)this.monthlyXml.itemsList.MinimumHcCost && !x.Id.Contains("plot_"));
-		return list[UnityEngine.Random.Range(0, list.Count)];
+		affordable = candidates.FindAll((XMLStructure.ShopItems.CityBuilderShop.Item x) => x.Currency.Id == currencyType && x.Currency.Amount > (double)this.monthlyXml.itemsList.MinimumHcCost && !x.Id.Contains("plot_"));
+		return affordable[UnityEngine.Random.Range(0, affordable.Count)];
 	}
 
 	public enum CurrentDeal

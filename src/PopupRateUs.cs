@@ -14,35 +14,35 @@ public class PopupRateUs : MonoBehaviour, IPopUp
 
     public bool HasBeenPopupBeenShown()
     {
-        bool flag = false;
+        bool shown = false;
         // True only after the player chose the store or declined; a pending reminder level does
         // not count as shown.
         if (PlayerPrefs.HasKey("RATEUS") && PlayerPrefs.GetInt("RATEUS") == 0) {
-            flag = true;
+            shown = true;
         }
-        return flag;
+        return shown;
     }
 
     public bool ShouldItBeShown()
     {
-        bool flag = false;
+        bool shouldShow = false;
         if(!PlayerPrefs.HasKey("RATEUS"))
         {
             if(CityBuilderProfileManager.GetLevelCamping() >= this.levelFilter)
             {
-                flag = true;
+                shouldShow = true;
             }
         }
         else
         {
-            int num = PlayerPrefs.GetInt("RATEUS");
+            int reminderLevel = PlayerPrefs.GetInt("RATEUS");
             // The 0 check keeps a declined player from matching, since any level is at least 0.
-            if(num != 0 && CityBuilderProfileManager.GetLevelCamping() >= num)
+            if(reminderLevel != 0 && CityBuilderProfileManager.GetLevelCamping() >= reminderLevel)
             {
-                flag = true;
+                shouldShow = true;
             }
         }
-        return flag;
+        return shouldShow;
     }
 
     public void ShowPopup()
@@ -68,8 +68,8 @@ public class PopupRateUs : MonoBehaviour, IPopUp
     {
         // Next level, so the prompt returns after one more level-up; at level 8 it asks again at
         // 9.
-        int num = CityBuilderProfileManager.GetLevelCamping() + 1;
-        PlayerPrefs.SetInt("RATEUS", num);
+        int nextLevel = CityBuilderProfileManager.GetLevelCamping() + 1;
+        PlayerPrefs.SetInt("RATEUS", nextLevel);
         PlayerPrefs.Save();
         base.gameObject.SetActive(false);
     }

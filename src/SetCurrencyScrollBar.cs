@@ -18,24 +18,23 @@ public class SetCurrencyScrollBar : MonoBehaviour
 	public void RefreshLabel()
 	{
 		int? currencyAmount = ProfileManager.GetCurrencyAmount(this.typeCurrency);
-		int num = 25;
-		TypeOfCurrency typeCurrency = this.typeCurrency;
-		if (typeCurrency != TypeOfCurrency.Energy)
+		int maxAmount = 25;
+		if (this.typeCurrency != TypeOfCurrency.Energy)
 		{
 		}
 		else
 		{
 			if (this.CBM != null)
 			{
-				num = this.CBM.MaxEnergy;
+				maxAmount = this.CBM.MaxEnergy;
 			}
 			else
 			{
-				num = 30;
+				maxAmount = 30;
 			}
 			if (ProfileManager.currentCurrencies != null)
 			{
-				ProfileManager.currentCurrencies.maxEnergy = num;
+				ProfileManager.currentCurrencies.maxEnergy = maxAmount;
 			}
 		}
 		if (this.Value != null)
@@ -44,13 +43,13 @@ public class SetCurrencyScrollBar : MonoBehaviour
 		}
 		if (this.Scroll != null)
 		{
-			if (num == 0)
+			if (maxAmount == 0)
 			{
 				this.Scroll.size = 0f;
 			}
 			else
 			{
-				this.Scroll.size = (float)currencyAmount.GetValueOrDefault() / (float)num;
+				this.Scroll.size = (float)currencyAmount.GetValueOrDefault() / (float)maxAmount;
 			}
 			if (this.Scroll.size == 1f)
 			{

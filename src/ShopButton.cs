@@ -292,20 +292,20 @@ public class ShopButton : MonoBehaviour
 		{
 			if (i == this.currentFilter)
 			{
-				ShopButton component = this.sM.Filters[i].GetComponent<ShopButton>();
-				if (component != null)
+				ShopButton filterButton = this.sM.Filters[i].GetComponent<ShopButton>();
+				if (filterButton != null)
 				{
-					component.sBC = this.sBC;
-					component.Select(false);
+					filterButton.sBC = this.sBC;
+					filterButton.Select(false);
 				}
 			}
 			else
 			{
-				ShopButton component2 = this.sM.Filters[i].GetComponent<ShopButton>();
-				if (component2 != null)
+				ShopButton filterButton = this.sM.Filters[i].GetComponent<ShopButton>();
+				if (filterButton != null)
 				{
-					component2.sBC = this.sBC;
-					component2.Unselect();
+					filterButton.sBC = this.sBC;
+					filterButton.Unselect();
 				}
 			}
 		}

@@ -5,15 +5,15 @@ public class StorageDataPath
 	public static string GetInternalDataPath()
 	{
 		string result = string.Empty;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				using (AndroidJavaClass androidJavaClass2 = new AndroidJavaClass("com.utils.zaltetro.datapathplugin.Storage"))
+				using (AndroidJavaClass storagePlugin = new AndroidJavaClass("com.utils.zaltetro.datapathplugin.Storage"))
 				{
-					result = androidJavaClass2.CallStatic<string>("GetInternalStoragePath", new object[]
+					result = storagePlugin.CallStatic<string>("GetInternalStoragePath", new object[]
 					{
-						@static
+						currentActivity
 					});
 				}
 			}
@@ -24,15 +24,15 @@ public class StorageDataPath
 	public static string GetExternalDataPath()
 	{
 		string text = string.Empty;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				using (AndroidJavaClass androidJavaClass2 = new AndroidJavaClass("com.utils.zaltetro.datapathplugin.Storage"))
+				using (AndroidJavaClass storagePlugin = new AndroidJavaClass("com.utils.zaltetro.datapathplugin.Storage"))
 				{
-					text = androidJavaClass2.CallStatic<string>("GetExternalStoragePath", new object[]
+					text = storagePlugin.CallStatic<string>("GetExternalStoragePath", new object[]
 					{
-						@static
+						currentActivity
 					});
 					Debug.LogError("ExternalDataPath: " + text);
 				}

@@ -30,7 +30,7 @@ public class XMLManager
 			{
 				if (stringReader != null)
 				{
-					((IDisposable)stringReader).Dispose();
+					stringReader.Dispose();
 				}
 			}
 		}
@@ -47,12 +47,12 @@ public class XMLManager
 				{
 					try
 					{
-						XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(T));
-						result = (T)xmlSerializer2.Deserialize(streamReader);
+						XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
+						result = (T)xmlSerializer.Deserialize(streamReader);
 					}
-					catch (Exception arg2)
+					catch (Exception e)
 					{
-						Debug.LogError(arg2.ToString());
+						Debug.LogError(e.ToString());
 					}
 					streamReader.Close();
 				}
@@ -60,7 +60,7 @@ public class XMLManager
 				{
 					if (streamReader != null)
 					{
-						((IDisposable)streamReader).Dispose();
+						streamReader.Dispose();
 					}
 				}
 			}
