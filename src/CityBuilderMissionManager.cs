@@ -241,7 +241,6 @@ public class CityBuilderMissionManager : MonoBehaviour
     {
         if (_mission == null)
             return 0;
-        int max = 0;
         XMLStructure.CityBuilderMissionSaveData myMissionSave = CityBuilderProfileManager.PlayerSave.player.MissionsStock.Find(x => x.ID == _mission.ID);
         int nbMissionLaunch = 0;
         if (myMissionSave == null)

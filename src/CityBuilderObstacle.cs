@@ -14,8 +14,7 @@ public class CityBuilderObstacle : ComplexBuilding
     bool checkAnim = false;
     public override bool Init(Transform t, XMLStructure.CityBuilderBuildingsSettings.Settings _b, bool reloadMap, ContextualAction context, bool isFlip = false)
     {
-        bool isOk = base.Init(t, _b, reloadMap, context, isFlip);
-        return isOk;
+        return base.Init(t, _b, reloadMap, context, isFlip);
     }
 
     public override bool ClickUp(bool isArchitect)

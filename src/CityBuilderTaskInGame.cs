@@ -209,7 +209,6 @@ public class CityBuilderTaskInGame : MonoBehaviour {
 		if (myHero.myHeroSave.busy) { return 0; }
 		nextActionConstruct = nextAction.activity;
 		if (timer != 0) {
-			XMLStructure.CityBuilderBuildingInGrid tilescode = null;
 			// Shifts the position by half a tile before looking up the building; StartConstruct
 			// applies the same offset.
 			tagetPos.x -= 0.5f; tagetPos.z += 0.5f;
@@ -596,7 +595,7 @@ public class CityBuilderTaskInGame : MonoBehaviour {
 	/// task_06. Level 0 or below, or 999 and up, adds nothing.
 	/// </summary>
 	void addCorrectTask(bool building, int levelcompetence, int startID) {
-		string nameTask = "task_"; string buff = string.Format("task_{0:00}", startID);
+		string nameTask = "task_";
 		if (building) {
 			if (levelcompetence > 0 && levelcompetence < 10) {
 				nameTask = string.Format("task_{0:00}", startID);

@@ -135,7 +135,6 @@ public class GPGSCenter : MonoBehaviour, IGameCenter
 
     public void OnAchievements(IAchievement[] achievement)
     {
-        string result = String.Empty;
         if (AchievementInProgress == null) AchievementInProgress = new List<IAchievement>();
         else AchievementInProgress.Clear();
 
@@ -149,7 +148,6 @@ public class GPGSCenter : MonoBehaviour, IGameCenter
 
     public void OnAchievementDescriptions(IAchievementDescription[] aDesc)
     {
-        string result = String.Empty;
         if (Achievements == null) Achievements = new List<IAchievementDescription>();
         else Achievements.Clear();
         if (aDesc == null) return;

@@ -2005,7 +2005,6 @@ public partial class Server : NetManager
 
     private void CheckDailyCombo(int connectionId)
     {
-        string m = string.Empty;
         if (networkMap[connectionId].PlayerSave.player.currentStepTuto < 69)
         {
             SendDailyCombo(connectionId, "-1");

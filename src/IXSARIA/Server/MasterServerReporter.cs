@@ -49,7 +49,6 @@ namespace IXSARIA.Server
         }
         void Report(LinkedList<InstanceData> lID)
         {
-            InstanceData nul = new InstanceData();
             List<ServerData> lIDScaledDown = new List<ServerData>();
 
             foreach (var _Server in lID)
