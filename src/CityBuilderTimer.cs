@@ -27,20 +27,7 @@ public class CityBuilderTimer : MonoBehaviour
         // In god mode the duration is scaled by MTimer. For example, t = 600 with MTimer 0.1 gives
         // 60 seconds. The cast truncates the result.
         int lTime = (int)(t * (CityBuilderManager.TGodMode ? CityBuilderManager.MTimer : 1f));
-        if (_Timer != null)
-        {
-            _Timer.Stop();
-            _Timer.Elapsed -= _Timer_Elapsed;
-            _Timer.Dispose();
-        }
-        _Timer = new Timer();
-        _Timer.Interval = 1000;
-        _Timer.Elapsed += new ElapsedEventHandler(_Timer_Elapsed);
-        _Timer.Start();
-        // Each tick subtracts the real time since the last tick, so a late tick still removes the
-        // full elapsed time.
-        _LastElapsed = DateTime.UtcNow;
-        _TimeSpan = new TimeSpan(0, 0, lTime);
+        LaunchTimer(new TimeSpan(0, 0, lTime));
     }
 
     public void LaunchTimer(TimeSpan tS)
@@ -54,6 +41,8 @@ public class CityBuilderTimer : MonoBehaviour
         _Timer = new Timer(1000);
         _Timer.Elapsed += new ElapsedEventHandler(_Timer_Elapsed);
         _Timer.Start();
+        // Each tick subtracts the real time since the last tick, so a late tick still removes the
+        // full elapsed time.
         _LastElapsed = DateTime.UtcNow;
         _TimeSpan = tS;
     }
