@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 using UnityEngine.UI;
 using static XMLStructure.Currencies;
 
@@ -202,12 +201,7 @@ public class CalendarDay : MonoBehaviour {
         // A missed random gift day has no gift yet: it is drawn from its row's set, as
         // CityBuilderManager.CheckDailyCombo does.
         if (_reward.id == DailyCombo.DayReward.TypeOfReward.RandomGift && _gift == null) {
-            List<DailyCombo.RandomGift> gifts = _CBC.Rewards[day / 5].Gifts;
-            float draw = UnityEngine.Random.Range(0f, 1f);
-            int i = 0;
-            while (i < gifts.Count - 1 && draw >= gifts[i].gift.percent)
-                draw -= gifts[i++].gift.percent;
-            _gift = gifts[i].gift;
+            _gift = _CBC.Rewards[day / 5].DrawGift();
         }
 
         // Nothing happens if the player cannot afford it.

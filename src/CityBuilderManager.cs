@@ -417,12 +417,7 @@ public class CityBuilderManager : GameManager
         DailyCombo.RandomGift.Gift gift = null;
         if (sets[set].Reward.rewards[day].reward.id == DailyCombo.DayReward.TypeOfReward.RandomGift)
         {
-            // The gifts' percents share one draw, as on the server.
-            float draw = UnityEngine.Random.Range(0f, 1f);
-            int i = 0;
-            while (i < sets[set].Gifts.Count - 1 && draw >= sets[set].Gifts[i].gift.percent)
-                draw -= sets[set].Gifts[i++].gift.percent;
-            gift = sets[set].Gifts[i].gift;
+            gift = sets[set].DrawGift();
         }
         CBC.Show();
         CBC.SetDailyCombo(set, day, combo.consecutiveDays, lastConsecutiveDays, sets, gift);

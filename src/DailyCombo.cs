@@ -104,6 +104,17 @@ public class DailyCombo : MonoBehaviour {
 		}
 
 		/// <summary>
+		/// One of the gifts: their percents share one draw, as on the server.
+		/// </summary>
+		public RandomGift.Gift DrawGift() {
+			float draw = UnityEngine.Random.Range(0f, 1f);
+			int i = 0;
+			while (i < Gifts.Count - 1 && draw >= Gifts[i].gift.percent)
+				draw -= Gifts[i++].gift.percent;
+			return Gifts[i].gift;
+		}
+
+		/// <summary>
 		/// Reward and its rewards list must already exist; this method adds to them and never
 		/// creates them.
 		/// </summary>
