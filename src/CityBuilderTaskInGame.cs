@@ -460,8 +460,9 @@ public class CityBuilderTaskInGame : MonoBehaviour {
 				}
 			}
 			// Unbuilt, emergency and disaster buildings are left out while another one remains.
-			if (allB.Exists(x => !x.MustBeBuilded && !x.BuildingData.Emergency && x.BuildingData.CurrentDisaster == XMLStructure.DisasterFX.TypeOfDisaster.None))
-				allB.RemoveAll(x => x.MustBeBuilded || x.BuildingData.Emergency || x.BuildingData.CurrentDisaster != XMLStructure.DisasterFX.TypeOfDisaster.None);
+			List<Building> usable = allB.FindAll(x => !x.MustBeBuilded && !x.BuildingData.Emergency && x.BuildingData.CurrentDisaster == XMLStructure.DisasterFX.TypeOfDisaster.None);
+			if (usable.Count > 0)
+				allB = usable;
 
 			allBuldingCount = allB.Count;
 			List<Building> temp = allB.FindAll(x => 
