@@ -6,13 +6,13 @@ public class Billboard : MonoBehaviour
 
     /// <summary>
     /// LookAt toward the camera turns the object's forward axis toward the viewer. Inverse only
-    /// flips the up hint, which controls whether the sprite shows upright or upside down.
+    /// flips the up hint: the sprite shows upright, or upside down with Inverse.
     /// </summary>
     protected virtual void Update()
     {
         if (Inverse)
-            transform.LookAt(Camera.main.transform.position, Vector3.up);
-        else
             transform.LookAt(Camera.main.transform.position, -Vector3.up);
+        else
+            transform.LookAt(Camera.main.transform.position, Vector3.up);
     }
 }
