@@ -38,11 +38,11 @@ public class PetanqueBallPhysic : BallPhysic
                 // unit on z, instead of being marked out.
                 if (collision.collider.gameObject.transform.position.x > transform.position.x)
                 {
-                    transform.position = new Vector3(transform.position.x + 1f, transform.position.y, transform.position.z);
+                    transform.position = new Vector3(transform.position.x - 1f, transform.position.y, transform.position.z);
                 }
                 else if (collision.collider.gameObject.transform.position.x < transform.position.x)
                 {
-                    transform.position = new Vector3(transform.position.x - 1f, transform.position.y, transform.position.z);
+                    transform.position = new Vector3(transform.position.x + 1f, transform.position.y, transform.position.z);
                 }
 
                 //vers le haut

@@ -501,6 +501,11 @@ public class MiniGameTests
         Assert.Equal(PetanqueTutorialManager.TutorialStep.Initialisation, pm.PTM.CurrentStep);
         Throw(pm, new Vector3(0, 0.5f, 20));
         Assert.Equal(PetanqueTutorialManager.TutorialStep.SelectTypeShot, pm.PTM.CurrentStep);
+        // In the tutorial a jack that touches a side edge is pushed a unit back inside.
+        pm.Jack.transform.position = new Vector3(7.5f, 0.5f, 20);
+        Callback(pm.Jack, "OnCollisionEnter", Hits(pm.transform.parent.Find("edge_right").GetComponent<Collider>()));
+        Assert.Equal(6.5f, pm.Jack.transform.position.x);
+        pm.Jack.transform.position = new Vector3(0, 0.5f, 20);
         for (int d = 1; pm.PTM.IsTutorial; d++)
         {
             Assert.True(Engine.RunUntil(() => pm.CurrentGamePhase == PetanqueManager.GamePhase.BallSelection, 3));
