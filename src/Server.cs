@@ -1631,7 +1631,7 @@ public partial class Server : NetManager
         {
             int cId = int.Parse(record.Course);
             int rId = int.Parse(record.Index);
-            if (miniGolf.cups.cupPerWorld.Count < cId + 1)
+            while (miniGolf.cups.cupPerWorld.Count < cId + 1)
             {
                 miniGolf.cups.cupPerWorld.Add(0);
             }
@@ -1648,7 +1648,7 @@ public partial class Server : NetManager
         {
             int cId = int.Parse(record.Course);
             int rId = int.Parse(record.Index);
-            if (miniRunner.cups.cupPerWorld.Count < cId + 1)
+            while (miniRunner.cups.cupPerWorld.Count < cId + 1)
             {
                 miniRunner.cups.cupPerWorld.Add(0);
             }
@@ -1878,7 +1878,7 @@ public partial class Server : NetManager
                         {
                             DatabaseManager.UpdateCol[] cols = new DatabaseManager.UpdateCol[1];
                             cols[0] = new DatabaseManager.UpdateCol("Nb", (int.Parse(result[0]) + 1).ToString());
-                            DatabaseManager.UpdateRequest(DatabaseManager.DataBase.Analytics, "PlayerPetanqueTheme", cols, "Player_Id = " + playerRes0[0]);
+                            DatabaseManager.UpdateRequest(DatabaseManager.DataBase.Analytics, "PlayerPetanqueTheme", cols, "Player_Id = " + playerRes0[0] + " AND Theme_Id = " + petanqueThemeRes0[0]);
                         }
                         else //new record
                         {
@@ -2269,7 +2269,7 @@ public partial class Server : NetManager
 
         foreach (KeyValuePair<int, PlayerProfile> p in networkMap)
         {
-            if (p.Value.pID == dataSplit[1])
+            if (p.Value != null && p.Value.pID == dataSplit[1])
             {
                 return p.Key;
             }
@@ -2964,8 +2964,8 @@ public partial class Server : NetManager
         {
             return;
         }
-        int index = WaitHandle.WaitAny(_DoneEvent.ToArray());
-        if (index == -1)
+        int index = WaitHandle.WaitAny(_DoneEvent.ToArray(), 0);
+        if (index == WaitHandle.WaitTimeout)
         {
             return;
         }
