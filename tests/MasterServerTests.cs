@@ -201,5 +201,9 @@ public class MasterServerTests
         Assert.True(set.RemoveFromItem(set.SnapShot().Last()));
         Assert.Equal(new uint[] { 3, 2 }, set.SnapShot().Select(iD => iD.NbClient));
         Assert.Equal(7082u, set.pollRoot(out added).Port);
+        Assert.True(added);
+        // Every node is full: the least loaded one is handed back, but no slot is taken on it.
+        set.pollRoot(out added);
+        Assert.False(added);
     }
 }

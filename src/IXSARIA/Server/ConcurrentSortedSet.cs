@@ -28,7 +28,7 @@ namespace IXSARIA.Server
 
         /// <summary>
         /// Takes the smallest item, applies AddPlayer and reinserts it at its new position. On an
-        /// empty set it returns default(T) with res false.
+        /// empty set it returns default(T) with res false; res is false too when the item is full.
         /// </summary>
         public T pollRoot(out bool res)
         {
@@ -50,7 +50,7 @@ namespace IXSARIA.Server
 
                 // The key may change only while the item is out of the set. Changing it in place
                 // would leave the tree order wrong.
-                First.UpdateNode(SortedSetKeyAction.AddPlayer);
+                res = First.UpdateNode(SortedSetKeyAction.AddPlayer);
                 _Set.Add(First);
             }
             return First;

@@ -338,7 +338,7 @@ namespace IXSARIA.Server
             else if (!ret)
             {
 
-                throw new System.Exception("Error add new player on " + iD.IP + ":" + iD.Port);
+                Debug.LogError("Error add new player on " + iD.IP + ":" + iD.Port);
             }
 
             else
