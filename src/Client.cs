@@ -1176,7 +1176,7 @@ public class Client : NetManager
             XMLStructure.CityBuilderBuildingInGrid.PlotBuilding.BuildingData toUpdateBD = CityBuilderProfileManager.globalBuildingInGrid.ListPlotBuilding[(int)bD.PlotID].ListBuilding.Find(x => x.ID == bD.ID && x.Position == bD.Position);
             if (toUpdateBD != null)
             {
-                toUpdateBD = bD;
+                DeserializeJSONOVERWRITE(dataSplit[1], toUpdateBD);
                 toUpdateBD.Cycle.Date = DateTime.FromBinary(toUpdateBD.Cycle.dateBinary);
             }
         }

@@ -393,7 +393,7 @@ public class FriendsManager : CityBuilderManager
 
         // Reloading the friend already on screen only respawns gifts, and only when none have been
         // collected yet; the map itself is not reloaded.
-        if (sP.playerId == currentFriendId)
+        if ((sP.playerId < 0 ? sP.playerId : FriendsProfileManager.socialProfile.players.FindIndex(x => x.playerId == sP.playerId)) == currentFriendId)
         {
             string fId = string.Empty;
             if (currentFriendId >= 0)

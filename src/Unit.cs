@@ -226,6 +226,7 @@ public class Unit : MonoBehaviour
         }
         targetIndex = 0;
         _target = target;
+        tPos = target.Position;
 
         indexPlot = 0;
         
