@@ -255,6 +255,39 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void NewPlayersWhoArriveTogetherAreEachServed()
+    {
+        client = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 10), 0);
+        int[] connections = new int[2];
+        for (int i = 0; i < 2; i++)
+        {
+            connected = false;
+            connections[i] = NetworkTransport.Connect(client, "127.0.0.1", ServerPort, 0, out byte error);
+            Pump(() => connected);
+        }
+        // A game-center login reaches the server while the first player's new profile is still being made.
+        connection = connections[0];
+        Send(Q.Connection, NewId() + "@NULL");
+        connection = connections[1];
+        Send(Q.Connection, "NULL@" + NewId());
+        System.Threading.Thread.Sleep(200);
+        Pump(() => answers.Count(r => r.Id == Q.ProfilIsReady) == 2);
+    }
+
+    [Fact]
+    public void EachPetanqueThemeChosenIsCountedOnItsOwn()
+    {
+        string id = NewId();
+        Connect(id);
+        foreach (string theme in new[] { "theme_00", "theme_01", "theme_00" })
+            Assert.Equal("1", Ask(Q.Analytics, "PetanqueTheme@" + theme));
+        Func<string, string> count = theme => DatabaseManager.SelectRequest(DatabaseManager.DataBase.Analytics, "t.Nb", "Player p JOIN PlayerPetanqueTheme t ON t.Player_Id = p.Id JOIN PetanqueTheme h ON h.Id = t.Theme_Id", false,
+            "p.Hardware_Id = '" + id + "' AND h.Name = '" + theme + "'")[0];
+        Assert.Equal("2", count("theme_00"));
+        Assert.Equal("1", count("theme_01"));
+    }
+
+    [Fact]
     public void DailyComboGoesOnTheNextDayAndRestartsWhenTheChainIsBroken()
     {
         Connect(NewId());
