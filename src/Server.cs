@@ -1786,7 +1786,7 @@ public partial class Server : NetManager
     {
         foreach (KeyValuePair<int, PlayerProfile> p in networkMap)
         {
-            if (p.Value.pID == hId || p.Value.pID == fID)
+            if (p.Value != null && (p.Value.pID == hId || p.Value.pID == fID))
             {
                 AddColorTextInLog("PlayerIsConnected : already Connected " + p.Key, LogType.Warning);
                 return p.Key;
